@@ -1,0 +1,12 @@
+namespace PelvoNo.Logging;
+
+/// <summary>
+/// Debug is 1, above Info, so numeric comparisons rank Debug higher.
+/// </summary>
+public enum LogLevel
+{
+    Info = 0,
+    Debug = 1,
+    Warning = 2,
+    Error = 3
+}

@@ -1,0 +1,228 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Net.Security;
+using System.Net.NetworkInformation;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using DICOMSharp.CharacterSets;
+using DICOMSharp.Dicom3;
+using Accord.Video.FFMPEG;
+using SharpAvi.Codecs;
+using Accord.Video;
+using CodeProject;
+using System.Collections.Concurrent;
+using System.Management;
+using System.ServiceModel;
+using PelvoNo.Database;
+using DICOMSharp.Logging;
+using PelvoNo.Net;
+using PelvoNo.Structures;
+using PelvoNo.Enums;
+using PelvoNo.ExceptionTypes;
+using PelvoNo.Localization;
+using MomentumIPC;
+using EnterpriseServiceWrapper;
+using PelvoNo.Logging;
+
+namespace PelvoNo
+{
+    /// <summary>Class containing tools for manipulating client files: conversion, transfer, etc.</summary>
+    public partial class MomentumTools
+    {
+        
+        
+        private struct DirectoryCopyTask
+        {
+            public string m_Hostname;
+            public string m_Port;
+
+            public DirectoryCopyTask(string Hostname, string Port)
+            {
+                m_Hostname = Hostname;
+                m_Port = Port;
+            }
+        }
+
+
+        /// <summary>Data from new client update file to determine if it can run this data.</summary>
+        [DataContract] internal class MomentumNewVersionInfo
+        {
+            [DataMember] internal int MajorVer;
+            [DataMember] internal int MinorVer;
+            [DataMember] internal int BuildNum;
+            [DataMember] internal int RequiredMajorVer;
+            [DataMember] internal int RequiredMinorVer;
+            [DataMember] internal int RequiredBuildNum;
+            [DataMember] internal string NoteworthyReleaseNotes;
+        }
+
+
+        /// <summary>Does this study have any unconverted cine or Media?</summary>
+        /// <param name="StuNum">The StuNum for the study.</param>
+        /// <param name="NumUnconverted">The number of unconverted cine files found across the study.</param>
+        /// <param name="bViewingArchive">Flag to indicate whether archive or database tables should be used for src data.</param>
+        /// <returns>Just that. If it has at least one unconverted cine or Media.</returns>
+        public bool StudyHasUnconvertedCine(string StuNum, out int NumUnconverted, bool bViewingArchive = false)
+        {
+            bool bHasUnconvertedCine = false;
+            NumUnconverted = 0;
+
+            string fileList = Utils.GetCoreFilePaths(m_DBUtils, StuNum, bViewingArchive);
+            // Empty entries are dropped, so an empty file list gives no iterations, and the method
+            // returns false with a count of zero.
+            string[] studies = fileList.Split(new char[] {Constants.DELIM}, StringSplitOptions.RemoveEmptyEntries);
+
+            for (int j = 0; j < studies.Length; j++)
+            {
+                string serNum = studies[j];
+                string[] serDet;
+
+                serDet = Utils.GetCoreSerDetails(m_DBUtils, serNum, bViewingArchive);
+
+                // A series with no details is skipped rather than treated as unconverted.
+                if (serDet != null)
+                {
+                    foreach (string imgDet in serDet)
+                    {
+                        string imgType
+                            = MomentumStrings.GetDetailsTblCol(ScriptSqlVarchar.ftclntDetCol_ImgTy, imgDet);
+                        string textOverlayFile
+                            = MomentumStrings.GetDetailsTblCol(ScriptSqlVarchar.ftclntDetCol_OverlayFileName, imgDet);
+
+                        // Only cine CT and MPEG images are counted. Every other image type in the
+                        // series is passed over.
+                        if (Constants.IMG_TYPE_CINE_CT != imgType
+                            && Constants.IMG_TYPE_MPEG != imgType)
+                        {
+                            continue;
+                        }
+
+                        // A cine or MPEG counts as unconverted only when neither an MP4 nor a WMV
+                        // path is found for its overlay file name. Either converted form is enough
+                        // to skip it.
+                        if (Utils.GetCineMp4FilePath(textOverlayFile).IsEmpty()
+                            && Utils.GetCineWmvFilePath(textOverlayFile).IsEmpty())
+                        {
+                            bHasUnconvertedCine = true;
+                            NumUnconverted += 1;
+                        }
+                    }
+                }
+            }
+
+            return bHasUnconvertedCine;
+        }
+
+        /// <summary>Returns a PelvoNo.Logging.LogLevel for a MomentumIPC.IPCEventType.</summary>
+        /// <param name="et">MomentumIPC.IPCEventType.</param>
+        /// <returns>The appropriate logging level.</returns>
+        public static LogLevel GetLogLevelForEventType(IPCEventType et)
+        {
+            // Only these two event types rise above Debug. Any other value, including types added
+            // later, logs at Debug.
+            if (et == IPCEventType.ReportMessage)
+            {
+                return LogLevel.Info;
+            }
+            else if (et == IPCEventType.ReportException)
+            {
+                return LogLevel.Error;
+            }
+            else
+            {
+                return LogLevel.Debug;
+            }
+        }
+
+        // Determine the image path the given service will log to
+        public static string GetImagePath(string svcName)
+        {
+            // The service name is appended with no separator added in between.
+            string imgDir = Constants.REGKEY_RAD_SERVICES_LOG_DIR + svcName;
+
+            GlobalFuncs.GetRegistryEntry(GlobalFuncs.HKEY_LOCAL_MACHINE, imgDir,
+                Constants.REGKEY_OFWLOGDIRIMGPATH, out string imgPath, "", true);
+
+            if (imgPath.IsEmpty())
+            {
+                return string.Empty;
+            }
+
+            imgPath = imgPath.Trim();
+
+            // Check if a path has been specified
+            if (imgPath.IsEmpty())
+            {
+                return string.Empty;
+            }
+
+            // Check for multiple paths. Only need to use the first in the list for our purposes
+            if (imgPath.IndexOf(Constants.PATH_SEPARATOR) != -1)
+            {
+                imgPath = imgPath.Substring(0, imgPath.IndexOf(Constants.PATH_SEPARATOR));
+            }
+
+            return imgPath;
+        }
+
+        /// <summary>Replaces environment variables (%ProgramFiles%, etc.) in the input path with the actual path.</summary>
+        /// <param name="path">The path to replace the envvars in.</param>
+        /// <returns>The path with expanded envvars.</returns>
+        public static string ExpandEnvironmentVariables(string path)
+        {
+            // Names that are not set are left in the path unchanged.
+            return Environment.ExpandEnvironmentVariables(path);
+        }
+
+        /// <summary>Create a DICOM instance UID from the system time (with some folding) and the mac address.</summary>
+        /// <param name="forceOrgId">Do not use UUIDs for this instance uid, force using orgid.</param>
+        /// <returns>The instance uid.</returns>
+        public string CreateDicomInstanceUid(bool forceOrgId = false)
+        {
+            string instanceUid = "";
+            
+            // forceOrgId overrides the UUID setting. UUIDs are used only when both allow it.
+            if (m_UseDicomUuids && !forceOrgId)
+            {
+                instanceUid = PlatMgmt.CreateNewDicomUuid().ToString();
+            }
+            else
+            {
+                string datetime = DICOMSharp.Util.FileUtil.GenerateUid(DateTime.Now);
+                PhysicalAddress mac = NetUtilsEx.GetRealMacAddresses();
+
+                if (mac != null)
+                {
+                    ulong macAsInt = MacAddrHelper.PhysicalAddressAsUInt64(mac);
+                    string macAsStr = StrHelper.ULongToString(ref macAsInt);
+
+                    // DICOM UIDs may hold only digits and dots, so any '-' in the MAC text becomes
+                    // a component separator.
+                    if (StrHelper.CharAppearsInString(macAsStr, '-') == MomentumBool.True)
+                    {
+                        macAsStr = macAsStr.Replace('-', '.');
+                    }
+
+                    instanceUid = Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + macAsStr + "." + datetime;
+                }
+                else
+                {
+                    // With no MAC address the prefix is joined directly to the time part, so the
+                    // UID has one component fewer.
+                    instanceUid = Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + datetime;
+                }
+
+                // The organisation id is always the last component on this path, whether or not a
+                // MAC address was found.
+                int xxx = StudyCheck.ExtractOrganisationIdFromORgId(GlobalCacheValue.OrganisationIdString);
+                instanceUid = instanceUid + "." + StrHelper.Int32ToString(ref xxx);
+
+                // Only UIDs built on the organisation-id path are logged.
+                TrackLog.WriteLine(Constants.MTH_CREATE_DICOM_INSTANCE_UID + " '" + instanceUid + Constants.T_QUOTE);
+            }
+            
+            return instanceUid;
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using PelvoNo.Logging;
+using PelvoNo.Cloud;
+
+namespace PelvoNo
+{
+    public partial class MomentumTools
+    {
+        #region New Obmelor Methods 2023
+
+        private async Task<ObmelorMDPAgentRet> ObmelorGetPatientAppointmentsThenable(ObmelorMDPAgentConnection Connection, CancellationToken Cancel)
+        {
+            string agentName = "ObmelorGetPatientAppointmentsThenable: ";
+
+            ObmelorMDPAgentRet agentResult = new ObmelorMDPAgentRet(false);
+
+            ObmelorMDPAgentRet result = await Connection.GetPatientAppointments(Cancel);
+
+            if (!result.Success || result.Result == null)
+            {
+                // Message is the agent name, the service message or a placeholder, any payload,
+                // then the HTTP status.
+                string message = agentName;
+                message = message + (string.IsNullOrEmpty(result.RetMessage) ? "No Error Returned." : result.RetMessage);
+                if (result.Result != null)
+                {
+                    message = message + " " + result.Result.ToString();
+                }
+                message = message + " " + result.HttpStatus.ToString();
+
+                agentResult.Success = false;
+                agentResult.RetMessage = message;
+
+                return agentResult;
+            }
+
+            LogLevel logLevel;
+            string orphanMessage;
+            // Orphan logging runs only after a successful call and never changes the result.
+            if (OrphanedObmelorCall(this, Connection, out logLevel, out orphanMessage))
+            {
+                orphanMessage = agentName + orphanMessage;
+                PelvoNo.Logging.Logger.Log(logLevel, orphanMessage, orphanMessage, LoggingSystem.ApplicationSettings);
+            }
+
+            // The raw payload is kept on the result even when parsing below fails, so the caller
+            // can still inspect it.
+            agentResult.Result = result.Result;
+
+            try
+            {
+                // Cleared first so that a missing key, a null value or a thrown exception leaves
+                // no stale list from an earlier call.
+                m_ObmelorAppointments = null;
+
+                // Throws if the payload is not a JSON object, for example a top-level array; the
+                // catch turns that into a failure result.
+                Dictionary<string, object> values = result.Result.ToObject<Dictionary<string, object>>();
+                if (values != null)
+                {
+                    if (values.ContainsKey("appointments"))
+                    {
+                        // Json.NET leaves nested objects and arrays as JToken in an object-typed
+                        // dictionary, so this cast holds for them; a plain JSON value fails the
+                        // cast and lands in the catch.
+                        m_ObmelorAppointments = (JToken)values["appointments"];
+                    }
+                }
+
+                if (m_ObmelorAppointments == null)
+                {
+                    agentResult.Success = false;
+                    agentResult.RetMessage = "ObmelorGetPatientAppointmentsThenable Error: Failed to find the data for this query.";
+                }
+            }
+            catch (System.Exception ex)
+            {
+                agentResult.Success = false;
+                agentResult.RetMessage = agentName + "PelvoNoError, converting to object: " + ex.ToString();
+            }
+
+            return agentResult;
+        }
+
+        /// <summary>
+        /// Mirrors the appointments method, reading the "orders" key into m_ObmelorOrders.
+        /// </summary>
+        private async Task<ObmelorMDPAgentRet> ObmelorGetOrdersThenable(ObmelorMDPAgentConnection Connection, CancellationToken Cancel)
+        {
+            string baseMessage = "ObmelorGetOrdersThenable: ";
+
+            ObmelorMDPAgentRet agentResult = new ObmelorMDPAgentRet(false);
+
+            ObmelorMDPAgentRet result = await Connection.GetOrders(Cancel);
+
+            if (!result.Success || result.Result == null)
+            {
+                string message = baseMessage;
+                message = message + (string.IsNullOrEmpty(result.RetMessage) ? "No Error Returned." : result.RetMessage);
+                if (result.Result != null)
+                {
+                    message = message + " " + result.Result.ToString();
+                }
+                message = message + " " + result.HttpStatus.ToString();
+
+                agentResult.Success = false;
+                agentResult.RetMessage = message;
+
+                return agentResult;
+            }
+
+            LogLevel logLevel;
+            string orphanMessage;
+            if (OrphanedObmelorCall(this, Connection, out logLevel, out orphanMessage))
+            {
+                orphanMessage = baseMessage + orphanMessage;
+                PelvoNo.Logging.Logger.Log(logLevel, orphanMessage, orphanMessage, LoggingSystem.ApplicationSettings);
+            }
+
+            agentResult.Result = result.Result;
+
+            try
+            {
+                m_ObmelorOrders = null;
+
+                Dictionary<string, object> values = result.Result.ToObject<Dictionary<string, object>>();
+                if (values != null)
+                {
+                    if (values.ContainsKey("orders"))
+                    {
+                        m_ObmelorOrders = (JToken)values["orders"];
+                    }
+                }
+
+                if (m_ObmelorOrders == null)
+                {
+                    agentResult.Success = false;
+                    agentResult.RetMessage = "ObmelorGetOrdersThenable Error: Failed to find the data for this query.";
+                }
+            }
+            catch (System.Exception ex)
+            {
+                agentResult.Success = false;
+                agentResult.RetMessage = baseMessage + "PelvoNoError, converting to object: " + ex.ToString();
+            }
+
+            return agentResult;
+        }
+
+        #endregion New Obmelor Methods 2023
+    }
+}

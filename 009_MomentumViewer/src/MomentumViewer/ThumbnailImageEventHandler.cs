@@ -1,0 +1,7 @@
+namespace MomentumViewer
+{
+    /// <summary>
+    /// Signature for handlers raised when a thumbnail image changes.
+    /// </summary>
+    public delegate void ThumbnailImageEventHandler(object sender, ThumbnailImageEventArgs e);
+}

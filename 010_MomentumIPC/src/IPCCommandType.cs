@@ -1,0 +1,17 @@
+namespace MomentumIPC
+{
+    /// <summary>
+    /// Numbers travel between processes, so existing values must not be reordered or renumbered.
+    /// </summary>
+    public enum IPCCommandType
+    {
+        ConvertCines,   // 0
+        AddImages, // 1
+        /// <summary>
+        /// 99 and 100 sit apart from the sequential commands, leaving room for new commands to be
+        /// added after 1.
+        /// </summary>
+        Connected = 99,
+        None = 100
+    }
+}

@@ -1,0 +1,20 @@
+namespace MomentumIPC
+{
+    /// <summary>
+    /// Sent between processes by number; LogInitialized is set apart at 100 so new kinds can be
+    /// appended after 5.
+    /// </summary>
+    public enum IPCEventType
+    {
+        Connected, // 0
+        Info, // 1
+        Warning, // 2
+        Error, // 3
+        CommandResponse, // 4
+        /// <summary>
+        /// Marks a message whose detail is a ProgressBarEventType command.
+        /// </summary>
+        ProgressBar, // 5
+        LogInitialized = 100
+    }
+}
