@@ -20,6 +20,19 @@ namespace MomentumIPC
         /// </summary>
         Inert = 98,
         Resumed = 99,
-        None = 100
+        None = 100,
+        HL7_Service_Recv_Patient_Delete_Request,
+        HL7_Service_Process_Patient_Delete_Request,
+        HL7_Service_Recv_Patient_Update_Request,
+        HL7_Service_Process_Patient_Update_Request,
+        HL7_Service_Recv_Query_Request,
+        HL7_Service_Process_Query_Request,
+        HL7_Service_Launch_Idle_Timeout_Shutdown,
+        HL7_Service_Skip_Query_Request_ExecSys_Not_Idle,
+        HL7_Service_Process_Query_Request_ExecSys_Not_Idle,
+        DICOM_Query_Triggered,
+        DB_Trigger_Start,
+        RecMsg_Ack_HL7_Service_Started,
+        Unknown
     }
 }

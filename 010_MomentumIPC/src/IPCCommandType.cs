@@ -12,6 +12,9 @@ namespace MomentumIPC
         /// added after 1.
         /// </summary>
         Connected = 99,
-        None = 100
+        None = 100,
+        Unknown,
+        Undefined,
+        DBGetPatientRecord
     }
 }

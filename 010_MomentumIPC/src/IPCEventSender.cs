@@ -113,9 +113,14 @@ namespace MomentumIPC
             try
             {
                 this.IsRunning = false;
-                PipeSecurity PipeSecurity = new PipeSecurity();
-                SecurityIdentifier SecurityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                PipeSecurity.SetAccessRule(new PipeAccessRule(SecurityIdentifier, PipeAccessRights.Synchronize | PipeAccessRights.FullControl, AccessControlType.Allow));
+                // The Everyone/FullControl ACL exists on Windows only; Mono on Linux refuses pipe ACLs.
+                PipeSecurity PipeSecurity = null;
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    PipeSecurity = new PipeSecurity();
+                    SecurityIdentifier SecurityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                    PipeSecurity.SetAccessRule(new PipeAccessRule(SecurityIdentifier, PipeAccessRights.Synchronize | PipeAccessRights.FullControl, AccessControlType.Allow));
+                }
                 this.NamedPipeServer = new NamedPipeServer<TEvent>(this.PipeName, PipeSecurity);
                 this.NamedPipeServer.ClientConnected += OnPipeServerClientConnected;
                 this.NamedPipeServer.ClientDisconnected += OnPipeServerClientDisconnected;

@@ -15,6 +15,7 @@ namespace MomentumIPC
         /// Marks a message whose detail is a ProgressBarEventType command.
         /// </summary>
         ProgressBar, // 5
-        LogInitialized = 100
+        LogInitialized = 100,
+        Unknown
     }
 }

@@ -45,6 +45,14 @@ namespace MomentumIPC
         public static Dictionary<HL7ServiceEventType, string> HL7ServiceEventToDescMap = new Dictionary<HL7ServiceEventType, string>();
 
         /// <summary>
+        /// Fills the tables before any of them is first read.
+        /// </summary>
+        static IPCGlobals()
+        {
+            InitEventMaps();
+        }
+
+        /// <summary>
         /// Every description-to-event table must be filled before its event-to-description table is
         /// built from it. Calling this again starts over, because each table is cleared first
         /// rather than added to.

@@ -246,7 +246,7 @@ namespace MomentumIPC
 
 		public MomentumIPCCommand()
 		{
-			// TimeIssued starts at local time when the command is built. Params stays null until a
+			// CommandTime starts at local time when the command is built. Params stays null until a
 			// caller sets it.
 			_TimeIssued = DateTime.Now;
 			_Command = IPCCommandType.Unknown;
@@ -256,7 +256,7 @@ namespace MomentumIPC
 
 		#region Properties
 		private DateTime _TimeIssued;
-		public DateTime TimeIssued
+		public DateTime CommandTime
 		{
 			get { return _TimeIssued; }
 			set
@@ -264,14 +264,14 @@ namespace MomentumIPC
 				if (value != _TimeIssued)
 				{
 					_TimeIssued = value;
-					// CallerMemberName fills in "TimeIssued" as the property name.
+					// CallerMemberName fills in "CommandTime" as the property name.
 					NotifyPropertyChanged();
 				}
 			}
 		}
 
 		private IPCCommandType _Command;
-		public IPCCommandType Command
+		public IPCCommandType CommandType
 		{
 			get { return _Command; }
 			set
@@ -332,7 +332,7 @@ namespace MomentumIPC
 			if (other == null)
 				return 1;
 			// Do Time Comparison
-			return (-DateTime.Compare(TimeIssued, other.TimeIssued));
+			return (-DateTime.Compare(CommandTime, other.CommandTime));
 		}
 
 
@@ -352,14 +352,14 @@ namespace MomentumIPC
 			if (((object)that) == null)
 				return false;
 
-			// Commands are equal when TimeIssued matches, so two different commands issued in the
+			// Commands are equal when CommandTime matches, so two different commands issued in the
 			// same tick count as equal.
 			return (CompareTo(that) == 0);
 		}
 
 		public override int GetHashCode()
 		{
-			return TimeIssued.Ticks.GetHashCode();
+			return CommandTime.Ticks.GetHashCode();
 		}
 
 		public static bool operator ==(MomentumIPCCommand left, MomentumIPCCommand right)

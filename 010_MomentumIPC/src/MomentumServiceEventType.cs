@@ -36,6 +36,29 @@ namespace MomentumIPC
         /// </summary>
         Inert = 98,
         Resumed = 99,
-        None = 100
+        None = 100,
+        RecMsg_Ack_HL7_Service_Started,
+        RecMsg_Ack_HL7_Service_Stopped,
+        RecMsg_Ack_DICOM_Service_Started,
+        RecMsg_Ack_DICOM_Service_Stopped,
+        PID_Check_Passed,
+        PID_Check_Failed,
+        Rec_DICOM_Control_Started,
+        Rec_DICOM_Control_Ended,
+        Rec_HL7_Control_Started,
+        Rec_HL7_Control_Ended,
+        Stop_DICOM_Control_Started,
+        Stop_DICOM_Control_Ended,
+        Stop_HL7_Control_Started,
+        Stop_HL7_Control_Ended,
+        Changed_Service_Port,
+        Changed_Pipe_Port,
+        Changed_Debug_File,
+        Service_Displayed,
+        Service_Hidden,
+        SYS_Started,
+        SYS_Stopping,
+        SYS_PID_Change,
+        Unknown
     }
 }
