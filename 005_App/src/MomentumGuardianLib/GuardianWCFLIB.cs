@@ -95,12 +95,34 @@ namespace MomentumGuardianLib
 
     }
     
+    /// <summary>
+    /// A Stream can't be serialized, so the stream's bytes travel in its place and arrive as a
+    /// MemoryStream.
+    /// </summary>
     [Serializable]
     public struct StreamToFileData
     {
+        [NonSerialized]
         public Stream DataStream;
         
         public String FileName;
 
+        private byte[] Data;
+
+        [System.Runtime.Serialization.OnSerializing]
+        private void ReadDataStream(System.Runtime.Serialization.StreamingContext context)
+        {
+            if (DataStream == null) { Data = null; return; }
+            var buffer = new MemoryStream();
+            DataStream.Seek(0, SeekOrigin.Begin);
+            DataStream.CopyTo(buffer);
+            Data = buffer.ToArray();
+        }
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void MakeDataStream(System.Runtime.Serialization.StreamingContext context)
+        {
+            DataStream = Data == null ? null : new MemoryStream(Data);
+        }
     }
 }
