@@ -3,6 +3,9 @@ using System.ServiceModel;
 using EnterpriseServiceWrapper;
 using Xunit;
 
+// Mono's configuration system is not safe to load from several threads at once: classes run one by one.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Momentum.Tests
 {
 	[ServiceContract]
@@ -30,7 +33,8 @@ namespace Momentum.Tests
 		static ServiceHost Host()
 		{
 			var host = new ServiceHost(new EchoService());
-			host.AddServiceEndpoint(typeof(IEcho), new NetTcpBinding(SecurityMode.None), Address);
+			host.AddServiceEndpoint(typeof(IEcho), new System.ServiceModel.Channels.CustomBinding(
+				new System.ServiceModel.Channels.BinaryMessageEncodingBindingElement(), new System.ServiceModel.Channels.TcpTransportBindingElement()), Address);
 			host.Open();
 			return host;
 		}
