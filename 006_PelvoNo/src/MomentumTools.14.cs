@@ -14,20 +14,11 @@ using System.Web;
 
 using Newtonsoft.Json.Linq;
 
-using PelvoNo.Configuration;
 using PelvoNo.Constants;
 using PelvoNo.Cloud;
-using PelvoNo.Messages;
-using PelvoNo.Messages.CS;
-using PelvoNo.WPFControls;
-using PelvoNo.EntConnectivity;
 
-using MomentumIPC.Messages;
-using MomentumIPC.Messages.CS;
 
 using PelvoNo.Utils;
-using PelvoNo.Wrappers;
-using PelvoNo.Proxies;
 
 namespace PelvoNo {
     public partial class MomentumTools {

@@ -1,12 +1,5 @@
-using Momentum_Guardian_Install;
 using PelvoNo.Constants;
 using PelvoNo.Logging;
-using PelvoNo.MomentumDataWS;
-using PelvoNo.MomentumWS.FileService;
-using PelvoNo.SharedTypes;
-using PelvoNo.WSTypes;
-using MomentumService;
-using MomentumServiceLib.Logging;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 using System;
@@ -18,13 +11,11 @@ using System.ServiceModel;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Schema;
-using MomentumTransport;
 using Microsoft.Win32;
 using System.Xml.Xsl;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Dynamic;
-using MomentumWinService;
 
 
 namespace PelvoNo

@@ -18,7 +18,6 @@ using System.ServiceProcess;
 using System.Windows;
 using GemBox.Spreadsheet;
 using Newtonsoft.Json.Linq;
-using MomentumWindowsAPI;
 using System.Threading;
 using System.Threading.Tasks;
 using Dicom;

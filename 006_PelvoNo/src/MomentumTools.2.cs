@@ -10,7 +10,6 @@ using System.ServiceProcess;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security;
-using PelvoNo.RemoteServices;
 using System.Net.NetworkInformation;
 using System.Timers;
 using Dicom;

@@ -1,6 +1,4 @@
 using MomentumGuardianLib;
-using MomentumGuardianLib.Model;
-using MomentumIPC.Model;
 
 using PelvoNo.Database;
 using PelvoNo.Utils;

@@ -12,7 +12,6 @@ using PelvoNo.Constants;
 using System.Text;
 using System.Reflection;
 using System.Net.Http;
-using PelvoNo.Entities;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon;

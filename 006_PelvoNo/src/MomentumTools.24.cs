@@ -11,7 +11,6 @@ using Dicom.IO;
 using Dicom;
 using Dicom.IO.Buffer;
 using MySql.Data.MySqlClient;
-using INIFile = INIFileParser.INIFile;
 
 namespace PelvoNo
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using MySql.Data.MySqlClient;
 using System.ServiceModel;
 using PelvoNo.Database;
-using PelvoNo.Configuration;
 using System.Net.Http;
 
 namespace PelvoNo

@@ -21,13 +21,8 @@ using Renci.SshNet;
 
 using IO = System.IO;
 
-using PelvoNo.DB;
 using PelvoNo.Media;
-using PelvoNo.IDCMAE;
 using PelvoNo.Cloud;
-using PelvoNo.Config;
-using PelvoNo.Report;
-using PelvoNo.AlertEngine;
 
 namespace PelvoNo
 {

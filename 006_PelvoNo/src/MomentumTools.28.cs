@@ -9,7 +9,6 @@ using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
 using static PelvoNo.Logging;
-using static PelvoNo.MomentumDB;
 using static PelvoNo.Utils;
 
 namespace PelvoNo

@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
-using PelvoNo.MPLTSSI;
 using PelvoNo.Cloud;
 using PelvoNo.Logging;
 

@@ -5,7 +5,6 @@ using System.IO;
 
 using System.Linq;
 
-using static PelvoNo.MiscUtility;
 
 namespace PelvoNo {
     public partial class MomentumTools

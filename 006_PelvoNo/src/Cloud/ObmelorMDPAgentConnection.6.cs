@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using EnterpriseServiceReference;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Momentum;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MomentumPrinting = Momentum.MomentumPrinting;
 using PelvoNo;
 using System.Threading;
 namespace PelvoNo.Cloud

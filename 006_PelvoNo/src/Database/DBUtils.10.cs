@@ -1,7 +1,5 @@
 using DICOMSharp;
-using MomentumGuardianLib.Objects;
 using PelvoNo.Constants;
-using PelvoNo.Database.Objects;
 using System;
 using System.Data;
 using System.Linq;

@@ -8,15 +8,12 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using PelvoNo.Constants;
-using PelvoNo.Constants.ScanEXMxml;
 
 using MySql.Data.MySqlClient;
 using MySqlX.XDevAPI.Common;
 using Renci.SshNet;
 using System.Web.UI;
 
-using MomentumIPC.Interface;
-using MomentumIPC.Service;
 
 namespace PelvoNo.Database
 {

@@ -1,13 +1,8 @@
 using System;
 using System.Linq;
 using System.Text;
-using DeOops;
-using PelvoNo.Exceptions;
 using PelvoNo.Logging;
-using PelvoNo.MySQLUtils;
 using PelvoNo.Utils;
-using PelvoNo.Log;
-using VendorInstaller;
 
 namespace PelvoNo.Database
 {

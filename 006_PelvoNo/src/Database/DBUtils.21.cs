@@ -1,14 +1,7 @@
 using MomentumGuardianLib;
 using MomentumIPC;
-using PelvoNo.Alerts;
-using PelvoNo.AWS;
-using PelvoNo.Classes;
-using PelvoNo.Database.Models;
-using PelvoNo.Database.Queries;
-using PelvoNo.Extensions;
 using PelvoNo.Helpers;
 using PelvoNo.Logging;
-using PelvoNo.Logging.Models;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 using Support;

@@ -4,10 +4,7 @@ using MySql.Data.MySqlClient;
 using Renci.SshNet;
 using System.IO;
 using System.Text;
-using MomentumIPC.DatabaseBridge;
-using PelvoNo.ImageViewer;
 using Dicom;
-using PelvoNo.MachineCommon;
 using PelvoNo.Logging;
 using System.Runtime.ExceptionServices;
 

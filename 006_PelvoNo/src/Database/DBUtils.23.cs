@@ -9,10 +9,8 @@ using System.Linq;
 using System.Net.Mail;
 using System.IO.Compression;
 using Newtonsoft.Json;
-using PelvoNo.Database.Models;
 using System.Globalization;
 using Renci.SshNet.Common;
-using PelvoNo.IPC;
 using MomentumIPC;
 using Support;
 

@@ -5,22 +5,16 @@ using System.Web.SessionState;
 
 using MySql.Data.MySqlClient;
 using PelvoNo.Constants;
-using PelvoNo.Security;
 using System.Text;
 using System.Linq;
 using System.Data.SqlTypes;
-using PelvoNo.DataObjects;
-using PelvoNo.Utilities;
 using System.Net.Mail;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
 using System.Numerics;
 using System.Security.AccessControl;
 using static PelvoNo.Constants.Globals;
-using static PelvoNo.Constants.SQLStringsAssemblies;
-using static PelvoNo.Constants.SQLStringsMessages;
 using MySql.Data.Types;
-using PelvoNo.Auth;
 
 namespace PelvoNo.Database
 {

@@ -4,20 +4,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
-using DicomLib;
-using InfoStrings;
 using MomentumGuardianLib;
 using PelvoNo.Constants;
-using PelvoNo.FileLoading;
-using PelvoNo.FileUtils;
-using PelvoNo.ImageRetrieval;
-using PelvoNo.Logger;
-using PelvoNo.MILConversion;
 using MySql.Data.MySqlClient;
 using EnterpriseServiceWrapper;
 using System.Web.UI.WebControls;
-using PacsConsts;
-using PelvoNo.Database.Models;
 
 namespace PelvoNo.Database
 {

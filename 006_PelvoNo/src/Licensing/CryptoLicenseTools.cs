@@ -4,10 +4,8 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Xml;
-using PelvoNo.General;
 using PelvoNo.Logging;
 using LogicNP.CryptoLicensing;
-using PelvoNo.Misc;
 using Support;
 
 namespace PelvoNo.Licensing
@@ -68,7 +66,7 @@ namespace PelvoNo.Licensing
 
                 // Validate folder exist
                 strMethodName = "Verify license folder exists";
-                string licensedir = PelvoNo.General.Utils.GetDirectory_CommonApplicationData();
+                string licensedir = Utils.Utils.GetDirectory_CommonApplicationData();
                 if (string.IsNullOrEmpty(licensedir) || (!Directory.Exists(licensedir)))
                 {
                     throw new Exception("Unable to get license directory " + licensedir);
@@ -268,7 +266,7 @@ namespace PelvoNo.Licensing
 
             // This overload always logs at Info and passes true for both flags. The others pass
             // false.
-            eventhandler(Utils.FormatForDebugLogging(strMessage, strDetail, LogLevel.Info, true, true));
+            eventhandler(Utils.Utils.FormatForDebugLogging(strMessage, strDetail, LogLevel.Info, true, true));
         }
 
         private static void SendLicenseProgress(string strMessage, LogLevel logLevel)
@@ -284,7 +282,7 @@ namespace PelvoNo.Licensing
                 return;
             }
 
-            eventhandler(Utils.FormatForDebugLogging(strMessage, strDetail, logLevel, false, false));
+            eventhandler(Utils.Utils.FormatForDebugLogging(strMessage, strDetail, logLevel, false, false));
         }
 
         private static void SendFloatingLicenseProgress(string strMessage, LogLevel logLevel)
@@ -300,7 +298,7 @@ namespace PelvoNo.Licensing
                 return;
             }
 
-            eventhandler(Utils.FormatForDebugLogging(strMessage, strDetail, logLevel, false, false));
+            eventhandler(Utils.Utils.FormatForDebugLogging(strMessage, strDetail, logLevel, false, false));
         }
 
         private static void SendLicenseCheckFailureProgress()
@@ -506,14 +504,14 @@ namespace PelvoNo.Licensing
                             {
                                 // A failed trigger write is reported only when no license was
                                 // stored. It does not change the return value.
-                                if (!Utils.WriteTriggerFile(CryptoKeyStoreDir + StringResources.ReadString(60621)) && !(IsAvailable && bStoredLicense))
+                                if (!Utils.Utils.WriteTriggerFile(CryptoKeyStoreDir + StringResources.ReadString(60621)) && !(IsAvailable && bStoredLicense))
                                 {
                                     SendFloatingLicenseProgress(StringResources.ReadString(60692), LogLevel.Error);
                                 }
                             }
                             if (bTriggerDICOMReload)
                             {
-                                if (!Utils.WriteTriggerFile(CryptoKeyStoreDir + StringResources.ReadString(60922)) && !(IsAvailable && bStoredLicense))
+                                if (!Utils.Utils.WriteTriggerFile(CryptoKeyStoreDir + StringResources.ReadString(60922)) && !(IsAvailable && bStoredLicense))
                                 {
                                     SendFloatingLicenseProgress(StringResources.ReadString(60987), LogLevel.Error);
                                 }
@@ -853,8 +851,8 @@ namespace PelvoNo.Licensing
                 nvcQuery.Set(@"machinecode", CryptoLicenseMachineCode);
 
                 NameValueCollection nvcParams = new NameValueCollection();
-                nvcParams.Set(@"appname", Utils.GetApplicationName());
-                nvcParams.Set(@"appversion", Utils.GetApplicationVersion());
+                nvcParams.Set(@"appname", Utils.Utils.GetApplicationName());
+                nvcParams.Set(@"appversion", Utils.Utils.GetApplicationVersion());
 
                 string strVersionRequested = (bLockWait) ? StringUtils.Concat(@"2", GetSoftwareRev()) : string.Empty;
                 if (!String.IsNullOrEmpty(strVersionRequested))
@@ -938,7 +936,7 @@ namespace PelvoNo.Licensing
             nvcQuery.Set(@"machinecode", CryptoLicenseMachineCode);
 
             NameValueCollection nvcParams = new NameValueCollection();
-            nvcParams.Set(@"appversion", Utils.GetApplicationVersion());
+            nvcParams.Set(@"appversion", Utils.Utils.GetApplicationVersion());
 
             string strVersionRequested = (SendAllCodes) ? StringUtils.Concat(@"2", GetSoftwareRev()) : string.Empty;
             if (!String.IsNullOrEmpty(strVersionRequested))
@@ -1013,8 +1011,8 @@ namespace PelvoNo.Licensing
             nvcParams.Set(@"emrproduct", strEMRSystem);
             nvcParams.Set(@"licensetype", strUSVendor);
             nvcParams.Set(StringResources.ReadString(62290), strUSModel);
-            nvcParams.Set(@"appname", Utils.GetApplicationName());
-            nvcParams.Set(@"appversion", Utils.GetApplicationVersion());
+            nvcParams.Set(@"appname", Utils.Utils.GetApplicationName());
+            nvcParams.Set(@"appversion", Utils.Utils.GetApplicationVersion());
             nvcParams.Set(@"emailaddress", strEmail);
             nvcParams.Set(@"HospitalName", strOrgName);
             nvcParams.Set(@"identifier", strIdentifier);

@@ -16,7 +16,7 @@ namespace PelvoNo.Licensing
         public CustomCryptoLicense(bool useGatewayAdapter = false)
         {
             m_useGatewayAdapter = useGatewayAdapter;
-            HardwareIdTools.CheckMacAddrs();
+            HardwareIdTools.InitPhysicalAddrs();
         }
 
         public override void InitWebRequest( HttpWebRequest request )
@@ -32,7 +32,7 @@ namespace PelvoNo.Licensing
 
         private byte[] GetPhysicalAddress( bool useGatewayAdapter = false )
         {
-            PhysicalAddress nicPhysicalAddress = HardwareIdTools.GetNicPhysicalAddress( useGatewayAdapter );
+            PhysicalAddress nicPhysicalAddress = HardwareIdTools.GetMacAddr( useGatewayAdapter );
             if ( nicPhysicalAddress != null )
             {
                 return nicPhysicalAddress.GetAddressBytes();
@@ -55,7 +55,7 @@ namespace PelvoNo.Licensing
             // default machine code is used.
             try
             {
-                array2 = ConvertLong( HardwareIdTools.GetCpuId(), HardwareIdTools.GetDiskDriveSerialNumber(), array );
+                array2 = ConvertLong( HardwareIdTools.GetCPUId(), HardwareIdTools.GetDiskDriveSerialNumber(), array );
             }
             catch
             {
@@ -76,6 +76,41 @@ namespace PelvoNo.Licensing
                 return GetLocalMachineCode().IsEqualTo( this.ActivationFileInformation.MachineCodeBytes );
             }
             return false;
+        }
+
+        /// <summary>
+        /// A licence for the Obmelor MDP edition.
+        /// </summary>
+        public bool IsObmelorMDP
+        {
+            get { return IsFeatureLicensed( (int) LicenseFeatures.ObmelorMDP, true ); }
+        }
+
+        /// <summary>
+        /// The machine code of the Obmelor edition, which is taken from the first adapter rather
+        /// than the gateway's.
+        /// </summary>
+        public string ObmelorMachineCode
+        {
+            get { return GetMachineCodeString( false ); }
+        }
+
+        /// <summary>
+        /// The licence was issued for a machine code other than the Obmelor one, so it has to be
+        /// requested again under that code.
+        /// </summary>
+        public bool IsObmelorUpdateRequired
+        {
+            get { return ObmelorMachineCode != this.MachineCodeString; }
+        }
+
+        /// <summary>
+        /// The status exception of the open licence, for the debug log; empty without one.
+        /// </summary>
+        public static string GetStatusExceptionDebugDetail()
+        {
+            CustomCryptoLicense license = CryptoLicenseTools.license;
+            return license == null || string.IsNullOrEmpty( license.StatusException ) ? string.Empty : license.StatusException;
         }
 
         public string GetMachineCodeString( bool useGatewayAdapter = false )

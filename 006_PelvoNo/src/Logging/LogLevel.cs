@@ -8,5 +8,9 @@ public enum LogLevel
     Info = 0,
     Debug = 1,
     Warning = 2,
-    Error = 3
+    Error = 3,
+    /// <summary>
+    /// Not written to any log.
+    /// </summary>
+    NoLog = 4
 }

@@ -6,7 +6,6 @@ using Dicom;
 using Accord.Video.FFMPEG;
 using System.Drawing.Imaging;
 using DICOMSharp;
-using MomentumGuardianLib.Entity.Responses;
 
 namespace PelvoNo.Media
 {

@@ -24,6 +24,16 @@ namespace System
             return strInput.Substring(iStart, iSubLen);
         }
 
+        public static bool IsEmptyOrBlank(this string strInput)
+        {
+            return string.IsNullOrWhiteSpace(strInput);
+        }
+
+        public static string ReplaceString(this string strInput, string strOld, string strNew)
+        {
+            return strInput.Replace(strOld, strNew);
+        }
+
         public static bool IsNumeric(this string strInput)
         {
             // Returns true when at least one character is numeric, not when all are; "12ab" gives

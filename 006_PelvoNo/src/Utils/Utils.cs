@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using PelvoNo.Licensing;
+using PelvoNo.Logging;
+
+namespace PelvoNo.Utils
+{
+    public static class Utils
+    {
+        public static LicenseProgressEventArgs FormatForDebugLogging(string strMessage, string strDetail, LogLevel logLevel, bool bWithLevel, bool bModal)
+        {
+            return new LicenseProgressEventArgs(strMessage, strDetail, logLevel, bWithLevel, bModal);
+        }
+
+        /// <summary>
+        /// The name of the program that runs this library.
+        /// </summary>
+        public static string GetApplicationName()
+        {
+            Assembly entry = Assembly.GetEntryAssembly();
+            return entry != null ? entry.GetName().Name : AppDomain.CurrentDomain.FriendlyName;
+        }
+
+        public static string GetApplicationVersion()
+        {
+            Assembly entry = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            return entry.GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// Writes a trigger file (its content is the time it was written) that another program
+        /// watches for; false when it can't be written.
+        /// </summary>
+        public static bool WriteTriggerFile(string strFile)
+        {
+            try
+            {
+                File.WriteAllText(strFile, DateTime.Now.ToString("o"));
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public static string GetDirectory_CommonApplicationData()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        }
+    }
+
+    public static class ByteArrayExtensions
+    {
+        /// <summary>
+        /// Same length and the same bytes; false when either is null.
+        /// </summary>
+        public static bool IsEqualTo(this byte[] bytes, byte[] other)
+        {
+            return bytes != null && other != null && bytes.SequenceEqual(other);
+        }
+    }
+}
