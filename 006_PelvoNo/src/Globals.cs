@@ -260,12 +260,12 @@ namespace PelvoNo.Constants
 
 		public static void Log(LogLevel logLevel, string strLogEntry, string strLogEntryNoPHI, Exception ex = null)
 		{
-			_ = ErrorLog.Add(new LogEntry(logLevel, strLogEntry, strLogEntryNoPHI, string.Empty, ex));
+			ErrorLog.Add(new MomLogLine(logLevel, strLogEntry, strLogEntryNoPHI, string.Empty, ex));
 		}
 
 		public static void ClearLog()
 		{
-			_ = ErrorLog.Clear();
+			ErrorLog.Clear();
 		}
 
 		/// <summary>

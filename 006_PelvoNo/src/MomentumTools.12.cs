@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Security;
-using static PelvoNo.Logging;
+using PelvoNo.Logging;
 
 namespace PelvoNo
 {

@@ -8,8 +8,8 @@ using System.Net.Http;
 using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
-using static PelvoNo.Logging;
-using static PelvoNo.Utils;
+using PelvoNo.Logging;
+using PelvoNo.Utils;
 
 namespace PelvoNo
 {

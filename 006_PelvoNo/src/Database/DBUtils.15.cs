@@ -4,7 +4,7 @@ using MySql.Data.MySqlClient;
 
 namespace PelvoNo.Database
 {    
-    public class DBUtils
+    public partial class DBUtils
     {
         /// <summary>
         /// gets cine file names for serNum

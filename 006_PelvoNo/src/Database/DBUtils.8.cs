@@ -34,7 +34,7 @@ namespace PelvoNo.Database
                 return strRet;
             }
 
-            MySqlConnection mySqlCon = GetCon(true);
+            MySqlConnection mySqlCon = GetMySqlConnection();
             // The finally below disposes the connection on every path, including the early return
             // when no connection was made.
             try
@@ -116,7 +116,7 @@ namespace PelvoNo.Database
                 return strRet;
             }
 
-            MySqlConnection mySqlCon = GetCon(true);
+            MySqlConnection mySqlCon = GetMySqlConnection();
             try
             {
                 // Check connection was made
@@ -189,7 +189,7 @@ namespace PelvoNo.Database
                 return strRet;
             }
 
-            MySqlConnection mySqlCon = GetCon(true);
+            MySqlConnection mySqlCon = GetMySqlConnection();
             try
             {
                 // Check connection was made
@@ -263,7 +263,7 @@ namespace PelvoNo.Database
                 return strRet;
             }
 
-            MySqlConnection mySqlCon = GetCon(true);
+            MySqlConnection mySqlCon = GetMySqlConnection();
             try
             {
                 // Check connection was made
@@ -336,7 +336,7 @@ namespace PelvoNo.Database
                 return strRet;
             }
 
-            MySqlConnection mySqlCon = GetCon(true);
+            MySqlConnection mySqlCon = GetMySqlConnection();
             try
             {
                 // Check connection was made

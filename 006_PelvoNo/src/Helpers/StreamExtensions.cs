@@ -39,3 +39,12 @@ namespace PelvoNo.Helpers {
         }
     }
 }
+
+namespace PelvoNo.Helpers {
+    /// <summary>
+    /// Buffer sizes in bytes.
+    /// </summary>
+    public static class BufferSize {
+        public const int Megabyte = 1024 * 1024;
+    }
+}
