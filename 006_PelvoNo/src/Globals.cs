@@ -172,6 +172,14 @@ namespace PelvoNo.Constants
 			MAC_UNZIP_APP_LINK = "https://itunes.apple.com/us/app/the-unarchiver/id425424353?mt=12",
 			IOS_UNZIP_APP_LINK = "https://itunes.apple.com/us/app/izip-zip-unzip-unrar-tool/id413971331?mt=8";
 
+		/// <summary>
+		/// The MySQL/MariaDB port when none is configured, and what the database helpers answer
+		/// for a query that failed and for a server version they can't read.
+		/// </summary>
+		public const string DEFAULT_MYSQL_PORT = "3306";
+		public const int intQuery_UNSUCCESSFUL = -1;
+		public const string strVer_UnknownDb = "Unknown";
+
 		public static SizeF ScalingFactor;
 		public static string LoggedInUserName = string.Empty;
 		public static int LoggedInAccessLevel = 0;

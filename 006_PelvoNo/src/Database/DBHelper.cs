@@ -81,7 +81,7 @@ namespace PelvoNo.Database
 				if (!result) {
 					/* failed to connect to database for unknown reason */
 					string msg = "Unable to connect to the database";
-					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg);
+					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg);
 				}
 			} catch (Exception e) {
 				string exceptionMessage = e.Message;
@@ -89,7 +89,7 @@ namespace PelvoNo.Database
 					exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 				}
 				string msg = String.Format("Unable to connect to the database\r\n{0}", exceptionMessage);
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 			}
 
 			return result;
@@ -109,7 +109,7 @@ namespace PelvoNo.Database
 					exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 				}
 				string msg = String.Format("Database Exception while disconnecting from DB\r\n{0}", exceptionMessage);
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 
 				// check that there is a null set for connection so the software can "clean" the connection
 				try {
@@ -136,7 +136,7 @@ namespace PelvoNo.Database
 					exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 				}
 				string msg = String.Format("Database Exception determining whether dB is alive\r\n{0}", exceptionMessage);
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 			}
 			return alive;
 		}
@@ -150,7 +150,8 @@ namespace PelvoNo.Database
 				// connect
 				Disconnect();
 				try {
-					Connect(dbType, dbAddress, dbUserName, dbPassword, dbPort, dbName);
+					setDBConnectionParams(dbType, dbAddress, dbUserName, dbPassword, dbPort, dbName);
+					Connect();
 					result = IsConnected;
 				} catch (Exception e) {
 					string exceptionMessage = e.Message;
@@ -158,7 +159,7 @@ namespace PelvoNo.Database
 						exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 					}
 					string msg = String.Format("Unable to connect to the database\r\n{0}", exceptionMessage);
-					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 				}
 				// connect to database
 				if (result) {
@@ -171,7 +172,7 @@ namespace PelvoNo.Database
 							exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 						}
 						string msg = String.Format("Unable to select new database\r\n{0}", exceptionMessage);
-						PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+						PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 						// Dropping the connection keeps IsConnected from reporting a session that
 						// is in the wrong database.
 						Disconnect();
@@ -188,16 +189,16 @@ namespace PelvoNo.Database
 			// A live connection returns true without reconnecting.
 			if (!IsAlive()) {
 				string msg = "Connection to database is lost";
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg);
 
 				// attempt to reconnect
 				connectionValid = Reconnect();
 				if (connectionValid) {
 					msg = "Successfully reconnected to database";
-					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg);
+					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg);
 				} else {
 					msg = "Unable to reconnect to database";
-					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg);
+					PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg);
 				}
 			}
 			return connectionValid;
@@ -219,7 +220,7 @@ namespace PelvoNo.Database
 					exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 				}
 				string msg = String.Format("Failed to use non existent database {0}\r\n{1}", dbname, exceptionMessage);
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 			}
 
 			return result;
@@ -252,7 +253,7 @@ namespace PelvoNo.Database
 					exceptionMessage = exceptionMessage + "\r\nInner Exception thrown: " + e.InnerException.Message;
 				}
 				string msg = String.Format("Db issue creating command\r\n{0}", exceptionMessage);
-				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.General, msg, msg, e);
+				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 			}
 
 			DbCommand command = Database.CreateCommand(connection);

@@ -130,7 +130,7 @@ namespace PelvoNo.Database
             port = inPort;
 
             // Passes the new details to the helper before the version query runs.
-            dbHelper.options(DBHelper.DBType.MySql, host, userId, password, port, databaseName);
+            dbHelper.setDBConnectionParams(DBHelper.DBType.MySQL, host, userId, password, port, databaseName);
 
             // The details stay stored even when this returns false for an unknown or unsupported
             // version.
@@ -212,7 +212,7 @@ namespace PelvoNo.Database
             if (errorCode == Constants.Globals.intQuery_UNSUCCESSFUL)
             {
                 var strMessage = StringHelpers.CreateMultiPartString("DBUtils.IsDbExisting", sDbCheck, "SELECT Error", Constants.Globals.strLastErrorMessage);
-                LostTechnology.LostLogger.Instance.LogFileEvent(Logging.LogLevel.LOGLEVEL_INFO, strMessage, strMessage, System.Diagnostics.EventLogEntryType.Error);
+                Logging.Log.Error(Logging.LogLevel.Info, strMessage, strMessage);
             }
 
             // The result is the query status code, not whether the schema exists.

@@ -1,0 +1,69 @@
+using System;
+using System.Data;
+using MySql.Data.MySqlClient;
+using PelvoNo.Constants;
+
+namespace PelvoNo.Database
+{
+    public partial class DBUtils
+    {
+        /// <summary>
+        /// Runs a query on a new connection and returns its rows in ds: the number of rows, or
+        /// Globals.intQuery_UNSUCCESSFUL (with strLastErrorMessage set) when it fails.
+        /// </summary>
+        public int GetSelectTableFromDB(string strSql, out DataSet ds)
+        {
+            ds = new DataSet();
+            try
+            {
+                using (MySqlConnection conn = GetMySqlConnection())
+                {
+                    if (conn == null)
+                    {
+                        return Globals.intQuery_UNSUCCESSFUL;
+                    }
+                    using (var adapter = new MySqlDataAdapter(strSql, conn))
+                    {
+                        adapter.Fill(ds);
+                    }
+                }
+                return ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0;
+            }
+            catch (Exception ex)
+            {
+                Globals.strLastErrorMessage = StringHelpers.GetExceptionDetailsString(ex);
+                return Globals.intQuery_UNSUCCESSFUL;
+            }
+        }
+
+        /// <summary>
+        /// The named column of the query's first row; null when there is no row or the query fails.
+        /// </summary>
+        public object GetSelectFieldFromDB(string strSql, string strColumn)
+        {
+            DataSet ds;
+            return GetSelectTableFromDB(strSql, out ds) > 0 ? ds.Tables[0].Rows[0][strColumn] : null;
+        }
+
+        /// <summary>
+        /// The column at that index of the query's first row; null when there is no row.
+        /// </summary>
+        public object GetSelectFieldFromDB(string strSql, int iColumn)
+        {
+            DataSet ds;
+            return GetSelectTableFromDB(strSql, out ds) > 0 ? ds.Tables[0].Rows[0][iColumn] : null;
+        }
+
+        /// <summary>
+        /// Opens a connection (to the server alone when strDBName is empty) and closes it again:
+        /// 1 when it opened, 0 when it did not.
+        /// </summary>
+        public int CloseDB(string strDBName)
+        {
+            using (MySqlConnection conn = GetMySqlConnection(string.IsNullOrEmpty(strDBName)))
+            {
+                return conn == null ? 0 : 1;
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace PelvoNo
+{
+    public static class StringHelpers
+    {
+        /// <summary>
+        /// The non-empty parts, joined by " - ".
+        /// </summary>
+        public static string CreateMultiPartString(params string[] parts)
+        {
+            return string.Join(" - ", Array.FindAll(parts, p => !string.IsNullOrEmpty(p)));
+        }
+
+        /// <summary>
+        /// The exception's message followed by those of its inner exceptions.
+        /// </summary>
+        public static string GetExceptionDetailsString(Exception ex)
+        {
+            string details = ex.Message;
+            for (Exception inner = ex.InnerException; inner != null; inner = inner.InnerException)
+                details += Environment.NewLine + inner.Message;
+            return details;
+        }
+
+        /// <summary>
+        /// The text of a database field, empty for NULL.
+        /// </summary>
+        public static string GetStringFromDbField(object field, bool bTrim)
+        {
+            string text = field == null || field is DBNull ? string.Empty : Convert.ToString(field);
+            return bTrim ? text.Trim() : text;
+        }
+    }
+}
