@@ -35,3 +35,23 @@ namespace PelvoNo.Constants
             strError_ConnectionDidNotOpen = "The connection to the database server did not open.";
     }
 }
+
+namespace PelvoNo.Database
+{
+    /// <summary>
+    /// The timestamps that start the lines of a MySQL or MariaDB error log: "2024-02-13T18:43:15.723429"
+    /// (MySQL 5.6 and later, MariaDB 10.2 and later) or "240213 18:43:15" (older servers).
+    /// </summary>
+    public static class MySqlLogFormats
+    {
+        public static class Ver56Plus
+        {
+            public const int ToDateMinLength = 19, ToDateLength = 26;
+        }
+
+        public static class Default
+        {
+            public const int ToDateMinLength = 15, ToDateLength = 15;
+        }
+    }
+}

@@ -45,7 +45,7 @@ namespace PelvoNo.Database
             strParams[6] = "@cmdData1<sp>1";
 
             string query = CreateDBCmd(strParams);
-            MySqlConnection conn = GetConnection(true);
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -178,7 +178,7 @@ namespace PelvoNo.Database
 
             // log database
             string query = "INSERT INTO activity_log ( operator, mac, log_date, action, detail ) VALUES ( @operator, @mac_address, @log_date, @action, @detail )";
-            MySqlConnection conn = GetConnection(true);
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)

@@ -29,7 +29,7 @@ namespace PelvoNo.Database
             });
 
             DataSet ds;
-            int iCount = MYSQLCOMCALLS.DataSetCount(this, strQuery, out ds);
+            int iCount = GetSelectTableFromDB(strQuery, out ds);
             if (iCount > 0)
             {
                 strCineList = new string[iCount];

@@ -16,7 +16,7 @@ namespace PelvoNo.Database
             bool bResult = false;
             string strErrTitle = "Execute SQL";
 
-            MySqlConnection myConn = GetConn(true);
+            MySqlConnection myConn = GetMySqlConnection();
             if(myConn == null)
             {
                 // The error fields are only written on failure and never cleared on success, so
@@ -43,7 +43,7 @@ namespace PelvoNo.Database
                 {
                     Globals.strLastErrorTitle = strErrTitle;                                                 // Persist last title
                     Globals.strLastErrorMessage = string.Format("Error in SQL: {0}, validity: {1}; Exception: {2}",  // Persist last message
-                                                                strQuery, "", AppUtils.ExceptionText(e));
+                                                                strQuery, "", StringHelpers.GetExceptionDetailsString(e));
                 }
                 finally
                 {
@@ -69,7 +69,7 @@ namespace PelvoNo.Database
 
             string strErrTitle = "UtilsDB: Query Results";
 
-            MySqlConnection myConn = GetConn(false);
+            MySqlConnection myConn = GetMySqlConnection();
             if(myConn == null)
             {
                 Globals.strLastErrorTitle = strErrTitle;         // Persist last title
@@ -98,7 +98,7 @@ namespace PelvoNo.Database
                 {
                     Globals.strLastErrorTitle = strErrTitle;                                                 // Persist last title
                     Globals.strLastErrorMessage = string.Format("Error in SQL: {0}, validity: {1}; Exception: {2}",  // Persist last message
-                                                                strQuery, "", AppUtils.ExceptionText(e));
+                                                                strQuery, "", StringHelpers.GetExceptionDetailsString(e));
                 }
             }
 
@@ -141,7 +141,7 @@ namespace PelvoNo.Database
 
             string strErrTitle = "UtilsDB: Execute Scalar";
 
-            MySqlConnection myConn = GetConn(true);
+            MySqlConnection myConn = GetMySqlConnection();
             if(myConn == null)
             {
                 Globals.strLastErrorTitle = strErrTitle;         // Persist last title
@@ -163,7 +163,7 @@ namespace PelvoNo.Database
                 {
                     Globals.strLastErrorTitle = strErrTitle;                                                 // Persist last title
                     Globals.strLastErrorMessage = string.Format("Error in SQL: {0}, validity: {1}; Exception: {2}",  // Persist last message
-                                                                strQuery, "", AppUtils.ExceptionText(e));
+                                                                strQuery, "", StringHelpers.GetExceptionDetailsString(e));
                 }
                 finally
                 {
@@ -188,7 +188,7 @@ namespace PelvoNo.Database
 
             string strErrTitle = "UtilsDB: Query Single Result";
 
-            MySqlConnection myConn = GetConn(false);
+            MySqlConnection myConn = GetMySqlConnection();
             if(myConn == null)
             {
                 Globals.strLastErrorTitle = strErrTitle;         // Persist last title
@@ -223,7 +223,7 @@ namespace PelvoNo.Database
                 {
                     Globals.strLastErrorTitle = strErrTitle;                                                 // Persist last title
                     Globals.strLastErrorMessage = string.Format("Error in SQL: {0}, validity: {1}; Exception: {2}",  // Persist last message
-                                                                strQuery, "", AppUtils.ExceptionText(e));
+                                                                strQuery, "", StringHelpers.GetExceptionDetailsString(e));
                 }
             }
 
@@ -243,7 +243,7 @@ namespace PelvoNo.Database
 
             string strErrTitle = "UtilsDB: Query Dual Result";
 
-            MySqlConnection myConn = GetConn(false);
+            MySqlConnection myConn = GetMySqlConnection();
             if(myConn == null)
             {
                 Globals.strLastErrorTitle = strErrTitle;         // Persist last title
@@ -280,7 +280,7 @@ namespace PelvoNo.Database
                 {
                     Globals.strLastErrorTitle = strErrTitle;                                                 // Persist last title
                     Globals.strLastErrorMessage = string.Format("Error in SQL: {0}, validity: {1}; Exception: {2}",  // Persist last message
-                                                                strQuery, "", AppUtils.ExceptionText(e));
+                                                                strQuery, "", StringHelpers.GetExceptionDetailsString(e));
                 }
             }
 

@@ -20,7 +20,7 @@ namespace PelvoNo.Database
             bool blnIsNullable = false;
             bool blnSuccess = true;
 
-            MySqlConnection conn = GetDBConnection();
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 // This return still runs the finally block, so CloseDBConnection is called with a
@@ -93,13 +93,13 @@ namespace PelvoNo.Database
             string strQuery = string.Concat(strSQLVals);
 
             DataSet dsResult;
-            int iResult = ExecuteQuery(strQuery, out dsResult);
+            int iResult = GetSelectTableFromDB(strQuery, out dsResult);
 
             if (iResult == -1)
             {
                 String strLogMessage = String.Concat("DBUtils.HasColumn() --> ",
                     strQuery, " Error = ", Globals.strLastErrorMessage);
-                Log.WriteMessage(LogLevel.Error, strLogMessage, strLogMessage);
+                Log.Error(LogLevel.Error, strLogMessage, strLogMessage);
             }
 
             return iResult;
@@ -116,7 +116,7 @@ namespace PelvoNo.Database
             bool blnResult = false;
             string strError = "DBUtils.AddColumn() --> Error";
 
-            MySqlConnection conn = GetDBConnection();
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -182,7 +182,7 @@ namespace PelvoNo.Database
             bool blnResult = false;
             string strError = "DBUtils.ModifyColumn() --> Error";
 
-            MySqlConnection conn = GetDBConnection();
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -238,7 +238,7 @@ namespace PelvoNo.Database
             bool blnResult = false;
             string strError = "DBUtils.AlterColumnSize() --> Error";
 
-            MySqlConnection conn = GetDBConnection();
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)

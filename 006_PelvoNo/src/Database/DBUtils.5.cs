@@ -15,7 +15,7 @@ namespace PelvoNo.Database
             // query, no matching row, or a type with no parenthesis.
             int iColumnLength = DatabaseDefines.GENERIC_NAME_LENGTH;
 
-            MySqlConnection conn = GetConnection(false);
+            MySqlConnection conn = GetMySqlConnection();
             if (conn == null)
                 return iColumnLength;
 
@@ -80,7 +80,7 @@ namespace PelvoNo.Database
             bool bRetVal = false;
             string ERROR_TITLE = SQLText.ERROR_INDEX_EDIT_FAILED;
 
-            MySqlConnection conn = GetConnection(false);
+            MySqlConnection conn = GetMySqlConnection();
             if (conn == null)
             {
                 Globals.strLastErrorTitle = ERROR_TITLE;
@@ -163,7 +163,7 @@ namespace PelvoNo.Database
             bool bRetVal = false;
             string ERROR_TITLE = SQLText.ERROR_INDEX_ADD_FAILED;
 
-            MySqlConnection conn = GetConnection(false);
+            MySqlConnection conn = GetMySqlConnection();
             if (conn == null)
             {
                 Globals.strLastErrorTitle = ERROR_TITLE;

@@ -44,7 +44,7 @@ namespace PelvoNo.Database
             }
 
             // Get the connection.
-            MySqlConnection conn = GetConnection();
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (!Utils.Utils.IsNothing(conn))

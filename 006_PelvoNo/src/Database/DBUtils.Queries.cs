@@ -65,5 +65,40 @@ namespace PelvoNo.Database
                 return conn == null ? 0 : 1;
             }
         }
+    
+        public void CloseDBConnection(MySqlConnection conn)
+        {
+            if (conn != null)
+            {
+                conn.Close();
+            }
+        }
+
+        /// <summary>
+        /// The number of rows of a table of the current database; Globals.intQuery_UNSUCCESSFUL
+        /// when it can't be counted.
+        /// </summary>
+        public int GetTableRowCount(string strTable)
+        {
+            object count = GetSelectFieldFromDB("SELECT COUNT(*) FROM `" + strTable.Replace("`", "``") + "`", 0);
+            return count == null ? Globals.intQuery_UNSUCCESSFUL : Convert.ToInt32(count);
+        }
+
+        /// <summary>
+        /// Whether the current database has the exceptions table, where patient data starts.
+        /// </summary>
+        public bool ExceptionsDataIsPresent()
+        {
+            using (MySqlConnection conn = GetMySqlConnection())
+            {
+                if (conn == null)
+                {
+                    return false;
+                }
+                var cmd = new MySqlCommand("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @table", conn);
+                cmd.Parameters.AddWithValue("@table", "exceptions");
+                return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+            }
+        }
     }
 }

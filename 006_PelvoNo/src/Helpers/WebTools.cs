@@ -7,6 +7,14 @@ namespace PelvoNo
 {
     public static class StringUtils
     {
+        /// <summary>
+        /// Up to iLength characters from iStart; fewer at the end of the string.
+        /// </summary>
+        public static string SubstringFrom(string strInput, int iStart, int iLength)
+        {
+            return strInput.FriendlySubstring(iStart, iLength);
+        }
+
         public static string Concat(string str0, string str1)
         {
             return string.Concat(str0, str1);
