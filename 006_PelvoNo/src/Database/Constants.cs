@@ -55,3 +55,48 @@ namespace PelvoNo.Database
         }
     }
 }
+
+namespace PelvoNo.Database
+{
+    /// <summary>
+    /// The pieces from which DBUtils builds its schema queries and their messages.
+    /// </summary>
+    public static class SQLText
+    {
+        public const string
+            SELECT_STAR_FROM = "SELECT * FROM ",
+            MYSQL_TABLE_COLUMNS = "INFORMATION_SCHEMA.COLUMNS",
+            MYSQL_STATISTICS = "INFORMATION_SCHEMA.STATISTICS",
+            SQL_WHERE_LEFT_PAREN = " WHERE (",
+            SQL_COLUMN_TABLE_NAME = "TABLE_NAME",
+            SQL_COLUMN_FIELD = "COLUMN_NAME",
+            SQL_COLUMN_INDEXNAME = "INDEX_NAME",
+            SQL_COLUMN_AWS_TYPE = "COLUMN_TYPE",
+            SQL_AND = " AND ",
+            EQUALS_SIGN = "=",
+            QUOT = "'",
+            RIGHT_PAREN = ")",
+            ALTER_TABLE = "ALTER TABLE ",
+            DROP_INDEX = " DROP INDEX ",
+            CREATE_INDEX = "CREATE INDEX ",
+            ON = " ON ",
+            LEFT_PAREN_SPACE = " (",
+            SPACE_RIGHT_PAREN_SEMI_COLON = ");",
+            SINGLE_SEMI_COLON = ";",
+            SPACE_DASH = " - ",
+            MYSQL_CMD_TITLE = "MySQL command: ",
+            NODATA__MESSAGE = " returned no data: ",
+            ERROR_INDEX_ADD_FAILED = "Add Index Failed",
+            ERROR_INDEX_EDIT_FAILED = "Edit Index Failed";
+
+        public const char LEFT_PAREN_CHR = '(';
+    }
+
+    public static class DatabaseDefines
+    {
+        /// <summary>
+        /// The length of a name column when the schema can't tell it.
+        /// </summary>
+        public const int GENERIC_NAME_LENGTH = 64;
+    }
+}

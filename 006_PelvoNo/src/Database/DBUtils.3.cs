@@ -21,7 +21,7 @@ namespace PelvoNo.Database
             // value read from embedded data is returned.
             bool returnValue = EmbeddedData.ReadInt32(13056) != 0;
 
-            if (IsConnected())
+            if (TestDBConn())
             {
                 // b_ret starts from embedded data and is reassigned only where certain columns are
                 // newly added. Together with returnValue, it decides whether the six closing
@@ -32,7 +32,7 @@ namespace PelvoNo.Database
                 // the column is absent, so it is added. A result equal to the embedded value in
                 // the else-if ends the method at once with the flag read beside it, skipping every
                 // later step. Any other result leaves the column as it is.
-                int nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29346));
+                int nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29346));
                 if (nReturn == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29346), StringResources.ReadString(29363), StringResources.ReadString(29370));
@@ -47,7 +47,7 @@ namespace PelvoNo.Database
                 // When returnValue is already false, the && stops before GetColumnName runs.
                 // nReturn then keeps the previous step's value, and the else-if below tests that
                 // older value. Every later step built this way behaves the same.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29383))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29383))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29383), StringResources.ReadString(29402), StringResources.ReadString(29411));
                 }
@@ -56,7 +56,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13076) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29432))) == 0)
                 {
                     // From this step on, each AddColumn passes the column from the step before as
                     // its last argument. Inserting or reordering a step therefore means updating
@@ -75,7 +75,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13088) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29449))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29449))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29449), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -84,7 +84,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13096) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(29449));
                 }
@@ -93,7 +93,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13104) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29493))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29493))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29493), StringResources.ReadString(29402), StringResources.ReadString(29466));
                     if (returnValue)
@@ -106,7 +106,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13116) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29518))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29518))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29518), StringResources.ReadString(29402), StringResources.ReadString(29493));
                 }
@@ -115,7 +115,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13124) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29531))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29531))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29531), StringResources.ReadString(29363), StringResources.ReadString(29518));
                 }
@@ -124,7 +124,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13132) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29556))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29556))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29556), StringResources.ReadString(29402), StringResources.ReadString(29531));
                 }
@@ -133,7 +133,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13140) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23545), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29556));
                 }
@@ -142,7 +142,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13148) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23545), StringResources.ReadString(29594))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23545), StringResources.ReadString(29594))) == 0)
                 {
                     // This add ends the chain for this table and is the last place that reassigns
                     // b_ret from this table's columns.
@@ -159,7 +159,7 @@ namespace PelvoNo.Database
 
                 // The chain from the table above is repeated for a second table, starting again
                 // after the 29383 column and keeping the same order.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(29383));
                     if (returnValue)
@@ -172,7 +172,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13172) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29449))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29449))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29449), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -181,7 +181,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13180) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(29449));
                 }
@@ -190,7 +190,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13188) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29493))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29493))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29493), StringResources.ReadString(29402), StringResources.ReadString(29466));
                     if (returnValue)
@@ -203,7 +203,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13200) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29518))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29518))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29518), StringResources.ReadString(29402), StringResources.ReadString(29493));
                 }
@@ -212,7 +212,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13208) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29531))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29531))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29531), StringResources.ReadString(29363), StringResources.ReadString(29518));
                 }
@@ -221,7 +221,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13216) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29556))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29556))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29556), StringResources.ReadString(29402), StringResources.ReadString(29531));
                 }
@@ -230,7 +230,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13224) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(23558), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(23558), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(23558), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29556));
                 }
@@ -242,7 +242,7 @@ namespace PelvoNo.Database
                 // This table has a different column list and order from the tables above. The
                 // chaining through the last argument still holds, so each step names the column
                 // added just before it.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(29411));
                 }
@@ -251,7 +251,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13240) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29672))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29672))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29672), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -260,7 +260,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13248) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29556))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29556))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29556), StringResources.ReadString(29402), StringResources.ReadString(29672));
                 }
@@ -269,12 +269,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13256) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29556));
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29449))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29449))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29449), StringResources.ReadString(29402), StringResources.ReadString(29575));
                 }
@@ -283,7 +283,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13264) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(29449));
                 }
@@ -292,7 +292,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13272) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2383), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2383), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2383), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29466));
                 }
@@ -303,7 +303,7 @@ namespace PelvoNo.Database
 
                 // The next table repeats the same sequence as the previous one, in the same order
                 // and with the same last arguments.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(29411));
                 }
@@ -312,7 +312,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13288) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29672))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29672))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29672), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -321,7 +321,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13296) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29556))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29556))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29556), StringResources.ReadString(29402), StringResources.ReadString(29672));
                 }
@@ -330,7 +330,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13304) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29556));
                 }
@@ -339,7 +339,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13312) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29449))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29449))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29449), StringResources.ReadString(29402), StringResources.ReadString(29575));
                 }
@@ -348,7 +348,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13320) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(29449));
                 }
@@ -357,7 +357,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13328) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2396), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2396), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2396), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29466));
                 }
@@ -368,7 +368,7 @@ namespace PelvoNo.Database
 
                 // The first step here uses its own definition and last argument. The chain of last
                 // arguments restarts with the step that follows.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(14877))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(14877))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(14877), StringResources.ReadString(29728), StringResources.ReadString(3721));
                 }
@@ -377,7 +377,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13344) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(29411));
                 }
@@ -386,7 +386,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13352) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -395,7 +395,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13360) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29751))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29751))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29751), StringResources.ReadString(29402), StringResources.ReadString(29699));
                     if (returnValue)
@@ -403,7 +403,7 @@ namespace PelvoNo.Database
                         // This statement runs only in the call that adds the column, and its
                         // result is not assigned to returnValue. Once the column exists, later
                         // calls skip this branch, so the statement is not tried again.
-                        ExecuteNonQuery(StringResources.ReadString(29776));
+                        ExecuteSql(StringResources.ReadString(29776));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13364))
@@ -411,7 +411,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13368) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29942))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29942))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29942), StringResources.ReadString(29971), StringResources.ReadString(29751));
                 }
@@ -420,7 +420,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13376) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29996))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29996))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29996), StringResources.ReadString(29971), StringResources.ReadString(29942));
                 }
@@ -429,7 +429,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13384) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29996));
                 }
@@ -438,7 +438,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13392) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(30037))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(30037))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(30037), StringResources.ReadString(29402), StringResources.ReadString(29575));
                 }
@@ -447,7 +447,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13400) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2347), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2347), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2347), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(30037));
                 }
@@ -460,15 +460,15 @@ namespace PelvoNo.Database
                 // not change returnValue. The column is resized only when its length differs from
                 // one embedded value and is below another, so a column already long enough is left
                 // alone.
-                int nRetVal = GetColumnLength(StringResources.ReadString(2347), StringResources.ReadString(3679));
+                int nRetVal = GetColumnSize(StringResources.ReadString(2347), StringResources.ReadString(3679));
                 if (nRetVal != EmbeddedData.ReadInt32(13412) && nRetVal < EmbeddedData.ReadInt32(13416))
                 {
-                    SetColumnLength(StringResources.ReadString(2347), StringResources.ReadString(3679), EmbeddedData.ReadInt32(13420));
+                    AlterColumnSize(StringResources.ReadString(2347), StringResources.ReadString(3679), EmbeddedData.ReadInt32(13420));
                 }
 
                 // The second table of this pair repeats the steps above, including a follow-up
                 // statement that runs only when 29751 is newly added.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(14877))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(14877))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(14877), StringResources.ReadString(29728), StringResources.ReadString(3721));
                 }
@@ -477,7 +477,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13428) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(29411));
                 }
@@ -486,7 +486,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13436) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -495,12 +495,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13444) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29751))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29751))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29751), StringResources.ReadString(29402), StringResources.ReadString(29699));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(30072));
+                        ExecuteSql(StringResources.ReadString(30072));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13448))
@@ -508,7 +508,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13452) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29942))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29942))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29942), StringResources.ReadString(29971), StringResources.ReadString(29751));
                 }
@@ -517,7 +517,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13460) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29996))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29996))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29996), StringResources.ReadString(29971), StringResources.ReadString(29942));
                 }
@@ -526,7 +526,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13468) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29575))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29575))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29575), StringResources.ReadString(29402), StringResources.ReadString(29996));
                 }
@@ -535,7 +535,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13476) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(30037))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(30037))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(30037), StringResources.ReadString(29402), StringResources.ReadString(29575));
                 }
@@ -544,7 +544,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13484) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2362), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2362), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2362), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(30037));
                 }
@@ -555,16 +555,16 @@ namespace PelvoNo.Database
 
                 // This is the same conditional resize as above, applied to the second table of the
                 // pair, and again its result does not feed returnValue.
-                nRetVal = GetColumnLength(StringResources.ReadString(2362), StringResources.ReadString(3679));
+                nRetVal = GetColumnSize(StringResources.ReadString(2362), StringResources.ReadString(3679));
                 if (nRetVal != EmbeddedData.ReadInt32(13496) && nRetVal < EmbeddedData.ReadInt32(13500))
                 {
-                    SetColumnLength(StringResources.ReadString(2362), StringResources.ReadString(3679), EmbeddedData.ReadInt32(13504));
+                    AlterColumnSize(StringResources.ReadString(2362), StringResources.ReadString(3679), EmbeddedData.ReadInt32(13504));
                 }
 
                 // In this table the 29432 column follows 30286 instead of 29411. Four of its
                 // columns carry follow-up statements that run only in the call that adds them, and
                 // their results are not assigned to returnValue.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(30244))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(30244))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(30244), StringResources.ReadString(30263), StringResources.ReadString(29411));
                 }
@@ -573,7 +573,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13512) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(30286))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(30286))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(30286), StringResources.ReadString(30303), StringResources.ReadString(30244));
                 }
@@ -582,12 +582,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13520) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(30286));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(30326));
+                        ExecuteSql(StringResources.ReadString(30326));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13524))
@@ -595,7 +595,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13528) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -604,12 +604,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13536) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(29751))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(29751))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(29751), StringResources.ReadString(29402), StringResources.ReadString(29699));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(30478));
+                        ExecuteSql(StringResources.ReadString(30478));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13540))
@@ -617,12 +617,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13544) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(30037))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(30037))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(30037), StringResources.ReadString(29402), StringResources.ReadString(29751));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(30646));
+                        ExecuteSql(StringResources.ReadString(30646));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13548))
@@ -630,12 +630,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13552) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(30037));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(30834));
+                        ExecuteSql(StringResources.ReadString(30834));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13556))
@@ -645,7 +645,7 @@ namespace PelvoNo.Database
 
                 // The next table mirrors the previous one step for step, each add with its own
                 // follow-up statement.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(30244))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(30244))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(30244), StringResources.ReadString(30263), StringResources.ReadString(29411));
                 }
@@ -654,7 +654,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13568) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(30286))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(30286))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(30286), StringResources.ReadString(30303), StringResources.ReadString(30244));
                 }
@@ -663,12 +663,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13576) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(29432))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(29432))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(29432), StringResources.ReadString(29402), StringResources.ReadString(30286));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(31006));
+                        ExecuteSql(StringResources.ReadString(31006));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13580))
@@ -676,7 +676,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13584) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(29699))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(29699))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(29699), StringResources.ReadString(29402), StringResources.ReadString(29432));
                 }
@@ -685,12 +685,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13592) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(29751))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(29751))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(29751), StringResources.ReadString(29402), StringResources.ReadString(29699));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(31164));
+                        ExecuteSql(StringResources.ReadString(31164));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13596))
@@ -698,12 +698,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13600) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(30037))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(30037))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(30037), StringResources.ReadString(29402), StringResources.ReadString(29751));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(31338));
+                        ExecuteSql(StringResources.ReadString(31338));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13604))
@@ -711,12 +711,12 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13608) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(29466))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(29466))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(29466), StringResources.ReadString(29402), StringResources.ReadString(30037));
                     if (returnValue)
                     {
-                        ExecuteNonQuery(StringResources.ReadString(31532));
+                        ExecuteSql(StringResources.ReadString(31532));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13612))
@@ -727,15 +727,15 @@ namespace PelvoNo.Database
                 // dataSet is shared by the two query steps below. Only the count returned by
                 // ExecuteQuery decides whether the follow-up statement runs.
                 DataSet dataSet;
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2307), StringResources.ReadString(31710))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2307), StringResources.ReadString(31710))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2307), StringResources.ReadString(31710), StringResources.ReadString(31735), StringResources.ReadString(30286));
                     // The follow-up runs only when the newly added column's query count is above
                     // the embedded threshold. Unlike the follow-ups above, its result is assigned
                     // to returnValue, so a failure here stops the gated steps after it.
-                    if (returnValue && ExecuteQuery(StringResources.ReadString(31862), out dataSet) > EmbeddedData.ReadInt32(13620))
+                    if (returnValue && GetSelectTableFromDB(StringResources.ReadString(31862), out dataSet) > EmbeddedData.ReadInt32(13620))
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(32016));
+                        returnValue = ExecuteSql(StringResources.ReadString(32016));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13624))
@@ -745,12 +745,12 @@ namespace PelvoNo.Database
 
                 // This is the same add-and-conditional-update as above, applied to the second
                 // table of the pair.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(2324), StringResources.ReadString(31710))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(2324), StringResources.ReadString(31710))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(2324), StringResources.ReadString(31710), StringResources.ReadString(31735), StringResources.ReadString(30286));
-                    if (returnValue && ExecuteQuery(StringResources.ReadString(32230), out dataSet) > EmbeddedData.ReadInt32(13632))
+                    if (returnValue && GetSelectTableFromDB(StringResources.ReadString(32230), out dataSet) > EmbeddedData.ReadInt32(13632))
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(32390));
+                        returnValue = ExecuteSql(StringResources.ReadString(32390));
                     }
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13636))
@@ -764,26 +764,26 @@ namespace PelvoNo.Database
                 // result.
                 if (returnValue & b_ret)
                 {
-                    returnValue = ExecuteNonQuery(StringResources.ReadString(32610));
+                    returnValue = ExecuteSql(StringResources.ReadString(32610));
                     if (returnValue)
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(32790));
+                        returnValue = ExecuteSql(StringResources.ReadString(32790));
                     }
                     if (returnValue)
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(33000));
+                        returnValue = ExecuteSql(StringResources.ReadString(33000));
                     }
                     if (returnValue)
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(33204));
+                        returnValue = ExecuteSql(StringResources.ReadString(33204));
                     }
                     if (returnValue)
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(33390));
+                        returnValue = ExecuteSql(StringResources.ReadString(33390));
                     }
                     if (returnValue)
                     {
-                        returnValue = ExecuteNonQuery(StringResources.ReadString(33606));
+                        returnValue = ExecuteSql(StringResources.ReadString(33606));
                     }
                 }
 
@@ -791,9 +791,9 @@ namespace PelvoNo.Database
                 {
                     // This table is touched only when TableExists reports more than the embedded
                     // value. Otherwise the block is skipped and returnValue is unchanged.
-                    if ((nReturn = TableExists(StringResources.ReadString(33816))) > EmbeddedData.ReadInt32(13644))
+                    if ((nReturn = HasTable(StringResources.ReadString(33816))) > EmbeddedData.ReadInt32(13644))
                     {
-                        if ((nReturn = GetColumnName(StringResources.ReadString(33816), StringResources.ReadString(33843))) == 0)
+                        if ((nReturn = HasColumn(StringResources.ReadString(33816), StringResources.ReadString(33843))) == 0)
                         {
                             returnValue = AddColumn(StringResources.ReadString(33816), StringResources.ReadString(33843), StringResources.ReadString(29402), StringResources.ReadString(33860));
                         }
@@ -808,12 +808,12 @@ namespace PelvoNo.Database
                 {
                     // This table is also optional and is checked the same way before any of its
                     // columns are examined.
-                    if ((nReturn = TableExists(StringResources.ReadString(33875))) > EmbeddedData.ReadInt32(13656))
+                    if ((nReturn = HasTable(StringResources.ReadString(33875))) > EmbeddedData.ReadInt32(13656))
                     {
                         // The three column checks in this block are not gated on returnValue. Each
                         // AddColumn overwrites it, so the block's result is that of the last add
                         // that ran.
-                        if ((nReturn = GetColumnName(StringResources.ReadString(33875), StringResources.ReadString(30286))) == 0)
+                        if ((nReturn = HasColumn(StringResources.ReadString(33875), StringResources.ReadString(30286))) == 0)
                         {
                             returnValue = AddColumn(StringResources.ReadString(33875), StringResources.ReadString(30286), StringResources.ReadString(33908), StringResources.ReadString(30244));
                         }
@@ -822,7 +822,7 @@ namespace PelvoNo.Database
                             return EmbeddedData.ReadInt32(13664) != 0;
                         }
 
-                        if ((nReturn = GetColumnName(StringResources.ReadString(33875), StringResources.ReadString(26782))) == 0)
+                        if ((nReturn = HasColumn(StringResources.ReadString(33875), StringResources.ReadString(26782))) == 0)
                         {
                             returnValue = AddColumn(StringResources.ReadString(33875), StringResources.ReadString(26782), StringResources.ReadString(33931), StringResources.ReadString(33938));
                         }
@@ -831,7 +831,7 @@ namespace PelvoNo.Database
                             return EmbeddedData.ReadInt32(13672) != 0;
                         }
 
-                        if ((nReturn = GetColumnName(StringResources.ReadString(33875), StringResources.ReadString(26401))) == 0)
+                        if ((nReturn = HasColumn(StringResources.ReadString(33875), StringResources.ReadString(26401))) == 0)
                         {
                             returnValue = AddColumn(StringResources.ReadString(33875), StringResources.ReadString(26401), StringResources.ReadString(33959), StringResources.ReadString(30286));
                         }
@@ -843,12 +843,12 @@ namespace PelvoNo.Database
                         // Definitions are rewritten only when IsColumnCurrent reports a mismatch,
                         // and ModifyColumn results do not feed returnValue. 30286 is added above
                         // before it is checked here, so the add must stay ahead of this step.
-                        if (!IsColumnCurrent(StringResources.ReadString(33875), StringResources.ReadString(30244)))
+                        if (!IsColumnNullable(StringResources.ReadString(33875), StringResources.ReadString(30244)))
                         {
                             ModifyColumn(StringResources.ReadString(33875), StringResources.ReadString(30244), StringResources.ReadString(29728));
                         }
 
-                        if (!IsColumnCurrent(StringResources.ReadString(33875), StringResources.ReadString(30286)))
+                        if (!IsColumnNullable(StringResources.ReadString(33875), StringResources.ReadString(30286)))
                         {
                             ModifyColumn(StringResources.ReadString(33875), StringResources.ReadString(30286), StringResources.ReadString(33976));
                         }
@@ -857,7 +857,7 @@ namespace PelvoNo.Database
 
                 // This table is not checked with TableExists first. Its two columns use the usual
                 // add-or-return pattern.
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(33999), StringResources.ReadString(34008))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(33999), StringResources.ReadString(34008))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(33999), StringResources.ReadString(34008), StringResources.ReadString(34023), StringResources.ReadString(34046));
                 }
@@ -866,7 +866,7 @@ namespace PelvoNo.Database
                     return EmbeddedData.ReadInt32(13688) != 0;
                 }
 
-                if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(33999), StringResources.ReadString(34063))) == 0)
+                if (returnValue && (nReturn = HasColumn(StringResources.ReadString(33999), StringResources.ReadString(34063))) == 0)
                 {
                     returnValue = AddColumn(StringResources.ReadString(33999), StringResources.ReadString(34063), StringResources.ReadString(34076), StringResources.ReadString(34099));
                 }
@@ -878,9 +878,9 @@ namespace PelvoNo.Database
                 // The sense here is reversed from the index steps below. This index is dropped
                 // when IndexExists reports more than the embedded value, while those create an
                 // index only when IndexExists returns 0.
-                if (returnValue && (nReturn = IndexExists(StringResources.ReadString(2307), StringResources.ReadString(34108))) > EmbeddedData.ReadInt32(13700))
+                if (returnValue && (nReturn = HasIndex(StringResources.ReadString(2307), StringResources.ReadString(34108))) > EmbeddedData.ReadInt32(13700))
                 {
-                    returnValue = DropIndex(StringResources.ReadString(2307), StringResources.ReadString(34108));
+                    returnValue = DeleteTableIndex(StringResources.ReadString(2307), StringResources.ReadString(34108));
                 }
                 else if (nReturn == EmbeddedData.ReadInt32(13704))
                 {
@@ -891,24 +891,24 @@ namespace PelvoNo.Database
                 // resize therefore stops the column and index steps that follow it.
                 if (returnValue)
                 {
-                    nRetVal = GetColumnLength(StringResources.ReadString(34135), StringResources.ReadString(34152));
+                    nRetVal = GetColumnSize(StringResources.ReadString(34135), StringResources.ReadString(34152));
                     if (nRetVal != EmbeddedData.ReadInt32(13712) && nRetVal < EmbeddedData.ReadInt32(13716))
                     {
-                        returnValue = SetColumnLength(StringResources.ReadString(34135), StringResources.ReadString(34152), EmbeddedData.ReadInt32(13720));
+                        returnValue = AlterColumnSize(StringResources.ReadString(34135), StringResources.ReadString(34152), EmbeddedData.ReadInt32(13720));
                     }
 
                     if (returnValue)
                     {
                         // The second column is resized only if the first resize succeeded or was
                         // not needed.
-                        nRetVal = GetColumnLength(StringResources.ReadString(34135), StringResources.ReadString(34197));
+                        nRetVal = GetColumnSize(StringResources.ReadString(34135), StringResources.ReadString(34197));
                         if (nRetVal != EmbeddedData.ReadInt32(13724) && nRetVal < EmbeddedData.ReadInt32(13728))
                         {
-                            returnValue = SetColumnLength(StringResources.ReadString(34135), StringResources.ReadString(34197), EmbeddedData.ReadInt32(13732));
+                            returnValue = AlterColumnSize(StringResources.ReadString(34135), StringResources.ReadString(34197), EmbeddedData.ReadInt32(13732));
                         }
                     }
 
-                    if (returnValue && (nReturn = GetColumnName(StringResources.ReadString(34135), StringResources.ReadString(34252))) == 0)
+                    if (returnValue && (nReturn = HasColumn(StringResources.ReadString(34135), StringResources.ReadString(34252))) == 0)
                     {
                         returnValue = AddColumn(StringResources.ReadString(34135), StringResources.ReadString(34252), StringResources.ReadString(34269), StringResources.ReadString(34294));
                     }
@@ -919,7 +919,7 @@ namespace PelvoNo.Database
 
                     // Each index is created only when IndexExists returns 0. A result equal to the
                     // embedded value ends the method as with the column steps.
-                    if (returnValue && (nReturn = IndexExists(StringResources.ReadString(34135), StringResources.ReadString(34319))) == 0)
+                    if (returnValue && (nReturn = HasIndex(StringResources.ReadString(34135), StringResources.ReadString(34319))) == 0)
                     {
                         returnValue = AddIndex(StringResources.ReadString(34135), StringResources.ReadString(34319), StringResources.ReadString(34374));
                     }
@@ -928,7 +928,7 @@ namespace PelvoNo.Database
                         return EmbeddedData.ReadInt32(13748) != 0;
                     }
 
-                    if (returnValue && (nReturn = IndexExists(StringResources.ReadString(34135), StringResources.ReadString(34465))) == 0)
+                    if (returnValue && (nReturn = HasIndex(StringResources.ReadString(34135), StringResources.ReadString(34465))) == 0)
                     {
                         returnValue = AddIndex(StringResources.ReadString(34135), StringResources.ReadString(34465), StringResources.ReadString(34508));
                     }
@@ -937,7 +937,7 @@ namespace PelvoNo.Database
                         return EmbeddedData.ReadInt32(13756) != 0;
                     }
 
-                    if (returnValue && (nReturn = IndexExists(StringResources.ReadString(34135), StringResources.ReadString(34569))) == 0)
+                    if (returnValue && (nReturn = HasIndex(StringResources.ReadString(34135), StringResources.ReadString(34569))) == 0)
                     {
                         returnValue = AddIndex(StringResources.ReadString(34135), StringResources.ReadString(34569), StringResources.ReadString(34628));
                     }
@@ -946,7 +946,7 @@ namespace PelvoNo.Database
                         return EmbeddedData.ReadInt32(13764) != 0;
                     }
 
-                    if (returnValue && (nReturn = IndexExists(StringResources.ReadString(34135), StringResources.ReadString(34709))) == 0)
+                    if (returnValue && (nReturn = HasIndex(StringResources.ReadString(34135), StringResources.ReadString(34709))) == 0)
                     {
                         returnValue = AddIndex(StringResources.ReadString(34135), StringResources.ReadString(34709), StringResources.ReadString(34766));
                     }
@@ -955,7 +955,7 @@ namespace PelvoNo.Database
                         return EmbeddedData.ReadInt32(13772) != 0;
                     }
 
-                    if (returnValue && (nReturn = IndexExists(StringResources.ReadString(34135), StringResources.ReadString(34875))) == 0)
+                    if (returnValue && (nReturn = HasIndex(StringResources.ReadString(34135), StringResources.ReadString(34875))) == 0)
                     {
                         returnValue = AddIndex(StringResources.ReadString(34135), StringResources.ReadString(34875), StringResources.ReadString(34946));
                     }

@@ -124,13 +124,13 @@ namespace PelvoNo.Database
             string strSql = string.Concat(strField);
 
             DataSet tblDs = null;
-            int iPosition = GetDatasetOneRecord(strSql, out tblDs);
+            int iPosition = GetSelectTableFromDB(strSql, out tblDs);
             if (iPosition < 0)
             {
                 // The log line carries the SQL text plus whatever error message is current in
                 // Globals.
                 string strMessage = string.Concat(SQLText.MYSQL_CMD_TITLE, strSql, SQLText.NODATA__MESSAGE, Globals.strLastErrorMessage);
-                Log.PrintM(LogLevel.SHOW_ERRORS, strMessage, strMessage);
+                Log.Error(LogLevel.Error, strMessage, strMessage);
             }
             return iPosition;
         }
@@ -145,11 +145,11 @@ namespace PelvoNo.Database
             string strSql = string.Concat(strField);
 
             DataSet tblDs = null;
-            int iPosition = GetDatasetOneRecord(strSql, out tblDs);
+            int iPosition = GetSelectTableFromDB(strSql, out tblDs);
             if (iPosition < 0)
             {
                 string strMessage = string.Concat(SQLText.MYSQL_CMD_TITLE, strSql, SQLText.NODATA__MESSAGE, Globals.strLastErrorMessage);
-                Log.PrintM(LogLevel.SHOW_ERRORS, strMessage, strMessage);
+                Log.Error(LogLevel.Error, strMessage, strMessage);
             }
             return iPosition;
         }

@@ -7,6 +7,11 @@ namespace PelvoNo
 {
     public static class StringUtils
     {
+        public const string
+            MYSQL_CONNECT_FAILED = "Could not connect to the MySQL server.",
+            SQL_INDEX_ADD_FAILED = "Adding the index {0} failed{1}{2}",
+            SQL_INDEX_DROP_FAILED = "Dropping the index {0} failed{1}{2}";
+
         /// <summary>
         /// Up to iLength characters from iStart; fewer at the end of the string.
         /// </summary>
