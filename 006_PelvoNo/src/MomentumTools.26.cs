@@ -5,8 +5,6 @@ using System.Net.NetworkInformation;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using DICOMSharp.CharacterSets;
-using DICOMSharp.Dicom3;
 using Accord.Video.FFMPEG;
 using SharpAvi.Codecs;
 using Accord.Video;
