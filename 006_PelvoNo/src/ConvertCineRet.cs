@@ -24,8 +24,8 @@ namespace PelvoNo
             Success = inpSuccess;
             Duration = 0;
             Log = new List<string> { };
-            Blacklist = BlacklistedDicom.None;
-            Fallback = FallbackDicom.None;
+            Blacklist = BlacklistedDicom.NotBlacklisted;
+            Fallback = FallbackDicom.NoFallbackNeeded;
         }
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace PelvoNo
             Success = (inpDuration > 0);
             Duration = inpDuration;
             Log = new List<string> { };
-            Blacklist = BlacklistedDicom.None;
-            Fallback = FallbackDicom.None;
+            Blacklist = BlacklistedDicom.NotBlacklisted;
+            Fallback = FallbackDicom.NoFallbackNeeded;
         }
 
         public ConvertCineRet(bool inpSuccess, int inpDuration)
@@ -46,8 +46,8 @@ namespace PelvoNo
             Success = inpSuccess;
             Duration = inpDuration;
             Log = new List<string> { };
-            Blacklist = BlacklistedDicom.None;
-            Fallback = FallbackDicom.None;
+            Blacklist = BlacklistedDicom.NotBlacklisted;
+            Fallback = FallbackDicom.NoFallbackNeeded;
         }
 
         #region Comparison Methods

@@ -34,7 +34,7 @@ namespace PelvoNo
                     // DICOMSharp re-reads the file only when fo-dicom produced no image and
                     // reported a fallback. It then overwrites the maker, model, revision and
                     // blacklist from the first attempt.
-                    if (ret.Image == null && fallback != FallbackDicom.None)
+                    if (ret.Image == null && fallback != FallbackDicom.NoFallbackNeeded)
                     {
                         // fo-dicom could not render the image; retry with DICOMSharp
                         DICOMData DcD = new DICOMData();

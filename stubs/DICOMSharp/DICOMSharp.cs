@@ -80,6 +80,16 @@ namespace DICOMSharp.Data.Elements
 
 namespace DICOMSharp.Data
 {
+	/// <summary>
+	/// Tags as (group &lt;&lt; 16) | element.
+	/// </summary>
+	public enum PredefinedTag : uint
+	{
+		Manufacturer = 0x00080070,
+		ManufacturerModelName = 0x00081090,
+		SoftwareVersions = 0x00181020
+	}
+
 	public class DICOMData
 	{
 		public Dictionary<uint, DICOMElement> Elements { get; } = new Dictionary<uint, DICOMElement>();
@@ -171,12 +181,6 @@ namespace DICOMSharp.Data.Tags
 			StudyComments = 0x00324000;
 	}
 
-	public enum PredefinedTag : uint
-	{
-		Manufacturer = 0x00080070,
-		ManufacturerModelName = 0x00081090,
-		SoftwareVersions = 0x00181020
-	}
 }
 
 namespace DICOMSharp.Util

@@ -277,7 +277,7 @@ namespace PelvoNo.Media
         {
             // Set before branching because the DICOMSharp overload has no FallbackDicom output, so
             // that path always reports None.
-            FD = FallbackDicom.None;
+            FD = FallbackDicom.NoFallbackNeeded;
             if (this.UsingFoDicom)
             {
                 bool bRet = this.m_CineToolsFoDICOM.ConvertDICOMFileToGIF(strDICOMFile, strOutputGIF, bAnonymous, out BD, out FD);

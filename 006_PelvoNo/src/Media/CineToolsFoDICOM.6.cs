@@ -20,8 +20,8 @@ namespace PelvoNo.Media {
 		/// </summary>
 		public bool ConvertDICOMFileToGIF( string strDICOMFile, string strOutputGIF, bool bAnonymous, out BlacklistedDicom BD, out FallbackDicom FD ) {
 			bool bSuccessfulExport = false;
-			BD = BlacklistedDicom.None;
-			FD = FallbackDicom.None;
+			BD = BlacklistedDicom.NotBlacklisted;
+			FD = FallbackDicom.NoFallbackNeeded;
 
 			FileStream fs = null;
 			DicomFile dcmFile = null;
@@ -35,7 +35,7 @@ namespace PelvoNo.Media {
 				}
 
 				BD = DicomBlacklisting.Check( dcmFile );
-				bSuccessfulExport = ( BD == BlacklistedDicom.None );
+				bSuccessfulExport = ( BD == BlacklistedDicom.NotBlacklisted );
 				if( !bSuccessfulExport ) {
 					string strFailureReason = Exceptions.CONVERT_CINE_FAILED + " - " + BD.ToString();
 					MomentumTools.LogError( Exceptions.INTERNAL_ERROR, strFailureReason );
@@ -48,7 +48,7 @@ namespace PelvoNo.Media {
 					// extracted, the PNG fallback is dropped and the GIF export goes on.
 					Bitmap bitmap = fFoDICOMCine.ExtractBitmap( strDICOMFile, out BD, out FD, 0 );
 					if( ( bitmap == null ) && ( FD == FallbackDicom.PngFallback ) ) {
-						FD = FallbackDicom.None;
+						FD = FallbackDicom.NoFallbackNeeded;
 					}
 
 					if( bitmap != null ) {
@@ -58,7 +58,7 @@ namespace PelvoNo.Media {
 				}
 
 				// A refused file returns here before the output path is touched.
-				bSuccessfulExport = ( FD == FallbackDicom.None );
+				bSuccessfulExport = ( FD == FallbackDicom.NoFallbackNeeded );
 				if( !bSuccessfulExport ) {
 					return bSuccessfulExport;
 				}

@@ -6,9 +6,11 @@ namespace PelvoNo.Media;
 public enum BlacklistedDicom
 {
     /// <summary>
-    /// The only member, 1000, shares its value with FallbackDicom.NoFallbackNeeded.
+    /// 1000, the value it shares with FallbackDicom.NoFallbackNeeded.
     /// </summary>
-    NotBlacklisted = 1000
+    NotBlacklisted = 1000,
+    DicomFileIsNull,
+    DICOMDataIsNull
 }
 
 ///--------------------------------------------------------------------------------------------
@@ -17,10 +19,18 @@ public enum BlacklistedDicom
 public enum FallbackDicom
 {
     /// <summary>
-    /// This is the only member that marks a fallback.
+    /// A fallback: fo-dicom can't render the file.
     /// </summary>
     FellowOakNotSupported = 999,
     
     // fallback value used when none of the above are needed
-    NoFallbackNeeded = 1000
+    NoFallbackNeeded = 1000,
+    FallBackNotDetermined,
+    Native,
+    PendingNative,
+    PngFallback,
+    PendingFallback,
+    AgfaCR,
+    ConvertedToMP4,
+    DicomFileIsNull
 }

@@ -52,7 +52,7 @@ namespace PelvoNo.Media
         {
             bd = IsBlacklistedDicom(data);
 
-            if (bd != BlacklistedDicom.No)
+            if (bd != BlacklistedDicom.NotBlacklisted)
             {
                 return null;
             }
@@ -75,12 +75,12 @@ namespace PelvoNo.Media
             bd = IsBlacklistedDicom(df);
             fd = IsFallbackDicom(df);
 
-            if (bd != BlacklistedDicom.No)
+            if (bd != BlacklistedDicom.NotBlacklisted)
             {
                 return null;
             }
 
-            if (fd != FallbackDicom.No)
+            if (fd != FallbackDicom.NoFallbackNeeded)
             {
                 return null;
             }

@@ -16,7 +16,7 @@ namespace PelvoNo.Media
         /// </summary>
         public static BlacklistedDicom IsBlacklistedDicom(DICOMData dd)
         {
-            BlacklistedDicom bl = BlacklistedDicom.None;
+            BlacklistedDicom bl = BlacklistedDicom.NotBlacklisted;
             if (dd == null)
             {
                 return BlacklistedDicom.DICOMDataIsNull;

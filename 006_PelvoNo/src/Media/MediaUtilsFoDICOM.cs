@@ -14,7 +14,7 @@ namespace PelvoNo.Media
         /// </summary>
         public static BlacklistedDicom IsBlacklistedDicom(Dicom.DicomFile df)
         {
-            BlacklistedDicom bl = BlacklistedDicom.None;
+            BlacklistedDicom bl = BlacklistedDicom.NotBlacklisted;
             if (df == null)
             {
                 return BlacklistedDicom.DicomFileIsNull;
@@ -25,7 +25,7 @@ namespace PelvoNo.Media
 
         public static FallbackDicom IsFallbackDicom(Dicom.DicomFile df)
         {
-            FallbackDicom fb = FallbackDicom.None;
+            FallbackDicom fb = FallbackDicom.NoFallbackNeeded;
             if (df == null)
             {
                 return FallbackDicom.DicomFileIsNull;
