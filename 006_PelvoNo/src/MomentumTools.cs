@@ -498,7 +498,7 @@ namespace PelvoNo
         public void SetProgressBarVal(int iProgressVal)
         {
             ProgressBarSetArgs psa = new ProgressBarSetArgs();
-            psa.CurrentPosition = iProgressVal;
+            psa.NewVal = iProgressVal;
             // The local copy keeps an unsubscribe between the check and the call from causing a
             // NullReferenceException.
             ProgressSetHandler localpsh = progressSet;

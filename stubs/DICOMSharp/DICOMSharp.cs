@@ -43,14 +43,20 @@ namespace DICOMSharp.Data.Elements
 
 	public class DICOMElement
 	{
-		internal DICOMElement(uint tag, string vr, ElementData data, SQItem ownedItem)
+		internal DICOMElement(long address, uint tag, string vr, ElementData data, SQItem ownedItem)
 		{
+			Address = address;
 			Tag = tag;
 			VR = vr;
 			Data = data;
 			OwnedItem = ownedItem;
 		}
 
+		/// <summary>
+		/// The element's place in the file, counted from 1 in the order elements are met (those
+		/// inside a sequence right after the sequence element).
+		/// </summary>
+		public long Address { get; }
 		public uint Tag { get; }
 		public ushort Group => (ushort)(Tag >> 16);
 		public ushort Elem => (ushort)(Tag & 0xFFFF);
@@ -102,6 +108,7 @@ namespace DICOMSharp.Data
 		public bool ParseFile(string fileName, bool loadPixelData, ILogger logger)
 		{
 			Elements.Clear();
+			_NextAddress = 0;
 			try
 			{
 				var file = Dicom.DicomFile.Open(fileName);
@@ -127,13 +134,16 @@ namespace DICOMSharp.Data
 			return ParseFile(fileName, loadPixelData, logger);
 		}
 
-		static DICOMElement Convert(Dicom.DicomItem item, SQItem owner)
+		long _NextAddress;
+
+		DICOMElement Convert(Dicom.DicomItem item, SQItem owner)
 		{
+			long address = ++_NextAddress;
 			uint tag = ((uint)item.Tag.Group << 16) | item.Tag.Element;
 			switch (item)
 			{
 				case Dicom.DicomSequence sequence:
-					var element = new DICOMElement(tag, "SQ", null, owner);
+					var element = new DICOMElement(address, tag, "SQ", null, owner);
 					var items = new List<SQItem>();
 					foreach (Dicom.DicomDataset dataset in sequence.Items)
 					{
@@ -144,10 +154,10 @@ namespace DICOMSharp.Data
 					element.Data = new ElementData(items);
 					return element;
 				case Dicom.DicomFragmentSequence fragments:
-					return new DICOMElement(tag, fragments.ValueRepresentation, new ElementData(fragments.Fragments.SelectMany(f => f.Data).ToArray()), owner);
+					return new DICOMElement(address, tag, fragments.ValueRepresentation, new ElementData(fragments.Fragments.SelectMany(f => f.Data).ToArray()), owner);
 				default:
 					var value = (Dicom.DicomElement)item;
-					return new DICOMElement(tag, value.ValueRepresentation, new ElementData(value.Buffer.Data), owner);
+					return new DICOMElement(address, tag, value.ValueRepresentation, new ElementData(value.Buffer.Data), owner);
 			}
 		}
 	}

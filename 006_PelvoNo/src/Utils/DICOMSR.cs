@@ -345,6 +345,26 @@ namespace PelvoNo.Utils
         /// Depth-first walk that stops once m_foundElement is set. The checks run in priority
         /// order: group/element, then full tag, then m_prevSQAddress.
         /// </summary>
+        /// <summary>
+        /// Reads the file into the data (pixel data left out; a file that can't be read throws),
+        /// and notes the text of each demographic tag that the file holds under the tag's label.
+        /// Reading takes no account of where the scalars stand.
+        /// </summary>
+        private static void GetDICOMTags (DICOMData data, string strDICOMFile, Dictionary<string, string> fields, bool bCScalarBefore, Dictionary<uint, string> demographicTags)
+        {
+            if (!data.ParseFile (strDICOMFile, false, null))
+            {
+                throw new System.IO.InvalidDataException ("Not a readable DICOM file: " + strDICOMFile);
+            }
+            foreach (KeyValuePair<uint, string> tag in demographicTags)
+            {
+                if (data.DICOMElements.ContainsKey (tag.Key))
+                {
+                    fields[tag.Value] = data.DICOMElements[tag.Key].Data.ToString ();
+                }
+            }
+        }
+
         private void ProcessElement(DICOMElement elem)
         {
             if(elem == null)
