@@ -54,7 +54,7 @@ namespace PelvoNo
             {
                 // The result starts from patient.Copy(), so fields that no later stage sets keep
                 // their stored values.
-                worklistResult.PSD = patient.Copy();
+                worklistResult.PatientStudy = patient.Copy();
             }
             // The three refresh calls run once per application pass. The flag is set only after
             // all three succeed, so any failure makes the next call repeat the whole sequence.
@@ -132,11 +132,11 @@ namespace PelvoNo
                             // A missing "patientid" throws KeyNotFoundException, and studyId tells
                             // the outer handler which loop failed.
                             PatientAccountID = Appt["patientid"].ToString();
-                            worklistResult.PSD.PatientID = Appt["patientid"].ToString();
+                            worklistResult.PatientStudy.PatientID = Appt["patientid"].ToString();
 
                             // This compares against the queried patient rather than PSD, because
                             // PSD.PatientID was just overwritten from the appointment.
-                            worklistResult.FoundAppointmentData = String.Equals(patient.PatientID, worklistResult.PSD.PatientID);
+                            worklistResult.FoundAppointmentData = String.Equals(patient.PatientID, worklistResult.PatientStudy.PatientID);
 
                             string ProviderID = Appt["providerid"].ToString();
                             JObject ProviderInfo = null;
@@ -166,52 +166,52 @@ namespace PelvoNo
                             }
                             // This is always assigned, so the referring physician is empty when
                             // the provider ID is not in the cache.
-                            worklistResult.PSD.ReferringPhysician = ProviderName;
+                            worklistResult.PatientStudy.ReferringPhysician = ProviderName;
                             if (Appt.ContainsKey("patient"))
                             {
                                 // Name parts are joined with "^" only when present. A missing
                                 // first name with a middle name present gives "last^middle", which
                                 // moves the middle name into the first-name position.
                                 Dictionary<string, object> obmelorPatient = ((JToken)Appt["patient"]).ToObject<Dictionary<string, object>>();
-                                worklistResult.PSD.PatientName = String.Empty;
+                                worklistResult.PatientStudy.PatientName = String.Empty;
                                 if (obmelorPatient.ContainsKey("lastname"))
                                 {
-                                    worklistResult.PSD.PatientName = obmelorPatient["lastname"].ToString();
+                                    worklistResult.PatientStudy.PatientName = obmelorPatient["lastname"].ToString();
                                 }
                                 if (obmelorPatient.ContainsKey("firstname"))
                                 {
-                                    worklistResult.PSD.PatientName += @"^" + obmelorPatient["firstname"].ToString();
+                                    worklistResult.PatientStudy.PatientName += @"^" + obmelorPatient["firstname"].ToString();
                                 }
                                 if (obmelorPatient.ContainsKey("middlename"))
                                 {
-                                    worklistResult.PSD.PatientName += @"^" + obmelorPatient["middlename"].ToString();
+                                    worklistResult.PatientStudy.PatientName += @"^" + obmelorPatient["middlename"].ToString();
                                 }
                                 if (obmelorPatient.ContainsKey("email"))
                                 {
-                                    worklistResult.PSD.EmailAddr = obmelorPatient["email"].ToString();
+                                    worklistResult.PatientStudy.EmailAddr = obmelorPatient["email"].ToString();
                                 }
                                 if (obmelorPatient.ContainsKey("homephone"))
                                 {
-                                    worklistResult.PSD.PhoneNum = obmelorPatient["homephone"].ToString();
+                                    worklistResult.PatientStudy.PhoneNum = obmelorPatient["homephone"].ToString();
                                 }
                                 // The contact data is stored whenever either value is non-empty.
                                 // EmailAddr and PhoneNum are not reset per appointment, so a value
                                 // from an earlier appointment is kept when this one lacks the key.
-                                if ((!string.IsNullOrEmpty(worklistResult.PSD.EmailAddr)
-                                       || !string.IsNullOrEmpty(worklistResult.PSD.PhoneNum)))
+                                if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
+                                       || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                 {
-                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PSD.PatientID,
-                                                                                 worklistResult.PSD.EmailAddr,
-                                                                                 worklistResult.PSD.PhoneNum);
+                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID,
+                                                                                 worklistResult.PatientStudy.EmailAddr,
+                                                                                 worklistResult.PatientStudy.PhoneNum);
                                 }
                                 if (obmelorPatient.ContainsKey("sex"))
                                 {
-                                    worklistResult.PSD.PatientSex = obmelorPatient["sex"].ToString();
+                                    worklistResult.PatientStudy.PatientSex = obmelorPatient["sex"].ToString();
                                 }
                                 // "dob" is required. The dictionary indexer throws
                                 // KeyNotFoundException when it is absent, and the outer handler
                                 // reports it.
-                                worklistResult.PSD.PatientBirthDate = obmelorPatient["dob"].ToString().SafeParseAndConvertToDateTime();
+                                worklistResult.PatientStudy.PatientBirthDate = obmelorPatient["dob"].ToString().SafeParseAndConvertToDateTime();
                                 if (obmelorPatient.ContainsKey("patientnotes"))
                                 {
                                     // The patientnotes value serves as a provider-ID key for the
@@ -240,7 +240,7 @@ namespace PelvoNo
                                         }
                                         MRNProviderName = MRNProviderName + "^";
                                     }
-                                    worklistResult.PSD.PerformingPhysician = MRNProviderName;
+                                    worklistResult.PatientStudy.PerformingPhysician = MRNProviderName;
                                 }
                             }
                             // Orders are matched on this department ID below. An empty value sends
@@ -285,8 +285,8 @@ namespace PelvoNo
                                     MomentumLogManager.Log(LogLevel.ERROR, dateMessage, patientKey, null);
                                 }
                             }
-                            worklistResult.PSD.StudyDate = apptDTObj.Date;
-                            worklistResult.PSD.StudyDateTime = apptDTObj;
+                            worklistResult.PatientStudy.StudyDate = apptDTObj.Date;
+                            worklistResult.PatientStudy.StudyDateTime = apptDTObj;
                             // The loop stops at the first appointment for the queried patient.
                             // Otherwise the next appointment overwrites these fields.
                             if (worklistResult.FoundAppointmentData)
@@ -417,12 +417,12 @@ namespace PelvoNo
                                 // patient ID and department ID equal the values taken from the
                                 // appointment stage. The first match wins and ends the loop.
                                 if (!String.IsNullOrEmpty(orderDepartmentID)
-                                     && String.Equals(orderPatientID, worklistResult.PSD.PatientID)
+                                     && String.Equals(orderPatientID, worklistResult.PatientStudy.PatientID)
                                      && String.Equals(orderDepartmentID, responseText))
                                 {
                                     worklistResult.FoundOrderData = true;
-                                    worklistResult.PSD.AccessionNumber = fields["orderid"].ToString();
-                                    worklistResult.PSD.StudyDesc = fields["procedurecode"].ToString() + "^" + fields["description"].ToString();
+                                    worklistResult.PatientStudy.AccessionNumber = fields["orderid"].ToString();
+                                    worklistResult.PatientStudy.StudyDesc = fields["procedurecode"].ToString() + "^" + fields["description"].ToString();
                                     // When the appointment stage did not match the queried
                                     // patient, the patient's details are fetched separately. The
                                     // study date and time are then set to DateTime.MinValue.
@@ -434,41 +434,41 @@ namespace PelvoNo
                                         if (rr.Success)
                                         {
                                             Dictionary<string, object> dd = rr.Result.ToObject<Dictionary<string, object>>();
-                                            worklistResult.PSD.PatientName = string.Empty;
+                                            worklistResult.PatientStudy.PatientName = string.Empty;
                                             if (dd.ContainsKey("lastname"))
                                             {
-                                                worklistResult.PSD.PatientName = dd["lastname"].ToString();
+                                                worklistResult.PatientStudy.PatientName = dd["lastname"].ToString();
                                             }
                                             if (dd.ContainsKey("firstname"))
                                             {
-                                                worklistResult.PSD.PatientName += @"^" + dd["firstname"].ToString();
+                                                worklistResult.PatientStudy.PatientName += @"^" + dd["firstname"].ToString();
                                             }
                                             if (dd.ContainsKey("middlename"))
                                             {
-                                                worklistResult.PSD.PatientName += @"^" + dd["middlename"].ToString();
+                                                worklistResult.PatientStudy.PatientName += @"^" + dd["middlename"].ToString();
                                             }
                                             if (dd.ContainsKey("email"))
                                             {
-                                                worklistResult.PSD.EmailAddr = dd["email"].ToString();
+                                                worklistResult.PatientStudy.EmailAddr = dd["email"].ToString();
                                             }
                                             if (dd.ContainsKey("homephone"))
                                             {
-                                                worklistResult.PSD.PhoneNum = dd["homephone"].ToString();
+                                                worklistResult.PatientStudy.PhoneNum = dd["homephone"].ToString();
                                             }
-                                            if ((!string.IsNullOrEmpty(worklistResult.PSD.EmailAddr)
-                                                   || !string.IsNullOrEmpty(worklistResult.PSD.PhoneNum)))
+                                            if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
+                                                   || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                             {
-                                                m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PSD.PatientID,
-                                                                                             worklistResult.PSD.EmailAddr,
-                                                                                             worklistResult.PSD.PhoneNum);
+                                                m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID,
+                                                                                             worklistResult.PatientStudy.EmailAddr,
+                                                                                             worklistResult.PatientStudy.PhoneNum);
                                             }
                                             if (dd.ContainsKey("sex"))
                                             {
-                                                worklistResult.PSD.PatientSex = dd["sex"].ToString();
+                                                worklistResult.PatientStudy.PatientSex = dd["sex"].ToString();
                                             }
-                                            worklistResult.PSD.PatientBirthDate = dd["dob"].ToString().SafeParseAndConvertToDateTime();
-                                            worklistResult.PSD.StudyDate = DateTime.MinValue;
-                                            worklistResult.PSD.StudyDateTime = DateTime.MinValue;
+                                            worklistResult.PatientStudy.PatientBirthDate = dd["dob"].ToString().SafeParseAndConvertToDateTime();
+                                            worklistResult.PatientStudy.StudyDate = DateTime.MinValue;
+                                            worklistResult.PatientStudy.StudyDateTime = DateTime.MinValue;
                                             // renderingproviderid is the key for the
                                             // first-initial-last-name map, not for the provider-ID
                                             // map used above.
@@ -492,7 +492,7 @@ namespace PelvoNo
                                                     }
                                                     providerFullName = providerFullName + "^";
                                                 }
-                                                worklistResult.PSD.ReferringPhysician = providerFullName;
+                                                worklistResult.PatientStudy.ReferringPhysician = providerFullName;
                                                 worklistResult.FoundAppointmentData = true;
                                             }
                                         }
@@ -698,8 +698,8 @@ namespace PelvoNo
                                     if (currentToken != null)
                                     {
                                         worklistResult.FoundOrderData = true;
-                                        worklistResult.PSD.AccessionNumber = currentToken["orderid"].ToString();
-                                        worklistResult.PSD.StudyDesc = lastName + "^" + currentToken["description"].ToString();
+                                        worklistResult.PatientStudy.AccessionNumber = currentToken["orderid"].ToString();
+                                        worklistResult.PatientStudy.StudyDesc = lastName + "^" + currentToken["description"].ToString();
                                     }
                                     else
                                     {
@@ -747,13 +747,13 @@ namespace PelvoNo
                                 {
                                     DateTime OrderDate;
                                     if (DateTime.TryParse(fields["ordered"].ToString(), out OrderDate)
-                                        && String.Equals(orderPatientAccountID, worklistResult.PSD.PatientID))
+                                        && String.Equals(orderPatientAccountID, worklistResult.PatientStudy.PatientID))
                                     {
                                         if (OrderDate > FirstErrorTimeObj)
                                         {
                                             worklistResult.FoundOrderData = true;
-                                            worklistResult.PSD.AccessionNumber = fields["orderid"].ToString();
-                                            worklistResult.PSD.StudyDesc = fields["procedurecode"].ToString() + "^" + fields["description"].ToString();
+                                            worklistResult.PatientStudy.AccessionNumber = fields["orderid"].ToString();
+                                            worklistResult.PatientStudy.StudyDesc = fields["procedurecode"].ToString() + "^" + fields["description"].ToString();
                                             FirstErrorTimeObj = OrderDate;
                                             matchedOrder = fields;
                                         }
@@ -767,44 +767,44 @@ namespace PelvoNo
                         // rendering provider is in the first-initial-last-name map.
                         if (worklistResult.FoundOrderData && !worklistResult.FoundAppointmentData)
                         {
-                            var retResult = await RequestObmelorPatient(worklistResult.PSD.PatientID, Connection, CancelToken);
+                            var retResult = await RequestObmelorPatient(worklistResult.PatientStudy.PatientID, Connection, CancelToken);
                             if (retResult.Success)
                             {
                                 Dictionary<string, object> dd2 = retResult.Result.ToObject<Dictionary<string, object>>();
-                                worklistResult.PSD.PatientName = string.Empty;
+                                worklistResult.PatientStudy.PatientName = string.Empty;
                                 if (dd2.ContainsKey("lastname"))
                                 {
-                                    worklistResult.PSD.PatientName = dd2["lastname"].ToString();
+                                    worklistResult.PatientStudy.PatientName = dd2["lastname"].ToString();
                                 }
                                 if (dd2.ContainsKey("firstname"))
                                 {
-                                    worklistResult.PSD.PatientName += @"^" + dd2["firstname"].ToString();
+                                    worklistResult.PatientStudy.PatientName += @"^" + dd2["firstname"].ToString();
                                 }
                                 if (dd2.ContainsKey("middlename"))
                                 {
-                                    worklistResult.PSD.PatientName += @"^" + dd2["middlename"].ToString();
+                                    worklistResult.PatientStudy.PatientName += @"^" + dd2["middlename"].ToString();
                                 }
                                 if (dd2.ContainsKey("email"))
                                 {
-                                    worklistResult.PSD.EmailAddr = dd2["email"].ToString();
+                                    worklistResult.PatientStudy.EmailAddr = dd2["email"].ToString();
                                 }
                                 if (dd2.ContainsKey("homephone"))
                                 {
-                                    worklistResult.PSD.PhoneNum = dd2["homephone"].ToString();
+                                    worklistResult.PatientStudy.PhoneNum = dd2["homephone"].ToString();
                                 }
-                                if ((!string.IsNullOrEmpty(worklistResult.PSD.EmailAddr)
-                                        || !string.IsNullOrEmpty(worklistResult.PSD.PhoneNum)))
+                                if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
+                                        || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                 {
-                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PSD.PatientID, worklistResult.PSD.EmailAddr,
-                                        worklistResult.PSD.PhoneNum);
+                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID, worklistResult.PatientStudy.EmailAddr,
+                                        worklistResult.PatientStudy.PhoneNum);
                                 }
                                 if (dd2.ContainsKey("sex"))
                                 {
-                                    worklistResult.PSD.PatientSex = dd2["sex"].ToString();
+                                    worklistResult.PatientStudy.PatientSex = dd2["sex"].ToString();
                                 }
-                                worklistResult.PSD.PatientBirthDate = dd2["dob"].ToString().SafeParseAndConvertToDateTime();
-                                worklistResult.PSD.StudyDate = DateTime.MinValue;
-                                worklistResult.PSD.StudyDateTime = DateTime.MinValue;
+                                worklistResult.PatientStudy.PatientBirthDate = dd2["dob"].ToString().SafeParseAndConvertToDateTime();
+                                worklistResult.PatientStudy.StudyDate = DateTime.MinValue;
+                                worklistResult.PatientStudy.StudyDateTime = DateTime.MinValue;
                                 string providerName = matchedOrder["renderingproviderid"].ToString();
                                 if (m_ObmelorProvidersByProviderFirstInitialLastName.ContainsKey(providerName))
                                 {
@@ -824,7 +824,7 @@ namespace PelvoNo
                                         }
                                         providerFullName = providerFullName + "^";
                                     }
-                                    worklistResult.PSD.ReferringPhysician = providerFullName;
+                                    worklistResult.PatientStudy.ReferringPhysician = providerFullName;
                                     worklistResult.FoundAppointmentData = true;
                                 }
                             }

@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace PelvoNo
+{
+    /// <summary>
+    /// The patient and study of an export or a worklist query. Fields holds the export columns by
+    /// name; a default value has none (null).
+    /// </summary>
+    public struct PatientStudyData
+    {
+        public IDictionary Fields;
+        public string PatientName, PatientID, PatientSex, AccessionNumber, StudyDesc, StudyID, Modality,
+            ReferringPhysician, PerformingPhysician, DepartmentName, StrSeriesIDs, PhoneNum, EmailAddr;
+        public DateTime PatientBirthDate, StudyDate, StudyDateTime;
+        public int IntPatID, IntStuID;
+
+        public PatientStudyData(bool inp_WithFields)
+        {
+            Fields = inp_WithFields ? new Dictionary<string, object>() : null;
+            PatientName = PatientID = PatientSex = AccessionNumber = StudyDesc = StudyID = Modality = string.Empty;
+            ReferringPhysician = PerformingPhysician = DepartmentName = StrSeriesIDs = PhoneNum = EmailAddr = string.Empty;
+            PatientBirthDate = StudyDate = StudyDateTime = DateTime.MinValue;
+            IntPatID = IntStuID = 0;
+        }
+
+        /// <summary>
+        /// A copy whose export columns are a dictionary of its own.
+        /// </summary>
+        public PatientStudyData Copy()
+        {
+            PatientStudyData copy = this;
+            if (Fields != null)
+            {
+                var fields = new Dictionary<string, object>();
+                foreach (DictionaryEntry entry in Fields)
+                    fields[(string)entry.Key] = entry.Value;
+                copy.Fields = fields;
+            }
+            return copy;
+        }
+    }
+}
