@@ -264,6 +264,11 @@ namespace PelvoNo.Constants
 			strLastErrorMessage = strMsg;
 		}
 
+		public static void SetLastError(string strMsg)
+		{
+			SetLastError(null, strMsg);
+		}
+
 		public static readonly FileLog ErrorLog = new FileLog();
 
 		public static void Log(LogLevel logLevel, string strLogEntry, string strLogEntryNoPHI, Exception ex = null)

@@ -41,10 +41,10 @@ namespace PelvoNo
             {
                 MomentumGuardianLib.StreamToFileData h1 = new MomentumGuardianLib.StreamToFileData();
                 h1.Clear();
-                h1.S = s;
+                h1.DataStream = s;
                 h1.FileName = strFile;
                 CreateGuardianWrapper();
-                bResult = guardianService.Call<bool>(service => service.WriteStreamToFile(h1));
+                bResult = guardianService.Call<bool>(service => service.WriteStreamToNewFile(h1));
             } catch(Exception e)
             {
                 bServiceOk = false;

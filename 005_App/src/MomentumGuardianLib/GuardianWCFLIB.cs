@@ -109,6 +109,13 @@ namespace MomentumGuardianLib
 
         private byte[] Data;
 
+        public void Clear()
+        {
+            DataStream = null;
+            FileName = null;
+            Data = null;
+        }
+
         [System.Runtime.Serialization.OnSerializing]
         private void ReadDataStream(System.Runtime.Serialization.StreamingContext context)
         {
