@@ -115,8 +115,8 @@ namespace PelvoNo
             string strDb = string.Empty;
             dtUnclean = DateTime.MinValue;
 
-            if (DBTools.SetDbConnectString(m_DBUtils, ref strDb, false, false, DateTime.MinValue
-                , out List<string> listLogLines, out List<string> listTables, DBUtils.DbLogStopPoint.StopPointSetConnect))
+            if (m_DBUtils.ReverseReadMySqlLogFile(ref strDb, false, false, DateTime.MinValue
+                , out List<string> listLogLines, out List<string> listTables, DBUtils.DbLogStopPoint.Startup))
             {
                 // Lines are taken in the order returned, and whichever marker appears first
                 // decides the result. A ready-for-connections line means a clean start: it returns
@@ -126,7 +126,7 @@ namespace PelvoNo
                     string strLine = listLogLines[i];
                     if (strLine.Contains("Startup: ready for connections."))
                     {
-                        dtUnclean = DtFromMariaDbLog(strLine);
+                        dtUnclean = DBUtils.ParseDateTimeFromMySqlLogEntry(strLine, false, true);
                         return false;
                     }
                     else if (strLine.Contains("mysql.plugin"))
@@ -141,7 +141,7 @@ namespace PelvoNo
                         }
                         if (!string.IsNullOrEmpty(strLine))
                         {
-                            dtUnclean = DtFromMariaDbLog(strLine);
+                            dtUnclean = DBUtils.ParseDateTimeFromMySqlLogEntry(strLine, false, true);
                             return true;
                         }
                     }
@@ -160,8 +160,8 @@ namespace PelvoNo
             dtDicomImages = DateTime.MinValue;
             dtSystemTable = DateTime.MinValue;
             string strDb = string.Empty;
-            if (DBTools.SetDbConnectString(m_DBUtils, ref strDb, false, false, DateTime.MinValue
-                , out List<string> listLogLines, out List<string> listTables, DBUtils.DbLogStopPoint.StopPointSetConnect))
+            if (m_DBUtils.ReverseReadMySqlLogFile(ref strDb, false, false, DateTime.MinValue
+                , out List<string> listLogLines, out List<string> listTables, DBUtils.DbLogStopPoint.Startup))
             {
                 // Only the first flagged line for each table sets that table's time. A table that
                 // is never flagged keeps MinValue.
@@ -174,16 +174,16 @@ namespace PelvoNo
                     }
                     bool bDicomImages;
                     bool bSystemTable;
-                    ParseLineForCrashError(strLine, out bDicomImages, out bSystemTable);
+                    DBUtils.IsMariaDbLogCorruptionEvent(strLine, out bDicomImages, out bSystemTable);
                     if((bDicomImagesCorrupt == false) && bDicomImages)
                     {
                         bDicomImagesCorrupt = true;
-                        dtDicomImages = DtFromMariaDbLog(strLine);
+                        dtDicomImages = DBUtils.ParseDateTimeFromMySqlLogEntry(strLine, false, true);
                     }
                     if ((bSystemTableCorrupt == false) && bSystemTable)
                     {
                         bSystemTableCorrupt = true;
-                        dtSystemTable = DtFromMariaDbLog(strLine);
+                        dtSystemTable = DBUtils.ParseDateTimeFromMySqlLogEntry(strLine, false, true);
                     }
                 }
             }
