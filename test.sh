@@ -14,7 +14,7 @@ for i in $(seq 60); do mariadb --no-defaults -S "$db/sock" -u root -e "SELECT 1"
 mariadb --no-defaults -S "$db/sock" -u root < 002_DICOMWorklistManager/worklist.sql || exit 1
 mariadb --no-defaults -S "$db/sock" -u root -e "CREATE USER worklist@'127.0.0.1' IDENTIFIED BY 'worklist'; GRANT ALL ON worklist.* TO worklist@'127.0.0.1';" || exit 1
 results=$(mktemp -d)
-xvfb-run -a dotnet test Momentum.sln --no-build -nologo --logger "trx;LogFileName=results.trx" --results-directory "$results"
+timeout 1800 xvfb-run -a dotnet test Momentum.sln --no-build -nologo --logger "trx;LogFileName=results.trx" --results-directory "$results"
 rc=$?
 trx=$(find "$results" -name '*.trx' | head -1)
 if [ -z "$trx" ]; then echo "0 passed, 1 failed"; exit 1; fi

@@ -99,7 +99,7 @@ namespace PelvoNo
         public void SetProgressBarMax(int iNewMax)
         {
             ProgressBarMaxArgs ba = new ProgressBarMaxArgs();
-            ba.NewMax = iNewMax;
+            ba.MaxVal = iNewMax;
             ProgressSetMaxHandler handler = progressSetMax;
             if (handler != null)
                 handler(this, ba);
@@ -141,7 +141,7 @@ namespace PelvoNo
         public void SetProgressBarMsg(string NewMsg)
         {
             ProgressBarMsgArgs ba = new ProgressBarMsgArgs();
-            ba.NewMessage = NewMsg;
+            ba.MsgVal = NewMsg;
             ProgressBarMsgArgs e = ba;
             ProgressSetMsgHandler handler = progressSetMsg;
             if (handler != null)
@@ -243,7 +243,7 @@ namespace PelvoNo
         private void RaiseThumbListReady(List<Tuple<string, bool, int>> thumbList)
         {
             ThumbListReadyArgs thlra = new ThumbListReadyArgs();
-            thlra.ThumbnailList = thumbList;
+            thlra.ThumbList = thumbList;
             ThumbListReadyArgs e = thlra;
 
             ThumbListReadyHandler handler = thumbListReady;

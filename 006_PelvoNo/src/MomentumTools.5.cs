@@ -137,8 +137,8 @@ namespace PelvoNo
 				if( File.Exists(strOutputZIPFile))
 					File.Delete(strOutputZIPFile);
 
-				ResetProgress();
-				SetMinMaxProgress(0, strInputFiles.Count());
+				ResetProgressBar();
+				SetProgressBarMax(strInputFiles.Count());
 				using (ZipFile zip = new ZipFile())
 				{ 
 					zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestSpeed;
@@ -154,8 +154,8 @@ namespace PelvoNo
 	
 					// Progress is reset so that the save phase counts from zero to the file count
 					// again, as the add phase did.
-					ResetProgress();
-					SetMinMaxProgress(0, strInputFiles.Count());
+					ResetProgressBar();
+					SetProgressBarMax(strInputFiles.Count());
 					zip.Save(strOutputZIPFile);
 				}//end using
 
@@ -179,7 +179,7 @@ namespace PelvoNo
 			if( e.TotalBytesToTransfer != 0 )
 			{
 				if( e.BytesTransferred >= e.TotalBytesToTransfer )  //i.e. we've written the last bytes for this file
-					IncrementProgress();
+					StepProgressBar();
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace PelvoNo
 			if( e.TotalBytesToTransfer != 0 )
 			{
 				if( e.BytesTransferred >= e.TotalBytesToTransfer )  //i.e. we've written the last bytes for this file
-					IncrementProgress();
+					StepProgressBar();
 			}
 		}
 

@@ -1,0 +1,95 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using PelvoNo.Logging;
+
+namespace PelvoNo
+{
+    public partial class MomentumTools
+    {
+        /// <summary>
+        /// Logs the last error of Constants.Globals, with where it happened.
+        /// </summary>
+        private static void RecordError(string strErrorLocation)
+        {
+            string strMessage = string.Concat(strErrorLocation, ": ", Constants.Globals.strLastErrorTitle, " - ", Constants.Globals.strLastErrorMessage);
+            Logging.Log.Error(LogLevel.Error, strMessage, strMessage);
+        }
+    }
+
+    public static class Utilities
+    {
+        /// <summary>
+        /// The size of a thumbnail of the given width and height.
+        /// </summary>
+        public static void CalculateNewScale(out Size size, int iWidth, int iHeight)
+        {
+            size = new Size(iWidth, iHeight);
+        }
+    }
+
+    public static class Image_Utilities
+    {
+        /// <summary>
+        /// The image scaled to fit the size (its proportions kept), as a JPEG of the given quality
+        /// (0 to 100).
+        /// </summary>
+        public static MemoryStream ResizeImage(Image image, Size size, int iQuality)
+        {
+            double scale = Math.Min((double)size.Width / image.Width, (double)size.Height / image.Height);
+            int width = Math.Max(1, (int)Math.Round(image.Width * scale)), height = Math.Max(1, (int)Math.Round(image.Height * scale));
+            using (var resized = new Bitmap(width, height))
+            {
+                using (Graphics g = Graphics.FromImage(resized))
+                {
+                    g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    g.DrawImage(image, 0, 0, width, height);
+                }
+                ImageCodecInfo jpeg = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
+                var parameters = new EncoderParameters(1);
+                parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)Math.Max(0, Math.Min(100, iQuality)));
+                var stream = new MemoryStream();
+                resized.Save(stream, jpeg, parameters);
+                return stream;
+            }
+        }
+    }
+
+    public static class File_IO_Utilities
+    {
+        public static FileStream OpenFile(string strFile, FileMode mode)
+        {
+            return File.Open(strFile, mode);
+        }
+
+        public static StreamReader OpenText(string strFile)
+        {
+            return File.OpenText(strFile);
+        }
+    }
+
+    public static class Installation_Utilities
+    {
+        /// <summary>
+        /// Copies the whole source, from its start, into the target.
+        /// </summary>
+        public static void CopyStream(Stream source, Stream target)
+        {
+            source.Position = 0;
+            source.CopyTo(target);
+            target.Flush();
+        }
+    }
+
+    /// <summary>
+    /// The separator of the paths that ShortenPath shortens, and the word it abbreviates.
+    /// </summary>
+    public static class Symbols
+    {
+        public const char chPipe = '|';
+        public const string strMax = "Maximum", strMaxOrMaximum = "Max";
+    }
+}
