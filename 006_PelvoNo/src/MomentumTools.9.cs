@@ -207,7 +207,7 @@ namespace PelvoNo
       {
         bRetVal = false;
         // The second argument is the trace category.
-        Trace.WriteLine(Constants.cstrMsgUnknownClass, "Internal Error -1241");
+        Trace.WriteLine(Constants.Constants.cstrMsgUnknownClass, "Internal Error -1241");
       }
       return bRetVal;
     }

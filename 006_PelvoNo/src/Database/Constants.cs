@@ -100,3 +100,16 @@ namespace PelvoNo.Database
         public const int GENERIC_NAME_LENGTH = 64;
     }
 }
+
+namespace PelvoNo.Constants
+{
+    public static class Constants
+    {
+        /// <summary>
+        /// The largest video frame, width by height, that cine conversion writes.
+        /// </summary>
+        public const int kMaxROWS = 1920, kMaxCOLS = 1080;
+
+        public const string cstrMsgUnknownClass = "The object is of an unknown class.";
+    }
+}

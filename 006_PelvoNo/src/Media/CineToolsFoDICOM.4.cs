@@ -192,9 +192,9 @@ namespace PelvoNo.Media
                     // kMax, and all others use the default size.
                     if (sz.Width > sz2.Width || sz.Height > sz2.Height)
                     {
-                        if (sz.Width > Constants.kMaxROWS || sz.Height > Constants.kMaxCOLS)
+                        if (sz.Width > Constants.Constants.kMaxROWS || sz.Height > Constants.Constants.kMaxCOLS)
                         {
-                            fitSize = new Size(Constants.kMaxROWS, Constants.kMaxCOLS);
+                            fitSize = new Size(Constants.Constants.kMaxROWS, Constants.Constants.kMaxCOLS);
                         }
                         else
                         {
