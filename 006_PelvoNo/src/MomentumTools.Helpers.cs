@@ -11,6 +11,18 @@ namespace PelvoNo
     public partial class MomentumTools
     {
         /// <summary>
+        /// Up to iLength characters from iStart; empty for a null string or a start past its end.
+        /// </summary>
+        public static string SafeSubstring(string strInput, int iStart, int iLength)
+        {
+            if (string.IsNullOrEmpty(strInput) || iStart >= strInput.Length)
+            {
+                return string.Empty;
+            }
+            return strInput.FriendlySubstring(iStart, iLength);
+        }
+
+        /// <summary>
         /// Logs the last error of Constants.Globals, with where it happened.
         /// </summary>
         private static void RecordError(string strErrorLocation)

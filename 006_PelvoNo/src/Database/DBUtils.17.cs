@@ -15,7 +15,7 @@ namespace PelvoNo.Database
 			// failed connection or check.
 			bNeededInit = true;
 
-			if (!IsConnected)
+			if (!dbHelper.IsConnected)
 			{
 				return false;
 			}

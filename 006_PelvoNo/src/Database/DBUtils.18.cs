@@ -18,7 +18,7 @@ namespace PelvoNo.Database
         /// </summary>
         private void SaveEventLog(List<string> pLogEntryLines, bool pInfoLogsOnly = false)
         {
-            if (!IsDatabaseConnected())
+            if (!dbHelper.IsConnected)
                 return;
 
             string lInfoEvent;
@@ -223,12 +223,12 @@ namespace PelvoNo.Database
                         lInsertQuery = StringResources.ReadString(52307);
                     }
 
-                    DbCommand lCmd = dbHelper.GetDbCommand(lInsertQuery);
+                    DbCommand lCmd = dbHelper.CreateCommand(lInsertQuery);
                     {
                         // The provider is chosen from DBType. The cast throws if GetDbCommand
                         // returns a command of another provider. Both branches bind the same names
                         // and values and must be kept in step.
-                        if ((int)dbHelper.DBType == EmbeddedData.ReadInt32(17096))
+                        if ((int)dbHelper.DatabaseType == EmbeddedData.ReadInt32(17096))
                         {
                             MySqlCommand mySqlCmd;
                             mySqlCmd = (MySqlCommand) lCmd;

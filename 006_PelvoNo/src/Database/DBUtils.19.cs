@@ -37,11 +37,11 @@ namespace PelvoNo.Database
                     // The parameter count goes into the query text, so it has to match the seven
                     // parameters added below.
                     strQuery = string.Concat(StringResources.ReadString(52878), iParamCount.ToString(), StringResources.ReadString(53344));
-                    cmd = dbHelper.GetSQLCommand(strQuery);
+                    cmd = dbHelper.CreateCommand(strQuery);
 
                     // The cast depends on SqlFlavor. A command from the other provider would throw
                     // InvalidCastException here.
-                    if ((int)dbHelper.SqlFlavor == EmbeddedData.ReadInt32(17120))
+                    if ((int)dbHelper.DatabaseType == EmbeddedData.ReadInt32(17120))
                     {
                         var myCmd = (MySqlCommand)cmd;
 
@@ -79,9 +79,9 @@ namespace PelvoNo.Database
                         // A second command is built with its own parameter count and query text,
                         // but with the same seven values.
                         strQuery = string.Concat(StringResources.ReadString(53434), iParamCount.ToString(), StringResources.ReadString(53344));
-                        cmd = dbHelper.GetSQLCommand(strQuery);
+                        cmd = dbHelper.CreateCommand(strQuery);
 
-                        if ((int)dbHelper.SqlFlavor == EmbeddedData.ReadInt32(17136))
+                        if ((int)dbHelper.DatabaseType == EmbeddedData.ReadInt32(17136))
                         {
                             var myCmd = (MySqlCommand)cmd;
 

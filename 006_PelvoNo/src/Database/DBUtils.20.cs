@@ -202,8 +202,8 @@ namespace PelvoNo.Database
 
                     // Each message gets its own command. Both providers bind the same parameter
                     // names in the same order.
-                    DbCommand insertCommand = dbHelper.PrepareSQLCommand(echoSql);
-                    if (dbHelper.DBType == DBHelper.DATABASE_TYPE.MYSQL)
+                    DbCommand insertCommand = dbHelper.CreateCommand(echoSql);
+                    if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                     {
                         MySqlCommand insertSqlCommand = (MySqlCommand)insertCommand;
                         var msqEchoPool1 = insertSqlCommand.Parameters.AddWithValue(StringResources.ReadString(52713), entryIdAvailable);

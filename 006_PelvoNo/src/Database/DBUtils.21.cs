@@ -39,7 +39,7 @@ namespace PelvoNo.Database
 
                         // The cast must match the provider the helper created. Enum values are
                         // bound as their int codes.
-                        if (dbHelper.DbType == DBType.MySQL)
+                        if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                         {
                             MySqlCommand cmd = (MySqlCommand)MySqlCmd;
                             cmd.Parameters.AddWithValue(MomentumConst.strEventTime, dtEvent);
@@ -71,7 +71,7 @@ namespace PelvoNo.Database
                             qry = qry + 1 + ";";
                             MySqlCmd = dbHelper.CreateCommand(qry);
 
-                            if (dbHelper.DbType == DBType.MySQL)
+                            if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                             {
                                 MySqlCommand cmd = (MySqlCommand)MySqlCmd;
                                 cmd.Parameters.AddWithValue(MomentumConst.strEventTime, dtEvent);

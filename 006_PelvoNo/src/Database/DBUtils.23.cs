@@ -189,8 +189,8 @@ namespace PelvoNo.Database
 
                     // Both providers receive the same seven parameters in the same order. The cast
                     // below must match the provider reported by IsSQLDatabaseMySQL.
-                    cmd = dbHelper.GetSQLCommand(adminLogQuery);
-                    if (IsSQLDatabaseMySQL)
+                    cmd = dbHelper.CreateCommand(adminLogQuery);
+                    if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                     {
                         MySqlCommand sqlCmd = (MySqlCommand)cmd;
                         // Enum values are stored as their names. A value with no defined name is

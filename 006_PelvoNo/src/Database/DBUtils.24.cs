@@ -51,11 +51,11 @@ namespace PelvoNo.Database
                     string strSql = String.Format(strFmt, nFieldSize);
 
                     // Setup the SQL Command/Connection ...
-                    DbCommand cmd = dbHelper.buildCommand(strSql);
+                    DbCommand cmd = dbHelper.CreateCommand(strSql);
                     // The casts below assume buildCommand returns the provider type matching
                     // getSqlType. A mismatch throws InvalidCastException, which the outer catch
                     // logs.
-                    if (dbHelper.getSqlType() == SqlType.MySql)
+                    if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                     {
                         MySqlCommand myCmd = (MySqlCommand)cmd;
                         // Add the System Message Arguements
@@ -117,8 +117,8 @@ namespace PelvoNo.Database
                         string strMySql = String.Format(strMyFmt, nMyFieldSize);
 
                         // Setup the SQL Command/Connection ...
-                        cmd = dbHelper.buildCommand(strMySql);
-                        if (dbHelper.getSqlType() == SqlType.MySql)
+                        cmd = dbHelper.CreateCommand(strMySql);
+                        if (dbHelper.DatabaseType == DBHelper.DBType.MySQL)
                         {
                             MySqlCommand myCmd = (MySqlCommand)cmd;
                             // Add the System Message Arguements

@@ -8,6 +8,11 @@ namespace PelvoNo.Database
     public partial class DBUtils
     {
         /// <summary>
+        /// Set by the program that hosts the IPC events: only its DBUtils records them.
+        /// </summary>
+        public bool IsHostIPC { get; set; }
+
+        /// <summary>
         /// Runs a query on a new connection and returns its rows in ds: the number of rows, or
         /// Globals.intQuery_UNSUCCESSFUL (with strLastErrorMessage set) when it fails.
         /// </summary>
