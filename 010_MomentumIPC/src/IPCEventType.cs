@@ -16,6 +16,12 @@ namespace MomentumIPC
         /// </summary>
         ProgressBar, // 5
         LogInitialized = 100,
-        Unknown
+        Unknown,
+        EventStartApplication,
+        EventEndApplication,
+        EventStopGuardianCommand,
+        EventSkippedEvents,
+        MPPS_N_CREATE,
+        MPPS_N_SET
     }
 }

@@ -59,6 +59,7 @@ namespace MomentumIPC
         SYS_Started,
         SYS_Stopping,
         SYS_PID_Change,
-        Unknown
+        Unknown,
+        MomentumNotRunning
     }
 }

@@ -81,8 +81,8 @@ namespace PelvoNo.Database
 
                     DateTime finalTime = DateTime.MinValue;
 
-                    IPCEventType eventType = IPCEventType.EventUnknown;
-                    MomentumServiceEventType momentumEventType = MomentumServiceEventType.MomentumEventTypeUnknown;
+                    IPCEventType eventType = IPCEventType.Unknown;
+                    MomentumServiceEventType momentumEventType = MomentumServiceEventType.Unknown;
 
                     string parsedMessage = string.Empty;
                     string eventDetails = string.Empty;
@@ -107,7 +107,7 @@ namespace PelvoNo.Database
                     }
                     else
                     {
-                        eventType = IPCEventType.EventUnknown;
+                        eventType = IPCEventType.Unknown;
                     }
 
                     // The details are taken before the time check because both branches use them.
@@ -127,7 +127,7 @@ namespace PelvoNo.Database
                             finalTime = TimeUtilities.GetCurrentTimeInCentral();
                         }
 
-                        momentumEventType = MomentumServiceEventType.MomentumEventTypeMomentumNotRunning;
+                        momentumEventType = MomentumServiceEventType.MomentumNotRunning;
                         eventType = IPCEventType.EventSkippedEvents;
 
                         if (MomentumTools.SafeSubstring(ipcMessage, EmbeddedData.ReadInt32(17332), EmbeddedData.ReadInt32(17336)) == StringResources.ReadString(51822))
@@ -252,7 +252,7 @@ namespace PelvoNo.Database
                 // This closes the connection only if the flag is true after EnsureOpen.
                 if (dbHelperClose == true)
                 {
-                    CloseDb(connection);
+                    connection.Disconnect();
                 }
             }
         }

@@ -160,7 +160,7 @@ namespace PelvoNo.Database
                     // missing from the enum maps to NotDefined before conversion.
                     if (!onlyErrors)
                     {
-                        IPCEventType et = IPCEventType.NotDefined;
+                        IPCEventType et = IPCEventType.Unknown;
                         int iipc = Helpers.BasicHelper.GetSafeIntFromObject(dr["IPCEventType"], 0);
                         if (Enum.IsDefined(typeof(IPCEventType), iipc))
                             et = (IPCEventType)iipc;

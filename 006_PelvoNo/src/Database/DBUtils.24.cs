@@ -41,7 +41,7 @@ namespace PelvoNo.Database
                 try
                 {
                     //  If the connection is currently closed then, open it ...
-                    dbHelper.OpenIfClosed(ref bFinallyConnClose);
+                    EnsureOpen(dbHelper, ref bFinallyConnClose);
 
                     // The SQL Statement ...
                     string strFmt = "insert into HL7LogBuffer " +
@@ -173,7 +173,7 @@ namespace PelvoNo.Database
                     // the caller had open stays open.
                     if (bFinallyConnClose)
                     {
-                        dbHelper.Close();
+                        dbHelper.Disconnect();
                     }
                 }
             }

@@ -186,11 +186,11 @@ namespace PelvoNo.Database
 
                         if (strThisEventLogLine.Contains("[ERROR]"))
                         {
-                            myEventType = IPCEventType.ErrorEvent;
+                            myEventType = IPCEventType.Error;
                         }
                         else if (strThisEventLogLine.Contains("[WARNING]"))
                         {
-                            myEventType = IPCEventType.WarningEvent;
+                            myEventType = IPCEventType.Warning;
                         }
                         else
                         {
@@ -258,12 +258,12 @@ namespace PelvoNo.Database
                         // as a warning.
                         if (UCcurLine.Contains(MySqlLogWarningTag))
                         {
-                            myEventType = IPCEventType.WarningEvent;
+                            myEventType = IPCEventType.Warning;
                             messageStart = UCcurLine.IndexOf(MySqlLogWarningTag) + MySqlLogWarningTag.Length;
                         }
                         else if (UCcurLine.Contains(MySqlLogErrorTag))
                         {
-                            myEventType = IPCEventType.ErrorEvent;
+                            myEventType = IPCEventType.Error;
                             messageStart = UCcurLine.IndexOf(MySqlLogErrorTag) + MySqlLogErrorTag.Length;
                         }
                         else if (UCcurLine.Contains(MySqlLogNoteTag))

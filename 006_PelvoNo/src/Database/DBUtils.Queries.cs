@@ -71,6 +71,20 @@ namespace PelvoNo.Database
             }
         }
     
+        /// <summary>
+        /// Connects the helper when it is not connected; bClose then tells the caller to
+        /// disconnect it again when done, and is cleared for a connection that was already open.
+        /// </summary>
+        private static void EnsureOpen(DBHelper helper, ref bool bClose)
+        {
+            if (helper.IsConnected)
+            {
+                bClose = false;
+                return;
+            }
+            bClose = helper.Connect();
+        }
+
         public void CloseDBConnection(MySqlConnection conn)
         {
             if (conn != null)
