@@ -324,7 +324,7 @@ namespace PelvoNo
                 message = string.Concat(message, " - " + e.Exception.ToString());
                 if (e.Exception.InnerException != null) { message = string.Concat(message, " - " + e.Exception.InnerException.ToString()); }
             }
-            Log(LogLevel.ERROR, message, message, e.Exception);
+            Log(LogLevel.Error, message, message, e.Exception);
         }
 
         /// <summary>

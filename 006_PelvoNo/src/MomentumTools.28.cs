@@ -282,7 +282,7 @@ namespace PelvoNo
                             {
                                 if (apptDTObj == DateTime.Today)
                                 {
-                                    MomentumLogManager.Log(LogLevel.ERROR, dateMessage, patientKey, null);
+                                    MomentumLogManager.Log(LogLevel.Error, dateMessage, patientKey, null);
                                 }
                             }
                             worklistResult.PatientStudy.StudyDate = apptDTObj.Date;
@@ -848,7 +848,7 @@ namespace PelvoNo
                         {
                             logMsg = $"{patientKey}, Internal Error, order not found and a matching Obmelor Order Procedure Code was not found for the patient";
                         }
-                        MomentumLogManager.Log(LogLevel.ERROR, logMsg, patientKey, null);
+                        MomentumLogManager.Log(LogLevel.Error, logMsg, patientKey, null);
                     }
                 }
                 else

@@ -47,6 +47,22 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// A native file time (two 32-bit halves, 100 ns ticks since 1601 UTC), read as a local
+        /// DateTime where the walk compares and lists times.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        internal struct FindFileTime
+        {
+            public uint Low;
+            public uint High;
+
+            public static implicit operator DateTime(FindFileTime time)
+            {
+                return DateTime.FromFileTime(((long)time.High << 32) | time.Low);
+            }
+        }
+
+        /// <summary>
         /// Mirrors the native Unicode find-data record. Field order, types and fixed sizes must
         /// stay as they are, or every field after a change is read from the wrong offset.
         /// </summary>
@@ -54,9 +70,9 @@ namespace PelvoNo
         private struct FindData
         {
             public FileAttributes Attributes;
-            internal System.Runtime.InteropServices.ComTypes.FILETIME CreationTime;
-            internal System.Runtime.InteropServices.ComTypes.FILETIME LastAccessTime;
-            internal System.Runtime.InteropServices.ComTypes.FILETIME LastWriteTime;
+            internal FindFileTime CreationTime;
+            internal FindFileTime LastAccessTime;
+            internal FindFileTime LastWriteTime;
             /// <summary>
             /// The file size is split into two 32-bit halves: (SizeHigh &lt;&lt; 32) |
             /// (uint)SizeLow. SizeHigh 1 and SizeLow 0 give 4294967296 bytes.

@@ -13,6 +13,23 @@ namespace PelvoNo
 
     public partial class MomentumTools
     {
+        // HL7 lines read by ParseHL7File: at most this many lines, a 3-character segment ID, the
+        // message date in MSH-7 and the patient in PID (IDs PID-2..4, name PID-5, birth date
+        // PID-7, sex PID-8), counted in '|'-separated fields from the segment ID at 0.
+        private const int MAX_HL7_MESSAGES_TO_PARSE = 1000;
+        private const int HL7_MSH_ID_SIZE = 3;
+        private const string MODALITY_CTMIS_CODE = "MSH";
+        private const string MODALITY_RADIS_CODE = "PID";
+        private const int HL7_MSH_ID_DATE_ID = 6;
+        private const int HL7_MSH_ID_PATID1 = 2;
+        private const int HL7_MSH_ID_PATID2 = 3;
+        private const int HL7_MSH_ID_PATID3 = 4;
+        private const int HL7_MSH_ID_NAME = 5;
+        private const int HL7_MSH_ID_DOB = 7;
+        private const int HL7_MSH_ID_SEX = 8;
+        private const int HL7_MSH_ID_NUM_ID = 9;
+        private const int STACKTRACE_DEFAULT_SIZE = 1024;
+
         #region Methods
 
         public static bool ParseHL7File(string HL7File, out string PatID1,
@@ -197,24 +214,24 @@ namespace PelvoNo
                 // An error takes precedence over cancellation when choosing the log level.
                 if (ea.Error != null)
                 {
-                    Lvl = LogLevel.ERROR;
+                    Lvl = LogLevel.Error;
                     s = $"MomentumTools::OnSmtpSendCompleted: Completed asynchronous SMTP send, but returned with an error: {ea.Error.Message}";
                     if (ea.Error.InnerException != null)
                         s = $"{s}: {ea.Error.InnerException.Message}";
                 }
                 else if (ea.Cancelled == true)
                 {
-                    Lvl = LogLevel.WARN;
+                    Lvl = LogLevel.Warning;
                     s = @"MomentumTools::OnSmtpSendCompleted: Completed asynchronous SMTP send, but the operation was cancelled.";
                 }
                 else
                 {
-                    Lvl = LogLevel.INFO1;
+                    Lvl = LogLevel.Info;
                     s = @"MomentumTools::OnSmtpSendCompleted: Completed asynchronous SMTP send ok.";
                 }
                 s = $"{s}{MsgInfo}";
 
-                (this).LogMessage(new MomentumLogEvent(Lvl, s, s, @"PelvoNo", ea.Error));
+                Log(new MomLogLine(Lvl, s, s, @"PelvoNo", ea.Error));
             }
         }
         #endregion Methods

@@ -42,6 +42,28 @@ namespace PelvoNo.Database
 		{
 		}
 
+		/// <summary>
+		/// One SQL statement, run as it stands through ExecuteNonQuery.
+		/// </summary>
+		public class PreparedStatement
+		{
+			public readonly string Sql;
+
+			public PreparedStatement(string sql)
+			{
+				Sql = sql;
+			}
+		}
+
+		/// <summary>
+		/// Runs the statement in the helper's database: the number of rows it changed. Errors are
+		/// thrown to the caller.
+		/// </summary>
+		public int ExecuteNonQuery(PreparedStatement statement)
+		{
+			return Database.ExecuteQuery(CreateCommand(statement.Sql));
+		}
+
 		public void setDBConnectionParams(DBType type, string address, string username, string password, string port, string dbname)
 		{
 			dbType = type;

@@ -420,7 +420,7 @@ namespace PelvoNo.Database
                 string shortmsg = string.Format("DBUtils:InitLogBufferTables exception ({0})", msg);
 
                 // The same text is passed as both the short and the long message.
-                Logger.Log(LogLevel.MMS_WARN, shortmsg, shortmsg, ex);
+                Logger.Log(LogLevel.Warning, shortmsg, shortmsg, ex);
             }
 
             // Returns true only when the try block ran to the end without an early return or an

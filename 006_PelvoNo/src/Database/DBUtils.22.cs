@@ -146,7 +146,7 @@ namespace PelvoNo.Database
                 string traceMessage = "Database.DBUtils.InitHL7LogBuffer: " + traceThings;
 
 
-                MLog.log(Logging.LogLevel.WARN, traceMessage, traceMessage, ex);
+                MLog.log(Logging.LogLevel.Warning, traceMessage, traceMessage, ex);
             }
 
             return result;

@@ -190,7 +190,7 @@ namespace PelvoNo.Database
                 string logSnippet = logDesc;
 
                 // log the exception
-                Logger.Instance.Log(LogLevel.ERROR, logDesc, logSnippet, ex);
+                Logger.Instance.Log(LogLevel.Error, logDesc, logSnippet, ex);
             }
 
             // return the results ...

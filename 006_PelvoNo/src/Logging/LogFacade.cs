@@ -15,4 +15,27 @@ namespace PelvoNo.Logging
             Trace.WriteLine(ex == null ? strLogEntry : strLogEntry + Environment.NewLine + ex, logLevel.ToString());
         }
     }
+
+    /// <summary>
+    /// The same log under the name the media and DICOM-series code use, with a title in place of
+    /// the exception where a caller gives one.
+    /// </summary>
+    public static class Common
+    {
+        public static void Log(LogLevel logLevel, string strLogEntry, string strLogEntryNoPHI, Exception ex = null)
+        {
+            PelvoNo.Logging.Log.Error(logLevel, strLogEntry, strLogEntryNoPHI, ex);
+        }
+
+        public static void Log(LogLevel logLevel, string strLogEntry, string strLogEntryNoPHI, string strTitle)
+        {
+            Constants.Globals.ErrorLog.Add(new MomLogLine(logLevel, strLogEntry, strLogEntryNoPHI, strTitle));
+            Trace.WriteLine(strLogEntry, logLevel.ToString());
+        }
+
+        public static void Log(string strTitle, string strLogEntry)
+        {
+            Log(LogLevel.Error, strLogEntry, strLogEntry, strTitle);
+        }
+    }
 }

@@ -12,5 +12,8 @@ public enum LogLevel
     /// <summary>
     /// Not written to any log.
     /// </summary>
-    NoLog = 4
+    NoLog = 4,
+    Trace = 5,
+    Exception = 6,
+    Moderate = 7
 }

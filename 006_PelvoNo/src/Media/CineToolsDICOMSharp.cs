@@ -99,7 +99,7 @@ namespace PelvoNo.Media
                 // Note that due to a race condition in the DoWork event handler, the Cancelled
                 // flag may not have been set, even though CancelAsync was called.
                 message = method + "() was cancelled";
-                Tools.LogError(LogLevel.EXCEPTION, message, message);
+                Tools.LogError(LogLevel.Exception, message, message);
             }
             try
             {
@@ -109,7 +109,7 @@ namespace PelvoNo.Media
                 if (e.Error != null)
                 {
                     message = method + "() threw exception";
-                    Tools.LogError(LogLevel.EXCEPTION, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
+                    Tools.LogError(LogLevel.Exception, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
                 }
                 else if (e.Result != null)
                 {
@@ -117,19 +117,19 @@ namespace PelvoNo.Media
 
                     if (!string.IsNullOrEmpty(result))
                     {
-                        Tools.LogError(LogLevel.WARNING, result, result);
+                        Tools.LogError(LogLevel.Warning, result, result);
                     }
                 }
                 else
                 {
                     message = method + "()  e.Error/e.Result is null";
-                    Tools.LogError(LogLevel.EXCEPTION, message, message);
+                    Tools.LogError(LogLevel.Exception, message, message);
                 }
             }
             catch (Exception ex)
             {
                 message = method + "() threw exception";
-                Tools.LogError(LogLevel.EXCEPTION, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
+                Tools.LogError(LogLevel.Exception, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
             }
 
             bool dummy = bwConvertVideoARE.Set();
@@ -235,14 +235,14 @@ namespace PelvoNo.Media
                 // Note that due to a race condition in the DoWork event handler, the Cancelled
                 // flag may not have been set, even though CancelAsync was called.
                 message = nameof(bwCreateAVI_RunWorkerCompleted) + "() was cancelled";
-                Tools.LogError(LogLevel.EXCEPTION, message, message);
+                Tools.LogError(LogLevel.Exception, message, message);
             }
             try
             {
                 if (e.Error != null)
                 {
                     message = nameof(bwCreateAVI_RunWorkerCompleted) + "() threw exception";
-                    Tools.LogError(LogLevel.EXCEPTION, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
+                    Tools.LogError(LogLevel.Exception, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
                 }
                 else if (e.Result != null)
                 {
@@ -252,20 +252,20 @@ namespace PelvoNo.Media
                     {
                         foreach (string s in r.Log)
                         {
-                            Tools.LogError(LogLevel.EXCEPTION, s, s);
+                            Tools.LogError(LogLevel.Exception, s, s);
                         }
                     }
                 }
                 else
                 {
                     message = nameof(bwCreateAVI_RunWorkerCompleted) + "()  e.Error/e.Result is null";
-                    Tools.LogError(LogLevel.EXCEPTION, message, message);
+                    Tools.LogError(LogLevel.Exception, message, message);
                 }
             }
             catch (Exception ex)
             {
                 message = nameof(bwCreateAVI_RunWorkerCompleted) + "() threw exception";
-                Tools.LogError(LogLevel.EXCEPTION, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
+                Tools.LogError(LogLevel.Exception, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
             }
 
             // This releases the next DoWork waiting in WaitOne. It sits outside every try so it

@@ -115,7 +115,7 @@ namespace PelvoNo.Media {
 									m_Tools.ProgressMax = iTotalFrames;
 								}
 								string progressTitle = Exceptions.PERFORMING_CONVERSIONS + iTotalFrames.ToString();
-								MomentumTools.LogApplicationMessage( LogLevel.Verbose, progressTitle, progressTitle, ApplicationTypes.IMAGECONVERT );
+								MomentumTools.LogApplicationMessage( LogLevel.Trace, progressTitle, progressTitle, ApplicationTypes.IMAGECONVERT );
 							} else {
 								bSuccessfulExport = ( 1 == 0 );
 								string numOfFramesWarning = Exceptions.CONVERT_CINE_PROBLEM_WITH_NUM_OF_FRAMES + DicomTag.NumberOfFrames.ToString();

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using DICOMSharp.Data;
 using DICOMSharp.Data.Elements;
+using PelvoNo.Logging;
 
 namespace PelvoNo.Media
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using PelvoNo.Logging;
 
 namespace PelvoNo.Media
 {
