@@ -61,7 +61,7 @@ namespace PelvoNo
             }
 
             //Load the connection information
-            string PrivateKey = Params.PrivateKey;
+            Stream PrivateKey = Params.PrivateKey;
 
             string strHost = Params.Host;
             string strUser = Params.User;
@@ -99,10 +99,10 @@ namespace PelvoNo
             // key file for PrivateKeyFile.
             if (PrivateKey == null)
             {
-                secpass = Params.Pass.TranslateToSecureString();
+                secpass = ConvertToSecureString(Params.Pass);
                 try
                 {
-                    PasswordAuthenticationMethod passwordAuthenticationMethod = new PasswordAuthenticationMethod(Params.User, secpass.ToUnsecureString());
+                    PasswordAuthenticationMethod passwordAuthenticationMethod = new PasswordAuthenticationMethod(Params.User, ConvertToUnsecureString(secpass));
                     connectionInfo = new ConnectionInfo(strHost, nPort, strUser, passwordAuthenticationMethod);
                 }
                 finally
@@ -324,7 +324,7 @@ namespace PelvoNo
                 message = string.Concat(message, " - " + e.Exception.ToString());
                 if (e.Exception.InnerException != null) { message = string.Concat(message, " - " + e.Exception.InnerException.ToString()); }
             }
-            Log(LogLevel.Error, message, message, e.Exception);
+            Common.Log(LogLevel.Error, message, message, e.Exception);
         }
 
         /// <summary>
