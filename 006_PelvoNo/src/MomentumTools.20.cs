@@ -17,14 +17,14 @@ namespace PelvoNo
 
             try
             {
-                MomentumGuardianLib.MomentumIPC.Instance.Start();
+                CreateGuardianWrapper();
                 _execMethodReturn = guardianService.Call<string>(client => client.GetServiceProperty(hostname, serviceName, propName));
             }
             catch (Exception ex)
             {
                 bSuccess = false;
-                var tbMsg = LogUtility.FormatException("Inbound GetServiceProperty() Failure", ex);
-                LogUtility.Error(tbMsg);
+                var tbMsg = StringHelpers.CreateMultiPartString("Inbound GetServiceProperty() Failure", StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
             }
 
             // Only an exception from the guardian leads to the local fallback; a result the
@@ -41,8 +41,8 @@ namespace PelvoNo
         {
             String strReturn = String.Empty;
 
-            using (var objService = new ManagementObject(WMIUtility.AppendPath(@"\\", hostname, Constants.rootcimv2),
-                                                     Constants.service + ".Name='" + serviceName + "'",
+            using (var objService = new ManagementObject(@"\\" + hostname + @"\root\cimv2",
+                                                     "Win32_Service" + ".Name='" + serviceName + "'",
                                                      null))
             {
 
@@ -59,8 +59,8 @@ namespace PelvoNo
                 }
                 catch (Exception ex)
                 {
-                    var tbMsg = LogUtility.FormatException("GetServicePropertyLocal Failure",ex);
-                    LogUtility.Error(tbMsg);
+                    var tbMsg = StringHelpers.CreateMultiPartString("GetServicePropertyLocal Failure", StringHelpers.GetExceptionDetailsString(ex));
+                    Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
                 }
             }
 
@@ -79,14 +79,14 @@ namespace PelvoNo
 
             try
             {
-                MomentumGuardianLib.MomentumIPC.Instance.Start();
+                CreateGuardianWrapper();
                 intResult = guardianService.Call<int>(client => client.ChangeServiceProperty(hostname, serviceName, strMethodName, propName, propValue));
             }
             catch (Exception ex)
             {
                 bSuccess = false;
-                var tbMsg = LogUtility.FormatException("Inbound ChangeServiceProperty() Failure", ex);
-                LogUtility.Error(tbMsg);
+                var tbMsg = StringHelpers.CreateMultiPartString("Inbound ChangeServiceProperty() Failure", StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
             }
 
             // Only an exception from the guardian leads to the local fallback; a nonzero WMI code
@@ -108,10 +108,10 @@ namespace PelvoNo
 
             // Starts at Success so that a property already holding the requested value reports
             // Success without invoking any method.
-            var intResult = (int)EnumGuardianWMIReturn.Success;
+            var intResult = 0; // WMI's Success
 
-            using (var objService = new ManagementObject(WMIUtility.AppendPath(@"\\", hostname, Constants.rootcimv2),
-                                                     Constants.service + ".Name='" + serviceName + "'",
+            using (var objService = new ManagementObject(@"\\" + hostname + @"\root\cimv2",
+                                                     "Win32_Service" + ".Name='" + serviceName + "'",
                                                      null))
             {
 
@@ -137,15 +137,15 @@ namespace PelvoNo
 
                         // The WMI method's return value becomes the result, so callers see the
                         // provider's code rather than a bool.
-                        intResult = Convert.ToInt32(objService.InvokeMethod(strMethodName, invokeParams, null)[Constants.returnvalue]);
+                        intResult = Convert.ToInt32(objService.InvokeMethod(strMethodName, invokeParams, null)["ReturnValue"]);
 
                     }
                 }
                 catch (Exception ex)
                 {
-                    var tbMsg = LogUtility.FormatException("ChangeServicePropertyLocal Failure",ex);
+                    var tbMsg = StringHelpers.CreateMultiPartString("ChangeServicePropertyLocal Failure", StringHelpers.GetExceptionDetailsString(ex));
 
-                    LogUtility.Error(tbMsg);
+                    Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
                 }
 
             }
@@ -164,14 +164,14 @@ namespace PelvoNo
 
             try
             {
-                MomentumGuardianLib.MomentumIPC.Instance.Start();
+                CreateGuardianWrapper();
                 bResult = guardianService.Call<bool>(client => client.TouchFile(strFile));
             }
             catch (Exception ex)
             {
                 bSuccess = false;
-                var tbMsg = LogUtility.FormatException("TouchFile() Failure: " + strFile, ex);
-                LogUtility.Error(tbMsg);
+                var tbMsg = StringHelpers.CreateMultiPartString("TouchFile() Failure: " + strFile, StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
             }
 
             // A false result from the guardian is returned as is; only an exception leads to the
@@ -203,8 +203,8 @@ namespace PelvoNo
             catch(Exception ex)
             {
                 bResult = false;
-                var tbMsg = LogUtility.FormatException("Unable to TouchFile: " + strFile,ex);
-                LogUtility.Error(tbMsg);                
+                var tbMsg = StringHelpers.CreateMultiPartString("Unable to TouchFile: " + strFile, StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);                
             }
 
             return bResult;
@@ -218,14 +218,14 @@ namespace PelvoNo
 
             try
             {
-                MomentumGuardianLib.MomentumIPC.Instance.Start();
+                CreateGuardianWrapper();
                 bResult = guardianService.Call<bool>(client => client.MoveFile(sourceFile, destFile));
             }
             catch (Exception ex)
             {
                 bSuccess = false;
-                var tbMsg = LogUtility.FormatException("Inbound MoveFile() Failure", ex);
-                LogUtility.Error(tbMsg);
+                var tbMsg = StringHelpers.CreateMultiPartString("Inbound MoveFile() Failure", StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
             }
 
             // A false result from the guardian is returned as is; only an exception leads to the
@@ -254,8 +254,8 @@ namespace PelvoNo
             catch (Exception ex)
             {
                 bResult = false;
-                var errMsg = LogUtility.FormatException("Unable to copy/delete: " + sourceFile + " -> " + destFile, ex);
-                LogUtility.Error(errMsg);
+                var errMsg = StringHelpers.CreateMultiPartString("Unable to copy/delete: " + sourceFile + " -> " + destFile, StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, errMsg, errMsg);
             }
 
             return bResult;
@@ -269,14 +269,14 @@ namespace PelvoNo
 
             try
             {
-                MomentumGuardianLib.MomentumIPC.Instance.Start();
+                CreateGuardianWrapper();
                 bResult = guardianService.Call<bool>(client => client.CopyFile(sourceFile, destFile, bOverwrite));
             }
             catch (Exception ex)
             {
                 bSuccess = false;
-                var tbMsg = LogUtility.FormatException("Inbound CopyFile() Failure", ex);
-                LogUtility.Error(tbMsg);
+                var tbMsg = StringHelpers.CreateMultiPartString("Inbound CopyFile() Failure", StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, tbMsg, tbMsg);
             }
 
             if (bSuccess)
@@ -300,8 +300,8 @@ namespace PelvoNo
             catch (Exception ex)
             {
                 bResult = false;
-                var errMsg = LogUtility.FormatException("Unable to copy: " + sourceFile + " -> " + destFile, ex);
-                LogUtility.Error(errMsg);
+                var errMsg = StringHelpers.CreateMultiPartString("Unable to copy: " + sourceFile + " -> " + destFile, StringHelpers.GetExceptionDetailsString(ex));
+                Logging.Log.Error(Logging.LogLevel.Error, errMsg, errMsg);
             }
 
             return bResult;

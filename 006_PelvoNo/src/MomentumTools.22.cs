@@ -126,7 +126,7 @@ namespace PelvoNo
                   ". Backup will not be performed! Exception error: ",
                   ex.Message);
 
-               Log.Information(PelvoNoConstants.ERROR_TAG, logMsg);
+               Logging.Common.Log(PelvoNoConstants.ERROR_TAG, logMsg);
 
                return bkRet;
             }
@@ -196,8 +196,8 @@ namespace PelvoNo
 
                   string errorMsg =
                            PelvoNoConstants.PRODUCT_NAME +
-                           Log.ErrMsg.CouldntFindBackupDir + prevBackDir;
-                  Log.Information(PelvoNoConstants.ERROR_TAG, errorMsg);
+                           PelvoNoConstants.COULDNT_FIND_BACKUP_DIR + prevBackDir;
+                  Logging.Common.Log(PelvoNoConstants.ERROR_TAG, errorMsg);
 
                   return bkRet;
                }
@@ -226,7 +226,7 @@ namespace PelvoNo
             // token.
             if (proc != null && !proc.HasExited)
             {
-               proc.TerminateWithToken(token);
+               proc.Wait(token);
             }
 
             string creatingMsg = PelvoNoConstants.CREATING_BACKUP_DIR_MSG;
@@ -248,7 +248,7 @@ namespace PelvoNo
                // log on process exit code
                string logMsg = creatingMsg + " Process exit code: " + proc.ExitCode.ToString();
 
-               Log.Information(PelvoNoConstants.ERROR_TAG, logMsg);
+               Logging.Common.Log(PelvoNoConstants.ERROR_TAG, logMsg);
 
                return bkRet;
             }
@@ -271,33 +271,33 @@ namespace PelvoNo
 
       public static bool StartMariaDb()
       {
-         if (WindowsServices.IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME))
+         if (IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME, out _))
             return true;
 
          // The result comes from re-checking the service after the 30-second wait, not from the
          // start call. An already running service returns true without a start.
-         WindowsServices.StartService(PelvoNoConstants.MARIA_SERVICE_NAME, RemoteConstants.WAIT_30SEC);
+         StartService(PelvoNoConstants.MARIA_SERVICE_NAME, 30000);
 
-         return WindowsServices.IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME);
+         return IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME, out _);
       }
 
       public static bool StopMariaDb()
       {
-         if (!WindowsServices.IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME))
+         if (!IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME, out _))
             return true;
 
          // Success means the service is no longer running after the wait. An already stopped
          // service returns true at once.
-         WindowsServices.StopService(PelvoNoConstants.MARIA_SERVICE_NAME, RemoteConstants.WAIT_30SEC);
+         StopService(PelvoNoConstants.MARIA_SERVICE_NAME, 30000);
 
-         return WindowsServices.IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME) == false;
+         return IsServiceRunning(PelvoNoConstants.MARIA_SERVICE_NAME, out _) == false;
       }
 
       #endregion
 
       public static bool IsMariaDbRunning()
       {
-         return WindowsServices.TryCheckProcessButNotServiceStatus(PelvoNoConstants.MARIA_SERVICE_NAME, out var _);
+         return IsServiceRunningLocal(PelvoNoConstants.MARIA_SERVICE_NAME, out var _);
       }
       #endregion // Db Backup / Restore
    }

@@ -23,6 +23,14 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// The message of the exception and of each inner exception.
+        /// </summary>
+        public static string GetAllExceptionMessages(Exception ex)
+        {
+            return StringHelpers.GetExceptionDetailsString(ex);
+        }
+
+        /// <summary>
         /// Logs the last error of Constants.Globals, with where it happened.
         /// </summary>
         private static void RecordError(string strErrorLocation)

@@ -22,6 +22,12 @@ namespace MomentumIPC
         EventStopGuardianCommand,
         EventSkippedEvents,
         MPPS_N_CREATE,
-        MPPS_N_SET
+        MPPS_N_SET,
+        /// <summary>
+        /// A line of the database server's error log: a note, its start and its stop.
+        /// </summary>
+        DBEvent,
+        StartEvent,
+        StopEvent
     }
 }

@@ -54,6 +54,24 @@ namespace PelvoNo.Database
             public const int ToDateMinLength = 15, ToDateLength = 15;
         }
     }
+
+    /// <summary>
+    /// Where ParseMySqlLogLines finds the parts of an error-log line in the two layouts above:
+    /// "2024-02-13 18:43:15 0 [Note] text" and "240213 18:43:15 [Note] text". A line that starts
+    /// with "-mysql-" marks a server start, one that starts with "--- " a stop; a shorter line
+    /// continues the one before it.
+    /// </summary>
+    public enum MySqlLogFileLineConsts
+    {
+        MinLineLength = 15,
+        StartEventStartChar = 0, StartEventLength = 7, StartEventMinLineLength = 6,
+        StopEventStartChar = 0, StopEventLength = 4, StopEventMinLineLength = 3,
+        YearStartChar = 0, YearLength = 4, MonthStartChar = 5, MonthLength = 2, DayStartChar = 8, DayLength = 2, TimeStartChar = 11, TimeLength = 8,
+        OldYearStartChar = 0, OldYearLength = 2, OldMonthStartChar = 2, OldMonthLength = 2, OldDayStartChar = 4, OldDayLength = 2, OldTimeStartChar = 7, OldTimeLength = 8,
+        // MySQL 8 writes an error code such as "[MY-010116]" after the level.
+        CodeTagLength = 11,
+        LogMessageStartChar = 20, FallbackLogMessageStartChar = 0
+    }
 }
 
 namespace PelvoNo.Database
@@ -90,6 +108,14 @@ namespace PelvoNo.Database
             ERROR_INDEX_EDIT_FAILED = "Edit Index Failed";
 
         public const char LEFT_PAREN_CHR = '(';
+    }
+
+    public static class MomentumConstants
+    {
+        /// <summary>
+        /// The extension of MariaDB's error log.
+        /// </summary>
+        public const string LOGGING_EXTENSION = ".err";
     }
 
     public static class DatabaseDefines

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PelvoNo.Logging;
 using Support;
 
 namespace PelvoNo.Database
@@ -15,7 +16,7 @@ namespace PelvoNo.Database
         /// </summary>
         public void UpdateDBFileSizes(string strSerID, bool bArchive = false)
         {
-            if (IsEnabled)
+            if (dbHelper.IsConnected)
             {
                 try
                 {
@@ -23,7 +24,7 @@ namespace PelvoNo.Database
                     // updates below never interleave with other callers.
                     lock (dbHelper)
                     {
-                        if (dbHelper.Connect(databaseName))
+                        if (dbHelper.Connect() && dbHelper.UseDatabase(databaseName))
                         {
                             int iPatientID = 0;
                             int iStudyID = 0;
@@ -153,7 +154,7 @@ namespace PelvoNo.Database
                 {
                     // Errors are logged and swallowed, so the caller never learns that the sizes
                     // were left partly updated.
-                    MLogging.WriteToFile("Error updating database file sizes", StringResources.ReadString(1722) + ExceptionHandling.ExceptionMessage(e));
+                    Common.Log("Error updating database file sizes", StringResources.ReadString(1722) + StringHelpers.GetExceptionDetailsString(e));
                 }
             }
         }

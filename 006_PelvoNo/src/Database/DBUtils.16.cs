@@ -35,10 +35,10 @@ namespace PelvoNo.Database
 
                 try
                 {
-                    MySQLUtilities.OpenConnection(dbh, ref bMustBeDisposed);
+                    EnsureOpen(dbh, ref bMustBeDisposed);
 
                     //Check to see DICOM buffer is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, VendorDB.DICOM_LOG_BUFFER_TABLE_NAME);
+                    currentVersion = VendorDB.GetBufferTableVersion(this, VendorDB.DICOM_LOG_BUFFER_TABLE_NAME);
                     // Version 0 means the table must be built. The DROP IF EXISTS before the
                     // CREATE replaces any table of that name, so its rows are lost. Any other
                     // version that is not INCOMPLETE_TABLE leaves the existing table and its rows
@@ -73,7 +73,7 @@ namespace PelvoNo.Database
 
                         // On failure, tables for the remaining kinds are not created, and the
                         // status table is not created either.
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -88,7 +88,7 @@ namespace PelvoNo.Database
                     }
 
                     //Check to see DICOM backlog is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, "dicom_log_backlog");
+                    currentVersion = VendorDB.GetBufferTableVersion(this, "dicom_log_backlog");
                     // The backlog name is a literal here and in the release step below. It must
                     // match the name used in the CREATE statement.
                     if (currentVersion == 0)
@@ -113,7 +113,7 @@ namespace PelvoNo.Database
                         sqlTrans.Append("  `transferring` VARCHAR(5) NOT NULL,");
                         sqlTrans.Append("  PRIMARY KEY(`iddicom_log_backlog`));");
 
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -125,7 +125,7 @@ namespace PelvoNo.Database
                     }
 
                     //Check to see Service buffer is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, VendorDB.SERVICE_LOG_BUFFER_TABLE_NAME);
+                    currentVersion = VendorDB.GetBufferTableVersion(this, VendorDB.SERVICE_LOG_BUFFER_TABLE_NAME);
                     // The service tables have no study_date, accession_number or mrn columns,
                     // unlike the DICOM and HL7 tables.
                     if (currentVersion == 0)
@@ -147,7 +147,7 @@ namespace PelvoNo.Database
                         sqlTrans.Append("  `transferring` VARCHAR(5) NOT NULL,");
                         sqlTrans.Append("  PRIMARY KEY(`idservice_log_buffer`));");
 
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -159,7 +159,7 @@ namespace PelvoNo.Database
                     }
 
                     //Check to see Service backlog is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, "service_log_backlog");
+                    currentVersion = VendorDB.GetBufferTableVersion(this, "service_log_backlog");
                     if (currentVersion == 0)
                     {
                         StringBuilder sqlTrans = new System.Text.StringBuilder();
@@ -179,7 +179,7 @@ namespace PelvoNo.Database
                         sqlTrans.Append("  `transferring` VARCHAR(5) NOT NULL,");
                         sqlTrans.Append("  PRIMARY KEY(`idservice_log_backlog`));");
 
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -191,7 +191,7 @@ namespace PelvoNo.Database
                     }
 
                     //Check to see HL7 buffer is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, VendorDB.HL7_LOG_BUFFER_TABLE_NAME);
+                    currentVersion = VendorDB.GetBufferTableVersion(this, VendorDB.HL7_LOG_BUFFER_TABLE_NAME);
                     if (currentVersion == 0)
                     {
                         StringBuilder sqlTrans = new System.Text.StringBuilder();
@@ -214,7 +214,7 @@ namespace PelvoNo.Database
                         sqlTrans.Append("  `transferring` VARCHAR(5) NOT NULL,");
                         sqlTrans.Append("  PRIMARY KEY(`idhl7_log_buffer`));");
 
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -226,7 +226,7 @@ namespace PelvoNo.Database
                     }
 
                     //Check to see HL7 backlog is there
-                    currentVersion = VendorInstaller.VendorDB.GetBufferTableVersion(this, "hl7_log_backlog");
+                    currentVersion = VendorDB.GetBufferTableVersion(this, "hl7_log_backlog");
                     if (currentVersion == 0)
                     {
                         StringBuilder sqlTrans = new System.Text.StringBuilder();
@@ -249,7 +249,7 @@ namespace PelvoNo.Database
                         sqlTrans.Append("  `transferring` VARCHAR(5) NOT NULL,");
                         sqlTrans.Append("  PRIMARY KEY(`idhl7_log_backlog`));");
 
-                        if (!MySQLUtilities.Execute(this, sqlTrans.ToString()))
+                        if (!ExecuteSql(sqlTrans.ToString()))
                         {
                             return false;
                         }
@@ -282,7 +282,7 @@ namespace PelvoNo.Database
                     // database. NULL titles are not affected by this.
                     sb.Append("UNIQUE INDEX `title_UNIQUE` (`title` ASC))");
 
-                    if (!MySQLUtilities.Execute(this, sb.ToString()))
+                    if (!ExecuteSql(sb.ToString()))
                     {
                         return false;
                     }
@@ -295,7 +295,7 @@ namespace PelvoNo.Database
                             // transferring is text, so the count and the update must compare
                             // against the literals 'true' and 'false'. Any row still marked 'true'
                             // was claimed by a send that never finished.
-                            int dicomPending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `dicom_log_buffer` WHERE `transferring` = 'true';"));
+                            int dicomPending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `dicom_log_buffer` WHERE `transferring` = 'true';"));
                             if (dicomPending != 0)
                             {
                                 bDICOMNeededInit = true;
@@ -304,19 +304,19 @@ namespace PelvoNo.Database
                                     // Setting the rows back to 'false' returns them to the pool to
                                     // be sent again. The flag is set before the update, so on
                                     // failure the caller gets false with the flag already true.
-                                    if (!MySQLUtilities.Execute(this, "UPDATE `dicom_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                    if (!ExecuteSql("UPDATE `dicom_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                     {
                                         return false;
                                     }
                                 }
                             }
-                            dicomPending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `dicom_log_backlog` WHERE `transferring` = 'true';"));
+                            dicomPending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `dicom_log_backlog` WHERE `transferring` = 'true';"));
                             if (dicomPending != 0)
                             {
                                 bDICOMNeededInit = true;
                                 if (dicomPending > 0)
                                 {
-                                    if (!MySQLUtilities.Execute(this, "UPDATE `dicom_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                    if (!ExecuteSql("UPDATE `dicom_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                     {
                                         return false;
                                     }
@@ -329,25 +329,25 @@ namespace PelvoNo.Database
                     {
                         if (VendorDB.GetBufferTableVersion(this, "service_log_backlog") > 0)
                         {
-                            int servicePending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `service_log_buffer` WHERE `transferring` = 'true';"));
+                            int servicePending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `service_log_buffer` WHERE `transferring` = 'true';"));
                             if (servicePending != 0)
                             {
                                 bServiceNeededInit = true;
                                 if (servicePending > 0)
                                 {
-                                    if (!MySQLUtilities.Execute(this, "UPDATE `service_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                    if (!ExecuteSql("UPDATE `service_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                     {
                                         return false;
                                     }
                                 }
                             }
-                            servicePending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `service_log_backlog` WHERE `transferring` = 'true';"));
+                            servicePending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `service_log_backlog` WHERE `transferring` = 'true';"));
                             if (servicePending != 0)
                             {
                                 bServiceNeededInit = true;
                                 if (servicePending > 0)
                                 {
-                                    if (!MySQLUtilities.Execute(this, "UPDATE `service_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                    if (!ExecuteSql("UPDATE `service_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                     {
                                         return false;
                                     }
@@ -360,25 +360,25 @@ namespace PelvoNo.Database
                     // checks joined by && instead of nested.
                     if (VendorDB.GetBufferTableVersion(this, VendorDB.HL7_LOG_BUFFER_TABLE_NAME) > 0 && VendorDB.GetBufferTableVersion(this, "hl7_log_backlog") > 0)
                     {
-                        int hl7Pending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `hl7_log_buffer` WHERE `transferring` = 'true';"));
+                        int hl7Pending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `hl7_log_buffer` WHERE `transferring` = 'true';"));
                         if (hl7Pending != 0)
                         {
                             bHL7NeededInit = true;
                             if (hl7Pending > 0)
                             {
-                                if (!MySQLUtilities.Execute(this, "UPDATE `hl7_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                if (!ExecuteSql("UPDATE `hl7_log_buffer` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                 {
                                     return false;
                                 }
                             }
                         }
-                        hl7Pending = Convert.ToInt32(MySQLUtilities.ExecuteScalar(this, "SELECT COUNT(*) FROM `hl7_log_backlog` WHERE `transferring` = 'true';"));
+                        hl7Pending = Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM `hl7_log_backlog` WHERE `transferring` = 'true';"));
                         if (hl7Pending != 0)
                         {
                             bHL7NeededInit = true;
                             if (hl7Pending > 0)
                             {
-                                if (!MySQLUtilities.Execute(this, "UPDATE `hl7_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
+                                if (!ExecuteSql("UPDATE `hl7_log_backlog` SET `transferring` = 'false' WHERE `transferring` = 'true';"))
                                 {
                                     return false;
                                 }
@@ -395,7 +395,7 @@ namespace PelvoNo.Database
                         // bMustBeDisposed, that it opened it here, so a connection the caller
                         // already had open stays open. Because this is in a finally, it also runs
                         // on every early return false above.
-                        MySQLUtilities.CloseConnection(dbh);
+                        dbh.Disconnect();
                     }
 
 
@@ -420,7 +420,7 @@ namespace PelvoNo.Database
                 string shortmsg = string.Format("DBUtils:InitLogBufferTables exception ({0})", msg);
 
                 // The same text is passed as both the short and the long message.
-                Logger.Log(LogLevel.Warning, shortmsg, shortmsg, ex);
+                Log.Error(LogLevel.Warning, shortmsg, shortmsg, ex);
             }
 
             // Returns true only when the try block ran to the end without an early return or an

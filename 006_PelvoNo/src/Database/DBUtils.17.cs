@@ -26,7 +26,7 @@ namespace PelvoNo.Database
 					bool flag4 = false;
 					bool flag5 = false;
 					bool flag6 = false;
-					if (!DB_DICOM_Storage_Exists(out flag4, out flag5, out flag6))
+					if (!LogBufferTablesExist(out flag4, out flag5, out flag6))
 					{
 						return false;
 					}
@@ -111,7 +111,7 @@ namespace PelvoNo.Database
 					text = text + StringResources.ReadString(821) + ex.InnerException.Message;
 				}
 				string message = string.Concat(StringResources.ReadString(51503), text);
-				Logger.Log(LogLevel.Error, message, message, ex);
+				Log.Error(LogLevel.Error, message, message, ex);
 			}
 			return flag;
 		}

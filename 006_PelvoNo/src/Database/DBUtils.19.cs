@@ -19,7 +19,7 @@ namespace PelvoNo.Database
             var bRetVal = EmbeddedData.ReadInt32(17104) != 0;
 
             // Before initialization nothing is written and a fixed flag is returned at once.
-            if (!IsInit)
+            if (!dbHelper.IsConnected)
             {
                 return EmbeddedData.ReadInt32(17108) != 0;
             }
@@ -116,7 +116,7 @@ namespace PelvoNo.Database
                 bRetVal = EmbeddedData.ReadInt32(17140) != 0;
                 var strShortMsg = StringResources.ReadString(53900);
                 var strFullMsg = string.Concat(strShortMsg, StringResources.ReadString(688), ex.Message);
-                Log.Report((LogLevel)EmbeddedData.ReadInt32(17144), strFullMsg, strShortMsg, ex);
+                Log.Error((LogLevel)EmbeddedData.ReadInt32(17144), strFullMsg, strShortMsg, ex);
             }
 
             return bRetVal;
@@ -129,7 +129,7 @@ namespace PelvoNo.Database
             // The out parameter is set before any early return, so callers always get a value.
             bNeededInit = EmbeddedData.ReadInt32(17152) != 0;
 
-            if (!IsInit)
+            if (!dbHelper.IsConnected)
             {
                 return EmbeddedData.ReadInt32(17156) != 0;
             }
@@ -140,7 +140,7 @@ namespace PelvoNo.Database
                 {
                     bool bErrBufferEnabled, bDICOMLogBufferEnabled, bOtherEnabled;
                     // With service logging off the method returns before the log file is opened.
-                    if (!IsServiceLoggingEnabled(out bErrBufferEnabled, out bDICOMLogBufferEnabled, out bOtherEnabled))
+                    if (!LogBufferTablesExist(out bErrBufferEnabled, out bDICOMLogBufferEnabled, out bOtherEnabled))
                     {
                         return EmbeddedData.ReadInt32(17164) != 0;
                     }
@@ -237,7 +237,7 @@ namespace PelvoNo.Database
 
                 var strFullMsg = StringResources.ReadString(53961) + strAdditional;
                 // The same text goes in as both the short and the full message.
-                Log.Report((LogLevel)EmbeddedData.ReadInt32(17224), strFullMsg, strFullMsg, ex);
+                Log.Error((LogLevel)EmbeddedData.ReadInt32(17224), strFullMsg, strFullMsg, ex);
             }
 
             return bRetVal;

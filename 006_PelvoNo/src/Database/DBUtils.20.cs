@@ -14,7 +14,7 @@ namespace PelvoNo.Database
         private void SaveIpcEvents(List<string> ipcMessages, bool hasTimestamps = false)
         {
             // If the check fails, nothing is padded or written.
-            if (!CheckAndIfNeedPurgeIPCMessLogDBTables())
+            if (!IsHostIPC)
             {
                 return;
             }

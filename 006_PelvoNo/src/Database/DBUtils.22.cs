@@ -21,7 +21,7 @@ namespace PelvoNo.Database
             bool result = false;
             bNeededInit = false;
 
-            if (!IsConnected())
+            if (!dbHelper.IsConnected)
             {
                 return false;
             }
@@ -35,8 +35,8 @@ namespace PelvoNo.Database
                 {
                     // SetCurrentDb may set isNewDb. The finally block disposes the helper only in
                     // that case, so the shared dbHelper stays open.
-                    SetCurrentDb(db, ref isNewDb);
-                    if (!GetStoredProcedures(out bool procExistsInitHL7LogBuffer, out bool procExistsGetNextHL7LogBufferRow, out bool procExistsReleaseHL7LogBuffer))
+                    EnsureOpen(db, ref isNewDb);
+                    if (!LogBufferTablesExist(out bool procExistsInitHL7LogBuffer, out bool procExistsGetNextHL7LogBufferRow, out bool procExistsReleaseHL7LogBuffer))
                     {
                         return false;
                     }
@@ -128,7 +128,7 @@ namespace PelvoNo.Database
                 }
                 finally
                 {
-                    if (isNewDb) { db.Dispose(); }
+                    if (isNewDb) { db.Disconnect(); }
                 }
             }
             catch (Exception ex)
@@ -146,7 +146,7 @@ namespace PelvoNo.Database
                 string traceMessage = "Database.DBUtils.InitHL7LogBuffer: " + traceThings;
 
 
-                MLog.log(Logging.LogLevel.Warning, traceMessage, traceMessage, ex);
+                Log.Error(Logging.LogLevel.Warning, traceMessage, traceMessage, ex);
             }
 
             return result;

@@ -25,7 +25,7 @@ namespace PelvoNo.Database
             bool bRet = false;
 
             // If we're using MariaDb, do nothing here. 
-            if (DBUtils.IsMariaDb(dbHelper)) // Failure case is handled internally
+            if (IsMariaDb10pt2OrLater) // Failure case is handled internally
             {
                 // MariaDb reports success without writing anything, so no HL7 or MPPS rows are
                 // kept for it.
@@ -104,7 +104,7 @@ namespace PelvoNo.Database
                     }
 
                     // Do the Database Transaction ...
-                    dbHelper.executeNonQuery(cmd);
+                    cmd.ExecuteNonQuery();
 
                     // Is this a MPPS Event, we should also store this here ...
                     if ((etIpc == IPCEventType.MPPS_N_CREATE)
@@ -162,7 +162,7 @@ namespace PelvoNo.Database
                         }
 
                         // Do the Database Transaction ...
-                        dbHelper.executeNonQuery(cmd);
+                        cmd.ExecuteNonQuery();
                     }
 
 
@@ -190,7 +190,7 @@ namespace PelvoNo.Database
                 string logSnippet = logDesc;
 
                 // log the exception
-                Logger.Instance.Log(LogLevel.Error, logDesc, logSnippet, ex);
+                Log.Error(LogLevel.Error, logDesc, logSnippet, ex);
             }
 
             // return the results ...
@@ -267,8 +267,8 @@ namespace PelvoNo.Database
                 // The 10.2+ version supports a Sql Db VARIABLE call!
                 string varMsg = "'log_error'";
                 // The variable name is passed with its single quotes included.
-                sqlCmd = DBUtilsDriver.GetGlobalSqlVariable(this, varMsg, bIsMySql56OrLater);
-                sqlLog = StringHelpers.StringTrim(sqlCmd);
+                sqlCmd = StringHelpers.GetStringFromDbField(GetSelectFieldFromDB("SHOW GLOBAL VARIABLES WHERE Variable_name = " + varMsg, 1), false);
+                sqlLog = sqlCmd.Trim();
                 if (!string.IsNullOrEmpty(sqlLog))
                 {
                     logName = sqlLog;
@@ -280,12 +280,12 @@ namespace PelvoNo.Database
                 if (bIsMySql56OrLater)
                 {
                     sqlCmd = "SELECT @@log_error";
-                    sqlLog = StringHelpers.StringTrim(DBUtilsDriver.GetSqlVariable(this, sqlCmd, bIsMySql56OrLater));
+                    sqlLog = StringHelpers.GetStringFromDbField(ExecuteScalar(sqlCmd), true);
                 }
                 else // MySql 5.5
                 {
                     sqlCmd = "SELECT @@log_error";
-                    sqlLog = StringHelpers.StringTrim(DBUtilsDriver.GetSqlVariable(this, sqlCmd, bIsMySql56OrLater));
+                    sqlLog = StringHelpers.GetStringFromDbField(ExecuteScalar(sqlCmd), true);
                 }
 
                 if (!string.IsNullOrEmpty(sqlLog))
@@ -304,11 +304,11 @@ namespace PelvoNo.Database
                     // The PathName value can be read from the service configuration whether or not
                     // the database is running.
                     string serviceName = "Momentum MySQL";
-                    logName = DBUtilsDriver.GetServicePathNameInformation(queryValue, serviceName);
+                    logName = MomentumTools.GetServiceProperty(".", serviceName, queryValue);
                     if (!string.IsNullOrWhiteSpace(logName))
                     {
                         // Remove any quotes
-                        logName = StringHelpers.RemoveDoubleQuotes(logName);
+                        logName = logName.Replace("\"", string.Empty);
 
                         // MariaDB log is in .err instead of .log
                         logName = Path.ChangeExtension(logName, MomentumConstants.LOGGING_EXTENSION);

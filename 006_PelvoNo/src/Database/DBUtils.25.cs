@@ -10,6 +10,7 @@ using MySql.Data.MySqlClient;
 using DICOMSharp;
 using Dicom;
 using MomentumIPC;
+using PelvoNo.Logging;
 
 namespace PelvoNo.Database
 {
@@ -43,7 +44,7 @@ namespace PelvoNo.Database
                         return false;
                     }
 
-                    strThisLogFile = PelvoNo.Database.DBUtils.GetDBErrorLogPath(this, bIsMySql56OrLater, bIsMariaDb10pt2OrLater);
+                    strThisLogFile = GetDbLogFilename(bIsMySql56OrLater, bIsMariaDb10pt2OrLater);
                     if(!string.IsNullOrEmpty(strThisLogFile))
                         strMySqlLogFile = strThisLogFile;
                 }
@@ -67,7 +68,7 @@ namespace PelvoNo.Database
 
                         if (!String.IsNullOrEmpty(lastLine))
                         {
-                            DateTime dtNow = GetLineDate(lastLine, bIsMySql56OrLater, bIsMariaDb10pt2OrLater);
+                            DateTime dtNow = ParseDateTimeFromMySqlLogEntry(lastLine, bIsMySql56OrLater, bIsMariaDb10pt2OrLater);
                             // A line with no readable date takes the date of the line handled just
                             // before it, which is the next line down in the file.
                             if (dtNow == DateTime.MinValue)
@@ -150,8 +151,8 @@ namespace PelvoNo.Database
             catch (Exception ex)
             {
                 bSuccess = false;
-                string strMessage = String.Format("{0}{1}", "ReadMysqlErrorLog - ", Basic.GetExceptionDetails(ex));
-                MyLogger.Default.LogSqlErrorDetails(strMessage);
+                string strMessage = String.Format("{0}{1}", "ReadMysqlErrorLog - ", StringHelpers.GetExceptionDetailsString(ex));
+                Log.Error(LogLevel.Error, strMessage, strMessage);
             }
 
             return bSuccess;

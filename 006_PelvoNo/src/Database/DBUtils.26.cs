@@ -247,7 +247,9 @@ namespace PelvoNo.Database
 		{
 			Startup = 0,
 			Shutdown = 1,
-			None = 2
+			None = 2,
+			FirstMatch = 3,
+			Immediate = 4
 		} // DbLogStopPoint
 	} // class DBUtils
 } // PelvoNo.Database

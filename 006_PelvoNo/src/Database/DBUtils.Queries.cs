@@ -85,6 +85,23 @@ namespace PelvoNo.Database
             bClose = helper.Connect();
         }
 
+        /// <summary>
+        /// The folder of the server's tools (basedir/bin), ending with a separator.
+        /// </summary>
+        public string GetExePathDbTool()
+        {
+            return System.IO.Path.Combine(MariaDbBaseDir, "bin") + System.IO.Path.DirectorySeparatorChar;
+        }
+
+        /// <summary>
+        /// Starts a tool; null when it can't be started.
+        /// </summary>
+        public Utils.ProcessUtil RunExe(string strExe, string strArgs)
+        {
+            var proc = new Utils.ProcessUtil(strExe, strArgs);
+            return proc.Start() ? proc : null;
+        }
+
         public void CloseDBConnection(MySqlConnection conn)
         {
             if (conn != null)

@@ -14,6 +14,14 @@ namespace PelvoNo.Logging
             Constants.Globals.Log(logLevel, strLogEntry, strLogEntryNoPHI, ex);
             Trace.WriteLine(ex == null ? strLogEntry : strLogEntry + Environment.NewLine + ex, logLevel.ToString());
         }
+
+        /// <summary>
+        /// The text of a log line as MomLogLine.Print writes it: what follows its last tab.
+        /// </summary>
+        public static string GetFlanksFromSqlRecord(string strLogLine)
+        {
+            return strLogLine.Substring(strLogLine.LastIndexOf('\t') + 1).Trim();
+        }
     }
 
     /// <summary>
