@@ -29,5 +29,6 @@ public enum ExportFailCode
     ObmelorAPIProviderMissing = 18,
 	ObmelorAPIProviderNotFound = 19,
 	ObmelorAPIPatientIDMissing = 20,
-	ObmelorAPIStudyDateMissing = 21
+	ObmelorAPIStudyDateMissing = 21,
+	ValidationErrorMissingPatientDetails = 22
 }

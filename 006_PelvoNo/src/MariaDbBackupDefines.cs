@@ -11,7 +11,7 @@ namespace PelvoNo
     /// </summary>
     public static class PelvoNoConstants
     {
-        public const string PRODUCT_NAME = "Momentum", ERROR_TAG = "Error", MARIA_SERVICE_NAME = "MariaDB";
+        public const string PRODUCT_NAME = "Momentum", ERROR_TAG = "Error", MARIA_SERVICE_NAME = Constants.Globals.conMariaDBServiceName;
         public const string BACKUP_DIR_PREFIX = "Backup";
         public static readonly string INCREMENTAL_IDX_PREFIX = Path.DirectorySeparatorChar + "full";
         public static readonly string INC_BACKUP_DIR_PREFIX = Path.DirectorySeparatorChar + "inc";

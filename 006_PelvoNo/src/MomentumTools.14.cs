@@ -48,7 +48,7 @@ namespace PelvoNo {
 
                 // A field missing from PS.Fields adds neither a value nor a delimiter. A field
                 // that is present but empty is written as "-" so its position stays visible.
-                if (!PS.Fields.Contains(strKey)) {
+                if (!PS.Fields.ContainsKey(strKey)) {
                     continue;
                 }
 

@@ -42,7 +42,7 @@ namespace PelvoNo
             {
                 if (thisPS.Fields.ContainsKey(MomentumConst.ADDITIONAL_DEMOGRAPHICS_MISSING))
                 {
-                    strMissingInfo = thisPS.Fields[MomentumConst.ADDITIONAL_DEMOGRAPHICS_MISSING];
+                    strMissingInfo = thisPS.Fields[MomentumConst.ADDITIONAL_DEMOGRAPHICS_MISSING] as string;
                 }
             }
             if (ret)
@@ -163,7 +163,7 @@ namespace PelvoNo
         /// </summary>
         public static GuardianTestResult TestGuardianRegistryAccess(string strRegHive, string strRegKey)
         {
-            GuardianTestResult testResult = GuardianTestResult.SUCCESS;
+            GuardianTestResult testResult = GuardianTestResult.Success;
 
             bool currentRegKeyWriteableState = false;
             bool desiredRegKeyWriteableState = false;
@@ -186,8 +186,8 @@ namespace PelvoNo
                 {
                     strMessage += ", Caused by:" + e.InnerException.Message;
                 }
-                testResult = GuardianTestResult.COMMUNICATION_FAILED_ACCESS_DENIED;
-                GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                testResult = GuardianTestResult.AccessDenied;
+                Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
             }
             catch (Exception e)
             {
@@ -196,17 +196,17 @@ namespace PelvoNo
                 {
                     strMessage += ", Caused by:" + e.InnerException.Message;
                 }
-                testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
-                GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                testResult = GuardianTestResult.Failure;
+                Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
             }
 
             // Creation is tried only when the existence check succeeded and reported the key
             // absent.
-            if (testResult == GuardianTestResult.SUCCESS && !currentRegKeyWriteableState)
+            if (testResult == GuardianTestResult.Success && !currentRegKeyWriteableState)
             {
                 try
                 {
-                    currentRegKeyWriteableState = guardianService.Call(c => c.CreateRegKey(strRegHive, strRegKey));
+                    currentRegKeyWriteableState = guardianService.Call(c => c.RegCreateSubKey(strRegHive, strRegKey));
                 }
                 catch (UnauthorizedAccessException e)
                 {
@@ -215,8 +215,8 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_ACCESS_DENIED;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.AccessDenied;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
                 catch (Exception e)
                 {
@@ -225,17 +225,17 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.Failure;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
 
                 // Returns early, before any value is written, so there is nothing to delete. A
                 // false result with no exception still counts as a failure.
                 if (!currentRegKeyWriteableState)
                 {
-                    if (testResult == GuardianTestResult.SUCCESS)
+                    if (testResult == GuardianTestResult.Success)
                     {
-                        testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
+                        testResult = GuardianTestResult.Failure;
                     }
                     return testResult;
                 }
@@ -246,7 +246,7 @@ namespace PelvoNo
             // comparison below.
             thisRand = -1;
 
-            if (testResult == GuardianTestResult.SUCCESS)
+            if (testResult == GuardianTestResult.Success)
             {
                 try
                 {
@@ -262,8 +262,8 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_ACCESS_DENIED;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.AccessDenied;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
                 catch (Exception e)
                 {
@@ -272,12 +272,12 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.Failure;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
             }
 
-            if (testResult == GuardianTestResult.SUCCESS)
+            if (testResult == GuardianTestResult.Success)
             {
                 try
                 {
@@ -290,8 +290,8 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_ACCESS_DENIED;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.AccessDenied;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
                 catch (Exception e)
                 {
@@ -300,17 +300,17 @@ namespace PelvoNo
                     {
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.Failure;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
             }
 
-            if (testResult == GuardianTestResult.SUCCESS)
+            if (testResult == GuardianTestResult.Success)
             {
                 // A mismatch means the value read back is not the one just written.
                 if (thisRand != newRandomNum)
                 {
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
+                    testResult = GuardianTestResult.Failure;
                 }
             }
 
@@ -318,7 +318,7 @@ namespace PelvoNo
             {
                 try
                 {
-                    guardianService.Call(c => c.DeleteRegValue(strRegHive, strRegKey, strDesiredUri));
+                    guardianService.Call(c => c.RegDeleteValue(strRegHive, strRegKey, strDesiredUri));
                 }
                 catch (UnauthorizedAccessException e)
                 {
@@ -328,8 +328,8 @@ namespace PelvoNo
                         strMessage += ", Caused by:" + e.InnerException.Message;
                     }
                     // Access denied on delete overrides any earlier result.
-                    testResult = GuardianTestResult.COMMUNICATION_FAILED_ACCESS_DENIED;
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    testResult = GuardianTestResult.AccessDenied;
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
                 catch (Exception e)
                 {
@@ -341,11 +341,11 @@ namespace PelvoNo
 
                     // Any other delete failure keeps an earlier failure code and only turns
                     // SUCCESS into a failure.
-                    if (testResult == GuardianTestResult.SUCCESS)
+                    if (testResult == GuardianTestResult.Success)
                     {
-                        testResult = GuardianTestResult.COMMUNICATION_FAILED_UNHANDLED_EXCEPTION;
+                        testResult = GuardianTestResult.Failure;
                     }
-                    GlobalLogFile.Instance.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
+                    Logging.Common.Log("TestGuardianRegistryAccess error", "检测保镖失败 " + strMessage);
                 }
             }
             return testResult;

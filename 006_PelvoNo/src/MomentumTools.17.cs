@@ -20,7 +20,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 bRetVal = guardianService.Call(c => c.RegKeyExists(strRegHive, strRegKey));
             }
             catch (Exception ex)
@@ -38,7 +38,7 @@ namespace PelvoNo
             if (bThrow) return bRetVal;
             else
             {
-                return RegKeyExistsLocal(strRegHive, strRegKey);
+                return new GuardianWCFService().RegKeyExists(strRegHive, strRegKey);
             }
         }
 
@@ -52,7 +52,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 bRetVal = guardianService.Call(c => c.RegValueExists(strRegHive, strRegKey, strRegValName));
             }
             catch (Exception ex)
@@ -66,7 +66,7 @@ namespace PelvoNo
             if (bThrow) return bRetVal;
             else
             {
-                return RegValueExistsLocal(strRegHive, strRegKey, strRegValName);
+                return new GuardianWCFService().RegValueExists(strRegHive, strRegKey, strRegValName);
             }
         }
 
@@ -83,7 +83,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 strOutput = guardianService.Call(c => c.GetRegStringValue(strRegHive, strRegKey, strRegValName, strDefault, bDefaultIfEmpty));
             }
             catch (Exception ex)
@@ -98,7 +98,7 @@ namespace PelvoNo
             {
                 // If the key cannot be opened locally, strOutput keeps the string.Empty set above.
                 // It does not get strDefault.
-                RegistryKey oSubKey = OpenRegSubKey(strRegHive, strRegKey, false);
+                RegistryKey oSubKey = OpenRegKey(strRegHive, strRegKey, false);
                 if (oSubKey != null)
                 {
                     GetRegStringValueLocal(oSubKey, strRegValName, out strOutput, strDefault, bDefaultIfEmpty);
@@ -157,7 +157,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 saOutput = guardianService.Call(c => c.GetRegMultiStringValue(strRegHive, strRegKey, strRegValName));
             }
             catch (Exception ex)
@@ -171,7 +171,7 @@ namespace PelvoNo
             if (!bThrow)
             {
                 // If the key cannot be opened, saOutput stays null.
-                RegistryKey oSubKey = OpenRegSubKey(strRegHive, strRegKey, false);
+                RegistryKey oSubKey = OpenRegKey(strRegHive, strRegKey, false);
                 if (oSubKey != null)
                 {
                     GetRegMultiStringValueLocal(oSubKey, strRegValName, out saOutput);
@@ -217,7 +217,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 iOutput = guardianService.Call(c => c.GetRegIntValue(strRegHive, strRegKey, strRegValName, iDefaultVal));
             }
             catch (Exception ex)
@@ -232,7 +232,7 @@ namespace PelvoNo
             {
                 // If the key cannot be opened, iOutput keeps iDefaultVal, which was assigned
                 // before the service call.
-                RegistryKey oSubKey = OpenRegSubKey(strRegHive, strRegKey, false);
+                RegistryKey oSubKey = OpenRegKey(strRegHive, strRegKey, false);
                 if (oSubKey != null)
                 {
                     GetRegIntValueLocal(oSubKey, strRegValName, out iOutput, iDefaultVal);
@@ -282,7 +282,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 lOutput = guardianService.Call(c => c.GetRegLongValue(strRegHive, strRegKey, strRegValName, lDefaultVal));
             }
             catch (Exception ex)
@@ -295,7 +295,7 @@ namespace PelvoNo
 
             if (!bThrow)
             {
-                RegistryKey oSubKey = OpenRegSubKey(strRegHive, strRegKey, false);
+                RegistryKey oSubKey = OpenRegKey(strRegHive, strRegKey, false);
                 if (oSubKey != null)
                 {
                     GetRegLongValueLocal(oSubKey, strRegValName, out lOutput, lDefaultVal);
@@ -341,7 +341,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 bOutput = guardianService.Call(c => c.GetRegBoolValue(strRegHive, strRegKey, strRegValName, bDefaultToTrue));
             }
             catch (Exception ex)
@@ -354,7 +354,7 @@ namespace PelvoNo
 
             if (!bThrow)
             {
-                RegistryKey oSubKey = OpenRegSubKey(strRegHive, strRegKey, false);
+                RegistryKey oSubKey = OpenRegKey(strRegHive, strRegKey, false);
                 if (oSubKey != null)
                 {
                     GetRegBoolValueLocal(oSubKey, strRegValName, out bOutput, bDefaultToTrue);
@@ -396,7 +396,7 @@ namespace PelvoNo
 
             try
             {
-                CheckGuardianSVCRemoteAccess();
+                CreateGuardianWrapper();
                 bRetVal = guardianService.Call(c => c.RegCreateSubKey(strRegHive, strRegKey));
             }
             catch (Exception ex)
@@ -411,9 +411,9 @@ namespace PelvoNo
             // local registry. If it failed while the service is running, the result is false and
             // nothing is created locally.
             if (bThrow) return bRetVal;
-            else if (!bThrow && !IsGuardianSVCRunning())
+            else if (!bThrow && !IsServiceRunningLocal(Constants.Globals.conGuardianServiceName, out _))
             {
-                return RegCreateSubKeyLocal(strRegHive, strRegKey);
+                return new GuardianWCFService().RegCreateSubKey(strRegHive, strRegKey);
             }
             else return false;
         }

@@ -28,7 +28,7 @@ namespace PelvoNo
 			{
 				// Starting the guardian sits inside the try, so a failure to start also leads to
 				// the local fallback.
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
 				bServiceOK = guardianService.Call(gs => gs.IsServiceRunning(serviceName));
 			}
@@ -43,7 +43,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			// A false from a guardian call that did not throw is returned as is; only an exception
@@ -65,10 +65,10 @@ namespace PelvoNo
 			{
 				using (ServiceController service = new ServiceController(serviceName))
 				{
-					// Only the status whose name equals Constants.SERVICE_RUNNING counts as
+					// Only the status whose name equals Constants.Constants.SERVICE_RUNNING counts as
 					// running. A service that does not exist makes Status throw, which returns
 					// false with bExceptionThrown set.
-					if (service.Status.ToString().Equals(Constants.SERVICE_RUNNING))
+					if (service.Status.ToString().Equals(Constants.Constants.SERVICE_RUNNING))
 					{
 						bServiceOK = true;
 					}
@@ -84,7 +84,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			return bServiceOK;
@@ -97,7 +97,7 @@ namespace PelvoNo
 
 			try
 			{
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
 				strStartResult = guardianService.Call(gs => gs.InstallOldDICOMService(strServiceExe));
 			}
@@ -111,7 +111,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			if (bExecutionFailed == false)
@@ -131,7 +131,7 @@ namespace PelvoNo
 				// A missing executable returns an empty string and logs nothing.
 				if (File.Exists(strServiceExe))
 				{
-					strResult = ExecCommand(strServiceExe + " -i");
+					strResult = ShellCommand.ExecCommand(strServiceExe + " -i");
 				}
 			}
 			catch (Exception ex)
@@ -142,7 +142,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			return strResult;
@@ -155,7 +155,7 @@ namespace PelvoNo
 
 			try
 			{
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
 				strUninstallResult = guardianService.Call(gs => gs.UninstallService(strServiceName));
 			}
@@ -169,7 +169,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			if (bExecutionFailed == false)
@@ -193,7 +193,7 @@ namespace PelvoNo
 					return strUninstallResult;
 				}
 
-				strUninstallResult = ExecCommand("SC DELETE " + strServiceName);
+				strUninstallResult = ShellCommand.ExecCommand("SC DELETE " + strServiceName);
 			}
 			catch (Exception ex)
 			{
@@ -203,14 +203,14 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			return strUninstallResult;
 		}
 
 		/// <summary>
-		/// bUninstall true sends Constants.SERVICE_UNINSTALL instead of Constants.SERVICE_INSTALL,
+		/// bUninstall true sends Constants.Constants.SERVICE_UNINSTALL instead of Constants.Constants.SERVICE_INSTALL,
 		/// both through the guardian and in the local fallback.
 		/// </summary>
 		public static string InstallDotNet40Service(string strServiceExe, bool bUninstall = false)
@@ -220,7 +220,7 @@ namespace PelvoNo
 
 			try
 			{
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
 				strInstallResult = guardianService.Call(gs => gs.InstallDotNet40Service(strServiceExe, bUninstall));
 			}
@@ -234,7 +234,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			if (bExecutionFailed == false)
@@ -248,13 +248,13 @@ namespace PelvoNo
 		public static string InstallDotNet40ServiceLocal(string strServiceExe, bool bUninstall = false)
 		{
 			string strResult = string.Empty;
-			string strParams = bUninstall == false ? Constants.SERVICE_INSTALL : Constants.SERVICE_UNINSTALL;
+			string strParams = bUninstall == false ? Constants.Constants.SERVICE_INSTALL : Constants.Constants.SERVICE_UNINSTALL;
 
 			try
 			{
 				// The installer tool is found relative to the folder of this assembly, not the
 				// working directory.
-				string strInstallUtilExe = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Constants.INSTALL_UTIL_PATH;
+				string strInstallUtilExe = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Constants.Constants.INSTALL_UTIL_PATH;
 				// If either file is missing, the result is empty and nothing is logged.
 				if (File.Exists(strServiceExe))
 				{
@@ -269,7 +269,7 @@ namespace PelvoNo
 						strArr[3] = " /exe=\"";
 						strArr[4] = strServiceExe;
 						strArr[5] = "\"";
-						strResult = ExecCommand(string.Concat(strArr));
+						strResult = ShellCommand.ExecCommand(string.Concat(strArr));
 					}
 				}
 			}
@@ -281,7 +281,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			return strResult;
@@ -296,9 +296,9 @@ namespace PelvoNo
 			bool bExecutionFailed = false;
 			try
 			{
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
-				guardianService.Do(gs => gs.InternalStartService(serviceName, timeoutMilliseconds));
+				guardianService.Call(gs => gs.StartService(serviceName, timeoutMilliseconds));
 			}
 			catch (Exception ex)
 			{
@@ -310,7 +310,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			if (bExecutionFailed == false)
@@ -343,7 +343,7 @@ namespace PelvoNo
 						strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 					}
 
-					LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+					Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 				}
 			}
 		}
@@ -357,9 +357,9 @@ namespace PelvoNo
 			bool bExecutionFailed = false;
 			try
 			{
-				MomentumGuardianWCFServiceInstance.Start();
+				CreateGuardianWrapper();
 
-				guardianService.Do(gs => gs.InternalStopService(serviceName, timeoutMilliseconds));
+				guardianService.Call(gs => gs.StopService(serviceName, timeoutMilliseconds));
 			}
 			catch (Exception ex)
 			{
@@ -371,7 +371,7 @@ namespace PelvoNo
 					strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 				}
 
-				LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+				Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 			}
 
 			if (bExecutionFailed == false)
@@ -402,7 +402,7 @@ namespace PelvoNo
 						strMessage += ErrorMessages.InnerException + ex.InnerException.Message;
 					}
 
-					LogHelper.Log(Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
+					Logging.Common.Log(Constants.Constants.ERROR_MESSAGE_IDENTIFIER, strMessage);
 				}
 			}
 		}

@@ -11,6 +11,11 @@ namespace PelvoNo
     public partial class MomentumTools
     {
         /// <summary>
+        /// Put before the messages that the registry tools write to the event log.
+        /// </summary>
+        private const string sAppMessageCaption = "Momentum: ";
+
+        /// <summary>
         /// Up to iLength characters from iStart; empty for a null string or a start past its end.
         /// </summary>
         public static string SafeSubstring(string strInput, int iStart, int iLength)

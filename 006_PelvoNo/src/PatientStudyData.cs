@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace PelvoNo
@@ -10,7 +9,7 @@ namespace PelvoNo
     /// </summary>
     public struct PatientStudyData
     {
-        public IDictionary Fields;
+        public Dictionary<string, object> Fields;
         public string PatientName, PatientID, PatientSex, AccessionNumber, StudyDesc, StudyID, Modality,
             ReferringPhysician, PerformingPhysician, DepartmentName, StrSeriesIDs, PhoneNum, EmailAddr;
         public DateTime PatientBirthDate, StudyDate, StudyDateTime;
@@ -34,8 +33,8 @@ namespace PelvoNo
             if (Fields != null)
             {
                 var fields = new Dictionary<string, object>();
-                foreach (DictionaryEntry entry in Fields)
-                    fields[(string)entry.Key] = entry.Value;
+                foreach (KeyValuePair<string, object> entry in Fields)
+                    fields[entry.Key] = entry.Value;
                 copy.Fields = fields;
             }
             return copy;

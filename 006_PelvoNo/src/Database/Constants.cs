@@ -137,5 +137,13 @@ namespace PelvoNo.Constants
         public const int kMaxROWS = 1920, kMaxCOLS = 1080;
 
         public const string cstrMsgUnknownClass = "The object is of an unknown class.";
+
+        /// <summary>
+        /// The service tools: the title of their log entries, the status of a running service,
+        /// and the installer that MomentumTools.InstallDotNet40ServiceLocal runs (from the
+        /// framework folder, next to this library) with its two options.
+        /// </summary>
+        public const string ERROR_MESSAGE_IDENTIFIER = "Error", SERVICE_RUNNING = "Running";
+        public const string INSTALL_UTIL_PATH = @"\InstallUtil.exe", SERVICE_INSTALL = "/i", SERVICE_UNINSTALL = "/u";
     }
 }
