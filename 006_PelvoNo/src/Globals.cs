@@ -177,6 +177,10 @@ namespace PelvoNo.Constants
 		/// for a query that failed and for a server version they can't read.
 		/// </summary>
 		public const string DEFAULT_MYSQL_PORT = "3306";
+		/// <summary>
+		/// The database that DBUtils.SetConnectInfo last named; queries qualify their tables with it.
+		/// </summary>
+		public static string gMainDBName = string.Empty;
 		public const int intQuery_UNSUCCESSFUL = -1;
 		public const string strVer_UnknownDb = "Unknown";
 

@@ -28,11 +28,62 @@ namespace PelvoNo.Constants
         public const string COL_BASEDIR = "basedir", COL_DATADIR = "datadir";
     }
 
+    /// <summary>
+    /// The patient and study tables (current and archived) and the columns DBUtils reads from
+    /// them.
+    /// </summary>
+    public static class Database
+    {
+        public const string strPATDBTABLE = "patients", strARCHIVEPATDBTABLE = "rev_patients",
+            strSTUDBTABLE = "studies", strARCHIVESTUDBTABLE = "rev_studies";
+        public const string strSTUCOL7_PATIENT_ID = "patId", strSTUCOL14_EMAIL = "email", strSTUCOL16_STUDY_NUM = "stuNum",
+            strSTUCOL20_PATIENT_NUM = "patNum", strSTUCOL49_PHONE_NUMBER = "phone";
+    }
+
+    /// <summary>
+    /// The errors that DBUtils leaves in Globals.strLastErrorTitle and strLastErrorMessage.
+    /// </summary>
+    public static class Messages
+    {
+        public const string errorTitle = "Database Error";
+
+        public static class Errors
+        {
+            public const string strConnectionCreateTitle = "Database Connection Error",
+                strConnectionCreateError = "{0}: the database connection could not be created.",
+                strDatabaseQueryTitle = "Database Query Error",
+                strDatabaseQueryError = "{0}: the query failed: {1}{2}{2}{3}";
+        }
+    }
+
     public static class DBStrings
     {
         public const string
             strError_IncorrectCredentials = "The database user name or password is incorrect.",
             strError_ConnectionDidNotOpen = "The connection to the database server did not open.";
+    }
+}
+
+namespace PelvoNo
+{
+    /// <summary>
+    /// The text of a failed database query, and the messages of the patient and study fill-in,
+    /// read by name from the assembly's resource "PelvoNo.Messages+PelvoNoMessagesTable.resources".
+    /// That resource is not part of this source, so a read throws MissingManifestResourceException.
+    /// </summary>
+    public static class Messages
+    {
+        public const string errDBGeneric = "A database error occurred";
+
+        public static class PelvoNoMessagesTable
+        {
+            static readonly System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(typeof(PelvoNoMessagesTable).FullName, typeof(PelvoNoMessagesTable).Assembly);
+
+            public static string GetString(string strName)
+            {
+                return Resources.GetString(strName);
+            }
+        }
     }
 }
 
@@ -144,6 +195,16 @@ namespace PelvoNo.Constants
         /// framework folder, next to this library) with its two options.
         /// </summary>
         public const string ERROR_MESSAGE_IDENTIFIER = "Error", SERVICE_RUNNING = "Running";
+        /// <summary>
+        /// The user accounts, and the study and series tables (current and archived) with the
+        /// columns that DBUtils looks them up by.
+        /// </summary>
+        public const string strUserAccountsTable = "user_accounts";
+        public const string strCurrentStudiesLookupTable = "studies", strArchivedStudiesLookupTable = "rev_studies",
+            strCurrentSeriesLookupTable = "series", strArchivedSeriesLookupTable = "rev_series";
+        public const string strStudyNumberCol = "stuNum", strStudyInstanceUIDCol = "stuInstId",
+            strSeriesNumberCol = "serNum", strSeriesInstanceUIDCol = "serInstId", strFkStudyIDCol = "stuNum";
+
         public const string INSTALL_UTIL_PATH = @"\InstallUtil.exe", SERVICE_INSTALL = "/i", SERVICE_UNINSTALL = "/u";
     }
 }

@@ -34,7 +34,7 @@ namespace PelvoNo.Database
             // identifier: a`b becomes `a``b`. The value and study number are escaped as string
             // literals. A null value is stored as an empty string, not SQL NULL.
             string strSQLCmd = "UPDATE " + strStuDBTable + " SET `" + strColName.Replace("`", "``") + "`='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(strColVal ?? string.Empty) + "' WHERE `" + Constants.Database.strSTUCOL16_STUDY_NUM + "`='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(strStuNum) + "'";
-            return (ExecuteNonQuery(strSQLCmd));
+            return (ExecuteSql(strSQLCmd));
         }
 
         /// <summary>Gets the patient's email address and phone number matching the supplied ID</summary>
@@ -54,7 +54,7 @@ namespace PelvoNo.Database
             if ((string.IsNullOrEmpty(strPatID)) || (string.IsNullOrWhiteSpace(strPatID)))
                 return;
 
-            MySql.Data.MySqlClient.MySqlConnection dbCon = OpenDBConnection(true);
+            MySql.Data.MySqlClient.MySqlConnection dbCon = GetMySqlConnection();
             try
             {
                 // A failed open is reported through Globals and returns empty values. The finally
@@ -138,7 +138,7 @@ namespace PelvoNo.Database
             if ((string.IsNullOrEmpty(strPatNum)) || (string.IsNullOrWhiteSpace(strPatNum)))
                 return strRetStuNum;
 
-            MySql.Data.MySqlClient.MySqlConnection dbCon = OpenDBConnection(true);
+            MySql.Data.MySqlClient.MySqlConnection dbCon = GetMySqlConnection();
             try
             {
                 if (dbCon == null)
@@ -220,7 +220,7 @@ namespace PelvoNo.Database
             if ((string.IsNullOrEmpty(strPatID)) || (string.IsNullOrWhiteSpace(strPatID)))
                 return strRetStuNum;
 
-            MySql.Data.MySqlClient.MySqlConnection dbCon = OpenDBConnection(true);
+            MySql.Data.MySqlClient.MySqlConnection dbCon = GetMySqlConnection();
             try
             {
                 if (dbCon == null)
@@ -232,7 +232,7 @@ namespace PelvoNo.Database
 
                 // The patient ID is first mapped to a patient number. An empty result returns a
                 // blank study number without querying the study table.
-                string strPatNum = GetPatNumForPatMRN(strPatID);
+                string strPatNum = GetPatNumForPatId(strPatID);
                 if (string.IsNullOrEmpty(strPatNum))
                     return strRetStuNum;
 

@@ -23,7 +23,7 @@ namespace PelvoNo.Database
 
             DataSet dataSet = new DataSet();
             int found = 0;
-            MySqlConnection connection = DBConnectionManager.getArchiveConnection(this, _UpMirrorViaHTTPRest());
+            MySqlConnection connection = GetMySqlConnection();
 
             try
             {
@@ -115,12 +115,12 @@ namespace PelvoNo.Database
 
         public string GetStudyUIDForStudyNum(string strStudyNum, bool bViewingArchive = false)
         {
-            string file = CrossPlatformUtils.GetMethodSig();
+            string file = System.Reflection.MethodBase.GetCurrentMethod().Name;
             string strRet = string.Empty;
-            if (IsNullOrEmpty(strStudyNum)) return strRet;
+            if (string.IsNullOrEmpty(strStudyNum)) return strRet;
 
 
-            MySqlConnection conn = DBConnectionManager.getArchiveConnection(this, _UpMirrorViaHTTPRest());
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -150,10 +150,10 @@ namespace PelvoNo.Database
                         }
                     }
 
-                    if (Count(ds) > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         strRet = String.Format("{0}",
-                            Get(ds, 0)[Constants.Constants.strStudyInstanceUIDCol]);
+                            ds.Tables[0].Rows[0][Constants.Constants.strStudyInstanceUIDCol]);
                     }
                 }
                 catch (Exception e)
@@ -171,11 +171,11 @@ namespace PelvoNo.Database
 
         public string GetSeriesUIDForSerNum(string strSeriesNum, bool bViewingArchive = false)
         {
-            string file = CrossPlatformUtils.GetMethodSig();
+            string file = System.Reflection.MethodBase.GetCurrentMethod().Name;
             string strRet = string.Empty;
-            if (IsNullOrEmpty(strSeriesNum)) return strRet;
+            if (string.IsNullOrEmpty(strSeriesNum)) return strRet;
 
-            MySqlConnection conn = DBConnectionManager.getArchiveConnection(this, _UpMirrorViaHTTPRest());
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -205,10 +205,10 @@ namespace PelvoNo.Database
                         }
                     }
 
-                    if (Count(ds) > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         strRet = String.Format("{0}",
-                            Get(ds, 0)[Constants.Constants.strSeriesInstanceUIDCol]);
+                            ds.Tables[0].Rows[0][Constants.Constants.strSeriesInstanceUIDCol]);
                     }
                 }
                 catch (Exception e)
@@ -226,11 +226,11 @@ namespace PelvoNo.Database
 
         public string GetStuNumForSerNum(string strSeriesNum, bool bViewingArchive = false)
         {
-            string file = CrossPlatformUtils.GetMethodSig();
+            string file = System.Reflection.MethodBase.GetCurrentMethod().Name;
             string strRet = string.Empty;
-            if (IsNullOrEmpty(strSeriesNum)) return strRet;
+            if (string.IsNullOrEmpty(strSeriesNum)) return strRet;
 
-            MySqlConnection conn = DBConnectionManager.getArchiveConnection(this, _UpMirrorViaHTTPRest());
+            MySqlConnection conn = GetMySqlConnection();
             try
             {
                 if (conn == null)
@@ -260,10 +260,10 @@ namespace PelvoNo.Database
                         }
                     }
 
-                    if (Count(ds) > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         strRet = String.Format("{0}",
-                            Get(ds, 0)[Constants.Constants.strFkStudyIDCol]);
+                            ds.Tables[0].Rows[0][Constants.Constants.strFkStudyIDCol]);
                     }
                 }
                 catch (Exception e)

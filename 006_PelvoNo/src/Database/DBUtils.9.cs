@@ -158,12 +158,12 @@ namespace PelvoNo.Database
             {
                 // The patient number is only needed to find the study number when none was passed
                 // in. The query below filters on accession and study number only.
-                strPatNum = GetPatNumForGD_UID(strPatID, bViewingArchive);
+                strPatNum = GetPatNumForPatId(strPatID, bViewingArchive);
             }
             // Get the study ID
             if (Utils.Utils.IsNothing(strStuNum))
             {
-                strStuNum = GetStuNumForPatNum(strPatNum, bViewingArchive);
+                strStuNum = GetNewestStuNumForPatNum(strPatNum, bViewingArchive);
             }
             string strDB;
             // Column names come from StudyDBTableInfos even when the archive study table is
@@ -190,8 +190,8 @@ namespace PelvoNo.Database
             try
             {
                 object objDBTime;
-                string strDBDate = GetScalarColValSingleWhere(ExecNonScalarQuery(strDB, 0, 1, out objDBTime), false);
-                string strDBTime = GetScalarColValSingleWhere(objDBTime, false);
+                string strDBDate = StringHelpers.GetStringFromDbField(ExecuteQueryDualResult(strDB, 0, 1, out objDBTime), false);
+                string strDBTime = StringHelpers.GetStringFromDbField(objDBTime, false);
 
                 // A study counts as found only when its date is non-empty, while the time may be
                 // empty.
@@ -223,7 +223,7 @@ namespace PelvoNo.Database
             // A null email becomes an empty string in the concatenation, so it clears the stored
             // value instead of writing NULL. Every row with this patient number is updated.
             string query = string.Concat("UPDATE ", studyTableName, " SET ", Tables.PatientDBTableInfos.strColName_PatEmail, " = '", EscapeSqlValue(strEmailAddr), "' WHERE ", Tables.PatientDBTableInfos.strColName_PatNum, " = '", EscapeSqlValue(strPatNum), "'");
-            return UpdateDB(query);
+            return ExecuteSql(query);
         }
         
         public bool UpdatePhoneNumForPatient(string strPatNum, string strPhoneNum, bool bViewingArchive = false)
@@ -238,7 +238,7 @@ namespace PelvoNo.Database
                 studyTableName = Globals.gMainDBName + "." + Tables.PatientDBTableInfos.strTableName;
 
             string query = string.Concat("UPDATE ", studyTableName, " SET ", Tables.PatientDBTableInfos.strColName_PatCellPhone, " = '", EscapeSqlValue(strPhoneNum), "' WHERE ", Tables.PatientDBTableInfos.strColName_PatNum, " = '", EscapeSqlValue(strPatNum), "'");
-            return UpdateDB(query);
+            return ExecuteSql(query);
         }
         
         /// <summary>
@@ -257,7 +257,7 @@ namespace PelvoNo.Database
                 studyTableName = Globals.gMainDBName + "." + Tables.PatientDBTableInfos.strTableName;
 
             string query = string.Concat("UPDATE ", studyTableName, " SET ", Tables.PatientDBTableInfos.strColName_PatEmail, " = '", EscapeSqlValue(strEmailAddr), "', ", Tables.PatientDBTableInfos.strColName_PatCellPhone, " = '", EscapeSqlValue(strPhoneNum), "' WHERE ", Tables.PatientDBTableInfos.strColName_PatientID, " = '", EscapeSqlValue(strPatientID), "'");
-            return UpdateDB(query);
+            return ExecuteSql(query);
         }
 
         private static string EscapeSqlValue(string value)

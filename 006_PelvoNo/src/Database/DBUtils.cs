@@ -128,6 +128,7 @@ namespace PelvoNo.Database
             userId = inUser;
             password = inPass;
             port = inPort;
+            Constants.Globals.gMainDBName = inName;
 
             // Passes the new details to the helper before the version query runs.
             dbHelper.setDBConnectionParams(DBHelper.DBType.MySQL, host, userId, password, port, databaseName);

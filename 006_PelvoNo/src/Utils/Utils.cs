@@ -46,6 +46,43 @@ namespace PelvoNo.Utils
             }
         }
 
+        public static bool IsNothing(object obj)
+        {
+            return obj == null;
+        }
+
+        public static bool IsValidDate(string strDate, out DateTime dtDate)
+        {
+            return DateTime.TryParse(strDate, out dtDate);
+        }
+
+        /// <summary>
+        /// The parts of a birth date as the patient table stores it: MMddyyyy.
+        /// </summary>
+        public static string GetBirthdateMonthStrFromMonthNumber(ref int iMonth)
+        {
+            return iMonth.ToString("00");
+        }
+
+        public static string GetBirthdateDayStrFromDayNumber(ref int iDay)
+        {
+            return iDay.ToString("00");
+        }
+
+        public static string GetBirthdateYearStrFromYearNumber(ref int iYear)
+        {
+            return iYear.ToString("0000");
+        }
+
+        /// <summary>
+        /// A date and time as MySQL returns them; DateTime.MinValue when they don't parse.
+        /// </summary>
+        public static DateTime MySQLGlobalDateFormatNothrow(string strDate, string strTime)
+        {
+            DateTime dtResult;
+            return DateTime.TryParse((strDate + " " + strTime).Trim(), out dtResult) ? dtResult : DateTime.MinValue;
+        }
+
         public static string GetDirectory_CommonApplicationData()
         {
             return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
