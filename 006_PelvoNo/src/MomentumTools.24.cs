@@ -25,7 +25,7 @@ namespace PelvoNo
 			string strSqlLocation = "MomentumTools.DeleteStudy";
             bool success = true;
 
-			MySqlConnection mysql = DBUtils.ConnectToMySQL(m_DBUtils);
+			MySqlConnection mysql = m_DBUtils.GetMySqlConnection();
 
 			try
 			{
@@ -107,9 +107,9 @@ namespace PelvoNo
             bool success = true;
 
             // Find the disk location of the study
-			string strPath = StudyPath(strStuNum, bViewingArchive);
+			string strPath = GetPathToStudy(strStuNum, bViewingArchive);
 
-            MySqlConnection mysql = DBUtils.ConnectToMySQL(m_DBUtils);
+            MySqlConnection mysql = m_DBUtils.GetMySqlConnection();
 
 			try
 			{

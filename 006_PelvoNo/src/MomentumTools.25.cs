@@ -31,7 +31,7 @@ namespace PelvoNo
             string[] files;
 
             // open connection
-            MySqlConnection connection = m_DBUtils.GetConnection(bViewingArchive);
+            MySqlConnection connection = m_DBUtils.GetMySqlConnection();
             if (connection == null)
             {
                 Log(strCategory + ": Could not open a database connection.");
@@ -358,7 +358,7 @@ namespace PelvoNo
         {
             // Joins the live or archive base path with the study's stored path. For example, base
             // "root" and study path "st" give "root" + separator + "st".
-            return string.Concat(bViewingArchive ? m_PathToArchive : m_PathToImages, FileHelper.pathSep, m_DBUtils.GetStudy_Path(strStuNum, bViewingArchive));
+            return string.Concat(bViewingArchive ? m_PathToArchive : m_PathToImages, FileHelper.pathSep, m_DBUtils.GetStudyUIDForStudyNum(strStuNum, bViewingArchive));
         }
 
         /*****************************************************************************
@@ -367,13 +367,13 @@ namespace PelvoNo
         public string GetPathToSeries(string strSerNum, bool bViewingArchive = false)
         {
             // The value returned here is used as the study key for GetStudy_Path below.
-            string strStudy_Number = m_DBUtils.GetSeries_Study_Instance_UID(strSerNum, bViewingArchive);
+            string strStudy_Number = m_DBUtils.GetStuNumForSerNum(strSerNum, bViewingArchive);
             string strBasePath = bViewingArchive ? m_PathToArchive : m_PathToImages;
 
             // With base "root", study path "st" and series UID "se", the result is "root" +
             // separator + "st" + separator + "se".
-            return string.Concat(strBasePath, FileHelper.pathSep, m_DBUtils.GetStudy_Path(strStudy_Number, bViewingArchive), FileHelper.pathSep,
-                m_DBUtils.GetSeries_Instance_UID(strSerNum, bViewingArchive));
+            return string.Concat(strBasePath, FileHelper.pathSep, m_DBUtils.GetStudyUIDForStudyNum(strStudy_Number, bViewingArchive), FileHelper.pathSep,
+                m_DBUtils.GetSeriesUIDForSerNum(strSerNum, bViewingArchive));
         }
         #endregion
 

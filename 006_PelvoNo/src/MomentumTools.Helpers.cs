@@ -36,6 +36,29 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// A line of this instance's log, as an error.
+        /// </summary>
+        private void Log(string strText)
+        {
+            m_MomLogHandler?.Invoke(MomLogLine.Create(LogLevel.Error, strText, strText));
+        }
+
+        /// <summary>
+        /// Logs an error of the given place; bSetLastError also leaves it as the last error of
+        /// Constants.Globals.
+        /// </summary>
+        private static void LogError(string strErrorLocation, string strMessage, bool bSetLastError)
+        {
+            if (bSetLastError)
+            {
+                Constants.Globals.strLastErrorTitle = strErrorLocation;
+                Constants.Globals.strLastErrorMessage = strMessage;
+            }
+            string strLogLine = string.Concat(strErrorLocation, ": ", strMessage);
+            Logging.Log.Error(LogLevel.Error, strLogLine, strLogLine);
+        }
+
+        /// <summary>
         /// Logs the last error of Constants.Globals, with where it happened.
         /// </summary>
         private static void RecordError(string strErrorLocation)
