@@ -290,12 +290,12 @@ namespace PelvoNo {
                         }
                     }
                     else {
-                        iFailCode = ObmelorAPIFailCode.BadResponseCode;
+                        iFailCode = ObmelorAPIFailCode.APIHTTPError;
                         MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sBadResponseCode);
                     }
                 }
                 else {
-                    iFailCode = ObmelorAPIFailCode.BadResponseCode;
+                    iFailCode = ObmelorAPIFailCode.APIHTTPError;
                     MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sBadResponseCode);
 
                     MomentumTools.WriteLogMsg(this, Constants.CSTags.sFailCode + string.Format(Constants.ErrorStrings.sFailedApiConnection, connectivity.iFailedCode.ToString(), connectivity.strError));
@@ -351,7 +351,7 @@ namespace PelvoNo {
                     m_ObmelorProvidersLastChecked = DateTime.Now;
 
                     MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sObmelorProvidersRefreshed);
-                    iFailCode = ObmelorAPIFailCode.Successful;
+                    iFailCode = ObmelorAPIFailCode.None;
                 }
                 else
                 {
@@ -388,7 +388,7 @@ namespace PelvoNo {
                             return new ObmelorMDPAgentRet(ObmelorAPIFailCode.Unperformed);
                         }
 
-                        iFailCode = ObmelorAPIFailCode.BadResponseCode;
+                        iFailCode = ObmelorAPIFailCode.APIHTTPError;
                         MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sBadResponseCode);
                     }
                     else {
@@ -396,7 +396,7 @@ namespace PelvoNo {
                     }
                 }
                 else {
-                    iFailCode = ObmelorAPIFailCode.BadResponseCode;
+                    iFailCode = ObmelorAPIFailCode.APIHTTPError;
                     MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sBadResponseCode);
 
                     MomentumTools.WriteLogMsg(this, Constants.CSTags.sFailCode + string.Format(Constants.ErrorStrings.sFailedApiConnection, apiAccess.iFailedCode.ToString(), apiAccess.strError));
@@ -430,7 +430,7 @@ namespace PelvoNo {
                         }
 
                         MomentumTools.WriteLogMsg(this, Constants.HTTP.CSTags.sObmelorAppointmentsRefreshed);
-                        iFailCode = ObmelorAPIFailCode.Successful;
+                        iFailCode = ObmelorAPIFailCode.None;
                     }
                     else {
                         return new ObmelorMDPAgentRet(ObmelorAPIFailCode.NoJSON);
@@ -459,7 +459,7 @@ namespace PelvoNo {
                 // If the connectivity check fails, BadResponseCode is returned before any worklist
                 // read.
                 if (connectivity.success == false) {
-                    return new WorklistPatientDataRet((int)ObmelorAPIFailCode.BadResponseCode, null);
+                    return new WorklistPatientDataRet((int)ObmelorAPIFailCode.APIHTTPError, null);
                 }
             }
             catch (Exception e) {
@@ -710,7 +710,7 @@ namespace PelvoNo {
                 else if (result.m_FailCode == (int)ObmelorMDPAgentRet.FailCode.SuccessButBadResults) {
                     // SuccessButBadResults is reported as Successful, but api.m_CurrentToken is
                     // cleared.
-                    iFailCode = ObmelorAPIFailCode.Successful;
+                    iFailCode = ObmelorAPIFailCode.None;
                     api.m_CurrentToken = null;
                     bDoRetries = false;
                 }
@@ -746,7 +746,7 @@ namespace PelvoNo {
                     iFailCode = (ObmelorAPIFailCode)Enum.Parse(typeof(ObmelorAPIFailCode), strCode);
                 }
                 else {
-                    iFailCode = ObmelorAPIFailCode.Successful;
+                    iFailCode = ObmelorAPIFailCode.None;
                 }
             }
             return iFailCode;

@@ -20,5 +20,10 @@ public enum ObmelorAPIFailCode
     APIUnauthorized = 12,
     APIHTTPError = 13,
     TemporaryFailure = 14,
-    UnsupportedMediaType = 15
+    UnsupportedMediaType = 15,
+    Unperformed = 16,
+    Unnecessary = 17,
+    RemoteCancel = 18,
+    NoJSON = 19,
+    Exception = 20
 }

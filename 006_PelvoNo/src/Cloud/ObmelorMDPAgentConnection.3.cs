@@ -71,8 +71,8 @@ namespace PelvoNo.Cloud
 					// kept when OverrideIDs is true.
 					if (!OverrideIDs)
 					{
-						SiteID = wResponse.Headers[StringResources.ReadString(77319)];
-						ClientID = wResponse.Headers[StringResources.ReadString(77340)];
+						PracticeId = wResponse.Headers[StringResources.ReadString(77319)];
+						DepartmentId = wResponse.Headers[StringResources.ReadString(77340)];
 					}
 				}
 			}

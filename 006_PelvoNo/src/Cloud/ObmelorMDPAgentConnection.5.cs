@@ -26,12 +26,12 @@ namespace PelvoNo.Cloud
         /// </summary>
         public async Task<JToken> QueryAsync(string endpoint, CancellationToken cancellationToken)
         {
-            return await GetAsync(endpoint, null, null, cancellationToken);
+            return await GET(endpoint, null, null, cancellationToken);
         }
 
         public async Task<JToken> QueryAsync(string endpoint, Dictionary<string, string> parameters, CancellationToken cancellationToken)
         {
-            return await GetAsync(endpoint, parameters, null, cancellationToken);
+            return await GET(endpoint, parameters, null, cancellationToken);
         }
 
         public async Task<JToken> RequestAsync(string endpoint, Dictionary<string, string> parameters, Dictionary<string, string> headers,
@@ -39,7 +39,7 @@ namespace PelvoNo.Cloud
         {
             // The URI stays empty; the endpoint goes to SendRequestAsync separately.
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, string.Empty);
-            request.Content = CreateContent(parameters, headers, Support.StringResources.ReadString(12403), "");
+            request.Content = CreateHttpContent(parameters, headers, Support.StringResources.ReadString(12403), "");
             // A null body from CreateContent makes this return null without calling
             // SendRequestAsync, so callers must handle null.
             if (request.Content == null)
@@ -54,12 +54,12 @@ namespace PelvoNo.Cloud
         /// </summary>
         public async Task<JToken> FetchAsync(string endpoint, CancellationToken cancellationToken)
         {
-            return await PostAsync(endpoint, null, null, cancellationToken);
+            return await POST(endpoint, null, null, cancelToken: cancellationToken);
         }
 
         public async Task<JToken> FetchAsync(string endpoint, Dictionary<string, string> parameters, CancellationToken cancellationToken)
         {
-            return await PostAsync(endpoint, parameters, null, cancellationToken);
+            return await POST(endpoint, parameters, null, cancelToken: cancellationToken);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace PelvoNo.Cloud
 		{
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, string.Empty);
 
-			request.Content = this.CreateContentAMDP(headerValues, parameter, SessionCookieID, "");
+			request.Content = this.CreateHttpContent(parameter, headerValues);
 			// Without content no request is sent, and the caller gets null just as for an empty
 			// reply.
 			if (request.Content == null)
@@ -23,7 +23,7 @@ namespace PelvoNo.Cloud
 			}
 
 			// Any nonzero UseGZipAMDP turns compression on.
-			JToken token1 = await this.SendRequestAsync(url, request, service.UseGZipAMDP != 0, token);
+			JToken token1 = await this.SendRequestAsync(url, request, true, token);
 			if (token1 != null)
 			{
 				return token1;

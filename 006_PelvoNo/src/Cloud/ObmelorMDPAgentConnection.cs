@@ -7,7 +7,6 @@ using System.Text;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Momentum;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using PelvoNo;

@@ -35,7 +35,7 @@ namespace PelvoNo.Cloud
 			string strApiRel = "contentapi/practiceinfo";
 			// Exceptions and cancellation from the request propagate to the caller, because
 			// nothing here catches them. The wrapper is returned only after the await completes.
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -48,7 +48,7 @@ namespace PelvoNo.Cloud
 
 			// Department API
 			string strApiRel = "contentapi/departmentinfo";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -61,7 +61,7 @@ namespace PelvoNo.Cloud
 
 			// ChartOrderTypes API
 			string strApiRel = "contentapi/chartordertypes";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -82,7 +82,7 @@ namespace PelvoNo.Cloud
 			// Only an exact empty string selects the list endpoint "chartapi/patients". A null ID
 			// is not equal to "", so it takes the single-patient branch and ends the path at
 			// "chartapi/patient/".
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -99,7 +99,7 @@ namespace PelvoNo.Cloud
 			// The values are appended as given, without URL escaping. The query always carries
 			// appointmentid, which is left empty when the caller passes no appointment.
 			string strApiRel	= "chartapi/patientencounters/" + strPatientID + "?appointmentid=" + appointmentID + "&startdate=" + startDate + "&enddate=" + endDate;
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -112,7 +112,7 @@ namespace PelvoNo.Cloud
 
 			// Patient ENC ORDER API
 			string strApiRel = "chartapi/patient/" + strPatientID + "/encounter/" + strEncounterID;
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -129,7 +129,7 @@ namespace PelvoNo.Cloud
 
 			// Provider API
 			string strApiRel = "chartapi/providers";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -146,7 +146,7 @@ namespace PelvoNo.Cloud
 
 			// Appointments API
 			string strApiRel = "chartapi/appointments";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -164,7 +164,7 @@ namespace PelvoNo.Cloud
 			string strApiRel = "chartapi/orders";
 			// This endpoint and the two below it hit three distinct paths, "orders",
 			// "changedorders" and "chartorders". They are easy to confuse when editing.
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -177,7 +177,7 @@ namespace PelvoNo.Cloud
 
 			// Orders API
 			string strApiRel = "chartapi/changedorders";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 
@@ -190,7 +190,7 @@ namespace PelvoNo.Cloud
 
 			// Orders API
 			string strApiRel = "chartapi/chartorders";
-			apiRet.result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
+			apiRet.Result = await api.GetRequestAsync<JToken>( strApiRel, false, cancelToken );
 			return apiRet;
 		}
 	}
