@@ -181,6 +181,11 @@ namespace PelvoNo.Constants
 		/// The database that DBUtils.SetConnectInfo last named; queries qualify their tables with it.
 		/// </summary>
 		public static string gMainDBName = string.Empty;
+		/// <summary>
+		/// Set by a viewer that only shows studies (the second: from an offline copy); DBUtils then
+		/// changes nothing in the database.
+		/// </summary>
+		public static bool StudyBrowserIsViewOnly, StudyBrowserIsOfflineViewOnly;
 		public const int intQuery_UNSUCCESSFUL = -1;
 		public const string strVer_UnknownDb = "Unknown";
 

@@ -43,6 +43,23 @@ namespace PelvoNo.Database
 		}
 
 		/// <summary>
+		/// True while the connection is still being opened.
+		/// </summary>
+		public bool IsConnecting
+		{
+			get { return connection != null && connection.State == ConnectionState.Connecting; }
+		}
+
+		/// <summary>
+		/// Writes the server, database and state of the connection to the library's trace log.
+		/// </summary>
+		public void AddConnectionPoolDebugDataToLog()
+		{
+			string msg = String.Format("DBHelper connection to {0}:{1}/{2}: {3}", dbAddress, dbPort, dbName, connection == null ? "none" : connection.State.ToString());
+			PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, msg, msg);
+		}
+
+		/// <summary>
 		/// One SQL statement, run as it stands through ExecuteNonQuery.
 		/// </summary>
 		public class PreparedStatement

@@ -25,7 +25,7 @@ namespace PelvoNo.Database
             string strErrorTitle = "SetCineDuration";
 
             // View-only sessions never write, and they report false.
-            if (Globals.Instance.StudyBrowserIsViewOnly || Globals.StudyBrowserIsOfflineViewOnly)
+            if (Globals.StudyBrowserIsViewOnly || Globals.StudyBrowserIsOfflineViewOnly)
             {
                 return bReturn;
             }
@@ -143,7 +143,7 @@ namespace PelvoNo.Database
 
             // log local file first
             string loggedInUserName = Globals.LoggedInUserName == null ? "" : Globals.LoggedInUserName;
-            string clientMAC = NetworkUtilities.GetMACAddress();
+            string clientMAC = Utils.HardwareIdTools.GetMacAddr()?.ToString() ?? string.Empty;
             DateTime logDate = DateTime.Now;
             // The local file is written before the database, so the entry is kept even when the
             // database cannot be reached. An empty ActivityLogPath skips the file.
@@ -163,7 +163,7 @@ namespace PelvoNo.Database
                     }
 
                     // Any file error is swallowed so that the database insert still runs.
-                    sw.WriteLine("" + DateTime.Now + "\t" + Constants.Globals.ProductVersion.ToString() + "\t" 
+                    sw.WriteLine("" + DateTime.Now + "\t" + Utils.Utils.GetApplicationVersion() + "\t" 
                         + loggedInUserName + "\t"
                         + clientMAC + "\t"
                         + strShort + "\t"
@@ -193,11 +193,11 @@ namespace PelvoNo.Database
                     {
                         // Values go in as parameters, so user name and detail need no escaping
                         // here.
-                        MySqlParameter myparm1 = cmd.Parameters.Add("@operator", loggedInUserName);
-                        cmd.Parameters.Add("@mac_address", clientMAC);
-                        MySqlParameter myparm2 = cmd.Parameters.Add("@log_date", logDate);
-                        cmd.Parameters.Add("@action", strShort);
-                        MySqlParameter myparm3 = cmd.Parameters.Add("@detail", strDetail);
+                        MySqlParameter myparm1 = cmd.Parameters.AddWithValue("@operator", loggedInUserName);
+                        cmd.Parameters.AddWithValue("@mac_address", clientMAC);
+                        MySqlParameter myparm2 = cmd.Parameters.AddWithValue("@log_date", logDate);
+                        cmd.Parameters.AddWithValue("@action", strShort);
+                        MySqlParameter myparm3 = cmd.Parameters.AddWithValue("@detail", strDetail);
 
                         // Insert failures only set the last-error globals, because this method
                         // returns nothing.
@@ -235,10 +235,11 @@ namespace PelvoNo.Database
                 dbHelper.AddConnectionPoolDebugDataToLog();
                 // A connect already in progress is not restarted, and this call then reports
                 // false.
-                if (!dbHelper.IsConnecting())
+                if (!dbHelper.IsConnecting)
                 {
-                    dbHelper.TryConnect((DBHelper.DBType)Globals.DBType, host, port, userId, password, Globals.NameOfWorkstationImplant, databaseName);
-                    bSuccess = dbHelper.IsConnected();
+                    dbHelper.setDBConnectionParams(DBHelper.DBType.MySQL, host, userId, password, port, databaseName);
+                    dbHelper.Connect();
+                    bSuccess = dbHelper.IsConnected;
                     if (bSuccess)
                         bSuccess = EnsureDatabaseExists(databaseName);
                 }
@@ -251,7 +252,7 @@ namespace PelvoNo.Database
             using (new RunWorkerThreadImpersonation())
             {
                 dbHelper.AddConnectionPoolDebugDataToLog();
-                dbHelper.Close();
+                dbHelper.Disconnect();
             }
         }
 
@@ -315,7 +316,7 @@ namespace PelvoNo.Database
             string templateCatalog = "MOMENTUM";
             string catalogName;
             // SQL Server needs the catalog in brackets; other types take the bare name.
-            if (dbHelper.LastDBType != DBHelper.DBType.SQL)
+            if (dbHelper.DatabaseType != DBHelper.DBType.MSSQL)
             {
                 catalogName = databaseName;
             }
@@ -329,9 +330,9 @@ namespace PelvoNo.Database
             // "[site1].images" on SQL Server and "site1.images" otherwise.
             createSchema = schemaIn.Replace(templateCatalog, catalogName);
             // The "root::1" token becomes the [dbo] schema on SQL Server and is removed otherwise.
-            createSchema = createSchema.Replace("root::1", ( dbHelper.LastDBType == DBHelper.DBType.SQL ? "[dbo]" : ""));
+            createSchema = createSchema.Replace("root::1", ( dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "[dbo]" : ""));
 
-            if (dbHelper.LastDBType == DBHelper.DBType.SQL)
+            if (dbHelper.DatabaseType == DBHelper.DBType.MSSQL)
             {
                 createSchema = createSchema.Replace("CREATE SCHEMA", "CREATE DATABASE");
             }
@@ -344,10 +345,10 @@ namespace PelvoNo.Database
 
             // The MySQL definer prefix becomes a plain CREATE TRIGGER on SQL Server and is removed
             // entirely on other types.
-            createSchema = createSchema.Replace("CREATE DEFINER=`root`@`localhost` TRIGGER", (dbHelper.LastDBType == DBHelper.DBType.SQL ? "CREATE TRIGGER" : ""));
+            createSchema = createSchema.Replace("CREATE DEFINER=`root`@`localhost` TRIGGER", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "CREATE TRIGGER" : ""));
             // Bracketed names become backtick-quoted on MySQL and are removed on SQL Server.
-            createSchema = createSchema.Replace(@"[permissions]", (dbHelper.LastDBType == DBHelper.DBType.SQL ? "" : @"`permissions`"));
-            createSchema = createSchema.Replace(@"[defaults]", (dbHelper.LastDBType == DBHelper.DBType.SQL ? "" : @"`defaults`"));
+            createSchema = createSchema.Replace(@"[permissions]", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "" : @"`permissions`"));
+            createSchema = createSchema.Replace(@"[defaults]", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "" : @"`defaults`"));
             return createSchema;
         }
         #endregion

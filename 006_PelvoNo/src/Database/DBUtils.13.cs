@@ -18,7 +18,7 @@ namespace PelvoNo.Database
             bCreatedTables = false;      // Assume failure (obviously)
 
             // Before continuing, verify that the DB exists.
-            if (!DBExists(dbName))
+            if (VerifyDatabaseExists(dbName) != 1)
                 return false;
 
             // Determine if we should create which tables...
@@ -35,7 +35,7 @@ namespace PelvoNo.Database
                 bCreateUserManagementTables = (GetNumAppTables(this) < ExpectedNumUserMgtTables);
 
                 // If we are only to create certain tables, test for that at this point...
-                if (createMode == CreateDBSchemaMode.All)
+                if (createMode == CreateDBSchemaMode.Full)
                 {
                     // Since 'All' requested, we simply need to check to make sure
                     // that either none or all of the user management tables exist,
@@ -66,7 +66,7 @@ namespace PelvoNo.Database
                     // sets of tables are created...
                     bCreateImagingTables = (DBUtils.GetNumAppTables(this, ExpectedImagingTables) != ExpectedImagingTables);
                 }
-                else if (createMode == CreateDBSchemaMode.Imaging)
+                else if (createMode == CreateDBSchemaMode.ImagesOnly)
                 {
                     bCreateUserManagementTables = (GetNumAppTables(this) != ExpectedNumUserMgtTables);
 
@@ -90,7 +90,7 @@ namespace PelvoNo.Database
             string fullSqlScript = string.Empty;
             // The script is built in a fixed order: user management, then imaging, then device
             // management. Within each group the drop script comes before the create script.
-            if (createMode == CreateDBSchemaMode.All || createMode == CreateDBSchemaMode.UserManagement)
+            if (createMode == CreateDBSchemaMode.Full || createMode == CreateDBSchemaMode.UserManagement)
             {
                 // Add user management tables...
                 if (bDropTables)
@@ -102,7 +102,7 @@ namespace PelvoNo.Database
                 fullSqlScript += LANMEZAUtils.GetTextFromTextResource(LogManager.AssemblyPathName,
                    ConstantsLib.SCHEMA_PATH + @".UserManagement.PrimaryTables.Role.ddl");
             }
-            if (createMode == CreateDBSchemaMode.All || createMode == CreateDBSchemaMode.Imaging)
+            if (createMode == CreateDBSchemaMode.Full || createMode == CreateDBSchemaMode.ImagesOnly)
             {
                 // Add imaging tables...
                 if (bDropTables)
@@ -122,7 +122,7 @@ namespace PelvoNo.Database
                        ConstantsLib.SCHEMA_PATH + @".Imaging.Logins.DataAdministrator.ddl");
                 }
             }
-            if (createMode == CreateDBSchemaMode.All || createMode == CreateDBSchemaMode.Imaging ||
+            if (createMode == CreateDBSchemaMode.Full || createMode == CreateDBSchemaMode.ImagesOnly ||
               createMode == CreateDBSchemaMode.DeviceManagement)
             {
                 if (bDropTables)

@@ -240,7 +240,9 @@ namespace PelvoNo.Database
 		{
 			Full = 0,
 			ImagesOnly = 1,
-			WorklistOnly = 2
+			WorklistOnly = 2,
+			UserManagement = 3,
+			DeviceManagement = 4
 		} // CreateDBSchemaMode
 
 		public enum DbLogStopPoint

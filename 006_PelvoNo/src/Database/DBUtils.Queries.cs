@@ -86,6 +86,62 @@ namespace PelvoNo.Database
         }
 
         /// <summary>
+        /// 1 when the database exists, 2 when it does not, -1 when that can't be checked.
+        /// </summary>
+        private int VerifyDatabaseExists(string strDBName)
+        {
+            using (MySqlConnection conn = GetMySqlConnection(true))
+            {
+                if (conn == null)
+                {
+                    return -1;
+                }
+                var cmd = new MySqlCommand("SELECT COUNT(*) FROM information_schema.SCHEMATA WHERE SCHEMA_NAME = @name", conn);
+                cmd.Parameters.AddWithValue("@name", strDBName);
+                return Convert.ToInt32(cmd.ExecuteScalar()) > 0 ? 1 : 2;
+            }
+        }
+
+        /// <summary>
+        /// A statement on a database name, as "VERB `name`".
+        /// </summary>
+        private static string CreateDBCmdEx(string strVerb, string strDBName)
+        {
+            return strVerb + " `" + strDBName.Replace("`", "``") + "`";
+        }
+
+        /// <summary>
+        /// Runs a statement on the server (no database selected); the rows it changed. Failures
+        /// throw.
+        /// </summary>
+        private int ExecuteNonQuery(string strSql)
+        {
+            using (MySqlConnection conn = GetMySqlConnection(true))
+            {
+                if (conn == null)
+                {
+                    throw new InvalidOperationException(Globals.strLastErrorMessage);
+                }
+                return new MySqlCommand(strSql, conn).ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Builds a statement from "@cmdType", "@cmdObject", "@cmdOption" and "@cmdData1" parts,
+        /// each "@name&lt;sp&gt;value": "type object SET option = data WHERE instUID data data LIMIT data".
+        /// </summary>
+        private static string CreateDBCmd(string[] strParams)
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            foreach (string strParam in strParams)
+            {
+                int iSep = strParam.IndexOf("<sp>", StringComparison.Ordinal);
+                parts.Add(iSep < 0 ? strParam : strParam.Substring(iSep + 4));
+            }
+            return string.Format("{0} {1} SET {2} = {3} WHERE instUID {4} {5} LIMIT {6}", parts.ToArray());
+        }
+
+        /// <summary>
         /// The folder of the server's tools (basedir/bin), ending with a separator.
         /// </summary>
         public string GetExePathDbTool()
