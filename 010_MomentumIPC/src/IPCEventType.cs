@@ -28,6 +28,11 @@ namespace MomentumIPC
         /// </summary>
         DBEvent,
         StartEvent,
-        StopEvent
+        StopEvent,
+        /// <summary>
+        /// A line of a service's log, and an exception it logged.
+        /// </summary>
+        ServiceLogEvent,
+        ExceptionEvent
     }
 }

@@ -42,7 +42,7 @@ namespace PelvoNo.Database
             }
 
             // EstablishConnection gets true only when a local database port is set.
-            MySqlConnection sqlConn = EstablishConnection((CommunicationsModule.LocalDBPort != 0) ? true : false);
+            MySqlConnection sqlConn = GetMySqlConnection();
 
             // The finally block closes the connection on every path, including the early returns.
             try
@@ -56,7 +56,7 @@ namespace PelvoNo.Database
                 }
 
                 // If the adjusted ID comes back empty, no query is run.
-                string strSafeExaminerID = AddSafeCharacters( strPatID );
+                string strSafeExaminerID = MySqlHelper.EscapeString( strPatID );
                 if ( Utility.StringIsEmpty( strSafeExaminerID ) )
                 {
                     return strStuNum;
@@ -209,7 +209,7 @@ namespace PelvoNo.Database
                 return string.Empty;
             }
 
-            MySqlConnection sqlConn = EstablishConnection((CommunicationsModule.LocalDBPort != 0) ? true : false);
+            MySqlConnection sqlConn = GetMySqlConnection();
 
             try
             {
@@ -292,7 +292,7 @@ namespace PelvoNo.Database
                 return ret;
             }
 
-            var sqlConn = EstablishConnection((CommunicationsModule.LocalDBPort != 0) ? true : false);
+            var sqlConn = GetMySqlConnection();
 
             try
             {

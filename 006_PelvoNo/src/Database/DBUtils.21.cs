@@ -21,7 +21,7 @@ namespace PelvoNo.Database
         {
             bool ret = false;
             // Returns false without touching the database when it is unavailable.
-            if (!IsDBAvailable())
+            if (!dbHelper.IsConnected)
                 return ret;
             try
             {
@@ -103,9 +103,9 @@ namespace PelvoNo.Database
                 // Exceptions are logged here and never rethrown, so the caller only sees the
                 // return value.
                 ret = false;
-                string fn = Helpers.AppHelper.CenteredFunctionName();
-                string msg = fn + "\nMsg: " + ex.GetFullMessage();
-                Logger.Write(LogLevel.Error, msg, fn, ex);
+                string fn = MethodBase.GetCurrentMethod().Name;
+                string msg = fn + "\nMsg: " + StringHelpers.GetExceptionDetailsString(ex);
+                Log.Error(LogLevel.Error, msg, msg, ex);
             }
             return ret;
         }
@@ -146,7 +146,7 @@ namespace PelvoNo.Database
             string[] qry = new string[] { limit, @" FROM (", query, @") AS svclog LIMIT ", maxCount.ToString() };
             string fullQuery = String.Concat(qry);
             DataSet ds;
-            if (CloudDBQueries.SelectStringQuery(this, fullQuery, out ds) > 0)
+            if (GetSelectTableFromDB(fullQuery, out ds) > 0)
             {
                 // The do-while reads row 0 before checking the count, so it relies on the guard
                 // above reporting at least one row.
@@ -161,15 +161,15 @@ namespace PelvoNo.Database
                     if (!onlyErrors)
                     {
                         IPCEventType et = IPCEventType.Unknown;
-                        int iipc = Helpers.BasicHelper.GetSafeIntFromObject(dr["IPCEventType"], 0);
+                        int iipc = GetDbInt(dr["IPCEventType"], 0);
                         if (Enum.IsDefined(typeof(IPCEventType), iipc))
                             et = (IPCEventType)iipc;
                         ef = et.ToLogLevel();
                     }
-                    string msg = Helpers.BasicHelper.GetPotentiallyRedactedMessage(dr["FullMessage"], false);
-                    string exStr = Helpers.BasicHelper.GetPotentiallyRedactedMessage(dr["Exception"], false);
+                    string msg = GetDbString(dr["FullMessage"], false);
+                    string exStr = GetDbString(dr["Exception"], false);
                     // When noPHI is false, the no-PHI text of the line is empty.
-                    MomLogLine logLine = new MomLogLine(eventTime, ef, msg, noPHI ? msg : String.Empty, exStr, LedgerGate.Error);
+                    MomLogLine logLine = new MomLogLine(eventTime, ef, msg, noPHI ? msg : String.Empty, exStr, null);
                     // Rows arrive newest first. Inserting each at index 0 reverses them, so rows
                     // t3, t2, t1 end up as t1, t2, t3 (oldest first). Passing reverseOrder appends
                     // them and keeps newest first.
@@ -178,7 +178,7 @@ namespace PelvoNo.Database
                     else
                         log.Lines.Insert(0, logLine);
                     i++;
-                } while (i < Helpers.ListHelper.SafeCount(ds.Tables[0].Rows));
+                } while (i < ds.Tables[0].Rows.Count);
             }
             return log;
         }

@@ -16,6 +16,23 @@ namespace PelvoNo.Logging
         }
 
         /// <summary>
+        /// The log level of an IPC event: its warnings and errors as such, anything else as Info.
+        /// </summary>
+        public static LogLevel ToLogLevel(this MomentumIPC.IPCEventType eventType)
+        {
+            switch (eventType)
+            {
+                case MomentumIPC.IPCEventType.Warning:
+                    return LogLevel.Warning;
+                case MomentumIPC.IPCEventType.Error:
+                case MomentumIPC.IPCEventType.ExceptionEvent:
+                    return LogLevel.Error;
+                default:
+                    return LogLevel.Info;
+            }
+        }
+
+        /// <summary>
         /// The text of a log line as MomLogLine.Print writes it: what follows its last tab.
         /// </summary>
         public static string GetFlanksFromSqlRecord(string strLogLine)

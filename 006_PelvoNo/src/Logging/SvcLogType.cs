@@ -8,5 +8,11 @@ public enum SvcLogType
     DICOMServer = 0,
     BackgroundService = 1,
     HL7Service = 2,
-    DatabaseServer = 3
+    DatabaseServer = 3,
+    /// <summary>
+    /// The service-monitor log buffer, the service log (not buffered) and the tele-plugins' buffer.
+    /// </summary>
+    SvcMon = 4,
+    Svc = 5,
+    Teleplugins = 6
 }
