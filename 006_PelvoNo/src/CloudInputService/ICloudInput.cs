@@ -48,8 +48,8 @@ public interface ICloudInput
     System.Threading.Tasks.Task<string> SendLinkViaSMSAsync(System.Guid userId, string phoneNumber);
     
     [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICloudInput/SendBabyFlixLink", ReplyAction="http://tempuri.org/ICloudInput/SendBabyFlixLinkResponse")]
-    string SendBabyFlixLink(System.Guid userId, string phoneNumber, string strPostalCode, string strCountryCode);
+    string SendPelveTorLink(System.Guid userId, string phoneNumber, string strPostalCode, string strCountryCode);
     
     [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICloudInput/SendBabyFlixLink", ReplyAction="http://tempuri.org/ICloudInput/SendBabyFlixLinkResponse")]
-    System.Threading.Tasks.Task<string> SendBabyFlixLinkAsync(System.Guid userId, string phoneNumber, string strPostalCode, string strCountryCode);
+    System.Threading.Tasks.Task<string> SendPelveTorLinkAsync(System.Guid userId, string phoneNumber, string strPostalCode, string strCountryCode);
 }
