@@ -96,10 +96,28 @@ namespace DICOMSharp.Data
 		SoftwareVersions = 0x00181020
 	}
 
+	public class SourceFileInfo
+	{
+		readonly string _FileName;
+
+		public SourceFileInfo(string fileName)
+		{
+			_FileName = fileName;
+		}
+
+		public string FileName() => _FileName;
+	}
+
 	public class DICOMData
 	{
 		public Dictionary<uint, DICOMElement> Elements { get; } = new Dictionary<uint, DICOMElement>();
 		public Dictionary<uint, DICOMElement> DICOMElements => Elements;
+
+		/// <summary>
+		/// The data set and the file it was read from.
+		/// </summary>
+		public DICOMData DataSet => this;
+		public SourceFileInfo SourceFile { get; private set; } = new SourceFileInfo(string.Empty);
 
 		/// <summary>
 		/// Reads a DICOM Part 10 file into the elements; false (with the reason given to the
@@ -109,6 +127,7 @@ namespace DICOMSharp.Data
 		{
 			Elements.Clear();
 			_NextAddress = 0;
+			SourceFile = new SourceFileInfo(fileName);
 			try
 			{
 				var file = Dicom.DicomFile.Open(fileName);

@@ -20,27 +20,27 @@ namespace PelvoNo.Media
     {
         public static BlacklistedDicom IsBlacklistedDicom(DicomFile df)
         {
-            return DicomImageRendering.IsBlacklistedDicom(df);
+            return MediaUtilsFoDICOM.IsBlacklistedDicom(df);
         }
 
         public static BlacklistedDicom IsBlacklistedDicom(DICOMSharp.Data.DICOMData dd)
         {
-            return DicomImageRendering.IsBlacklistedDicom(dd);
+            return MediaUtilsDICOMSharp.IsBlacklistedDicom(dd);
         }
 
         public static FallbackDicom IsFallbackDicom(DicomFile df)
         {
-            return DicomImageRendering.IsFallbackDicom(df);
+            return MediaUtilsFoDICOM.IsFallbackDicom(df);
         }
 
         public static bool IsSonoScapeP40R354(DicomFile df)
         {
-            return DicomImageRendering.IsSonoScapeP40R354(df);
+            return MediaUtilsFoDICOM.IsSonoScapeP40R354(df);
         }
 
         public static bool IsSonoScapeP40R354(DICOMData dd)
         {
-            return DicomImageRendering.IsSonoScapeP40R354(dd);
+            return MediaUtilsDICOMSharp.IsSonoScapeP40R354(dd);
         }
 
 
@@ -57,7 +57,7 @@ namespace PelvoNo.Media
                 return null;
             }
 
-            return DicomImageRendering.RenderDicomImage(data, iFrame, BGRFlip);
+            return MediaUtilsDICOMSharp.RenderDicomImage(data, iFrame, BGRFlip);
         }
         /// <summary>
         /// ReadLargeOnDemand leaves large elements such as pixel data in the file until they are
@@ -65,7 +65,7 @@ namespace PelvoNo.Media
         /// </summary>
         public static Bitmap RenderDicomImage(string dicomFile, out BlacklistedDicom bd, out FallbackDicom fd, int iFrame = 0)
         {
-            return DicomImageRendering.RenderDicomImage(DicomFile.Open(dicomFile, FileReadOption.ReadLargeOnDemand), out bd, out fd, iFrame);
+            return RenderDicomImage(DicomFile.Open(dicomFile, FileReadOption.ReadLargeOnDemand), out bd, out fd, iFrame);
         }
 
         public static Bitmap RenderDicomImage(DicomFile df, out BlacklistedDicom bd, out FallbackDicom fd, int iFrame = 0)
@@ -85,7 +85,7 @@ namespace PelvoNo.Media
                 return null;
             }
 
-            Bitmap retVal = DicomImageRendering.RenderDicomImageDirect(new DicomImage(df.Dataset), iFrame);
+            Bitmap retVal = MediaUtilsFoDICOM.RenderDicomImage(new DicomImage(df.Dataset), iFrame);
 
             // Rendering reports failure as null. When the last global error message mentions the
             // Agfa CR system, fd is set to AgfaCR even though both pre-checks passed.
@@ -102,37 +102,37 @@ namespace PelvoNo.Media
         /// </summary>
         public static Bitmap RenderDicomImageDirect(DICOMSharp.Data.DICOMData data, int iFrame = 0, bool BGRFlip = false)
         {
-            return DicomImageRendering.RenderDicomImage(data, iFrame, BGRFlip);
+            return MediaUtilsDICOMSharp.RenderDicomImage(data, iFrame, BGRFlip);
 
         }
         public static Bitmap RenderDicomImageDirect(string dicomFile, int iFrame = 0)
         {
-            return DicomImageRendering.RenderDicomImage(dicomFile, iFrame);
+            return MediaUtilsFoDICOM.RenderDicomImage(dicomFile, iFrame);
         }
 
         public static Bitmap RenderDicomImageDirect(DicomImage di, int iFrame = 0)
         {
-            return DicomImageRendering.RenderDicomImage(di, iFrame);
+            return MediaUtilsFoDICOM.RenderDicomImage(di, iFrame);
         }
 
         public static bool IsReportWorksheetImage(DICOMSharp.Data.DICOMData dd, Image im, bool bPhilipsAffiniti = false, bool bSamsungMedison = false, bool bSamsungMedisonAccuvix = false)
         {
-            return DicomImageRendering.IsReportWorksheetImage(dd, im, bPhilipsAffiniti, bSamsungMedison, bSamsungMedisonAccuvix);
+            return DICOMUtilsV2.IsReportWorksheetImage(dd, im, bPhilipsAffiniti, bSamsungMedison, bSamsungMedisonAccuvix);
         }
 
         public static bool IsReportWorksheetImage(DicomFile df, Image im, bool bPhilipsAffiniti = false, bool bSamsungMedison = false, bool bSamsungMedisonAccuvix = false)
         {
-            return DicomImageRendering.IsReportWorksheetImage(df, im, bPhilipsAffiniti, bSamsungMedison, bSamsungMedisonAccuvix);
+            return MediaUtilsFoDICOM.IsReportWorksheetImage(df, im, bPhilipsAffiniti, bSamsungMedison, bSamsungMedisonAccuvix);
         }
 
         public static void GetMakeModelVersion(DICOMSharp.Data.DICOMData dicomData, out string strMfg, out string strModel, out string strVersion)
         {
-            DicomImageRendering.GetMakeModelVersion(dicomData, out strMfg, out strModel, out strVersion);
+            MediaUtilsDICOMSharp.GetMakeModelVersion(dicomData, out strMfg, out strModel, out strVersion);
         }
 
         public static void GetMakeModelVersion(DicomFile df, out string strMfg, out string strModel, out string strVersion)
         {
-            DicomImageRendering.GetMakeModelVersion(df, out strMfg, out strModel, out strVersion);
+            MediaUtilsFoDICOM.GetMakeModelVersion(df, out strMfg, out strModel, out strVersion);
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace PelvoNo.Media
             catch (Exception ex)
             {
                 retVal = false;
-                LordeNorLib.Logging.Error(string.Empty, "MediaUtils.cs::CreateMultiPageTiff exception occurred, message: " + ex);
+                Logging.Common.Log(string.Empty, "MediaUtils.cs::CreateMultiPageTiff exception occurred, message: " + ex);
             }
             return retVal;
         }
@@ -429,7 +429,7 @@ namespace PelvoNo.Media
             catch (Exception ex)
             {
                 retVal = false;
-                LordeNorLib.Logging.Error(string.Empty, "MediaUtils.cs::CreateMultiPageTiff exception occurred, message: " + ex);
+                Logging.Common.Log(string.Empty, "MediaUtils.cs::CreateMultiPageTiff exception occurred, message: " + ex);
             }
             return retVal;
         }

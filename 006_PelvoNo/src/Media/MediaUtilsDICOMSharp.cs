@@ -137,7 +137,7 @@ namespace PelvoNo.Media
             try
             {
                 // Failures are logged and null is returned rather than thrown.
-                bmp = MediaUtils.DICOMUtilsV2.RenderDicomImage(data, iFrame, BGRFlip, false);
+                bmp = DICOMUtilsV2.RenderDicomImage(data, iFrame, BGRFlip, false);
             }
             catch (Exception ex)
             {
