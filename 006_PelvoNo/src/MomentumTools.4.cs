@@ -46,7 +46,7 @@ namespace PelvoNo {
 
                     for (i = 0; i < intCount; i = i + 1)
                     {
-                        strThumb = GetFileName(imageFiles[i]);
+                        strThumb = Path.GetFileName(imageFiles[i]);
 
                         GetThumbnailFromImageFile(this, imageFiles[i]);
 
@@ -62,7 +62,7 @@ namespace PelvoNo {
                             strOutFile = m_WebMockupBaseFileName + "_" + i + ".html";
                         }
 
-                        strReturn = PathCombine( strOutputFolder,  "html", strOutFile);
+                        strReturn = Path.Combine( strOutputFolder,  "html", strOutFile);
 
                         if (File.Exists(strReturn))
                         {
@@ -296,7 +296,7 @@ namespace PelvoNo {
 
                     // This runs only after every page has been written. Its result becomes the
                     // method's return value.
-                    blnReturn = CreateWebPageMockupZip(strTemplateFolder, imageFiles);
+                    blnReturn = CreateZIPArchive(strOutputZip, (Directory.Exists(strTemplateFolder) ? Directory.GetFiles(strTemplateFolder) : new string[0]).Concat(Directory.GetFiles(Path.Combine(strOutputFolder, "html"))).Concat(imageFiles).ToArray());
                 }
  
                 catch (Exception ex)
@@ -304,7 +304,7 @@ namespace PelvoNo {
                     blnReturn = false;
                     Constants.Globals.strLastErrorTitle = "Create Web Page Mock Up";
                     Constants.Globals.strLastErrorMessage = "Sample file 01 missing while running Create Web Page Mock Up. " + ex;
-                    LogFunctionExit(strFunctionName);
+                    RecordError(strFunctionName);
                 }
             }
 

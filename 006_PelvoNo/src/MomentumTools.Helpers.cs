@@ -36,6 +36,44 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// The thumbnail of an image file, kept beside it (the image's path with
+        /// FileHelper.umomsuffix); made at the thumbnail size when it is not there yet.
+        /// </summary>
+        private static string GetThumbnailFromImageFile(MomentumTools tools, string strImageFile)
+        {
+            string strThumbFile = strImageFile + FileHelper.umomsuffix;
+            if (!File.Exists(strThumbFile))
+            {
+                using (Image image = Image.FromFile(strImageFile))
+                {
+                    tools.CreateThumbnail(image, strThumbFile, tools.m_ThumbWidth, tools.m_ThumbHeight, tools.m_CompressionLevel);
+                }
+            }
+            return strThumbFile;
+        }
+
+        /// <summary>
+        /// The files an outbound HL7 message goes with, in its folder and under its name: the
+        /// message (.hl7), the DICOM file it describes (.dcm) and the verification written once it
+        /// is sent (.ver). False, with the reason, when the file is not an .hl7 file.
+        /// </summary>
+        public static bool GetHL7FileNames(string strFile, out string strDICOMName, out string strHL7Name, out string strVerificationName,
+            out string strDICOMFilePath, out string strHL7FilePath, out string strVerificationFilePath, out string strErrors)
+        {
+            string strFolder = Path.GetDirectoryName(strFile) ?? string.Empty;
+            string strBase = Path.GetFileNameWithoutExtension(strFile);
+            strHL7Name = strBase + ".hl7";
+            strDICOMName = strBase + ".dcm";
+            strVerificationName = strBase + ".ver";
+            strHL7FilePath = Path.Combine(strFolder, strHL7Name);
+            strDICOMFilePath = Path.Combine(strFolder, strDICOMName);
+            strVerificationFilePath = Path.Combine(strFolder, strVerificationName);
+            bool bHL7 = string.Equals(Path.GetExtension(strFile), ".hl7", StringComparison.OrdinalIgnoreCase);
+            strErrors = bHL7 ? string.Empty : "Not an HL7 file name: " + strFile;
+            return bHL7;
+        }
+
+        /// <summary>
         /// A line of this instance's log, as an error.
         /// </summary>
         private void Log(string strText)
@@ -65,6 +103,30 @@ namespace PelvoNo
         {
             string strMessage = string.Concat(strErrorLocation, ": ", Constants.Globals.strLastErrorTitle, " - ", Constants.Globals.strLastErrorMessage);
             Logging.Log.Error(LogLevel.Error, strMessage, strMessage);
+        }
+    }
+
+    /// <summary>
+    /// The line break of the SFTP error messages.
+    /// </summary>
+    public static class PF
+    {
+        public static string vbCrLf()
+        {
+            return "\r\n";
+        }
+    }
+
+    /// <summary>
+    /// Releases the file handles of streams that are no longer referenced, so that a file just
+    /// uploaded or failed can be moved or deleted.
+    /// </summary>
+    public static class HandleIO
+    {
+        public static void ClearObjectPool()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 
