@@ -76,6 +76,12 @@ namespace PelvoNo
 	public struct RedactRectsRet
 	{
 		public Rectangle[] Rects;
+		/// <summary>
+		/// The rectangles as text (X, Y, width and height of each, joined by
+		/// Def.strRedactRectsRetSep), and the size of the image they lie in.
+		/// </summary>
+		public string rectangles;
+		public int imageWidth, imageHeight;
 		public Media.BlacklistedDicom DicomBlacklist;
 		public Bitmap Image;
 		public string Manufacturer, Model, Revision;
@@ -186,6 +192,11 @@ namespace PelvoNo.Constants
 		/// changes nothing in the database.
 		/// </summary>
 		public static bool StudyBrowserIsViewOnly, StudyBrowserIsOfflineViewOnly;
+		/// <summary>
+		/// Set to redact only the rectangles of the redaction templates, without looking for text
+		/// in the image.
+		/// </summary>
+		public static bool bByPassOCR;
 		public const int intQuery_UNSUCCESSFUL = -1;
 		public const string strVer_UnknownDb = "Unknown";
 

@@ -48,10 +48,10 @@ namespace PelvoNo
                 {
                 return null;
                 }
-            Tools.DICOMSharpGetManufDetails(dicomData, out string strManufacturer, out string strModelNumber, out string strManufModelName);
+            Media.MediaUtilsDICOMSharp.GetMakeModelVersion(dicomData, out string strManufacturer, out string strModelNumber, out string strManufModelName);
             // A missing manufacturer stops the lookup, and the reason is left in Globals for the
             // caller to read.
-            if (strManufacturer.IsEmpty())
+            if (strManufacturer.IsEmptyOrBlank())
                 {
                 Globals.strLastErrorTitle = Labels.strError;
                 Globals.strLastErrorMessage = string.Concat(Constants.Labels.strNoFormattedManufValueReturned, strManufacturer, Constants.Constants.strEffectiveDICOMImageModel, strModelNumber, Constants.Def.strRemColorTextReplacement, strManufModelName, Def.strHexColorBlack);
@@ -117,10 +117,10 @@ namespace PelvoNo
                 {
                 return null;
                 }
-            Tools.DICOMLogicGetManufDetails(dicomData, out string strManufacturer, out string strModelNumber, out string strManufModelName);
+            Media.MediaUtilsFoDICOM.GetMakeModelVersion(dicomData, out string strManufacturer, out string strModelNumber, out string strManufModelName);
             // In debug mode an empty manufacturer does not stop the lookup. It goes ahead with an
             // empty manufacturer in the key.
-            if (strManufacturer.IsEmpty() && !m_DebugMode)
+            if (strManufacturer.IsEmptyOrBlank() && !m_DebugMode)
                 {
                 Globals.strLastErrorTitle = Labels.strError;
                 Globals.strLastErrorMessage = string.Concat(Constants.Labels.strNoFormattedManufValueReturned, strManufacturer, Constants.Constants.strEffectiveDICOMImageModel, strModelNumber, Constants.Def.strRemColorTextReplacement, strManufModelName, Def.strHexColorBlack);
@@ -186,7 +186,7 @@ namespace PelvoNo
                     for (int intCtr = 0; intCtr < m_RedactionTemplateStrings.Count; intCtr += Def.intLengthOfParametersForRedactionTemplate)
                         {
                         string strDef = m_RedactionTemplateStrings[intCtr];
-                        if (!strDef.IsEmpty())
+                        if (!strDef.IsEmptyOrBlank())
                             {
                             // The separator count is checked before splitting, so short
                             // definitions are skipped rather than indexed past their end.
@@ -237,7 +237,7 @@ namespace PelvoNo
                 if (m_RedactionTemplates.ContainsKey(strMan))
                     {
                     strRa = m_RedactionTemplates[strMan];
-                    if (!strRa.IsEmpty())
+                    if (!strRa.IsEmptyOrBlank())
                         {
                         if (strRa.Count(x => x == Def.chrDictionarySeparator) >= Def.intMinNumberOfParametersForRedactionTemplate)
                             {
@@ -255,10 +255,10 @@ namespace PelvoNo
                                     // Within each group the template index constants serve as
                                     // offsets: X at the group start, then Y, Width and Height at
                                     // the model, rectangle and height offsets.
-                                    rcfRet[intCtr1].X = strParams[intCtr].ToInt32();
-                                    rcfRet[intCtr1].Y = strParams[intCtr + Def.intRedactionTemplateModelNumberIndex].ToInt32();
-                                    rcfRet[intCtr1].Width = strParams[intCtr + Def.intRedactionTemplateRectangleIndex].ToInt32();
-                                    rcfRet[intCtr1++].Height = strParams[intCtr + Def.intRectHeightIndex].ToInt32();
+                                    rcfRet[intCtr1].X = Convert.ToInt32(strParams[intCtr]);
+                                    rcfRet[intCtr1].Y = Convert.ToInt32(strParams[intCtr + Def.intRedactionTemplateModelNumberIndex]);
+                                    rcfRet[intCtr1].Width = Convert.ToInt32(strParams[intCtr + Def.intRedactionTemplateRectangleIndex]);
+                                    rcfRet[intCtr1++].Height = Convert.ToInt32(strParams[intCtr + Def.intRectHeightIndex]);
                                     }
                                 }
                             }
@@ -275,7 +275,7 @@ namespace PelvoNo
         /// </summary>
         /// <param name="strDICOMImage">The DICOM image for parsing of potential PHI.</param>
         /// <returns>Returns the rectangles (in RedactRectsRet format) to redact in the returned DICOM image.</returns>
-        public async Task<RedactRectsRet> GetRedactRectsBmpForFile(string strDICOMImage)
+        public async Task<RedactRectsRet?> GetRedactRectsBmpForFile(string strDICOMImage)
             {
             RedactRectsRet rret = new RedactRectsRet();
             // rret is replaced by the out value. The image size read below comes from that call,
@@ -293,7 +293,7 @@ namespace PelvoNo
                 // serialised as they are, without the bounds filter.
                 if (!Globals.bByPassOCR)
                     {
-                    Tools.GetDICOMFields(strDICOMImage, out string strModel, out string strManufacturer, out _, out _);
+                    Media.MediaUtilsFoDICOM.GetMakeModelVersion(DicomFile.Open(strDICOMImage), out string strManufacturer, out string strModel, out _);
 
                     rects = await GetRectsForImageAsync(strDICOMImage, strModel, strManufacturer);
 

@@ -31,9 +31,9 @@ namespace PelvoNo
         return;
       }
       string[] astrCorp = new string[5];
-      astrCorp[0] = SystemInformation.m_MachineName;
+      astrCorp[0] = Environment.MachineName;
       astrCorp[1] = " - ";
-      astrCorp[2] = SystemInformation.m_LocalIP;
+      astrCorp[2] = string.Join(", ", GetIPAddrs());
       astrCorp[3] = " - ";
       astrCorp[4] = DateTime.Now.ToString();
       string strCorp = string.Concat(astrCorp);
@@ -54,7 +54,7 @@ namespace PelvoNo
       astrSubject[4] = strCorp;
       astrSubject[5] = " , ";
       strSubject = string.Concat(astrSubject);
-      string strLogContents = ErrorReporting.SerializeLoggingLines(logToSend, false);
+      string strLogContents = logToSend.AsString(false);
       string[] astrMsg = new string[6];
       astrMsg[0] = logDesc;
       astrMsg[1] = " ";
@@ -68,7 +68,7 @@ namespace PelvoNo
       try
       {
         MailMessage nextMessage = new MailMessage(m_AdminSenderEmail, m_AdminErrorLogAddrs, strSubject, strMsg);
-        StreamLog(nextMessage);
+        SMTPSendMailAsync(nextMessage);
       }
       catch (Exception ex1)
       {
@@ -166,7 +166,7 @@ namespace PelvoNo
       Rectangle[] arRectangles = GetRedactionRects(thisImage, dicomData);
       if (arRectangles != null)
       {
-        ImageProcessingTools.FillRectanglesWithSolidColor(thisImage, arRectangles, Color.Black);
+        Media.MediaUtils.RedactImage(thisImage, arRectangles, Color.Black);
         if (!string.IsNullOrEmpty(m_EmailLogoFile))
         {
           if (System.IO.File.Exists(m_EmailLogoFile))
@@ -222,7 +222,7 @@ namespace PelvoNo
       Rectangle[] arRectangles = GetRedactionRectsForDicomFile(thisImage, dicomData);
       if (arRectangles != null)
       {
-        ImageProcessingTools.FillRectanglesWithSolidColor(thisImage, arRectangles, Color.Black);
+        Media.MediaUtils.RedactImage(thisImage, arRectangles, Color.Black);
         if (!string.IsNullOrEmpty(m_EmailLogoFile))
         {
           if (System.IO.File.Exists(m_EmailLogoFile))

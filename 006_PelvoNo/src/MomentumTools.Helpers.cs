@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Dicom;
+using Dicom.Imaging;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -71,6 +75,43 @@ namespace PelvoNo
             bool bHL7 = string.Equals(Path.GetExtension(strFile), ".hl7", StringComparison.OrdinalIgnoreCase);
             strErrors = bHL7 ? string.Empty : "Not an HL7 file name: " + strFile;
             return bHL7;
+        }
+
+        /// <summary>
+        /// The redaction of a DICOM file: its first frame rendered, the rectangles of its maker's
+        /// redaction template, and the image size. When the file is not there, bFileExists is false
+        /// and nothing is read.
+        /// </summary>
+        private void GetRedactRectsForFromString(string strDICOMImage, out List<Rectangle> rects, out RedactRectsRet rret, out Image bmp, out DicomFile dicomFile, out bool bFileExists)
+        {
+            rects = new List<Rectangle>();
+            rret = new RedactRectsRet();
+            bmp = null;
+            dicomFile = null;
+            bFileExists = File.Exists(strDICOMImage);
+            if (!bFileExists)
+            {
+                return;
+            }
+            dicomFile = DicomFile.Open(strDICOMImage);
+            bmp = Media.MediaUtilsFoDICOM.RenderDicomImage(new DicomImage(dicomFile.Dataset));
+            Rectangle[] templateRects = GetRedactionRectsForDicomFile(bmp, dicomFile);
+            if (templateRects != null)
+            {
+                rects.AddRange(templateRects);
+            }
+            rret.Rects = rects.ToArray();
+            rret.imageWidth = bmp.Width;
+            rret.imageHeight = bmp.Height;
+        }
+
+        /// <summary>
+        /// The rectangles of the text that OCR finds in the image. This build has no OCR engine
+        /// (README), so it finds none, and the caller redacts the whole image.
+        /// </summary>
+        private Task<List<Rectangle>> GetRectsForImageAsync(string strDICOMImage, string strModel, string strManufacturer)
+        {
+            return Task.FromResult(new List<Rectangle>());
         }
 
         /// <summary>

@@ -180,6 +180,30 @@ namespace PelvoNo.Database
 
 namespace PelvoNo.Constants
 {
+    /// <summary>
+    /// The redaction templates (MomentumTools.m_RedactionTemplateStrings): each is
+    /// "manufacturer|model|rectangle string|..." and its rectangles are groups of four fields,
+    /// X, Y, width and height.
+    /// </summary>
+    public static class Def
+    {
+        public const char chrDictionarySeparator = '|';
+        public const int intLengthOfParametersForRedactionTemplate = 4, intMinNumberOfParametersForRedactionTemplate = 3;
+        public const int intRedactionTemplateManufacturerIndex = 0, intRedactionTemplateModelNumberIndex = 1, intRedactionTemplateRectangleIndex = 2, intRectHeightIndex = 3;
+        public const int intZero = 0, intSubOne = 1;
+        public const string strRedactRectsRetSep = ",", strRemColorTextReplacement = ", model name: ", strHexColorBlack = ".";
+        public static readonly System.Drawing.Rectangle[] emptyRectangle = new System.Drawing.Rectangle[0];
+    }
+
+    /// <summary>
+    /// The texts of the redaction errors.
+    /// </summary>
+    public static class Labels
+    {
+        public const string strError = "Error", strNoFormattedManufValueReturned = "No manufacturer found: ",
+            strNoManufacturerModelRectangle = "No redaction rectangle for manufacturer ";
+    }
+
     public static class Constants
     {
         /// <summary>
@@ -188,6 +212,7 @@ namespace PelvoNo.Constants
         public const int kMaxROWS = 1920, kMaxCOLS = 1080;
 
         public const string cstrMsgUnknownClass = "The object is of an unknown class.";
+        public const string strEffectiveDICOMImageModel = ", model: ";
 
         /// <summary>
         /// The service tools: the title of their log entries, the status of a running service,
