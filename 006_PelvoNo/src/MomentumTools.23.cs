@@ -46,10 +46,10 @@ namespace PelvoNo
             string MySqlConfigFile;
             // The registry key is fixed to the MariaDB 10.3 (x64) install. The "" default leaves
             // the path empty when the value is missing, which the next check catches.
-            PelvoNo.MomentumTools.GetRegistryValue("SOFTWARE\\MySQL AB\\MariaDB 10.3 (x64)", "config-file", out MySqlConfigFile, "", true);
+            PelvoNo.MomentumTools.GetRegStringValue("HKEY_LOCAL_MACHINE", "SOFTWARE\\MySQL AB\\MariaDB 10.3 (x64)", "config-file", out MySqlConfigFile, "", true);
 
             // Make sure we are not dealing with an empty string
-            if (!PelvoNo.MomentumTools.String_IsNullOrWhiteSpace(MySqlConfigFile))
+            if (!string.IsNullOrWhiteSpace(MySqlConfigFile))
             {
                 // Make sure the file exists
                 if (System.IO.File.Exists(MySqlConfigFile))
@@ -181,7 +181,7 @@ namespace PelvoNo
                                         string strBackupFile = MySqlConfigFile + ".bak";
 
                                         // Get the orig file and make sure we can make a copy
-                                        if (PelvoNo.MomentumTools.FileCopy(MySqlConfigFile, strBackupFile, true))
+                                        if (PelvoNo.MomentumTools.CopyFile(MySqlConfigFile, strBackupFile, true))
                                         {
                                             // Convert our ini to a string we can save to our file
                                             MemoryStream oStream = new MemoryStream();
@@ -206,7 +206,7 @@ namespace PelvoNo
                                                     string strLastError = PelvoNo.Constants.Globals.strLastErrorMessage;
 
                                                     // We now need to append our changes to our file
-                                                    if (!PelvoNo.MomentumTools.String_IsNullOrWhiteSpace(strSection))
+                                                    if (!string.IsNullOrWhiteSpace(strSection))
                                                     {
                                                         // StackFrame(1) is the caller of this method. The
                                                         // name it reports can shift if the JIT inlines
@@ -346,7 +346,7 @@ namespace PelvoNo
 
             // With no service name found, the method returns false without querying any service.
             string strDbServiceName = PelvoNo.MomentumTools.GetDbServiceName();
-            if (!PelvoNo.MomentumTools.String_IsNullOrWhiteSpace(strDbServiceName))
+            if (!string.IsNullOrWhiteSpace(strDbServiceName))
             {
                 bool bCheck = false;
                 bResult = PelvoNo.MomentumTools.bServiceIsRunning(strDbServiceName, out bCheck);
