@@ -197,6 +197,14 @@ namespace PelvoNo.Constants
 		/// in the image.
 		/// </summary>
 		public static bool bByPassOCR;
+
+		/// <summary>
+		/// A message as it is shown to the user.
+		/// </summary>
+		public static string GetStringForDisplay(string strMessage)
+		{
+			return strMessage;
+		}
 		public const int intQuery_UNSUCCESSFUL = -1;
 		public const string strVer_UnknownDb = "Unknown";
 

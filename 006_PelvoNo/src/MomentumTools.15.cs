@@ -45,7 +45,7 @@ namespace PelvoNo
 
             // The connection opened here is disposed in the finally block at the end, so every
             // return below closes it, including the early one taken when it is null.
-            MySqlConnection dbConnection = m_DBUtils.GetOpenDbConnection(false);
+            MySqlConnection dbConnection = m_DBUtils.GetMySqlConnection(false);
             
             try
             {
@@ -106,7 +106,7 @@ namespace PelvoNo
                         PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageFillPatientStudy),
                         strFilter,
                         PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue),
-                        GetFullExceptionMessage(ex)
+                        StringHelpers.GetExceptionDetailsString(ex)
                     };
                     strLogMessage = string.Concat(formatArgs);
                     PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
@@ -332,7 +332,7 @@ namespace PelvoNo
                         strMessage[1] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLoadPatientStudyData);
                         strMessage[2] = strFilter;
                         strMessage[3] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue);
-                        strMessage[4] = GetFullExceptionMessage(ex);
+                        strMessage[4] = StringHelpers.GetExceptionDetailsString(ex);
                         strLogMessage = string.Concat(strMessage);
                         PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
                     }
@@ -369,7 +369,7 @@ namespace PelvoNo
                     strMessage[1] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageFillPatientStudy);
                     strMessage[2] = strFilter;
                     strMessage[3] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue);
-                    strMessage[4] = GetFullExceptionMessage(ex);
+                    strMessage[4] = StringHelpers.GetExceptionDetailsString(ex);
                     strLogMessage = string.Concat(strMessage);
                     PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
                 }
@@ -465,7 +465,7 @@ namespace PelvoNo
                         strMessage[1] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLoadPatientData);
                         strMessage[2] = strFilter;
                         strMessage[3] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue);
-                        strMessage[4] = GetFullExceptionMessage(ex);
+                        strMessage[4] = StringHelpers.GetExceptionDetailsString(ex);
                         strLogMessage = string.Concat(strMessage);
                         PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
                     }
@@ -498,7 +498,7 @@ namespace PelvoNo
                     strMessage[1] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageFillPatientStudy);
                     strMessage[2] = strFilter;
                     strMessage[3] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue);
-                    strMessage[4] = GetFullExceptionMessage(ex);
+                    strMessage[4] = StringHelpers.GetExceptionDetailsString(ex);
                     strLogMessage = string.Concat(strMessage);
                     PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
                 }
@@ -544,7 +544,7 @@ namespace PelvoNo
                         strMessage[1] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageFillPatientStudySeriesIDs);
                         strMessage[2] = strFilter;
                         strMessage[3] = PelvoNo.Constants.Globals.GetStringForDisplay(ResourceStrings.strIDErrorMessageLeaveProgramToContinue);
-                        strMessage[4] = GetFullExceptionMessage(ex);
+                        strMessage[4] = StringHelpers.GetExceptionDetailsString(ex);
                         strLogMessage = string.Concat(strMessage);
                         PelvoNo.Logging.Common.Log(LogLevel.Error, strLogMessage, strLogMessage, ex);
                     }
