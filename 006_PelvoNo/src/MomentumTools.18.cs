@@ -36,7 +36,7 @@ namespace PelvoNo
             bool bProxyOk = true;
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.RegDeleteSubKey(strRegHive, strRegKey));
             }
             catch (Exception ex)
@@ -45,13 +45,13 @@ namespace PelvoNo
                 // The inner exception message is appended after a blank line, because WCF failures
                 // often carry the useful cause there.
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
                 bProxyOk = false;
-                Log.exception("IGuardianWCFService.RegDeleteSubKey(" + strRegHive + ", " + strRegKey + ")", exMessage);
+                Logging.Common.Log("IGuardianWCFService.RegDeleteSubKey(" + strRegHive + ", " + strRegKey + ")", exMessage);
             }
             // Local deletion is a fallback: it runs only when the service call threw and this
             // process is not the service itself.
-            if (!bProxyOk && !ServerBehaviorInjection.isRunningAsService)
+            if (!bProxyOk && !IsRunningAsService)
                 RegDeleteSubKeyLocal(strRegHive, strRegKey);
         }
 
@@ -66,7 +66,7 @@ namespace PelvoNo
             if (string.IsNullOrEmpty(strRegHive) || string.IsNullOrEmpty(strRegKey))
                 return;
 
-            Microsoft.Win32.RegistryKey regRootKey = GetRegistryHive(strRegHive);
+            Microsoft.Win32.RegistryKey regRootKey = GetHiveRegKey(strRegHive);
             if (regRootKey == null)
                 return;
 
@@ -87,20 +87,20 @@ namespace PelvoNo
             bool bProxyOk = true;
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.RegDeleteValue(strRegHive, strRegKey, strRegValName));
             }
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
                 bProxyOk = false;
-                Log.exception("IGuardianWCFService.RegDeleteValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ")", exMessage);
+                Logging.Common.Log("IGuardianWCFService.RegDeleteValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ")", exMessage);
             }
             // Same fallback rule as RegDeleteSubKey: local deletion only after a failed service
             // call and only outside the service.
-            if (!bProxyOk && !ServerBehaviorInjection.isRunningAsService)
+            if (!bProxyOk && !IsRunningAsService)
                 RegDeleteValueLocal(strRegHive, strRegKey, strRegValName);
         }
 
@@ -112,7 +112,7 @@ namespace PelvoNo
         /// <param name="strRegValName">Name of value to delete</param>
         public static void RegDeleteValueLocal(string strRegHive, string strRegKey, string strRegValName)
         {
-            Microsoft.Win32.RegistryKey regCurKey = GetRegistryKey(strRegHive, strRegKey, true);
+            Microsoft.Win32.RegistryKey regCurKey = OpenRegKey(strRegHive, strRegKey, true);
             if (regCurKey == null)
                 return;
 
@@ -133,24 +133,24 @@ namespace PelvoNo
         {
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.SetRegStringValue(strRegHive, strRegKey, strRegValName, strInput));
             }
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
                 // The logged text includes the value being written.
-                Log.exception("IGuardianWCFService.SetRegStringValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + strInput + ")", exMessage);
+                Logging.Common.Log("IGuardianWCFService.SetRegStringValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + strInput + ")", exMessage);
             }
             // The local write runs whenever this is not the service, even after a successful
             // service call, so the value is written twice in that case; inside the service only
             // the service call writes.
-            if (!ServerBehaviorInjection.isRunningAsService)
+            if (!IsRunningAsService)
             {
                 // Get the registry key, and create it if it doesn't exist
-                Microsoft.Win32.RegistryKey regCurKey = GetRegistryKey(strRegHive, strRegKey, true);
+                Microsoft.Win32.RegistryKey regCurKey = OpenRegKey(strRegHive, strRegKey, true);
                 if (regCurKey == null)
                     return;
 
@@ -186,20 +186,20 @@ namespace PelvoNo
         {
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.SetRegLongValue(strRegHive, strRegKey, strRegValName, lInput));
             }
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
-                Log.exception("IGuardianWCFService.SetRegLongValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + lInput + ")", exMessage);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                Logging.Common.Log("IGuardianWCFService.SetRegLongValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + lInput + ")", exMessage);
             }
-            if (!ServerBehaviorInjection.isRunningAsService)
+            if (!IsRunningAsService)
             {
                 // Get the registry key, and create it if it doesn't exist
-                Microsoft.Win32.RegistryKey regCurKey = GetRegistryKey(strRegHive, strRegKey, true);
+                Microsoft.Win32.RegistryKey regCurKey = OpenRegKey(strRegHive, strRegKey, true);
                 if (regCurKey == null)
                     return;
                 SetRegLongValueLocal(regCurKey, strRegValName, lInput);
@@ -228,19 +228,19 @@ namespace PelvoNo
         {
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.SetRegIntValue(strRegHive, strRegKey, strRegValName, iInput));
             }
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
-                Log.exception("IGuardianWCFService.SetRegIntValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + iInput + ")", exMessage);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                Logging.Common.Log("IGuardianWCFService.SetRegIntValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + iInput + ")", exMessage);
             }
-            if (!ServerBehaviorInjection.isRunningAsService)
+            if (!IsRunningAsService)
             {
-                Microsoft.Win32.RegistryKey regCurKey = GetRegistryKey(strRegHive, strRegKey, true);
+                Microsoft.Win32.RegistryKey regCurKey = OpenRegKey(strRegHive, strRegKey, true);
                 if (regCurKey == null)
                     return;
                 SetRegIntValueLocal(regCurKey, strRegValName, iInput);
@@ -267,20 +267,20 @@ namespace PelvoNo
         {
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 guardianService.Call((p) => p.SetRegBoolValue(strRegHive, strRegKey, strRegValName, bInput));
             }
             catch (Exception ex)
             {
                 string exMessage = ex.Message;
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
-                Log.exception("IGuardianWCFService.SetRegBoolValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + bInput + ")", exMessage);
+                    exMessage = string.Format("{0}\n\n{1}", ex.Message, ex.InnerException.Message);
+                Logging.Common.Log("IGuardianWCFService.SetRegBoolValue(" + strRegHive + ", " + strRegKey + ", " + strRegValName + ", " + bInput + ")", exMessage);
             }
-            if (!ServerBehaviorInjection.isRunningAsService)
+            if (!IsRunningAsService)
             {
                 // Get the registry key, and create it if it doesn't exist
-                Microsoft.Win32.RegistryKey regCurKey = GetRegistryKey(strRegHive, strRegKey, true);
+                Microsoft.Win32.RegistryKey regCurKey = OpenRegKey(strRegHive, strRegKey, true);
                 if (regCurKey == null)
                     return;
                 SetRegBoolValueLocal(regCurKey, strRegValName, bInput);
@@ -306,16 +306,17 @@ namespace PelvoNo
             return await Task.Run(() =>
             {
                 NewVersionFoundRet ret = new NewVersionFoundRet();
-                ret.bNewVersionFound = false;
+                ret.NewVersionFound = false;
 
-                String strLinkFile = MomentumGlobal11.GetRegString(MomentumRegistry.ops, MomentumRegistry.softwareUpdateLink, true, 15010);
+                String strLinkFile;
+                GetRegStringValue("HKEY_LOCAL_MACHINE", Constants.Globals.conMomentumServiceRegKey, "SoftwareUpdateLink", out strLinkFile);
 
                 if (String.IsNullOrEmpty(strLinkFile))
                 {
                     return ret;
                 }
 
-                String folder = Log.getExecutablePath() + @"\Download\";  // Define folder to download file.
+                String folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download") + Path.DirectorySeparatorChar;  // Define folder to download file.
 
                 if (!DownLoadFile(strLinkFile, folder))
                     return ret;
@@ -349,21 +350,21 @@ namespace PelvoNo
             bExceptionThrown = false;
             try
             {
-                MomentumGlobal11.ensureProxy();
+                CreateGuardianWrapper();
                 bRet = guardianService.Call((p) => p.IsServiceInstalled(serviceName));
             }
             catch (Exception ex)
             {
                 bExceptionThrown = true;
-                string exMessage = WSF.FormatString("IGuardianWCFService.IsServiceInstalled({0}): {1}", serviceName, ex.Message);
+                string exMessage = string.Format("IGuardianWCFService.IsServiceInstalled({0}): {1}", serviceName, ex.Message);
                 if (ex.InnerException != null)
-                    exMessage = WSF.FormatString("{0}\nInner exception: {1}", exMessage, ex.InnerException.Message);
-                Log.forceLogEntry(exMessage);
+                    exMessage = string.Format("{0}\nInner exception: {1}", exMessage, ex.InnerException.Message);
+                Logging.Common.Log(string.Empty, exMessage);
             }
             // Outside the service the local check always runs, and its result and exception flag
             // replace whatever the service call returned, so the service answer only counts when
             // running as the service.
-            if (!ServerBehaviorInjection.isRunningAsService)
+            if (!IsRunningAsService)
                 return IsServiceInstalledLocal(serviceName, out bExceptionThrown);
             return bRet;
         }
@@ -383,7 +384,7 @@ namespace PelvoNo
                 {
                     for (int i = 0; i < services.Length; i++)
                     {
-                        if (WSF.EqualsI(services[i].ServiceName, serviceName))
+                        if (string.Equals(services[i].ServiceName, serviceName, StringComparison.OrdinalIgnoreCase))
                         {
                             bRet = true;
                             break;
@@ -396,7 +397,7 @@ namespace PelvoNo
                 // The error is logged and swallowed, so callers must check bExceptionThrown rather
                 // than rely on an exception.
                 bExceptionThrown = true;
-                Log.forceLogEntry("{0}: {1}", serviceName, ex.Message);
+                Logging.Common.Log(string.Empty, string.Format("{0}: {1}", serviceName, ex.Message));
             }
             return bRet;
         }

@@ -115,6 +115,47 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// Set by a program that runs as a Windows service (the Guardian's clients are not the
+        /// Guardian): the registry and service tools then do not fall back to the local registry.
+        /// </summary>
+        public static bool IsRunningAsService;
+
+        /// <summary>
+        /// Downloads a file into a folder (made if needed) under its own name; false when it can't.
+        /// </summary>
+        private static bool DownLoadFile(string strUrl, string strFolder)
+        {
+            try
+            {
+                Directory.CreateDirectory(strFolder);
+                using (var client = new System.Net.WebClient())
+                {
+                    client.DownloadFile(strUrl, Path.Combine(strFolder, Path.GetFileName(new Uri(strUrl).LocalPath)));
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logging.Common.Log("DownLoadFile", StringHelpers.GetExceptionDetailsString(ex));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The version described by an update file (JSON: MajorVer, MinorVer, BuildNum, the
+        /// Required* three and NoteworthyReleaseNotes), found new when it is later than this
+        /// library, as CheckForNewVersion reads its download.
+        /// </summary>
+        private static NewVersionFoundRet getNewVersionInfo(bool bCompareVersion, string strFile)
+        {
+            var info = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(strFile));
+            var ret = new NewVersionFoundRet(false, (int)info["MajorVer"], (int)info["MinorVer"], (int)info["BuildNum"],
+                (int)info["RequiredMajorVer"], (int)info["RequiredMinorVer"], (int)info["RequiredBuildNum"], (string)info["NoteworthyReleaseNotes"]);
+            ret.NewVersionFound = bCompareVersion && new Version(ret.MajorVerFound, ret.MinorVerFound, ret.BuildNumFound) > typeof(MomentumTools).Assembly.GetName().Version;
+            return ret;
+        }
+
+        /// <summary>
         /// A line of this instance's log, as an error.
         /// </summary>
         private void Log(string strText)
