@@ -18,7 +18,7 @@ namespace PelvoNo
 
             ObmelorMDPAgentRet agentResult = new ObmelorMDPAgentRet(false);
 
-            ObmelorMDPAgentRet result = await Connection.GetPatientAppointments(Cancel);
+            ObmelorMDPAgentRet result = await ObmelorTools.GetObmelorMDPAppointments(Connection, Cancel);
 
             if (!result.Success || result.Result == null)
             {
@@ -44,7 +44,7 @@ namespace PelvoNo
             if (OrphanedObmelorCall(this, Connection, out logLevel, out orphanMessage))
             {
                 orphanMessage = agentName + orphanMessage;
-                PelvoNo.Logging.Logger.Log(logLevel, orphanMessage, orphanMessage, LoggingSystem.ApplicationSettings);
+                PelvoNo.Logging.Log.Error(logLevel, orphanMessage, orphanMessage);
             }
 
             // The raw payload is kept on the result even when parsing below fails, so the caller
@@ -95,7 +95,7 @@ namespace PelvoNo
 
             ObmelorMDPAgentRet agentResult = new ObmelorMDPAgentRet(false);
 
-            ObmelorMDPAgentRet result = await Connection.GetOrders(Cancel);
+            ObmelorMDPAgentRet result = await ObmelorTools.GetObmelorMDPOrders(Connection, Cancel);
 
             if (!result.Success || result.Result == null)
             {
@@ -118,7 +118,7 @@ namespace PelvoNo
             if (OrphanedObmelorCall(this, Connection, out logLevel, out orphanMessage))
             {
                 orphanMessage = baseMessage + orphanMessage;
-                PelvoNo.Logging.Logger.Log(logLevel, orphanMessage, orphanMessage, LoggingSystem.ApplicationSettings);
+                PelvoNo.Logging.Log.Error(logLevel, orphanMessage, orphanMessage);
             }
 
             agentResult.Result = result.Result;

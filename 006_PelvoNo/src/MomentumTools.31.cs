@@ -28,7 +28,7 @@ namespace PelvoNo
             // Check if we need to connect
             if (this.IsObmelorMDPAgentConnectionNeeded())
             {
-                ObmelorMDPAgentRet tryConnectRet = await MomentumTools.TryConnectObmelorMDPAgent(conn, cancellationToken);
+                ObmelorMDPAgentRet tryConnectRet = await ObmelorTools.GetObmelorMDPProviders(conn, cancellationToken);
 
                 // A successful call with a null Result is still treated as not connected.
                 if (!tryConnectRet.Success || tryConnectRet.Result == null)
@@ -59,14 +59,14 @@ namespace PelvoNo
                 {
                     // We gots the heart beat
 
-                    if (MomentumTools.CanWrite(this, conn, out LogLevel logRetLvl, out string logRetMsg))
+                    if (MomentumTools.OrphanedObmelorCall(this, conn, out LogLevel logRetLvl, out string logRetMsg))
                     {
                         logRetMsg = lggrPrfx + logRetMsg;
-                        MomentumRuntime.LogMessageA(logRetLvl, logRetMsg, logRetMsg);
+                        PelvoNo.Logging.Log.Error(logRetLvl, logRetMsg, logRetMsg);
                     }
                     // Now we refresh the obmelor provider lists
-                    this.m_ObmelorProvidersByProviderID = new Dictionary<string, JObject>();
-                    this.m_ObmelorProvidersByProviderFirstInitialLastName = new Dictionary<string, JObject>();
+                    this.m_ObmelorProvidersByProviderID = new Dictionary<string, object>();
+                    this.m_ObmelorProvidersByProviderFirstInitialLastName = new Dictionary<string, object>();
 
                     // Result is set before parsing, so even a failed parse returns the raw agent
                     // response.
@@ -85,7 +85,7 @@ namespace PelvoNo
                     }
                     catch (Exception ex)
                     {
-                        parseErr = ex.ToStringFull();
+                        parseErr = ex.ToString();
                     }
                     if (lookupProvidersByDepartmentArray == null)
                     {

@@ -156,6 +156,36 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// Whether an agent call was made for no practice or department (the connection names
+        /// neither), which the caller logs as a warning.
+        /// </summary>
+        private static bool OrphanedObmelorCall(MomentumTools tools, Cloud.ObmelorMDPAgentConnection connection, out LogLevel logLevel, out string strMessage)
+        {
+            logLevel = LogLevel.Warning;
+            bool bOrphaned = string.IsNullOrEmpty(connection.PracticeId) || string.IsNullOrEmpty(connection.DepartmentId);
+            strMessage = bOrphaned ? ": the agent call was made without a practice and department id." : string.Empty;
+            return bOrphaned;
+        }
+
+        /// <summary>
+        /// Whether the Obmelor providers must be loaded: none are loaded yet.
+        /// </summary>
+        private bool IsObmelorMDPAgentConnectionNeeded()
+        {
+            return m_ObmelorProvidersByProviderID == null || m_ObmelorProvidersByProviderID.Count == 0;
+        }
+
+        /// <summary>
+        /// Starts the process and waits, without blocking the caller, until it exits: its exit code.
+        /// </summary>
+        private static async Task<int> WaitForProcessExitAsync(System.Diagnostics.Process process)
+        {
+            process.Start();
+            await Task.Run(() => process.WaitForExit());
+            return process.ExitCode;
+        }
+
+        /// <summary>
         /// A line of this instance's log, as an error.
         /// </summary>
         private void Log(string strText)

@@ -28,8 +28,12 @@ namespace PelvoNo
         public int m_FailCode;
         public string m_strMessage = string.Empty;
 
+        /// <summary>
+        /// No failure until one is set.
+        /// </summary>
         public ObmelorMDPAgentRet()
         {
+            Success = true;
         }
 
         public ObmelorMDPAgentRet(bool bSuccess)

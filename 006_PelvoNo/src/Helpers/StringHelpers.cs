@@ -24,6 +24,22 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// The text without its spaces and dots, as provider names are matched.
+        /// </summary>
+        public static string Clean(this string str)
+        {
+            return str.Replace(" ", string.Empty).Replace(".", string.Empty).Trim();
+        }
+
+        /// <summary>
+        /// The character at that place of the text.
+        /// </summary>
+        public static char CheckIfNumericFirstCharOffset(this string str, int iOffset)
+        {
+            return str[iOffset];
+        }
+
+        /// <summary>
         /// The text of a database field, empty for NULL.
         /// </summary>
         public static string GetStringFromDbField(object field, bool bTrim)
