@@ -214,7 +214,7 @@ namespace PelvoNo
                                                         strLastError = PelvoNo.Constants.Globals.strLastErrorMessage + ". Called by " + new System.Diagnostics.StackFrame(1).GetMethod().Name + "] - ";
                                                     }
 
-                                                    PelvoNo.IO.SaveLogFileData("BinaryLogToggle", strLastError);
+                                                    PelvoNo.Logging.Common.Log("BinaryLogToggle", strLastError);
                                                 }
                                             }
                                             else
@@ -222,7 +222,7 @@ namespace PelvoNo
                                                 bResult = false;
                                                 // Reached when the formatted ini is 10 bytes or
                                                 // shorter.
-                                                PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "Changes to config not saved. Updated configuration is empty");
+                                                PelvoNo.Logging.Common.Log("BinaryLogToggle", "Changes to config not saved. Updated configuration is empty");
                                             }
                                         }
                                         else
@@ -230,7 +230,7 @@ namespace PelvoNo
                                             bResult = false;
                                             // The config is left untouched when the backup copy
                                             // cannot be made.
-                                            PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "Changes to config not saved. Could not back up original - " + PelvoNo.Constants.Globals.strLastErrorMessage);
+                                            PelvoNo.Logging.Common.Log("BinaryLogToggle", "Changes to config not saved. Could not back up original - " + PelvoNo.Constants.Globals.strLastErrorMessage);
                                         }
                                     }
                                     else
@@ -238,43 +238,43 @@ namespace PelvoNo
                                         bResult = false;
                                         // Reached when every key was already in the requested
                                         // state.
-                                        PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "No changes to config required");
+                                        PelvoNo.Logging.Common.Log("BinaryLogToggle", "No changes to config required");
                                     }
                                 }
                                 else
                                 {
                                     bResult = false;
-                                    PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "[MySqld] section missing in " + MySqlConfigFile);
+                                    PelvoNo.Logging.Common.Log("BinaryLogToggle", "[MySqld] section missing in " + MySqlConfigFile);
                                 }
                             }
                             else
                             {
                                 bResult = false;
-                                PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "[MySqldump] section missing in " + MySqlConfigFile);
+                                PelvoNo.Logging.Common.Log("BinaryLogToggle", "[MySqldump] section missing in " + MySqlConfigFile);
                             }
                         }
                         else
                         {
                             bResult = false;
-                            PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "[MySqld] section missing in " + MySqlConfigFile);
+                            PelvoNo.Logging.Common.Log("BinaryLogToggle", "[MySqld] section missing in " + MySqlConfigFile);
                         }
                     }
                     catch (System.Exception ex)
                     {
                         bResult = false;
-                        PelvoNo.IO.SaveLogFileData("BinaryLogToggle", ex);
+                        PelvoNo.Logging.Common.Log(Logging.LogLevel.Error, ex.Message, ex.Message, ex);
                     }
                 }
                 else
                 {
                     bResult = false;
-                    PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "MySQL config file (" + MySqlConfigFile + " not found");
+                    PelvoNo.Logging.Common.Log("BinaryLogToggle", "MySQL config file (" + MySqlConfigFile + " not found");
                 }
             }
             else
             {
                 bResult = false;
-                PelvoNo.IO.SaveLogFileData("BinaryLogToggle", "Cannot get MySQL config file path from Windows Registry");
+                PelvoNo.Logging.Common.Log("BinaryLogToggle", "Cannot get MySQL config file path from Windows Registry");
             }
 
             return bResult;

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Accord.Video.FFMPEG;
-using SharpAvi.Codecs;
 using Accord.Video;
-using CodeProject;
 using System.Collections.Concurrent;
 using System.Management;
 using System.ServiceModel;
@@ -30,6 +28,9 @@ namespace PelvoNo
         {
             public string m_Hostname;
             public string m_Port;
+            // CopyDirectory keeps the folder it reads in the first and the one it writes in the second.
+            public string Source => m_Hostname;
+            public string Target => m_Port;
 
             public DirectoryCopyTask(string Hostname, string Port)
             {
@@ -62,17 +63,17 @@ namespace PelvoNo
             bool bHasUnconvertedCine = false;
             NumUnconverted = 0;
 
-            string fileList = Utils.GetCoreFilePaths(m_DBUtils, StuNum, bViewingArchive);
+            string fileList = Utils.Utils.GetCoreFilePaths(m_DBUtils, StuNum, bViewingArchive);
             // Empty entries are dropped, so an empty file list gives no iterations, and the method
             // returns false with a count of zero.
-            string[] studies = fileList.Split(new char[] {Constants.DELIM}, StringSplitOptions.RemoveEmptyEntries);
+            string[] studies = fileList.Split(new char[] {Constants.Constants.DELIM}, StringSplitOptions.RemoveEmptyEntries);
 
             for (int j = 0; j < studies.Length; j++)
             {
                 string serNum = studies[j];
                 string[] serDet;
 
-                serDet = Utils.GetCoreSerDetails(m_DBUtils, serNum, bViewingArchive);
+                serDet = Utils.Utils.GetCoreSerDetails(m_DBUtils, serNum, bViewingArchive);
 
                 // A series with no details is skipped rather than treated as unconverted.
                 if (serDet != null)
@@ -86,8 +87,8 @@ namespace PelvoNo
 
                         // Only cine CT and MPEG images are counted. Every other image type in the
                         // series is passed over.
-                        if (Constants.IMG_TYPE_CINE_CT != imgType
-                            && Constants.IMG_TYPE_MPEG != imgType)
+                        if (Constants.Constants.IMG_TYPE_CINE_CT != imgType
+                            && Constants.Constants.IMG_TYPE_MPEG != imgType)
                         {
                             continue;
                         }
@@ -95,8 +96,8 @@ namespace PelvoNo
                         // A cine or MPEG counts as unconverted only when neither an MP4 nor a WMV
                         // path is found for its overlay file name. Either converted form is enough
                         // to skip it.
-                        if (Utils.GetCineMp4FilePath(textOverlayFile).IsEmpty()
-                            && Utils.GetCineWmvFilePath(textOverlayFile).IsEmpty())
+                        if (Utils.Utils.GetCineMp4FilePath(textOverlayFile).IsEmptyOrBlank()
+                            && Utils.Utils.GetCineWmvFilePath(textOverlayFile).IsEmptyOrBlank())
                         {
                             bHasUnconvertedCine = true;
                             NumUnconverted += 1;
@@ -115,11 +116,11 @@ namespace PelvoNo
         {
             // Only these two event types rise above Debug. Any other value, including types added
             // later, logs at Debug.
-            if (et == IPCEventType.ReportMessage)
+            if (et == IPCEventType.Info)
             {
                 return LogLevel.Info;
             }
-            else if (et == IPCEventType.ReportException)
+            else if (et == IPCEventType.ExceptionEvent)
             {
                 return LogLevel.Error;
             }
@@ -133,12 +134,12 @@ namespace PelvoNo
         public static string GetImagePath(string svcName)
         {
             // The service name is appended with no separator added in between.
-            string imgDir = Constants.REGKEY_RAD_SERVICES_LOG_DIR + svcName;
+            string imgDir = Constants.Constants.REGKEY_RAD_SERVICES_LOG_DIR + svcName;
 
-            GlobalFuncs.GetRegistryEntry(GlobalFuncs.HKEY_LOCAL_MACHINE, imgDir,
-                Constants.REGKEY_OFWLOGDIRIMGPATH, out string imgPath, "", true);
+            GetRegStringValue("HKEY_LOCAL_MACHINE", imgDir,
+                Constants.Constants.REGKEY_OFWLOGDIRIMGPATH, out string imgPath, "", true);
 
-            if (imgPath.IsEmpty())
+            if (imgPath.IsEmptyOrBlank())
             {
                 return string.Empty;
             }
@@ -146,15 +147,15 @@ namespace PelvoNo
             imgPath = imgPath.Trim();
 
             // Check if a path has been specified
-            if (imgPath.IsEmpty())
+            if (imgPath.IsEmptyOrBlank())
             {
                 return string.Empty;
             }
 
             // Check for multiple paths. Only need to use the first in the list for our purposes
-            if (imgPath.IndexOf(Constants.PATH_SEPARATOR) != -1)
+            if (imgPath.IndexOf(Constants.Constants.PATH_SEPARATOR) != -1)
             {
-                imgPath = imgPath.Substring(0, imgPath.IndexOf(Constants.PATH_SEPARATOR));
+                imgPath = imgPath.Substring(0, imgPath.IndexOf(Constants.Constants.PATH_SEPARATOR));
             }
 
             return imgPath;
@@ -179,41 +180,41 @@ namespace PelvoNo
             // forceOrgId overrides the UUID setting. UUIDs are used only when both allow it.
             if (m_UseDicomUuids && !forceOrgId)
             {
-                instanceUid = PlatMgmt.CreateNewDicomUuid().ToString();
+                instanceUid = CreateNewDicomUuid().ToString();
             }
             else
             {
                 string datetime = DICOMSharp.Util.FileUtil.GenerateUid(DateTime.Now);
-                PhysicalAddress mac = NetUtilsEx.GetRealMacAddresses();
+                PhysicalAddress mac = Utils.HardwareIdTools.GetMacAddr();
 
                 if (mac != null)
                 {
-                    ulong macAsInt = MacAddrHelper.PhysicalAddressAsUInt64(mac);
-                    string macAsStr = StrHelper.ULongToString(ref macAsInt);
+                    ulong macAsInt = Utils.HardwareIdTools.MacAddrStrToUint(mac.ToString());
+                    string macAsStr = macAsInt.ToString();
 
                     // DICOM UIDs may hold only digits and dots, so any '-' in the MAC text becomes
                     // a component separator.
-                    if (StrHelper.CharAppearsInString(macAsStr, '-') == MomentumBool.True)
+                    if (macAsStr.IndexOf('-') >= 0)
                     {
                         macAsStr = macAsStr.Replace('-', '.');
                     }
 
-                    instanceUid = Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + macAsStr + "." + datetime;
+                    instanceUid = Constants.Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + macAsStr + "." + datetime;
                 }
                 else
                 {
                     // With no MAC address the prefix is joined directly to the time part, so the
                     // UID has one component fewer.
-                    instanceUid = Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + datetime;
+                    instanceUid = Constants.Constants.STR_WORKSTATION_RADIOLOGY_UID_PREFIX + datetime;
                 }
 
                 // The organisation id is always the last component on this path, whether or not a
                 // MAC address was found.
                 int xxx = StudyCheck.ExtractOrganisationIdFromORgId(GlobalCacheValue.OrganisationIdString);
-                instanceUid = instanceUid + "." + StrHelper.Int32ToString(ref xxx);
+                instanceUid = instanceUid + "." + xxx.ToString();
 
                 // Only UIDs built on the organisation-id path are logged.
-                TrackLog.WriteLine(Constants.MTH_CREATE_DICOM_INSTANCE_UID + " '" + instanceUid + Constants.T_QUOTE);
+                System.Diagnostics.Trace.WriteLine(Constants.Constants.MTH_CREATE_DICOM_INSTANCE_UID + " '" + instanceUid + Constants.Constants.T_QUOTE);
             }
             
             return instanceUid;

@@ -22,10 +22,10 @@ namespace PelvoNo
                 DicomFile DcmF = await DicomFile.OpenAsync(_SrcPath, FileReadOption.ReadAll);
                 if (DcmF != null)
                 {
-                    LibCorTools.GetManufacturerModelRevFromDicomFile(DcmF, out ret.Manufacturer, out ret.Model, out ret.Revision);
+                    MediaUtilsFoDICOM.GetMakeModelVersion(DcmF, out ret.Manufacturer, out ret.Model, out ret.Revision);
 
                     FallbackDicom fallback;
-                    ret.Image = DicomTools.SimpleSaveOutAsFirstDicomObject_fd(DcmF, out ret.DicomBlacklist, out fallback, 0);
+                    ret.Image = MediaUtils.RenderDicomImage(DcmF, out ret.DicomBlacklist, out fallback, 0);
                     // Rects are only computed when an image was rendered. Otherwise they keep the
                     // value set when ret was constructed.
                     if (ret.Image != null)
@@ -40,10 +40,10 @@ namespace PelvoNo
                         DICOMData DcD = new DICOMData();
                         if (DcD.ParseFile(_SrcPath, true, m_DICOMSharpLogger))
                         {
-                            LibCorTools.GetManufacturerModelRevFromDicomObj(DcD, out ret.Manufacturer, out ret.Model, out ret.Revision);
+                            MediaUtilsDICOMSharp.GetMakeModelVersion(DcD, out ret.Manufacturer, out ret.Model, out ret.Revision);
 
                             // The BGR flip setting applies only on the DICOMSharp path.
-                            ret.Image = DicomTools.SimpleSaveOutAsFirstDicomObject(DcD, out ret.DicomBlacklist, 0, flip: m_BGRFlip);
+                            ret.Image = MediaUtils.RenderDicomImage(DcD, out ret.DicomBlacklist, 0, BGRFlip: m_BGRFlip);
                             if (ret.Image != null)
                                 ret.Rects = GetRedactionRects(ret.Image, DcD);
                         }
@@ -51,13 +51,13 @@ namespace PelvoNo
                         {
                             // A parse failure is recorded in the global last-error message. The
                             // caller still gets ret with no image.
-                            Globals.strLastErrorMessage = LibCorTools.GetLastErrorMessage("LoadDICOMFileFullyFromDiskOrWeb", _SrcPath);
+                            Globals.strLastErrorMessage = string.Concat("LoadDICOMFileFullyFromDiskOrWeb: could not read ", _SrcPath);
                         }
                     }
                 }
                 else
                 {
-                    Globals.strLastErrorMessage = LibCorTools.GetLastErrorMessage("LoadDICOMFileFullyFromDiskOrWeb", _SrcPath);
+                    Globals.strLastErrorMessage = string.Concat("LoadDICOMFileFullyFromDiskOrWeb: could not read ", _SrcPath);
                 }
             }
             else
@@ -65,15 +65,15 @@ namespace PelvoNo
                 DICOMData DcD = new DICOMData();
                 if (DcD.ParseFile(_SrcPath, true, m_DICOMSharpLogger))
                 {
-                    LibCorTools.GetManufacturerModelRevFromDicomObj(DcD, out ret.Manufacturer, out ret.Model, out ret.Revision);
+                    MediaUtilsDICOMSharp.GetMakeModelVersion(DcD, out ret.Manufacturer, out ret.Model, out ret.Revision);
 
-                    ret.Image = DicomTools.SimpleSaveOutAsFirstDicomObject(DcD, out ret.DicomBlacklist, 0, flip: m_BGRFlip);
+                    ret.Image = MediaUtils.RenderDicomImage(DcD, out ret.DicomBlacklist, 0, BGRFlip: m_BGRFlip);
                     if (ret.Image != null)
                         ret.Rects = GetRedactionRects(ret.Image, DcD);
                 }
                 else
                 {
-                    Globals.strLastErrorMessage = LibCorTools.GetLastErrorMessage("LoadDICOMFileFullyFromDiskOrWeb", _SrcPath);
+                    Globals.strLastErrorMessage = string.Concat("LoadDICOMFileFullyFromDiskOrWeb: could not read ", _SrcPath);
                 }
             }
 

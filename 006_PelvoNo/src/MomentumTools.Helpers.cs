@@ -186,6 +186,15 @@ namespace PelvoNo
         }
 
         /// <summary>
+        /// A DICOM UID made from a new UUID (the 2.25 root).
+        /// </summary>
+        private static string CreateNewDicomUuid()
+        {
+            // The trailing zero byte keeps the 128 random bits a positive number.
+            return "2.25." + new System.Numerics.BigInteger(Guid.NewGuid().ToByteArray().Concat(new byte[] { 0 }).ToArray());
+        }
+
+        /// <summary>
         /// A line of this instance's log, as an error.
         /// </summary>
         private void Log(string strText)
@@ -239,6 +248,46 @@ namespace PelvoNo
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
+        }
+    }
+
+    /// <summary>
+    /// The columns of an image's details (Utils.GetCoreSerDetails).
+    /// </summary>
+    public static class ScriptSqlVarchar
+    {
+        public const int ftclntDetCol_ImgTy = 0, ftclntDetCol_OverlayFileName = 1;
+    }
+
+    public static class MomentumStrings
+    {
+        /// <summary>
+        /// A column of an image's details; empty when it has no such column.
+        /// </summary>
+        public static string GetDetailsTblCol(int iColumn, string strDetails)
+        {
+            string[] columns = strDetails.Split(Constants.Constants.DELIM);
+            return iColumn < columns.Length ? columns[iColumn] : string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// The organisation id of this site, as its program sets it.
+    /// </summary>
+    public static class GlobalCacheValue
+    {
+        public static string OrganisationIdString = string.Empty;
+    }
+
+    public static class StudyCheck
+    {
+        /// <summary>
+        /// The number in an organisation id (its digits); 0 when it has none.
+        /// </summary>
+        public static int ExtractOrganisationIdFromORgId(string strOrgId)
+        {
+            int iOrgId;
+            return int.TryParse(new string((strOrgId ?? string.Empty).Where(char.IsDigit).ToArray()), out iOrgId) ? iOrgId : 0;
         }
     }
 

@@ -70,22 +70,6 @@ namespace PelvoNo
     }
 
     /// <summary>
-    /// The log of the MariaDB configuration changes.
-    /// </summary>
-    public static class IO
-    {
-        public static void SaveLogFileData(string strTitle, string strMessage)
-        {
-            Logging.Common.Log(strTitle, strMessage);
-        }
-
-        public static void SaveLogFileData(string strTitle, Exception ex)
-        {
-            Logging.Common.Log(strTitle, StringHelpers.GetExceptionDetailsString(ex));
-        }
-    }
-
-    /// <summary>
     /// Writes ini data as MySQL and MariaDB read their option files: a key without a value (such
     /// as log_bin) stands alone, the others as key=value, the global keys before the sections.
     /// </summary>

@@ -215,6 +215,24 @@ namespace PelvoNo.Constants
         public const string strEffectiveDICOMImageModel = ", model: ";
 
         /// <summary>
+        /// Where each service's image log folder is set (under the service's name), the value that
+        /// holds it, and what separates several folders in it.
+        /// </summary>
+        public const string REGKEY_RAD_SERVICES_LOG_DIR = "SOFTWARE\\TorlaDor\\Services\\", REGKEY_OFWLOGDIRIMGPATH = "LogImagePath", PATH_SEPARATOR = ";";
+
+        /// <summary>
+        /// The root of the DICOM instance UIDs this workstation makes, and their trace line.
+        /// </summary>
+        public const string STR_WORKSTATION_RADIOLOGY_UID_PREFIX = "1.2.999.1.", MTH_CREATE_DICOM_INSTANCE_UID = "CreateDicomInstanceUid: created", T_QUOTE = "'";
+
+        /// <summary>
+        /// What separates the series numbers of a study and the columns of an image's details, and
+        /// the image types of cine clips.
+        /// </summary>
+        public const char DELIM = '|';
+        public const string IMG_TYPE_CINE_CT = "CINE_CT", IMG_TYPE_MPEG = "MPEG";
+
+        /// <summary>
         /// The service tools: the title of their log entries, the status of a running service,
         /// and the installer that MomentumTools.InstallDotNet40ServiceLocal runs (from the
         /// framework folder, next to this library) with its two options.

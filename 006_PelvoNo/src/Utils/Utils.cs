@@ -83,6 +83,62 @@ namespace PelvoNo.Utils
             return DateTime.TryParse((strDate + " " + strTime).Trim(), out dtResult) ? dtResult : DateTime.MinValue;
         }
 
+        /// <summary>
+        /// The series numbers of a study, joined by Constants.DELIM.
+        /// </summary>
+        public static string GetCoreFilePaths(Database.DBUtils db, string strStuNum, bool bViewingArchive)
+        {
+            return string.Join(Constants.Constants.DELIM.ToString(), QueryColumn(db, "SELECT serNum FROM " + (bViewingArchive ? "rev_series" : "series") + " WHERE stuNum = @key", strStuNum));
+        }
+
+        /// <summary>
+        /// The details of each image of a series (its type and overlay file, joined by
+        /// Constants.DELIM); null when the series can't be read.
+        /// </summary>
+        public static string[] GetCoreSerDetails(Database.DBUtils db, string strSerNum, bool bViewingArchive)
+        {
+            string[] details = QueryColumn(db, "SELECT CONCAT(imgType, '|', overlayFile) FROM " + (bViewingArchive ? "images_archive" : "images") + " WHERE serNum = @key", strSerNum);
+            return details.Length == 0 ? null : details;
+        }
+
+        private static string[] QueryColumn(Database.DBUtils db, string strSql, string strKey)
+        {
+            using (MySql.Data.MySqlClient.MySqlConnection conn = db.GetMySqlConnection())
+            {
+                if (conn == null)
+                {
+                    return new string[0];
+                }
+                var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSql, conn);
+                cmd.Parameters.AddWithValue("@key", strKey);
+                var values = new System.Collections.Generic.List<string>();
+                using (var reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        values.Add(Convert.ToString(reader[0]));
+                    }
+                }
+                return values.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The MP4 (or WMV) that a cine clip was converted to, beside it under its name; empty when
+        /// there is none.
+        /// </summary>
+        public static string GetCineMp4FilePath(string strCineFile)
+        {
+            string strFile = Path.ChangeExtension(strCineFile, ".mp4");
+            return File.Exists(strFile) ? strFile : string.Empty;
+        }
+
+        public static string GetCineWmvFilePath(string strCineFile)
+        {
+            string strFile = Path.ChangeExtension(strCineFile, ".wmv");
+            return File.Exists(strFile) ? strFile : string.Empty;
+        }
+
         public static string GetDirectory_CommonApplicationData()
         {
             return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
