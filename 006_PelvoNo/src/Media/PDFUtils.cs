@@ -295,7 +295,7 @@ namespace PelvoNo.Media
             catch (Exception ex)
             {
                 bGotException = true;
-                CommonLib.LogLine("Exception occurred in INTERNAL_drawImage", ex.ToString());
+                Logging.Common.Log("Exception occurred in INTERNAL_drawImage", ex.ToString());
             }
 
             // End and Flush run after the catch, so they also run after a failed image. This
@@ -367,7 +367,7 @@ namespace PelvoNo.Media
             catch (Exception ex)
             {
                 fail = true;
-                CommonLib.LogLine("Exception occurred in INTERNAL_drawImage", ex.ToString());
+                Logging.Common.Log("Exception occurred in INTERNAL_drawImage", ex.ToString());
             }
 
             composer.End();
@@ -407,7 +407,7 @@ namespace PelvoNo.Media
                 // placeholder size is used and the method returns true.
                 size = new System.Drawing.SizeF(260, 200);
                 fail = true;
-                CommonLib.LogLine("Exception occurred in INTERNAL_Get_ImageSizeWithScaling", ex.ToString());
+                Logging.Common.Log("Exception occurred in INTERNAL_Get_ImageSizeWithScaling", ex.ToString());
             }
 
             return fail;
@@ -438,7 +438,7 @@ namespace PelvoNo.Media
             {
                 size = new System.Drawing.SizeF(260, 200);
                 bGotException = true;
-                CommonLib.LogLine("Exception occurred in INTERNAL_Get_ImageSizeWithScaling", ex.ToString());
+                Logging.Common.Log("Exception occurred in INTERNAL_Get_ImageSizeWithScaling", ex.ToString());
             }
 
             return bGotException;
@@ -490,7 +490,7 @@ namespace PelvoNo.Media
             catch (Exception ex)
             {
                 fail = true;
-                CommonLib.LogLine("Catching exception when trying to save PDF file '", path + "'" + ex.ToString());
+                Logging.Common.Log("Catching exception when trying to save PDF file '", path + "'" + ex.ToString());
             }
 
             return fail;
@@ -514,7 +514,7 @@ namespace PelvoNo.Media
             }
             catch (Exception ex)
             {
-                CommonLib.LogLine("Catching exception when trying to save PDF file '", fileName + "'" + ex.ToString());
+                Logging.Common.Log("Catching exception when trying to save PDF file '", fileName + "'" + ex.ToString());
             }
 
             return fileName;
