@@ -142,15 +142,19 @@ namespace PelvoNo
         }
 
         /// <summary>
-        /// The version described by an update file (JSON: MajorVer, MinorVer, BuildNum, the
-        /// Required* three and NoteworthyReleaseNotes), found new when it is later than this
-        /// library, as CheckForNewVersion reads its download.
+        /// The version described by an update file (the MomentumNewVersionInfo that
+        /// CheckForNewVersion reads from its download), found new when it is later than this
+        /// library.
         /// </summary>
         private static NewVersionFoundRet getNewVersionInfo(bool bCompareVersion, string strFile)
         {
-            var info = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(strFile));
-            var ret = new NewVersionFoundRet(false, (int)info["MajorVer"], (int)info["MinorVer"], (int)info["BuildNum"],
-                (int)info["RequiredMajorVer"], (int)info["RequiredMinorVer"], (int)info["RequiredBuildNum"], (string)info["NoteworthyReleaseNotes"]);
+            MomentumNewVersionInfo info;
+            using (FileStream input = File.OpenRead(strFile))
+            {
+                info = (MomentumNewVersionInfo)new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(MomentumNewVersionInfo)).ReadObject(input);
+            }
+            var ret = new NewVersionFoundRet(false, info.MajorVer, info.MinorVer, info.BuildNum,
+                info.RequiredMajorVer, info.RequiredMinorVer, info.RequiredBuildNum, info.NoteworthyReleaseNotes);
             ret.NewVersionFound = bCompareVersion && new Version(ret.MajorVerFound, ret.MinorVerFound, ret.BuildNumFound) > typeof(MomentumTools).Assembly.GetName().Version;
             return ret;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Text;
 using Dicom;
 using Dicom.Imaging;
 using Dicom.IO.Buffer;
@@ -21,14 +20,7 @@ namespace PelvoNo.Media
         /// </summary>
         public static Bitmap RenderDicomImage(DICOMData data, int iFrame, bool BGRFlip, bool bMonochromeOnly)
         {
-            var dataset = new DicomDataset();
-            foreach (DICOMElement element in data.Elements.Values)
-            {
-                if (element.VR != "SQ" && element.Group != 0x0002)
-                {
-                    dataset.Add(new Dicom.DicomElement(new DicomTag(element.Group, element.Elem), element.VR, new MemoryByteBuffer(element.Data)));
-                }
-            }
+            DicomDataset dataset = ToDicomDataset(data);
             var image = new DicomImage(dataset, iFrame);
             bool bColour = DicomPixelData.Create(dataset).SamplesPerPixel > 1;
             if (bMonochromeOnly && bColour)
@@ -51,25 +43,33 @@ namespace PelvoNo.Media
         }
 
         /// <summary>
-        /// The DICOMSharp form of MediaUtilsFoDICOM.IsReportWorksheetImage, rule for rule.
+        /// MediaUtilsFoDICOM.IsReportWorksheetImage on the same data.
         /// </summary>
         public static bool IsReportWorksheetImage(DICOMData dd, Image im, bool bPhilipsAffiniti = false, bool bSamsungMedison = false, bool bSamsungMedisonAccuvix = false)
         {
-            DICOMElement comments;
-            if (dd != null && dd.Elements.TryGetValue(0x00204000, out comments) && Encoding.UTF8.GetString(comments.Data).IndexOf("REPORT -", StringComparison.Ordinal) >= 0)
+            return MediaUtilsFoDICOM.IsReportWorksheetImage(dd == null ? null : new DicomFile(ToDicomDataset(dd)), im, bPhilipsAffiniti, bSamsungMedison, bSamsungMedisonAccuvix);
+        }
+
+        /// <summary>
+        /// The data set of the elements (the file meta group left out); a sequence is copied as
+        /// present but without its items.
+        /// </summary>
+        private static DicomDataset ToDicomDataset(DICOMData data)
+        {
+            var dataset = new DicomDataset();
+            foreach (DICOMElement element in data.Elements.Values)
             {
-                return true;
+                var tag = new DicomTag(element.Group, element.Elem);
+                if (element.VR == "SQ")
+                {
+                    dataset.Add(new DicomSequence(tag, new DicomDataset[0]));
+                }
+                else if (element.Group != 0x0002)
+                {
+                    dataset.Add(new Dicom.DicomElement(tag, element.VR, new MemoryByteBuffer(element.Data)));
+                }
             }
-            bool foundUsUS = dd != null && dd.Elements.ContainsKey(0x00186011);
-            int w = 0, h = 0;
-            if ((bPhilipsAffiniti | bSamsungMedison | bSamsungMedisonAccuvix) && im != null)
-            {
-                w = im.Width;
-                h = im.Height;
-            }
-            return (bSamsungMedisonAccuvix && !foundUsUS)
-                || (bSamsungMedison && !foundUsUS && (h > 200) && (w > 400))
-                || (bPhilipsAffiniti && (w == 1024));
+            return dataset;
         }
     }
 }

@@ -284,7 +284,7 @@ namespace PelvoNo.Media
 
                 // Optimal scaling detection (it keeps image original proportions).
                 SizeF normalizedSize;
-                Calculus.Proportion(xobj.Size, s, out normalizedSize);
+                MediaUtils.GetResizedDimensions(xobj.Size, s, out normalizedSize);
 
                 composer.ShowXObject(
                           xobj, // Image instance.
@@ -341,7 +341,7 @@ namespace PelvoNo.Media
                 SizeF s2;
                 // The target box is either the caller's size or the full page, and s2 receives the
                 // image size fitted into it.
-                Calculus.Proportion(xobj.Size, s, out s2);
+                MediaUtils.GetResizedDimensions(xobj.Size, s, out s2);
                 
                 PointF p;
                 if (point.HasValue)
