@@ -21,7 +21,7 @@ namespace PelvoNo
         /// Gets the patient's study data for the worklist from the Obmelor Mobile Data Provider
         /// </summary>
         /// <returns>WorklistPatientDataRet with the patient, appointment and order data that was found</returns>
-        public async Task<WorklistPatientDataRet> GetDataFromObmelorMobileDataProvider(AccessionNumberData Query, HttpClient Connection, bool IncludeDetails, CancellationToken CancelToken)
+        public async Task<WorklistPatientDataRet> GetDataFromObmelorMobileDataProvider(AccessionNumberData Query, Cloud.ObmelorMDPAgentConnection Connection, bool IncludeDetails, CancellationToken CancelToken)
         {
             // The lookup works in stages, and each stage runs only when the ones before it found
             // no order. First the cached appointments are matched against cached orders. Then a
@@ -61,7 +61,7 @@ namespace PelvoNo
             // Nothing in this method clears the flag.
             if (!m_ObmelorRefreshedWorklistDataThisPass)
             {//only want to do this once per application pass
-                var athenaretresult = await EnsureObmelorMDPAgentReady(Connection, CancelToken);
+                var athenaretresult = await TestAndInitObmelorMDPAgentConnection(Connection, CancelToken);
                 if (!athenaretresult.Success)
                 {
                     // Thread.Sleep blocks the calling thread for the retry delay before the
@@ -90,7 +90,7 @@ namespace PelvoNo
                     worklistResult.ErrorMsg = sourceInfo;
                     return worklistResult;
                 }
-                athenaretresult = await GetObmelorOrderTypes(Connection, CancelToken);
+                athenaretresult = await Cloud.ObmelorTools.GetObmelorMDPChartOrderTypes(Connection, CancelToken);
                 if (!athenaretresult.Success || athenaretresult.Result == null)
                 {
                     string sourceInfo = patientKey;
@@ -200,7 +200,7 @@ namespace PelvoNo
                                 if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
                                        || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                 {
-                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID,
+                                    m_DBUtils.SetEmailAddrAndPhoneForPatientByID(worklistResult.PatientStudy.PatientID,
                                                                                  worklistResult.PatientStudy.EmailAddr,
                                                                                  worklistResult.PatientStudy.PhoneNum);
                                 }
@@ -282,7 +282,7 @@ namespace PelvoNo
                             {
                                 if (apptDTObj == DateTime.Today)
                                 {
-                                    MomentumLogManager.Log(LogLevel.Error, dateMessage, patientKey, null);
+                                    Logging.Log.Error(LogLevel.Error, dateMessage, patientKey, null);
                                 }
                             }
                             worklistResult.PatientStudy.StudyDate = apptDTObj.Date;
@@ -309,7 +309,7 @@ namespace PelvoNo
                             startDate = patient.StudyDate;
                             endDate = patient.StudyDate;
                         }
-                        ObmelorMDPAgentRet agentResult = await RequestObmelorAppointments(patient.PatientID, startDate, endDate, Connection, PatientAccountID, CancelToken);
+                        ObmelorMDPAgentRet agentResult = await Cloud.ObmelorTools.GetObmelorMDPChartEncounters(patient.PatientID, startDate, endDate, Connection, PatientAccountID, CancelToken);
                         if (agentResult.Success && agentResult.Result != null)
                         {
                             try
@@ -322,7 +322,7 @@ namespace PelvoNo
                                 {
                                     startDate = patient.StudyDate;
                                     endDate = patient.StudyDate;
-                                    agentResult = await RequestObmelorAppointments(patient.PatientID, startDate, endDate, Connection, String.Empty, CancelToken);
+                                    agentResult = await Cloud.ObmelorTools.GetObmelorMDPChartEncounters(patient.PatientID, startDate, endDate, Connection, String.Empty, CancelToken);
                                 }
                             }
                             catch
@@ -430,7 +430,7 @@ namespace PelvoNo
                                     // provider is found in the first-initial-last-name map.
                                     if (!worklistResult.FoundAppointmentData)
                                     {
-                                        var rr = await RequestObmelorPatient(orderPatientID, Connection, CancelToken);
+                                        var rr = await Cloud.ObmelorTools.GetObmelorMDPPatient(orderPatientID, Connection, CancelToken);
                                         if (rr.Success)
                                         {
                                             Dictionary<string, object> dd = rr.Result.ToObject<Dictionary<string, object>>();
@@ -458,7 +458,7 @@ namespace PelvoNo
                                             if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
                                                    || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                             {
-                                                m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID,
+                                                m_DBUtils.SetEmailAddrAndPhoneForPatientByID(worklistResult.PatientStudy.PatientID,
                                                                                              worklistResult.PatientStudy.EmailAddr,
                                                                                              worklistResult.PatientStudy.PhoneNum);
                                             }
@@ -510,7 +510,7 @@ namespace PelvoNo
                     {
                         if (m_ObmelorOrderTypes == null || m_ObmelorOrderTypes.Count == 0)
                         {
-                            var orderTypesResult = await RequestObmelorOrderTypes(Connection, CancelToken);
+                            var orderTypesResult = await Cloud.ObmelorTools.GetObmelorMDPChartOrderTypes(Connection, CancelToken);
                             if (!orderTypesResult.Success || orderTypesResult.Result == null)
                             {
                                 worklistResult.Success = false;
@@ -558,7 +558,7 @@ namespace PelvoNo
                         // day.
                         DateTime BodyPartSubmitDateObj = patient.StudyDate;
                         DateTime StudyDateObj = patient.StudyDate;
-                        var ret = await RequestObmelorAppointments(patient.PatientID, BodyPartSubmitDateObj, StudyDateObj, Connection, String.Empty, CancelToken);
+                        var ret = await Cloud.ObmelorTools.GetObmelorMDPChartEncounters(patient.PatientID, BodyPartSubmitDateObj, StudyDateObj, Connection, String.Empty, CancelToken);
 
                         if (ret.Success == false || ret.Result == null)
                         {
@@ -601,7 +601,7 @@ namespace PelvoNo
                                 {
                                     studyId = firstName + " Obmelor appointment orders loop.";
                                     responseText = appointment["departmentid"].ToString();
-                                    var ordersResult = await RequestObmelorOrders(patient.PatientID, responseText, Connection, CancelToken);
+                                    var ordersResult = await Cloud.ObmelorTools.GetObmelorMDPChartEncounterOrders(patient.PatientID, responseText, Connection, CancelToken);
                                     if (!ordersResult.Success || ordersResult.Result == null)
                                     {
                                         studyId = firstName + " Obmelor orders request failed.";
@@ -767,7 +767,7 @@ namespace PelvoNo
                         // rendering provider is in the first-initial-last-name map.
                         if (worklistResult.FoundOrderData && !worklistResult.FoundAppointmentData)
                         {
-                            var retResult = await RequestObmelorPatient(worklistResult.PatientStudy.PatientID, Connection, CancelToken);
+                            var retResult = await Cloud.ObmelorTools.GetObmelorMDPPatient(worklistResult.PatientStudy.PatientID, Connection, CancelToken);
                             if (retResult.Success)
                             {
                                 Dictionary<string, object> dd2 = retResult.Result.ToObject<Dictionary<string, object>>();
@@ -795,7 +795,7 @@ namespace PelvoNo
                                 if ((!string.IsNullOrEmpty(worklistResult.PatientStudy.EmailAddr)
                                         || !string.IsNullOrEmpty(worklistResult.PatientStudy.PhoneNum)))
                                 {
-                                    m_DBUtils.StoreObmelorPatientIDEmailPhoneData(worklistResult.PatientStudy.PatientID, worklistResult.PatientStudy.EmailAddr,
+                                    m_DBUtils.SetEmailAddrAndPhoneForPatientByID(worklistResult.PatientStudy.PatientID, worklistResult.PatientStudy.EmailAddr,
                                         worklistResult.PatientStudy.PhoneNum);
                                 }
                                 if (dd2.ContainsKey("sex"))
@@ -848,7 +848,7 @@ namespace PelvoNo
                         {
                             logMsg = $"{patientKey}, Internal Error, order not found and a matching Obmelor Order Procedure Code was not found for the patient";
                         }
-                        MomentumLogManager.Log(LogLevel.Error, logMsg, patientKey, null);
+                        Logging.Log.Error(LogLevel.Error, logMsg, patientKey, null);
                     }
                 }
                 else

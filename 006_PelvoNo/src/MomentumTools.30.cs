@@ -151,6 +151,38 @@ namespace PelvoNo
             return agentResult;
         }
 
+        /// <summary>
+        /// How long the worklist lookup waits after a failed agent call before it reports it.
+        /// </summary>
+        private const int ObmelorRetryDelayMilliseconds = 1000;
+
+        /// <summary>
+        /// Reloads the cached appointments, then the cached orders; stops at the first failure.
+        /// </summary>
+        private async Task<ObmelorMDPAgentRet> ResetObmelorAppointmentsAndOrdersData(ObmelorMDPAgentConnection Connection, CancellationToken Cancel)
+        {
+            ObmelorMDPAgentRet result = await ObmelorGetPatientAppointmentsThenable(Connection, Cancel);
+            return result.Success ? await ObmelorGetOrdersThenable(Connection, Cancel) : result;
+        }
+
+        /// <summary>
+        /// Copies the queried accession number, patient ID and study date into the patient; false
+        /// when there is no query or it names no patient. Nothing here asks for the data again.
+        /// </summary>
+        private static bool CheckForAccessionNumberData(ref PatientStudyData patient, AccessionNumberData Query, out bool bReRetrieving, bool IncludeDetails)
+        {
+            bReRetrieving = false;
+            if (Query == null || string.IsNullOrEmpty(Query.PatientID))
+            {
+                return false;
+            }
+            patient.AccessionNumber = Query.AccessionNumber;
+            patient.PatientID = Query.PatientID;
+            patient.StudyDate = Query.StudyDate.Date;
+            patient.StudyDateTime = Query.StudyDate;
+            return true;
+        }
+
         #endregion New Obmelor Methods 2023
     }
 }

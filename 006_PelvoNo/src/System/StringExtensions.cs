@@ -144,6 +144,16 @@ namespace System
             return strOutDate;
         }
 
+        /// <summary>
+        /// The date and time the text names (invariant culture), or DateTime.MinValue when it
+        /// names none.
+        /// </summary>
+        public static DateTime SafeParseAndConvertToDateTime(this string strDate)
+        {
+            DateTime dt;
+            return DateTime.TryParse(strDate, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt) ? dt : DateTime.MinValue;
+        }
+
         public static DateTime FormatDateTime(this string strDate, string strTime = "")
         {
             DateTime dt = DateTime.MinValue;
