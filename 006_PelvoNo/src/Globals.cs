@@ -188,6 +188,19 @@ namespace PelvoNo.Constants
 		/// </summary>
 		public static string gMainDBName = string.Empty;
 		/// <summary>
+		/// How many times an upload to the Obmelor agent is sent while the agent asks for it again.
+		/// </summary>
+		public static int m_nHTTPRetries = 3;
+		/// <summary>
+		/// Set by a site's custom library (Syngo flowsheets); none is part of this build.
+		/// </summary>
+		public static bool customDLLFeatures;
+		/// <summary>
+		/// The worklist fields that are posted to the Obmelor agent, set by the program that shows
+		/// them; null posts none of them.
+		/// </summary>
+		public static DemographicDisplayItem[] DemographicDisplayLookup;
+		/// <summary>
 		/// Set by a viewer that only shows studies (the second: from an offline copy); DBUtils then
 		/// changes nothing in the database.
 		/// </summary>

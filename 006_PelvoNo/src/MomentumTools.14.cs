@@ -129,7 +129,7 @@ namespace PelvoNo {
                 }
             }
 
-            return PathUtils.SafeFileName(strFileName.Trim());
+            return SanitizeFileName(strFileName.Trim());
         }
 
         #region GE Related
@@ -161,8 +161,9 @@ namespace PelvoNo {
             }
 
             try {
-                if (DICOMDisplay.OpenSRFile(inputSRFile)) {
-                    if (DICOMDisplay.CreateSRFlatFile(out var FlatSRFile, DICOMSR.SRFlatFileFormat.sGERXQA)) {
+                if (DICOMDisplay.LoadDICOMFile(inputSRFile)) {
+                    DICOMDisplay.GetDICOMDemographics(DICOMSR.SRFlatFileFormat.GE, out var FlatSRFile);
+                    if (FlatSRFile.Count > 0) {
                         // Lines are joined with Environment.NewLine, and WriteAllText replaces any
                         // existing file at outputFlatFile.
                         File.WriteAllText(outputFlatFile, string.Join(Environment.NewLine, FlatSRFile));//writes the GE format file
@@ -208,7 +209,7 @@ namespace PelvoNo {
             var strFolderName = Constants.CSTags.sNextGenGE + PS.PatientID + Constants.CSTags.sBackSlash;
             string strPNlast;
 
-            PathUtils.ParsePatientName(PS.PatientName, bLastFirstFormat, out strPNlast, out var strPNfirst, out var _, out var _);
+            ParseHL7PatientName(PS.PatientName, bLastFirstFormat, out strPNlast, out var strPNfirst, out var _, out var _);
             // Both last and first name must parse. If either is missing the method returns an
             // empty string rather than a partial path.
             if (string.IsNullOrEmpty(strPNlast) || string.IsNullOrEmpty(strPNfirst)) {
@@ -218,7 +219,7 @@ namespace PelvoNo {
             // first name.
             strFolderName += strPNlast + Constants.CSTags.sBackSlash + strPNfirst;
             
-            return PathUtils.SafeFileName(strFolderName.Trim());
+            return SanitizeFileName(strFolderName.Trim());
         }
 
         public static string GetNextGenGEExportStudyFolderName(PatientStudyData PS) {
@@ -467,7 +468,7 @@ namespace PelvoNo {
             }
 
             try {
-                var results = WLTools.GetOneStudy(strIntStuID, area, activeDB);
+                var results = WLTools.GetOneStudy(m_DBUtils, strIntStuID, area, activeDB);
 
                 // Exactly one row is required. Zero rows or several rows both return Unperformed
                 // with no message.
@@ -672,7 +673,7 @@ namespace PelvoNo {
                     MomentumTools.WriteLogMsg(this, ret.m_strMessage);
                 });
 
-                await api.DoPostForm(query, uploadFilePath, cancelToken: cancelToken);
+                retries.Request = () => api.DoPostForm(query, uploadFilePath, cancelToken: cancelToken);
             }
             else {
                 retries = new ResponseRetryWait<ObmelorMDPAgentRet>(PelvoNo.Constants.Globals.m_nHTTPRetries, (t, ret) => {
@@ -681,7 +682,7 @@ namespace PelvoNo {
                     MomentumTools.WriteLogMsg(this, ret.m_strMessage);
                 });
 
-                await api.DoStandardPost(PSD, uploadFilePath, bReportOnly, defaultDocTypeID, htProviders, bForceProviderNote, bForceProviderOverride, bForceNotProviderClinicianReview, strAdditionalHeaderItems, cancelToken);
+                retries.Request = () => api.DoStandardPost(PSD, uploadFilePath, bReportOnly, defaultDocTypeID, htProviders, bForceProviderNote, bForceProviderOverride, bForceNotProviderClinicianReview, strAdditionalHeaderItems, cancelToken);
             }
 
             ObmelorMDPAgentRet result = null;

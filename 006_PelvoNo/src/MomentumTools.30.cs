@@ -183,6 +183,37 @@ namespace PelvoNo
             return true;
         }
 
+        /// <summary>
+        /// The cached Obmelor providers that the studies name as referring or performing physician
+        /// (last and first name, ignoring case), by provider id: the role and the name as given.
+        /// </summary>
+        private Dictionary<string, (string label, string onscreen)> ProvidersFromPatientStudy(PatientStudyData[] studies)
+        {
+            var providers = new Dictionary<string, (string label, string onscreen)>();
+            if (m_ObmelorProvidersByProviderID == null)
+                return providers;
+            foreach (PatientStudyData study in studies)
+            {
+                foreach ((string label, string name) in new[] { ("ReferringPhysician", study.ReferringPhysician), ("PerformingPhysician", study.PerformingPhysician) })
+                {
+                    if (string.IsNullOrEmpty(name))
+                        continue;
+                    string[] parts = name.Split('^');
+                    foreach (KeyValuePair<string, object> provider in m_ObmelorProvidersByProviderID)
+                    {
+                        var info = provider.Value as JObject;
+                        if (info != null && !providers.ContainsKey(provider.Key)
+                            && string.Equals((string)info["lastname"], parts[0], StringComparison.OrdinalIgnoreCase)
+                            && (parts.Length < 2 || string.Equals((string)info["firstname"], parts[1], StringComparison.OrdinalIgnoreCase)))
+                        {
+                            providers.Add(provider.Key, (label, name));
+                        }
+                    }
+                }
+            }
+            return providers;
+        }
+
         #endregion New Obmelor Methods 2023
     }
 }

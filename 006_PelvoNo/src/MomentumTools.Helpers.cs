@@ -201,6 +201,32 @@ namespace PelvoNo
         /// <summary>
         /// A line of this instance's log, as an error.
         /// </summary>
+        /// <summary>
+        /// Writes a message of the tools (or, without them, of the library's log) at Info level.
+        /// </summary>
+        public static void WriteLogMsg(MomentumTools tools, string strMsg)
+        {
+            WriteLogMsg(tools, null, LogLevel.Info, strMsg);
+        }
+
+        public static void WriteLogMsg(MomentumTools tools, string strSource, string strMsg)
+        {
+            WriteLogMsg(tools, strSource, LogLevel.Info, strMsg);
+        }
+
+        /// <summary>
+        /// The message, after its source when one is given, goes to the tools' log handler, or to
+        /// the library's log when there are no tools.
+        /// </summary>
+        public static void WriteLogMsg(MomentumTools tools, string strSource, LogLevel level, string strMsg)
+        {
+            string strText = string.IsNullOrEmpty(strSource) ? strMsg : strSource + ": " + strMsg;
+            if (tools != null)
+                tools.m_MomLogHandler?.Invoke(MomLogLine.Create(level, strText, strText));
+            else
+                Logging.Log.Error(level, strText, strText);
+        }
+
         private void Log(string strText)
         {
             m_MomLogHandler?.Invoke(MomLogLine.Create(LogLevel.Error, strText, strText));

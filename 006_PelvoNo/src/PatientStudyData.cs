@@ -14,6 +14,11 @@ namespace PelvoNo
             ReferringPhysician, PerformingPhysician, DepartmentName, StrSeriesIDs, PhoneNum, EmailAddr;
         public DateTime PatientBirthDate, StudyDate, StudyDateTime;
         public int IntPatID, IntStuID;
+        /// <summary>
+        /// How the Obmelor upload addresses the document: as flowsheets, to the provider whatever
+        /// the providers found, for a clinician's review.
+        /// </summary>
+        public bool bPopulateMDPFlowsheets, bMobileAddressingReceipientOverride, m_ClinicianReview;
 
         public PatientStudyData(bool inp_WithFields)
         {
@@ -22,6 +27,7 @@ namespace PelvoNo
             ReferringPhysician = PerformingPhysician = DepartmentName = StrSeriesIDs = PhoneNum = EmailAddr = string.Empty;
             PatientBirthDate = StudyDate = StudyDateTime = DateTime.MinValue;
             IntPatID = IntStuID = 0;
+            bPopulateMDPFlowsheets = bMobileAddressingReceipientOverride = m_ClinicianReview = false;
         }
 
         /// <summary>

@@ -16,6 +16,11 @@ namespace PelvoNo
 
         public PatientStudyData PatientStudy;
 
+        /// <summary>
+        /// The ObmelorMDPAgentRet.FailCode of a worklist post.
+        /// </summary>
+        public int iFailCode;
+
         public WorklistPatientDataRet(bool inpSuccess)
         {
             Success = inpSuccess;
@@ -23,6 +28,7 @@ namespace PelvoNo
             FoundOrderData = false;
             ErrorMsg = String.Empty;
             PatientStudy = new PatientStudyData(false);
+            iFailCode = 0;
         }
 
         /// <summary>
@@ -35,6 +41,17 @@ namespace PelvoNo
             FoundOrderData = inpFoundOrderData;
             ErrorMsg = String.Empty;
             PatientStudy = new PatientStudyData(false);
+            iFailCode = 0;
+        }
+
+        /// <summary>
+        /// The result of a worklist post: successful for FailCode.Successful, with the message.
+        /// </summary>
+        public WorklistPatientDataRet(int inpFailCode, string inpMsg)
+            : this(inpFailCode == (int)ObmelorMDPAgentRet.FailCode.Successful)
+        {
+            iFailCode = inpFailCode;
+            ErrorMsg = inpMsg;
         }
 
         #region Comparison Methods
