@@ -30,5 +30,35 @@ public enum ExportFailCode
 	ObmelorAPIProviderNotFound = 19,
 	ObmelorAPIPatientIDMissing = 20,
 	ObmelorAPIStudyDateMissing = 21,
-	ValidationErrorMissingPatientDetails = 22
+	ValidationErrorMissingPatientDetails = 22,
+    /// <summary>
+    /// Codes from 23 tell which export field is too long or holds characters it may not.
+    /// </summary>
+	ExportFailPatientIDTooLong = 23,
+	ExportFailPatientIDInvalidChars = 24,
+	ExportFailDOBTooLong = 25,
+	ExportFailDOBInvalatidChars = 26,
+	ExportFailFirstNameTooLong = 27,
+	ExportFailFirstNameInvalidChars = 28,
+	ExportFailLastNameTooLong = 29,
+	ExportFailLastNameInvalidChars = 30,
+	ExportFaildMiddleNameTooLong = 31,
+	ExportFailMiddleNameInvalidChars = 32,
+	ExportFailPhysicianIDTooLong = 33,
+	ExportFailPhysicianIDInvalidChars = 34,
+	ExportFailPhysicianFirstNameTooLong = 35,
+	ExportFailPhysicianFirstNameInvalidChars = 36,
+	ExportFailPhysicianLastNameTooLong = 37,
+	ExportFailPhysicianLastNameInvalidChars = 38,
+	ExportFailPhysicianMiddleNameTooLong = 39,
+	ExportFailPhysicianMiddleNameInvalidChars = 40,
+	ExportFailStudyIdTooLong = 41,
+	ExportFailRadiologistIDTooLong = 42,
+	ExportFailRadiologistIDInvalidChars = 43,
+	ExportFailRadiologistFirstNameTooLong = 44,
+	ExportFailRadiologistFirstNameInvalidChars = 45,
+	ExportFailRadiologistLastNameTooLong = 46,
+	ExportFailRadiologistLastNameInvalidChars = 47,
+	ExportFailRadiologistMiddleNameTooLong = 48,
+	ExportFailRadiologistMiddleNameInvalidChars = 49
 }

@@ -15,11 +15,11 @@ namespace PelvoNo
 		public static string GetExportFailCodeDescription(ExportFailCode failCode)
 		{
 			string str;
-			if (failCode == ExportFailCode.ExportSuccessful)
+			if (failCode == ExportFailCode.None)
 			{
 				str = "Successful";
 			}
-			else if (failCode == ExportFailCode.ExportFailPatientIDOrScheduledEndDateMissing)
+			else if (failCode == ExportFailCode.MissingPatID)
 			{
 				str = "Patient ID Missing";
 			}
@@ -124,8 +124,7 @@ namespace PelvoNo
             {
                 str = DateTime.Now.Ticks.ToString();
             }
-            await Task.Factory.StartNew(() => MomentumTools.ConvertCine(strInputDICOMFile, strOutputFile, animType, ref str, bCrop));
-            return new ConvertCineRet(strOutputFile, str);
+            return await Task.Factory.StartNew(() => MomentumTools.ConvertCine(strInputDICOMFile, strOutputFile, animType, ref str, bCrop));
         }
 
         public static bool EncryptFile(string inputFile, string outputFile)

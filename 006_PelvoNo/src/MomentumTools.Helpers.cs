@@ -236,7 +236,7 @@ namespace PelvoNo
         /// Logs an error of the given place; bSetLastError also leaves it as the last error of
         /// Constants.Globals.
         /// </summary>
-        private static void LogError(string strErrorLocation, string strMessage, bool bSetLastError)
+        public static void LogError(string strErrorLocation, string strMessage, bool bSetLastError = false)
         {
             if (bSetLastError)
             {
@@ -323,6 +323,27 @@ namespace PelvoNo
 
     public static class Utilities
     {
+        public static class PathUtilities
+        {
+            /// <summary>
+            /// The path with a separator at its end: a backslash where the path already uses them,
+            /// unless bNativeSeparator asks for the system's own.
+            /// </summary>
+            public static string AddSlash(string strPath, bool bNativeSeparator = false)
+            {
+                char separator = !bNativeSeparator && strPath.Contains("\\") ? '\\' : Path.DirectorySeparatorChar;
+                return strPath.EndsWith("/") || strPath.EndsWith("\\") ? strPath : strPath + separator;
+            }
+        }
+
+        public static class StringUtilities
+        {
+            public static bool IsNullOrEmpty(string str)
+            {
+                return string.IsNullOrEmpty(str);
+            }
+        }
+
         /// <summary>
         /// The size of a thumbnail of the given width and height.
         /// </summary>

@@ -205,6 +205,8 @@ namespace DICOMSharp.Data.Tags
 			PatientSex = 0x00100040,
 			PatientAge = 0x00101010,
 			FrameTime = 0x00181063,
+			CineRate = 0x00180040,
+			NumberOfFrames = 0x00280008,
 			// The reason for the study (0032,1030), which states the indication.
 			IndicationLabel = 0x00321030,
 			StudyComments = 0x00324000;

@@ -237,6 +237,7 @@ namespace Dicom
 		public bool Contains(DicomTag tag) => _Items.ContainsKey(tag);
 
 		public DicomItem GetDicomItem(DicomTag tag) => _Items.TryGetValue(tag, out DicomItem item) ? item : null;
+		public T GetDicomItem<T>(DicomTag tag) where T : DicomItem => GetDicomItem(tag) as T;
 
 		public void Add(DicomItem item) => _Items[item.Tag] = item;
 
@@ -322,6 +323,11 @@ namespace Dicom
 
 		public DicomDataset FileMetaInfo { get; private set; }
 		public DicomDataset Dataset { get; private set; }
+
+		/// <summary>
+		/// True for a file without meta information.
+		/// </summary>
+		public bool IsPartial => !FileMetaInfo.Any();
 
 		public static DicomFile Open(string fileName, FileReadOption readOption = FileReadOption.Default)
 		{
@@ -595,5 +601,23 @@ namespace Dicom.Log
 	/// </summary>
 	public abstract class Logger
 	{
+	}
+
+	public static class LogManager
+	{
+		/// <summary>
+		/// The log of the given name; it keeps no messages.
+		/// </summary>
+		public static Logger GetLogger(string name) => new NamedLogger(name);
+
+		sealed class NamedLogger : Logger
+		{
+			internal NamedLogger(string name)
+			{
+				Name = name;
+			}
+
+			internal string Name { get; }
+		}
 	}
 }

@@ -120,7 +120,7 @@ namespace PelvoNo.Media
             ret.Success = string.IsNullOrEmpty(strResponse);
             if (!ret.Success)
             {
-                ret.Log.Append("Failed to Convert DICOM File To H264, Result from FFMpeg: " + strResponse);
+                ret.Log.Add("Failed to Convert DICOM File To H264, Result from FFMpeg: " + strResponse);
             }
             if (File.Exists(strTempAVI))
             {
@@ -138,7 +138,7 @@ namespace PelvoNo.Media
             {
                 if (this.ShowProgress)
                 {
-                    LogBox.ShowMessage(this.PelvoNoTools, "FFMpeg CVV");
+                    this.PelvoNoTools.SetProgressBarMsg("FFMpeg CVV");
                 }
                 // The first element is the executable, so the whole command line is a single
                 // string; the quotes let paths contain spaces.
@@ -149,7 +149,7 @@ namespace PelvoNo.Media
                 astrFFMPEGArgs[3] = "\" -movflags faststart \"";
                 astrFFMPEGArgs[4] = strOutputMP4;
                 astrFFMPEGArgs[5] = "\"";
-                return ThinClient.RunProcessOutput(string.Concat(astrFFMPEGArgs));
+                return MomentumGuardianLib.ShellCommand.ExecCommand(string.Concat(astrFFMPEGArgs));
             }
             else
             {
@@ -166,7 +166,7 @@ namespace PelvoNo.Media
             {
                 if (this.ShowProgress)
                 {
-                    LogBox.ShowMessage(this.PelvoNoTools, "FFMpeg CVV");
+                    this.PelvoNoTools.SetProgressBarMsg("FFMpeg CVV");
                 }
                 string[] astrFFMPEGArgs = new string[5];
                 // -y overwrites an existing output, and faststart moves the MP4 index to the front
@@ -177,7 +177,7 @@ namespace PelvoNo.Media
                 astrFFMPEGArgs[3] = strOutputMP4;
                 astrFFMPEGArgs[4] = "\"";
 
-                int iRes = await ThinClient.RunProcess(strFFMPEGExe, string.Concat(astrFFMPEGArgs));
+                int iRes = await new Utils.ProcessUtil(strFFMPEGExe, string.Concat(astrFFMPEGArgs)).StartAsync();
 
                 // Any non-zero exit code counts as failure; on success an empty string is
                 // returned.
@@ -200,13 +200,13 @@ namespace PelvoNo.Media
         {
             if (this.UsingFoDicom)
             {
-                ConvertCineRet ret = await this.m_CineToolsFoDICOM.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
+                ConvertCineRet ret = await this.m_CineToolsFoDICOM.ConvertDICOMFileToVideoAccordAsyncThreaded(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
                 // Falls back to DICOMSharp only when fo-dicom failed without reporting
                 // ConvertedToMP4; a ConvertedToMP4 result is returned as-is, even when it is a
                 // failure.
                 if (!ret.Success && (ret.Fallback != FallbackDicom.ConvertedToMP4))
                 {
-                    return await this.m_CineToolsDICOMSharp.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
+                    return await this.m_CineToolsDICOMSharp.ConvertDICOMFileToVideoAccordAsyncThreaded(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
                 }
                 else
                 {
@@ -215,7 +215,7 @@ namespace PelvoNo.Media
             }
             else
             {
-                return await this.m_CineToolsDICOMSharp.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
+                return await this.m_CineToolsDICOMSharp.ConvertDICOMFileToVideoAccordAsyncThreaded(strDICOMFile, strOutputWebM, bAnonymous, bFlipRotate, bCrop, VCodec, strMegabitTarget);
             }
         }
 
@@ -223,12 +223,12 @@ namespace PelvoNo.Media
         {
             if (this.UsingFoDicom)
             {
-                ConvertCineRet ret = this.m_CineToolsFoDICOM.LoadDentalImageAsVideo(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                ConvertCineRet ret = this.m_CineToolsFoDICOM.CreateAVIFromDicomFile(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
                 // Same fallback rule as the video path: a ConvertedToMP4 result is never retried
                 // with DICOMSharp.
                 if (!ret.Success && (ret.Fallback != FallbackDicom.ConvertedToMP4))
                 {
-                    return this.m_CineToolsDICOMSharp.LoadDentalImageAsVideo(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                    return CineToolsDICOMSharp.CreateAVIFromDicomFile(this.m_CineToolsDICOMSharp, strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
                 }
                 else
                 {
@@ -237,7 +237,7 @@ namespace PelvoNo.Media
             }
             else
             {
-                return this.m_CineToolsDICOMSharp.LoadDentalImageAsVideo(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                return CineToolsDICOMSharp.CreateAVIFromDicomFile(this.m_CineToolsDICOMSharp, strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
             }
         }
 
@@ -249,11 +249,11 @@ namespace PelvoNo.Media
         {
             if (this.UsingFoDicom)
             {
-                return await this.m_CineToolsFoDICOM.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                return await this.m_CineToolsFoDICOM.CreateAVIFromDicomFileAsyncThreaded(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
             }
             else
             {
-                return await this.m_CineToolsDICOMSharp.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                return await this.m_CineToolsDICOMSharp.CreateAVIFromDicomFileAsyncThreaded(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
             }
         }
 
@@ -264,11 +264,11 @@ namespace PelvoNo.Media
             {
                 // The fo-dicom branch runs synchronously on the caller's thread, so this task is
                 // already complete when returned.
-                return this.m_CineToolsFoDICOM.LoadDentalImageAsVideo(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                return this.m_CineToolsFoDICOM.CreateAVIFromDicomFile(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
             }
             else
             {
-                return await this.m_CineToolsDICOMSharp.LoadDentalImageAsVideoAsync(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
+                return await this.m_CineToolsDICOMSharp.CreateAVIFromDicomFileAsyncThreaded(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop);
             }
         }
         #endregion

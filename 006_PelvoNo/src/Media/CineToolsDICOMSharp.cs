@@ -99,7 +99,7 @@ namespace PelvoNo.Media
                 // Note that due to a race condition in the DoWork event handler, the Cancelled
                 // flag may not have been set, even though CancelAsync was called.
                 message = method + "() was cancelled";
-                Tools.LogError(LogLevel.Exception, message, message);
+                Log.Error(LogLevel.Exception, message, message);
             }
             try
             {
@@ -109,7 +109,7 @@ namespace PelvoNo.Media
                 if (e.Error != null)
                 {
                     message = method + "() threw exception";
-                    Tools.LogError(LogLevel.Exception, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
+                    Log.Error(LogLevel.Exception, message + " " + StringHelpers.GetExceptionDetailsString(e.Error), message, e.Error);
                 }
                 else if (e.Result != null)
                 {
@@ -117,19 +117,19 @@ namespace PelvoNo.Media
 
                     if (!string.IsNullOrEmpty(result))
                     {
-                        Tools.LogError(LogLevel.Warning, result, result);
+                        Log.Error(LogLevel.Warning, result, result);
                     }
                 }
                 else
                 {
                     message = method + "()  e.Error/e.Result is null";
-                    Tools.LogError(LogLevel.Exception, message, message);
+                    Log.Error(LogLevel.Exception, message, message);
                 }
             }
             catch (Exception ex)
             {
                 message = method + "() threw exception";
-                Tools.LogError(LogLevel.Exception, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
+                Log.Error(LogLevel.Exception, message + " " + StringHelpers.GetExceptionDetailsString(ex), message, ex);
             }
 
             bool dummy = bwConvertVideoARE.Set();
@@ -192,7 +192,7 @@ namespace PelvoNo.Media
                     e.Cancel = false;
 
                     ret.Success = false;
-                    ret.Log.Add(nameof(bwCreateAVI_DoWork) + "() threw exception: " + ex.MomentumRecursiveMessageText());
+                    ret.Log.Add(nameof(bwCreateAVI_DoWork) + "() threw exception: " + StringHelpers.GetExceptionDetailsString(ex));
                 }
             }
             catch (Exception ex)
@@ -200,7 +200,7 @@ namespace PelvoNo.Media
                 e.Cancel = false;
 
                 ret.Success = false;
-                ret.Log.Add(nameof(bwCreateAVI_DoWork) + "() threw exception: " + ex.MomentumRecursiveMessageText());
+                ret.Log.Add(nameof(bwCreateAVI_DoWork) + "() threw exception: " + StringHelpers.GetExceptionDetailsString(ex));
             }
 
             // A failed conversion must not leave a partial or empty output file behind.
@@ -219,7 +219,7 @@ namespace PelvoNo.Media
                 {
                     // A failed delete is recorded in the log rather than thrown, so the result is
                     // still returned.
-                    ret.Log.Add("Unable to delete " + args.outputPath + " " + ex.MomentumRecursiveMessageText());
+                    ret.Log.Add("Unable to delete " + args.outputPath + " " + StringHelpers.GetExceptionDetailsString(ex));
                 }
             }
             e.Result = ret;
@@ -235,14 +235,14 @@ namespace PelvoNo.Media
                 // Note that due to a race condition in the DoWork event handler, the Cancelled
                 // flag may not have been set, even though CancelAsync was called.
                 message = nameof(bwCreateAVI_RunWorkerCompleted) + "() was cancelled";
-                Tools.LogError(LogLevel.Exception, message, message);
+                Log.Error(LogLevel.Exception, message, message);
             }
             try
             {
                 if (e.Error != null)
                 {
                     message = nameof(bwCreateAVI_RunWorkerCompleted) + "() threw exception";
-                    Tools.LogError(LogLevel.Exception, message + " " + e.Error.MomentumRecursiveMessageText(), message, e.Error);
+                    Log.Error(LogLevel.Exception, message + " " + StringHelpers.GetExceptionDetailsString(e.Error), message, e.Error);
                 }
                 else if (e.Result != null)
                 {
@@ -252,20 +252,20 @@ namespace PelvoNo.Media
                     {
                         foreach (string s in r.Log)
                         {
-                            Tools.LogError(LogLevel.Exception, s, s);
+                            Log.Error(LogLevel.Exception, s, s);
                         }
                     }
                 }
                 else
                 {
                     message = nameof(bwCreateAVI_RunWorkerCompleted) + "()  e.Error/e.Result is null";
-                    Tools.LogError(LogLevel.Exception, message, message);
+                    Log.Error(LogLevel.Exception, message, message);
                 }
             }
             catch (Exception ex)
             {
                 message = nameof(bwCreateAVI_RunWorkerCompleted) + "() threw exception";
-                Tools.LogError(LogLevel.Exception, message + " " + ex.MomentumRecursiveMessageText(), message, ex);
+                Log.Error(LogLevel.Exception, message + " " + StringHelpers.GetExceptionDetailsString(ex), message, ex);
             }
 
             // This releases the next DoWork waiting in WaitOne. It sits outside every try so it
@@ -326,7 +326,7 @@ namespace PelvoNo.Media
             {
                 // If anonymization fails, the frame is dropped, so a frame that was not cleaned is
                 // never written out.
-                if (!DICOMHelpers.CleanupDICOM(m_Tools, bmpJpeg, DicomData))
+                if (!m_Tools.DeIdentifyImage(bmpJpeg, DicomData))
                 {
                     bmpJpeg.Dispose();
                     return (Bitmap)null;
@@ -354,13 +354,13 @@ namespace PelvoNo.Media
             // padding, even if it does not match newSize exactly.
             if ((bmpJpeg.Width > originalImageSize.Width || bmpJpeg.Height > originalImageSize.Height) && bCrop)
             {
-                Bitmap bitmap = cloneAsBMPInMemory(MediaHelpers.ResizeBitmap(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
+                Bitmap bitmap = cloneAsBMPInMemory(MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
                 bmpJpeg.Dispose();
 
                 return bitmap;
             }
 
-            Bitmap resized = cloneAsBMPInMemory(MediaHelpers.ResizeBitmap(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
+            Bitmap resized = cloneAsBMPInMemory(MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
             bmpJpeg.Dispose();
 
             // An exact fit needs no padding canvas.
@@ -379,7 +379,7 @@ namespace PelvoNo.Media
             // and 61 below.
             offsetTop = new Point((int)((canvas.Width - resized.Width) / 2.0), (int)((canvas.Height - resized.Height) / 2.0));
 
-            Bitmap bitmap2 = cloneAsBMPInMemory(PaddingHelpers.ImagePad(canvas, resized, offsetTop, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
+            Bitmap bitmap2 = cloneAsBMPInMemory(MediaUtils.SuperimposeBitmap(canvas, resized, offsetTop, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
             canvas.Dispose();
             resized.Dispose();
             return bitmap2;
@@ -431,7 +431,7 @@ namespace PelvoNo.Media
                     {
                         // m_BGRFlip is applied to every frame decoded from the file, but not to
                         // frame 0's bitmap from the work item.
-                        Bitmap bmpFrame = DICOMHelpers.GetFrameBitmap(dd, frame, m_BGRFlip);
+                        Bitmap bmpFrame = MediaUtilsDICOMSharp.RenderDicomImage(dd, frame, m_BGRFlip);
                         if (bmpFrame != null)
                         {
                             bmpOut = CreateBitmapOut(workItem.storageKind,

@@ -55,7 +55,7 @@ namespace PelvoNo.Media
                 if (bNormalizeFrames)
                 {
                     // If we are trying to prevent frame shifting
-                    if (!this.m_Tools.NormalizeJpegFrameToModalityCropParams(oBitmap, oDicomFile))
+                    if (!this.m_Tools.DeIdentifyImage(oBitmap, oDicomFile))
                     {
                         // Dispose of the bitmap
                         oBitmap.Dispose();
@@ -77,7 +77,7 @@ namespace PelvoNo.Media
                     {
                         // This passes false where the fitted path passes true, and its result is
                         // returned without padding.
-                        Bitmap oStretchedBitmap = new Bitmap(ResizeImage(oBitmap, oTargetSize, false, PixelFormat.Format24bppRgb));
+                        Bitmap oStretchedBitmap = new Bitmap(MediaUtils.ResizeImageGdi(oBitmap, oTargetSize, false, PixelFormat.Format24bppRgb));
                         // Each intermediate bitmap is disposed as soon as its copy exists, so only
                         // the returned bitmap stays alive.
                         oBitmap.Dispose();
@@ -85,7 +85,7 @@ namespace PelvoNo.Media
                     }
 
                     // Resize the bitmap within the target size
-                    Bitmap oScaledBitmap = new Bitmap(ResizeImage(oBitmap, oTargetSize, true, PixelFormat.Format24bppRgb));
+                    Bitmap oScaledBitmap = new Bitmap(MediaUtils.ResizeImageGdi(oBitmap, oTargetSize, true, PixelFormat.Format24bppRgb));
                     oBitmap.Dispose();
 
                     // If the scaled bitmap already has the target size
@@ -108,7 +108,7 @@ namespace PelvoNo.Media
                         (int)((oBackgroundBitmap.Height - oScaledBitmap.Height) / 2.0));
                     // The canvas and scaled image are both disposed after the overlay has been
                     // copied.
-                    Bitmap oCenteredBitmap = new Bitmap(OverlayImage(oBackgroundBitmap, oScaledBitmap, oCenterPoint, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
+                    Bitmap oCenteredBitmap = new Bitmap(MediaUtils.SuperimposeBitmap(oBackgroundBitmap, oScaledBitmap, oCenterPoint, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
                     oBackgroundBitmap.Dispose();
                     oScaledBitmap.Dispose();
                     return oCenteredBitmap;
@@ -118,7 +118,7 @@ namespace PelvoNo.Media
                 if (eKind == BatchKind.Movie)
                 {
                     // Resize the bitmap within the target size
-                    Bitmap oScaledBitmap = new Bitmap(ResizeImage(oBitmap, oTargetSize, true, PixelFormat.Format24bppRgb));
+                    Bitmap oScaledBitmap = new Bitmap(MediaUtils.ResizeImageGdi(oBitmap, oTargetSize, true, PixelFormat.Format24bppRgb));
                     oBitmap.Dispose();
 
                     // If the scaled bitmap already has the target size
@@ -134,7 +134,7 @@ namespace PelvoNo.Media
                     Point oCenterPoint = new Point(
                         (int)((oBackgroundBitmap.Width - oScaledBitmap.Width) / 2.0),
                         (int)((oBackgroundBitmap.Height - oScaledBitmap.Height) / 2.0));
-                    Bitmap oCenteredBitmap = new Bitmap(OverlayImage(oBackgroundBitmap, oScaledBitmap, oCenterPoint, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
+                    Bitmap oCenteredBitmap = new Bitmap(MediaUtils.SuperimposeBitmap(oBackgroundBitmap, oScaledBitmap, oCenterPoint, CompositingMode.SourceCopy, CompositingQuality.HighQuality, true));
                     oBackgroundBitmap.Dispose();
                     oScaledBitmap.Dispose();
                     return oCenteredBitmap;

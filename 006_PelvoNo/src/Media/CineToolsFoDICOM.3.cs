@@ -34,7 +34,7 @@ namespace PelvoNo.Media
                 var dicom = Dicom.DicomFile.Open(strDICOMFile, Dicom.FileReadOption.ReadAll);
 
                 // Update the converter object with the success of the load process.
-                c.Success = (Dicom.DicomFileExtensions.HasValidHeader(dicom) ? 1 : 0) == Support.EmbeddedData.ReadInt32(22616);
+                c.Success = (!dicom.IsPartial ? 1 : 0) == Support.EmbeddedData.ReadInt32(22616);
 
                 // Success of the load process is unsuccessful.
                 if (!c.Success)
@@ -69,13 +69,13 @@ namespace PelvoNo.Media
                 }
 
                 // Get the fallback state of the image.
-                c.Fallback = GetFallbackDicom(dicom);
+                c.Fallback = MediaUtilsFoDICOM.IsFallbackDicom(dicom);
 
                 // If the fallback state of the image is qualified.
                 if ((int)c.Fallback == Support.EmbeddedData.ReadInt32(22624))
                 {
                     // Load the xray cine as a bitmap.
-                    Bitmap bmp = PelvoNo.MediaTools.LoadXRayCine(strDICOMFile, out c.Blacklist, out c.Fallback, Support.EmbeddedData.ReadInt32(22628));
+                    Bitmap bmp = MediaUtils.RenderDicomImage(strDICOMFile, out c.Blacklist, out c.Fallback, Support.EmbeddedData.ReadInt32(22628));
 
                     // Make sure the bitmap was not null.
                     if (bmp == null)
@@ -227,7 +227,7 @@ namespace PelvoNo.Media
                                 if (m_ShowProgress)
                                 {
                                     // Set the progress bar max value to the number of frames.
-                                    PelvoNo.MessageTools.Set(m_Tools, iNumberOfFrames);
+                                    m_Tools.SetProgressBarMax(iNumberOfFrames);
                                 }
 
                                 // Record a message of the number of frames in the log.
@@ -362,7 +362,7 @@ namespace PelvoNo.Media
                     int i = Support.EmbeddedData.ReadInt32(22760);
 
                     // Initialize the maximum batch size.
-                    int iBatchSize = (m_FrameBatchSize <= Support.EmbeddedData.ReadInt32(22764)) ? PelvoNo.MediaToolsDICOM.MediaToolsDICOM.ImageUseUI : m_FrameBatchSize;
+                    int iBatchSize = (m_FrameBatchSize <= Support.EmbeddedData.ReadInt32(22764)) ? Environment.ProcessorCount : m_FrameBatchSize;
 
                     // Initialize the size of the outer batch.
                     int iOuterBatch = Support.EmbeddedData.ReadInt32(22768);
@@ -886,7 +886,7 @@ namespace PelvoNo.Media
                                     if (m_ShowProgress)
                                     {
                                         // Bump the progress.
-                                        PelvoNo.MessageTools.IncrementValue(m_Tools);
+                                        m_Tools.StepProgressBar();
                                     }
                                 }
                             }
@@ -897,7 +897,7 @@ namespace PelvoNo.Media
                                 // The exception details are appended to the message so the log
                                 // shows which frame step failed. The bitmap is still unlocked and
                                 // disposed in the finally block.
-                                string str = string.Concat(Support.StringResources.ReadString(71006), PelvoNo.ExceptionTools.Details(ex));
+                                string str = string.Concat(Support.StringResources.ReadString(71006), StringHelpers.GetExceptionDetailsString(ex));
 
                                 // Record the error in the log.
                                 c.Log.Add(str);
@@ -953,7 +953,7 @@ namespace PelvoNo.Media
                         decimal dbFrames = i + Support.EmbeddedData.ReadInt32(23052);
 
                         // Set the duration from the number of frames and the frame rate.
-                        c.Duration = decimal.ToDouble(dbFrames / writer.FramesPerSecond);
+                        c.Duration = (int)decimal.ToDouble(dbFrames / writer.FramesPerSecond);
                     }
 
                     // Finish the AVI file.
@@ -967,7 +967,7 @@ namespace PelvoNo.Media
                 // This catch covers opening the file, reading the tags, creating the writer and
                 // everything not caught per frame. Because the using block disposes the writer
                 // first, the output file is closed by the time the delete step below runs.
-                string str = string.Concat(Support.StringResources.ReadString(71079), PelvoNo.ExceptionTools.Details(ex));
+                string str = string.Concat(Support.StringResources.ReadString(71079), StringHelpers.GetExceptionDetailsString(ex));
 
                 // Record the error in the log.
                 c.Log.Add(str);
@@ -993,7 +993,7 @@ namespace PelvoNo.Media
                 catch (Exception ex)
                 {
                     // Create an error issue in the log.
-                    string strMessage = string.Concat(Support.StringResources.ReadString(71122), strOutputAVI, Support.StringResources.ReadString(821), PelvoNo.ExceptionTools.Details(ex));
+                    string strMessage = string.Concat(Support.StringResources.ReadString(71122), strOutputAVI, Support.StringResources.ReadString(821), StringHelpers.GetExceptionDetailsString(ex));
 
                     // Record the error in the log.
                     c.Log.Add(strMessage);

@@ -35,17 +35,17 @@ namespace PelvoNo.Media
                 Ret.Success = (!file.IsPartial);
                 if (!Ret.Success) { string strError = "File does not have DICOM meta information."; Ret.Log.Add(strError); return Ret; }
 
-                Ret.Blacklist = BitDeepth(file);
+                Ret.Blacklist = GetBitDepth(file);
                 // Only 8-bit data continues, and any other depth is logged and returned.
                 Ret.Success = ((int)Ret.Blacklist == 8);
                 if (!Ret.Success) { string strError = "Unsupported bit deepth: " + (Ret.Blacklist).ToString(); Ret.Log.Add(strError); return Ret; }
 
-                Ret.Fallback = Fallback(file);
+                Ret.Fallback = MediaUtilsFoDICOM.IsFallbackDicom(file);
                 if (Ret.Fallback == FallbackDicom.PendingNative)
                 {
                     // The bitmap is only needed for the state it reports, so it is disposed at
                     // once.
-                    Bitmap bm = Import(strDICOMFile, out Ret.Blacklist, out Ret.Fallback, numCacheDays: 14);
+                    Bitmap bm = MediaUtils.RenderDicomImage(strDICOMFile, out Ret.Blacklist, out Ret.Fallback);
                     if ((bm == null) && (Ret.Fallback == FallbackDicom.PendingFallback))
                     {
                         // No bitmap together with a pending fallback leaves the state
@@ -128,7 +128,7 @@ namespace PelvoNo.Media
                             }
                             if (m_ShowProgress)
                             {
-                                m_Tools.SetMaximum(nFrames);
+                                m_Tools.SetProgressBarMax(nFrames);
                             }
                             Ret.Log.Add(DicomTag.NumberOfFrames + " = " + nFrames.ToString());
 
@@ -217,9 +217,9 @@ namespace PelvoNo.Media
 
                     // A value ending in "bps" passes its leading integer to Open, or 1 if none
                     // parses. Anything else, including the default "3M", passes 2.
-                    if (Utf.ContainsPattern(strMegabitTarget, "bps"))
+                    if (strMegabitTarget.Contains("bps"))
                     {
-                        if (!StrTools.ParseIntegerInStr(strMegabitTarget.Substring(0, strMegabitTarget.IndexOf("bps")), ref nCRF))
+                        if (!int.TryParse(strMegabitTarget.Substring(0, strMegabitTarget.IndexOf("bps")), out nCRF))
                         {
                             nCRF = 1;
                         }
@@ -384,7 +384,7 @@ namespace PelvoNo.Media
                                     nFramesDone = nFramesDone + 1;
                                     if (m_ShowProgress)
                                     {
-                                        m_Tools.Increment();
+                                        m_Tools.StepProgressBar();
                                     }
                                 }
                                 catch (Exception EX)
@@ -427,7 +427,7 @@ namespace PelvoNo.Media
                         decimal secs = nFramesDone + 1 * 1000;
                         decimal secst = secs;
                         Rational ufps = vwriter.FrameRate;
-                        Ret.Duration = ParseTools.secondsToTimeSpan(secst / (decimal)ufps.Value);
+                        Ret.Duration = (int)Math.Round(secst / (decimal)ufps.Value);
                     }
                     vwriter.Close();
                 }

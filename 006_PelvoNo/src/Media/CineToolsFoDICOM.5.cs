@@ -16,7 +16,7 @@ namespace PelvoNo.Media
         /// </summary>
         public async Task<ConvertCineRet> CreateAVIFromDicomFileAsyncThreaded(string strDICOMFile, string strOutputAVI, bool bAnonymous, bool bFlipRotate, bool bCrop)
         {
-            int timeout = Convert.ToInt32(PelvoNo.Deployment.CoreSettingsImpl.Connect().GetValue("CINE ENCODING TIMEOUT", (int)DEFAULT_ENCODING_TIMEOUT));
+            int timeout = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["CINE ENCODING TIMEOUT"] ?? DEFAULT_ENCODING_TIMEOUT.ToString());
 
             TaskCompletionSource<ConvertCineRet> completion = new TaskCompletionSource<ConvertCineRet>();
 
@@ -68,7 +68,7 @@ namespace PelvoNo.Media
                     // Blocks until the previous conversion's completion handler sets the signal,
                     // so only one conversion runs at a time.
                     bool bLocked = conversionSignal.WaitOne();
-                    Ret = CreateAVIFromDicomFileAsync(AsyncState.InputFile, AsyncState.OutputFile, AsyncState.IsFallbackEnabled, AsyncState.IsHighQuality, AsyncState.IsCropEnabled);
+                    Ret = CreateAVIFromDicomFile(AsyncState.InputFile, AsyncState.OutputFile, AsyncState.IsFallbackEnabled, AsyncState.IsHighQuality, AsyncState.IsCropEnabled);
                 }
                 catch (Exception ex)
                 {
@@ -113,7 +113,7 @@ namespace PelvoNo.Media
             if (e.Cancelled)
             {
                 strMsg = "Encoding cine file failed. ";
-                PelvoNo.Logging.Logger.MLog((PelvoNo.Logging.LogLevel)PCTypes.PC_TRACKING, strMsg, strMsg);
+                PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, strMsg, strMsg);
             }
 
             try
@@ -121,7 +121,7 @@ namespace PelvoNo.Media
                 if (e.Error != null)
                 {
                     strMsg = "BackgroundWorker encoding complete, success: ";
-                    PelvoNo.Logging.Logger.MLog((PelvoNo.Logging.LogLevel)PCTypes.PC_TRACKING, strMsg + ": " + e.Error.Message, strMsg, e.Error);
+                    PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, strMsg + ": " + e.Error.Message, strMsg, e.Error);
                 }
                 else if (e.Result != null)
                 {
@@ -131,20 +131,20 @@ namespace PelvoNo.Media
                         foreach (var item in ret.Log)
                         {
                             string msg = item;
-                            PelvoNo.Logging.Logger.MLog((PelvoNo.Logging.LogLevel)PCTypes.PC_TRACKING, msg, msg);
+                            PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, msg, msg);
                         }
                     }
                 }
                 else
                 {
                     strMsg = "BackgroundWorker encoding complete, but cancelled or unknown error!";
-                    PelvoNo.Logging.Logger.MLog((PelvoNo.Logging.LogLevel)PCTypes.PC_TRACKING, strMsg, strMsg);
+                    PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, strMsg, strMsg);
                 }
             }
             catch (Exception ee)
             {
                 strMsg = "BackgroundWorker encoding complete, but checking result failed: ";
-                PelvoNo.Logging.Logger.MLog((PelvoNo.Logging.LogLevel)PCTypes.PC_TRACKING, strMsg + ": " + ee.Message, strMsg, ee);
+                PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Trace, strMsg + ": " + ee.Message, strMsg, ee);
             }
 
             // Set even when logging failed, so the next queued conversion can start.

@@ -34,7 +34,7 @@ namespace PelvoNo.Media {
 					return bSuccessfulExport;
 				}
 
-				BD = DicomBlacklisting.Check( dcmFile );
+				BD = MediaUtilsFoDICOM.IsBlacklistedDicom( dcmFile );
 				bSuccessfulExport = ( BD == BlacklistedDicom.NotBlacklisted );
 				if( !bSuccessfulExport ) {
 					string strFailureReason = Exceptions.CONVERT_CINE_FAILED + " - " + BD.ToString();
@@ -42,11 +42,11 @@ namespace PelvoNo.Media {
 					return bSuccessfulExport;
 				}
 
-				FD = DicomToPng.Check( dcmFile );
+				FD = MediaUtilsFoDICOM.IsFallbackDicom( dcmFile );
 				if( FD == FallbackDicom.PngFallback ) {
 					// The first frame is decoded only to confirm the fallback. If nothing can be
 					// extracted, the PNG fallback is dropped and the GIF export goes on.
-					Bitmap bitmap = fFoDICOMCine.ExtractBitmap( strDICOMFile, out BD, out FD, 0 );
+					Bitmap bitmap = MediaUtils.RenderDicomImage( strDICOMFile, out BD, out FD, 0 );
 					if( ( bitmap == null ) && ( FD == FallbackDicom.PngFallback ) ) {
 						FD = FallbackDicom.NoFallbackNeeded;
 					}
@@ -112,14 +112,14 @@ namespace PelvoNo.Media {
 							// If NumberOfFrames is present but cannot be read, the export fails.
 							if( dcmFile.Dataset.TryGetSingleValue<int>( DicomTag.NumberOfFrames, out iTotalFrames ) ) {
 								if( m_ShowProgress ) {
-									m_Tools.ProgressMax = iTotalFrames;
+									m_Tools.SetProgressBarMax( iTotalFrames );
 								}
 								string progressTitle = Exceptions.PERFORMING_CONVERSIONS + iTotalFrames.ToString();
-								MomentumTools.LogApplicationMessage( LogLevel.Trace, progressTitle, progressTitle, ApplicationTypes.IMAGECONVERT );
+								Log.Error( LogLevel.Trace, progressTitle, progressTitle );
 							} else {
 								bSuccessfulExport = ( 1 == 0 );
 								string numOfFramesWarning = Exceptions.CONVERT_CINE_PROBLEM_WITH_NUM_OF_FRAMES + DicomTag.NumberOfFrames.ToString();
-								MomentumTools.LogApplicationMessage( LogLevel.Warning, numOfFramesWarning, numOfFramesWarning, ApplicationTypes.IMAGECONVERT );
+								Log.Error( LogLevel.Warning, numOfFramesWarning, numOfFramesWarning );
 							}
 						}
 					} else {
@@ -268,7 +268,7 @@ namespace PelvoNo.Media {
 									iFramesAdded++;
 
 									if( m_ShowProgress ) {
-										this.m_Tools.ProgressValue();
+										this.m_Tools.StepProgressBar();
 									}
 								}
 							} catch( Exception exc ) {

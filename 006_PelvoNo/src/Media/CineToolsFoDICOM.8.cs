@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using Accord.Video.FFMPEG;
 
 using Dicom;
 using Dicom.Imaging;
+using Dicom.Log;
 
 using Support;
 
@@ -22,6 +24,18 @@ namespace PelvoNo.Media
             Idle = 0,
             Running = 1,
             Finished = 2,
+            /// <summary>
+            /// Where a rendered frame goes: the decoded, the converted or the stream buffer. The
+            /// frames of a movie are decoded frames, fitted to the movie's size; those of a GIF
+            /// are converted frames.
+            /// </summary>
+            Decode = 3,
+            Convert = 4,
+            Stream = 5,
+            Movie = Decode,
+            CINE_TOOLS_DICOM_ENCODING_1 = Movie,
+            CINE_TOOLS_DICOM_ENCODING_2 = Movie,
+            BulkExportToPNG = Convert,
         }
 
         #endregion
@@ -41,6 +55,150 @@ namespace PelvoNo.Media
             public bool IsCompressed;
             public bool DeleteSource;
             public bool IsValid;
+
+            /// <summary>
+            /// The frames of a batch, from StartFrame up to EndFrame (exclusive), are given as its
+            /// Width and Height.
+            /// </summary>
+            public int StartFrame => Width;
+            public int EndFrame => Height;
+        }
+
+        #endregion
+
+        #region Private Classes
+
+        /// <summary>
+        /// Settings bundle handed to the background worker as its argument.
+        /// </summary>
+        private class ConversionArgs
+        {
+            public string InputFile;
+
+            public string OutputFile;
+
+            public bool IsFallbackEnabled;
+
+            public bool IsHighQuality;
+
+            public bool IsOverwrite;
+
+            public string WorkDirectory;
+
+            public VideoCodec Codec;
+
+            public bool IsCropEnabled;
+
+            public bool KeepTemp;
+
+            public string MegabitTarget;
+
+            public Logger Logger;
+        }
+
+        private sealed class FrameLoopState
+        {
+            public CineToolsFoDICOM Owner;
+
+            public CineToolsFoDICOM.DicomImageInfo Parameters;
+
+            /// <summary>
+            /// Renders one frame and stores it at frameIndex in the buffer picked by
+            /// Parameters.Mode. Calls for different indices run concurrently.
+            /// </summary>
+            internal void RenderFrame(int frameIndex)
+            {
+                DicomImage image = null;
+                Bitmap frame = null;
+                // Frame 0 reuses the image already loaded in Parameters. Every other frame opens
+                // its own DicomImage from Parameters.Path, so parallel calls don't share one image
+                // object.
+                if (frameIndex == 0)
+                {
+                    frame = Owner.RenderDicomFrame(
+                        Parameters.Mode,
+                        Parameters.File,
+                        Parameters.Image, frameIndex,
+                        Parameters.OriginalSize,
+                        Parameters.DisplaySize,
+                        Parameters.IsCompressed,
+                        Parameters.DeleteSource,
+                        Parameters.IsValid);
+                }
+                else
+                {
+                    try
+                    {
+                        image = new DicomImage(
+                            Parameters.Path, frameIndex);
+                    }
+                    catch
+                    {
+                    }
+                    
+                    // A frame that fails to load leaves a null slot instead of throwing, so
+                    // consumers must allow gaps.
+                    if (image != null)
+                        frame = Owner.RenderDicomFrame(
+                            Parameters.Mode,
+                            Parameters.File, image, frameIndex,
+                            Parameters.OriginalSize,
+                            Parameters.DisplaySize,
+                            Parameters.IsCompressed,
+                            Parameters.DeleteSource,
+                            Parameters.IsValid);
+                }
+
+                if (Parameters.Mode == BatchKind.Decode)
+                {
+                    lock (Owner.decodedFrames)
+                    {
+                        if (frame != null)
+                        {
+                            // A clone is stored so the rendered bitmap can be disposed here
+                            // without invalidating the buffer entry.
+                            Owner.decodedFrames[frameIndex] =
+                                (Bitmap)frame.Clone();
+                            frame.Dispose();
+                        }
+                        else
+                            Owner.decodedFrames[frameIndex] = null;
+                    }
+                }
+                else if (Parameters.Mode == BatchKind.Convert)
+                {
+                    lock (Owner.convertedFrames)
+                    {
+                        if (frame != null)
+                        {
+                            Owner.convertedFrames[frameIndex] =
+                                (Bitmap)frame.Clone();
+                            frame.Dispose();
+                        }
+                        else
+                            Owner.convertedFrames[frameIndex] = null;
+                    }
+                }
+                else if (Parameters.Mode == BatchKind.Stream)
+                {
+                    lock (Owner.frameStreams)
+                    {
+                        if (frame != null)
+                        {
+                            Owner.frameStreams[frameIndex] =
+                                new MemoryStream();
+                            // After Save the stream position is at its end, so readers must rewind
+                            // before decoding.
+                            frame.Save(
+                                Owner.frameStreams[frameIndex],
+                                ImageFormat.Bmp);
+                            frame.Dispose();
+                        }
+                        else
+                            Owner.frameStreams[frameIndex] = null;
+                    }
+                }
+            }
         }
 
         #endregion
@@ -49,7 +207,7 @@ namespace PelvoNo.Media
 
         public async Task<ConvertCineRet> ConvertCineFileToCineFileAsync(string inputPath, string profileName, bool forceOverwrite, bool deleteSource, VideoCodec codec, string outputPath = null)
         {
-            var ret = new ConvertCineRet(Constants.kFalse);
+            var ret = new ConvertCineRet(false);
 
             // A null or empty output path falls back to the stored resource path.
             if (string.IsNullOrEmpty(outputPath))
@@ -62,13 +220,13 @@ namespace PelvoNo.Media
             // once per subscription.
             if (!writerWorkerBusy)
             {
-                writeWorker.WorkerReportsProgress = Constants.kTrue;
+                writeWorker.WorkerReportsProgress = true;
                 // Given the setup to set up the FoDicom backgorund worker 
                 writeWorker.DoWork += OnConvertCineDoWork;
                 writeWorker.RunWorkerCompleted += OnConvertCineCompleted;
 
                 // Init Completed
-                writerWorkerBusy = Constants.kTrue;
+                writerWorkerBusy = true;
             }
 
             var arg = new ConversionArgs()
@@ -92,7 +250,7 @@ namespace PelvoNo.Media
 
         public async Task<ConvertCineRet> DicomToWebMAsync(string inputPath, bool forceOverwrite, bool deleteSource, bool keepTemp, string outputName)
         {
-            var cTempFolder = Path.Combine(CDCMain.GetTmpWorkFolderClinRep(), StringResources.ReadString(61813));
+            var cTempFolder = Path.Combine(Path.GetTempPath(), StringResources.ReadString(61813));
             var cTempFile = cTempFolder.Replace(StringResources.ReadString(73490), "");
 
             // On failure this returns before the cleanup below runs, so any intermediate file is
@@ -107,11 +265,11 @@ namespace PelvoNo.Media
             // forceOverwrite only picks which argument string the re-encode step receives.
             if (forceOverwrite)
             {
-                error = await AviToWebMAsync(cTempFile, outputName, StringResources.ReadString(73497));
+                error = await ConvertAVItoWebMAsync(cTempFile, outputName, StringResources.ReadString(73497));
             }
             else
             {
-                error = await AviToWebMAsync(cTempFile, outputName, StringResources.ReadString(73502));
+                error = await ConvertAVItoWebMAsync(cTempFile, outputName, StringResources.ReadString(73502));
             }
 
             // Success depends only on the re-encode step returning a null or empty error.
@@ -135,11 +293,11 @@ namespace PelvoNo.Media
             // This uses the same one-time handler setup as the write worker.
             if (!frameWorkerBusy)
             {
-                decodeWorker.WorkerReportsProgress = Constants.kTrue;
+                decodeWorker.WorkerReportsProgress = true;
                 decodeWorker.DoWork += ConvertInBackground;
                 decodeWorker.RunWorkerCompleted += OnConversionCompleted;
 
-                frameWorkerBusy = Constants.kTrue;
+                frameWorkerBusy = true;
             }
 
             var arg = new ConversionArgs()

@@ -59,7 +59,7 @@ namespace PelvoNo.Media
             // A new GUID per call keeps concurrent conversions from sharing one intermediate AVI
             // under the temp folder.
             string strTempAvi = Utilities.PathUtilities.AddSlash(Utilities.PathUtilities.AddSlash(System.IO.Path.GetTempPath()) + "Global\\CineToolsFoDICOM\\") + System.Guid.NewGuid().ToString() + ".avi";
-            ConvertCineRet ccr = ConvertDICOMToAVI(strDICOMFile, strTempAvi, bAnonymous, bFlipRotate, bCrop);
+            ConvertCineRet ccr = CreateAVIFromDicomFile(strDICOMFile, strTempAvi, bAnonymous, bFlipRotate, bCrop);
             if (!ccr.Success)
             {
                 // The AVI step's result is returned unchanged and the WebM step is skipped.
@@ -97,7 +97,7 @@ namespace PelvoNo.Media
 
         public async Task<ConvertCineRet> ConvertDICOMFileToVideoAccordAsyncThreaded(string strDICOMFile, string strOutputVideo, bool bAnonymous, bool bFlipRotate, bool bCrop, Accord.Video.FFMPEG.VideoCodec VCodec = Accord.Video.FFMPEG.VideoCodec.Raw, string strMegabitTarget = "3M")
         {
-            return await Task.Run(() => ConvertDICOMToVideoAccord(strDICOMFile, strOutputVideo, bAnonymous,
+            return await Task.Run(() => EncodeFFMpegFromDicomFile(strDICOMFile, strOutputVideo, bAnonymous,
                 bFlipRotate, false, VCodec, strMegabitTarget));
         }
 
@@ -181,7 +181,7 @@ namespace PelvoNo.Media
             if (e.Cancelled)
             {
                 strDebugMessage = "Exception occurred during .AVI to .WebM conversion.";
-                Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage, LogEntities.eType.Other);
+                Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage);
             }
             try
             {
@@ -198,13 +198,13 @@ namespace PelvoNo.Media
                     string strError = e.Result.ToString();
                     if (!Utilities.StringUtilities.IsNullOrEmpty(strError))
                     {
-                        Logging.Log.Error(Logging.LogLevel.Error, strError, strError, LogEntities.eType.Other);
+                        Logging.Log.Error(Logging.LogLevel.Error, strError, strError);
                     }
                 }
                 else
                 {
                     strDebugMessage = "FoDICOM conversion ";
-                    Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage, LogEntities.eType.Other);
+                    Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage);
                 }
             }
             catch (Exception exception1)
@@ -221,8 +221,8 @@ namespace PelvoNo.Media
         private void OnConvertCineDoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             ConversionArgs bgcao = (ConversionArgs)e.Argument;
-            ConvertCineRet cr = ConvertDICOMToVideoAccord(bgcao.InputFile, bgcao.OutputFile, bgcao.IsFallbackEnabled,
-                bgcao.IsHighQuality, bgcao.Crop, bgcao.Codec, bgcao.MegabitTarget);
+            ConvertCineRet cr = EncodeFFMpegFromDicomFile(bgcao.InputFile, bgcao.OutputFile, bgcao.IsFallbackEnabled,
+                bgcao.IsHighQuality, bgcao.IsCropEnabled, bgcao.Codec, bgcao.MegabitTarget);
 
             e.Result = cr;
         }
@@ -235,7 +235,7 @@ namespace PelvoNo.Media
             if (e.Cancelled)
             {
                 strDebugMessage = strDebugPrefix + ": Exception occurred during ConvertCineRet conversion.";
-                Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage, LogEntities.eType.Other);
+                Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage);
             }
             try
             {
@@ -250,13 +250,13 @@ namespace PelvoNo.Media
                     string strError = e.Result.ToString();
                     if (!Utilities.StringUtilities.IsNullOrEmpty(strError))
                     {
-                        Logging.Log.Error(Logging.LogLevel.Error, strError, strError, LogEntities.eType.Other);
+                        Logging.Log.Error(Logging.LogLevel.Error, strError, strError);
                     }
                 }
                 else
                 {
                     strDebugMessage = strDebugPrefix + ": conversion error from DICOM to Accord Video";
-                    Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage, LogEntities.eType.Other);
+                    Logging.Log.Error(Logging.LogLevel.Error, strDebugMessage, strDebugMessage);
                 }
             }
             catch (Exception exception1)
