@@ -98,7 +98,7 @@ namespace PelvoNo
             string strRet = string.Empty;
             DICOMData dData = new DICOMData();
             // An empty string comes back when the file cannot be read.
-            if (ReadDICOMDataItemsFromFile(dData, inp_DicomFile, true, m_DICOMSharpLogger))
+            if (dData.ParseFile(inp_DicomFile, true, m_DICOMSharpLogger))
             {
                 strRet = dData.GetStoragePath(m_DICOMSharpLogger);
             }

@@ -153,6 +153,27 @@ namespace DICOMSharp.Data
 			return ParseFile(fileName, loadPixelData, logger);
 		}
 
+		/// <summary>
+		/// Where an archive keeps the instance: study UID, series UID, then the instance UID with
+		/// ".dcm", as a relative path; empty, with the reason given to the logger, when a UID is
+		/// missing.
+		/// </summary>
+		public string GetStoragePath(ILogger logger)
+		{
+			var parts = new List<string>();
+			foreach (uint tag in new uint[] { 0x0020000D, 0x0020000E, 0x00080018 })
+			{
+				string uid = Elements.TryGetValue(tag, out DICOMElement element) ? element.Data.ToString() : string.Empty;
+				if (uid.Length == 0)
+				{
+					logger?.Log(string.Format("No UID ({0:X4},{1:X4}) for the storage path.", tag >> 16, tag & 0xFFFF));
+					return string.Empty;
+				}
+				parts.Add(uid);
+			}
+			return System.IO.Path.Combine(parts[0], parts[1], parts[2] + ".dcm");
+		}
+
 		long _NextAddress;
 
 		DICOMElement Convert(Dicom.DicomItem item, SQItem owner)
