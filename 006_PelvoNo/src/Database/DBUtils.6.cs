@@ -28,7 +28,7 @@ namespace PelvoNo.Database
 
             string strErrTitle = "DBUtils.ArchiveSeries";
             bool bRC = true;
-            MySqlConnection conn = ConnectToDB_Student(true);
+            MySqlConnection conn = GetMySqlConnection();
             if (conn == null)
             {
                 Globals.strLastErrorTitle = strErrTitle;
@@ -140,7 +140,7 @@ namespace PelvoNo.Database
                     sbSQL.Append(SQL_INSERT_LABEL);
                     sbSQL.Append(SQL_INSERT_LABEL_COLUMNS);
                     sbSQL.Append(string.Concat(SQL_INSERT_LABEL_VALUES, strLabel));
-                    bRC = ExecuteSQL(sbSQL.ToString());
+                    bRC = ExecuteSql(sbSQL.ToString());
                     if (bRC)
                     {
                         strLabelID = LabelIDForLabelKey(strLabelKey, true);
@@ -197,12 +197,12 @@ namespace PelvoNo.Database
                     sbSQL.Append(SQL_INSERT_JOB);
                     sbSQL.Append(SQL_INSERT_JOB_COLUMNS);
                     sbSQL.Append(string.Concat(SQL_JOB_SEPARATOR, strSearchCritJSON));
-                    bRC = ExecuteSQL(sbSQL.ToString());
+                    bRC = ExecuteSql(sbSQL.ToString());
                     if (bRC)
                     {
                         strJobID = JobIDForJobJSON(strJobJSON, true);
                         strSQL = string.Concat(SQL_INSERT_LABELJOB, strLabelID, SQL_JOB_SEPARATOR, strJobID);
-                        bRC = ExecuteSQL(strSQL);
+                        bRC = ExecuteSql(strSQL);
                     }
                 }
                 else
@@ -256,12 +256,12 @@ namespace PelvoNo.Database
                     sbSQL.Append(SQL_INSERT_VAL);
                     sbSQL.Append(SQL_INSERT_VAL_COLUMNS);
                     sbSQL.Append(string.Concat(SQL_VAL_SEPARATOR, strSerNum));
-                    bRC = ExecuteSQL(sbSQL.ToString());
+                    bRC = ExecuteSql(sbSQL.ToString());
                     if (bRC)
                     {
                         strValID = SearchCritJSONForValJSON(strValJSON, true);
                         strSQL = string.Concat(SQL_INSERT_JOBVAL, strJobID, SQL_VAL_SEPARATOR, strValID);
-                        bRC = ExecuteSQL(strSQL);
+                        bRC = ExecuteSql(strSQL);
                     }
                 }
                 else
@@ -353,7 +353,7 @@ namespace PelvoNo.Database
                             sbSQL.Append(SQL_INSERT_IMAGE);
                             sbSQL.Append(SQL_INSERT_IMAGE_COLUMNS);
                             sbSQL.Append(string.Concat(SQL_INSERT_IMAGE_VALUES, dsResult.Tables[0].Rows[iRow][COL_IMAGEDATA].ToString()));
-                            bRC = ExecuteSQL(sbSQL.ToString());
+                            bRC = ExecuteSql(sbSQL.ToString());
                             if (bRC)
                             {
                                 string[] strLinkSQL =
@@ -367,7 +367,7 @@ namespace PelvoNo.Database
                                     SQL_QUOTE
                                 };
                                 strSQL = string.Concat(strLinkSQL);
-                                bRC = ExecuteSQL(strSQL);
+                                bRC = ExecuteSql(strSQL);
                             }
                         }
                     }
