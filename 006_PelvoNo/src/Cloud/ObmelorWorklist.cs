@@ -266,7 +266,7 @@ namespace PelvoNo.Cloud
         /// <summary>
         /// The column of a study's date.
         /// </summary>
-        public const string Generic_StudyDate = "StudyDate";
+        public const string Generic_StudyDate = Tables.StudyDBTableInfos.strColName_StuDate;
 
         /// <summary>
         /// The date of the row's column (MinValue when it has none), and in iField the agent

@@ -52,7 +52,7 @@ namespace PelvoNo.Constants
             public const string strConnectionCreateTitle = "Database Connection Error",
                 strConnectionCreateError = "{0}: the database connection could not be created.",
                 strDatabaseQueryTitle = "Database Query Error",
-                strDatabaseQueryError = "{0}: the query failed: {1}{2}{2}{3}";
+                strDatabaseQueryError = "{0}: the query failed: {1}\r\n\r\n{2}";
         }
     }
 

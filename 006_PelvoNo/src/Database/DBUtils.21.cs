@@ -95,6 +95,7 @@ namespace PelvoNo.Database
                             }
                             int iResponse2 = MySqlCmd.ExecuteNonQuery();
                         }
+                        ret = true;
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace PelvoNo.Database
     {
         private const string FIELD_DELIMITER = ",", SQL_QUOTE = "'", SQL_JOB_SEPARATOR = ", ", SQL_VAL_SEPARATOR = ", ",
             PATH_SEPARATOR = "\\", PATH_SEPARATOR_ESCAPED = "\\\\",
-            COL_IMAGEPATH = "ImgPath", COL_IMAGEUID = "ImgUID", COL_IMAGEDATA = "ImgNum",
+            COL_IMAGEPATH = "ImgPath", COL_IMAGEUID = "instUID", COL_IMAGEDATA = "ImgNum",
             SQL_SELECT_LABELID = "SELECT l.labelId FROM vault_labels l JOIN dsimg_datasets d ON d.label = l.label WHERE d.labelKey = '",
             SQL_INSERT_LABEL = "INSERT INTO vault_labels ", SQL_INSERT_LABEL_COLUMNS = "(label) ", SQL_INSERT_LABEL_VALUES = "SELECT ",
             SQL_SELECT_JOBID = "SELECT j.jobId FROM vault_jobs j JOIN dsimg_datasets d ON d.dsImgDataInstId = j.dsImgDataInstId WHERE d.jobJson = '",
@@ -23,11 +23,11 @@ namespace PelvoNo.Database
             SQL_SELECT_VALID = "SELECT v.valId FROM vault_vals v JOIN dsimg_datasets d ON d.serNum = v.serNum WHERE d.valJson = '",
             SQL_INSERT_VAL = "INSERT INTO vault_vals ", SQL_INSERT_VAL_COLUMNS = "(archived, serNum) SELECT 1",
             SQL_INSERT_JOBVAL = "INSERT INTO vault_job_vals (jobId, valId) SELECT ",
-            SQL_SELECT_NUMBEROPIMAGES = "SELECT ImgNum, ImgUID, ImgPath FROM Images WHERE Series_Number = ",
-            SQL_SELECT_ARCHIVEDIMAGE = "SELECT imgUid FROM vault_images WHERE imgUid = '",
-            SQL_INSERT_IMAGE = "INSERT INTO vault_images ", SQL_INSERT_IMAGE_COLUMNS = "(imgUid, imgPath) ",
-            SQL_INSERT_IMAGE_VALUES = "SELECT ImgUID, ImgPath FROM Images WHERE ImgNum = ",
-            SQL_INSERT_VALIMAGE = "INSERT INTO vault_val_images (valId, imgPath, imgUid) SELECT ", SQL_INSERT_VALIMAGE_PATH = ", '", SQL_INSERT_VALIMAGE_UID = "', '";
+            SQL_SELECT_NUMBEROPIMAGES = "SELECT ImgNum, instUID, ImgPath FROM Images WHERE Series_Number = ",
+            SQL_SELECT_ARCHIVEDIMAGE = "SELECT instUID FROM vault_images WHERE instUID = '",
+            SQL_INSERT_IMAGE = "INSERT INTO vault_images ", SQL_INSERT_IMAGE_COLUMNS = "(instUID, ImgPath) ",
+            SQL_INSERT_IMAGE_VALUES = "SELECT instUID, ImgPath FROM Images WHERE ImgNum = ",
+            SQL_INSERT_VALIMAGE = "INSERT INTO vault_val_images (valId, ImgPath, instUID) SELECT ", SQL_INSERT_VALIMAGE_PATH = ", '", SQL_INSERT_VALIMAGE_UID = "', '";
 
         private static readonly string SysErrString = Environment.NewLine + "System error: ";
 

@@ -13,11 +13,16 @@ namespace PelvoNo.Database
         }
 
         /// <summary>
-        /// Sets the statement that the command runs.
+        /// Sets the statement that the command runs. A bare routine name (such as
+        /// "GLB_INS_SVCLOGBUFFER1;", which SQL Server runs as a procedure) calls that stored
+        /// procedure with the command's parameters.
         /// </summary>
         public static void AddCommandParameter(DbCommand command, string strSql)
         {
-            command.CommandText = strSql;
+            string strRoutine = strSql.Trim().TrimEnd(';');
+            bool bRoutine = System.Text.RegularExpressions.Regex.IsMatch(strRoutine, @"^[A-Za-z]\w*_\w*$");
+            command.CommandType = bRoutine ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
+            command.CommandText = bRoutine ? strRoutine : strSql;
         }
 
         /// <summary>

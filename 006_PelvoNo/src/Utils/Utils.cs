@@ -75,12 +75,13 @@ namespace PelvoNo.Utils
         }
 
         /// <summary>
-        /// A date and time as MySQL returns them; DateTime.MinValue when they don't parse.
+        /// A date and time as MySQL returns them, or as DICOM writes them (yyyyMMdd, HHmmss);
+        /// DateTime.MinValue when they don't parse.
         /// </summary>
         public static DateTime MySQLGlobalDateFormatNothrow(string strDate, string strTime)
         {
             DateTime dtResult;
-            return DateTime.TryParse((strDate + " " + strTime).Trim(), out dtResult) ? dtResult : DateTime.MinValue;
+            return DateTime.TryParse((strDate + " " + strTime).Trim(), out dtResult) ? dtResult : (strDate ?? string.Empty).FormatDateTime(strTime);
         }
 
         /// <summary>

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MomentumIPC;
+using MySql.Data.MySqlClient;
+using PelvoNo.Database;
+using Xunit;
+using Globals = PelvoNo.Constants.Globals;
+
+namespace Momentum.Tests
+{
+	/// <summary>
+	/// 006's database jobs on the MariaDB server that test.sh starts: each test runs on a new
+	/// momentum_test database that DBUtils creates with its own schema scripts.
+	/// </summary>
+	public class PelvoNoDatabaseTests
+	{
+		const string Host = "127.0.0.1", Name = "momentum_test", User = "momentum", Password = "momentum", Port = "3307";
+		readonly DBUtils db;
+
+		public PelvoNoDatabaseTests()
+		{
+			Sql("DROP DATABASE IF EXISTS " + Name, false);
+			db = new DBUtils(Path.GetTempPath(), Path.GetTempPath());
+			db.SetConnectInfo(Host, Name, User, Password, Port);
+			Assert.True(db.EnsureDatabaseExists(Name));
+			Assert.True(db.ConnectDBHelper());
+			Assert.True(db.CreateDBSchema(Name, out bool created, DBUtils.CreateDBSchemaMode.Full));
+			Assert.True(created);
+		}
+
+		static void Sql(string statement, bool inDatabase = true)
+		{
+			using (var conn = new MySqlConnection($"server={Host};port={Port};uid={User};pwd={Password}" + (inDatabase ? ";database=" + Name : "")))
+			{
+				conn.Open();
+				new MySqlCommand(statement, conn).ExecuteNonQuery();
+			}
+		}
+
+		[Fact]
+		public void ConnectionIsTestedAndAWrongPasswordOrAStoppedServerFails()
+		{
+			Assert.True(db.TestDBConn());
+			var wrong = new DBUtils(Path.GetTempPath(), Path.GetTempPath());
+			wrong.SetConnectInfo(Host, Name, User, "not-the-password", Port);
+			Assert.False(wrong.TestDBConn());
+			var down = new DBUtils(Path.GetTempPath(), Path.GetTempPath());
+			down.SetConnectInfo(Host, Name, User, Password, "3399");
+			Globals.strLastErrorMessage = string.Empty;
+			Assert.Equal(string.Empty, down.GetStudyUIDForStudyNum("1"));
+			Assert.NotEqual(string.Empty, Globals.strLastErrorMessage);
+		}
+
+		[Fact]
+		public void SchemaHoldsEveryGroupAndTheRootAccountIsAddedOnce()
+		{
+			Assert.Equal(2, DBUtils.GetNumAppTables(db));
+			Assert.Equal(8, DBUtils.GetNumAppTables(db, 8));
+			Assert.Equal(1, DBUtils.GetNumAppTables(db, 1));
+			Assert.True(db.CreateRootUserIfNeeded());
+			db.CreateRootUserIfNeeded();
+			db.GetSelectTableFromDB("SELECT LOGIN_NAME, USER_LEVEL FROM user_accounts", out var accounts);
+			Assert.Equal("root", Assert.Single(accounts.Tables[0].Rows.Cast<System.Data.DataRow>())[0]);
+			Assert.True(db.EnsureDatabaseExists(Name));
+		}
+
+		[Fact]
+		public void PatientStudyAndSeriesAreFoundUpdatedAndMissingOnesGiveNothing()
+		{
+			Sql("INSERT INTO patients (patNum, patId, patName, patBirthday) VALUES (1, 'P1', 'DOE^JANE', '19800101')");
+			Sql("INSERT INTO studies (stuNum, patNum, stuInstId, stuDate, stuTime, accessionNum) VALUES (1, 1, '1.2.3', '20240115', '101500', 'A1'), (2, 1, '1.2.4', '20240220', '090000', 'A2')");
+			Sql("INSERT INTO series (serNum, stuNum, serInstId) VALUES (1, 1, '1.2.3.4'), (2, 2, '1.2.4.1')");
+			Assert.Equal("1.2.3", db.GetStudyUIDForStudyNum("1"));
+			Assert.Equal("1.2.4.1", db.GetSeriesUIDForSerNum("2"));
+			Assert.Equal("2", db.GetStuNumForSerNum("2"));
+			Assert.Equal("P1", db.GetPatIdForPatNum(db.GetPatNumForStuNum("2")));
+			Assert.Equal("2", db.GetSerNumForSerInstId("1.2.4.1"));
+			Assert.Equal("2", db.GetNewestStuNumForPatId("P1"));
+			Assert.Equal("1", db.GetPatNumForPatNameAndDoB("DOE^JANE", "19800101"));
+			Assert.True(db.PastStudyHasThisAccessionNum("P1", "1", "1", "A1", out DateTime found));
+			Assert.Equal(new DateTime(2024, 1, 15, 10, 15, 0), found);
+			Assert.True(db.SetEmailAddrAndPhoneForPatientByID("P1", "jane@example.org", "555"));
+			db.GetEmailAddrAndPhoneForPatient("P1", out string email, out string phone);
+			Assert.Equal(("jane@example.org", "555"), (email, phone));
+			Assert.Equal(string.Empty, db.GetStudyUIDForStudyNum("9"));
+			Assert.Equal(string.Empty, db.GetPatNumForPatId("P9"));
+		}
+
+		[Fact]
+		public void LoginNeedsTheStoredPassword()
+		{
+			// The stored form of "secret" (DBUtils' MD5 of the password's characters).
+			Sql("INSERT INTO user_accounts (LOGIN_NAME, PASSWORD, USER_LEVEL) VALUES ('tech', 'e288aea8954eda8e2ade3b663964bab3', 2)");
+			Assert.True(db.CheckLogin("tech", "secret", out int level));
+			Assert.Equal(2, level);
+			Assert.False(db.CheckLogin("tech", "Secret", out level));
+			Assert.False(db.CheckLogin("nobody", "secret", out level));
+			Assert.Equal(-1, level);
+		}
+
+		[Fact]
+		public void ServiceEventsAreBufferedAndReadBack()
+		{
+			Assert.True(db.InitLogBufferTables(out bool dicom, out bool service, out bool hl7));
+			Assert.True(service);
+			Assert.True(db.PushToServiceLogBuffer(new DateTime(2024, 1, 15, 10, 0, 0), IPCEventType.ExceptionEvent, MomentumServiceEventType.Exported, "export failed", "export of DOE^JANE failed", "export failed", "IOException"));
+			var line = Assert.Single(db.GetRecentServiceLog(PelvoNo.Logging.SvcLogType.SvcMon, 10, false).Lines);
+			Assert.Equal(("export of DOE^JANE failed", "IOException", PelvoNo.Logging.LogLevel.Error), (line.Text, line.Title, line.Level));
+			Assert.Equal(1, db.GetTableRowCount("service_log_buffer"));
+		}
+
+		[Fact]
+		public void MariaDbErrorLogLinesAreTypedAndDated()
+		{
+			var lines = new List<string>
+			{
+				"2024-01-15 10:23:40 0 [Note] Starting MariaDB 10.11.6-MariaDB",
+				"2024-01-15 10:23:45 0 [ERROR] InnoDB: Table is corrupted",
+				"2024-01-15 10:23:46 0 [Warning] Aborted connection 12"
+			};
+			DBUtils.ParseMySqlLogLines(lines, true, true, out var parsed);
+			Assert.Equal(new[] { IPCEventType.DBEvent, IPCEventType.Error, IPCEventType.Warning }, parsed.Select(p => p.Item2).ToArray());
+			Assert.Equal(new DateTime(2024, 1, 15, 10, 23, 45), parsed[1].Item1);
+			DBUtils.IsMariaDbLogCorruptionEvent("Note   InnoDB: Table '.\\DICOM\\Images' is corrupted: Can't find record in 'Images'", out bool images, out bool system);
+			Assert.True(images);
+			Assert.False(system);
+		}
+
+		[Fact]
+		public void ArchiveSeriesFillsTheVaultOnce()
+		{
+			Sql("INSERT INTO dsimg_datasets VALUES (42, 7, '{\"series\":7}', '{\"job\":42}', 3, 'k3')");
+			Sql("INSERT INTO images (serNum, instUID, ImgPath) VALUES (7, '1.2.3.1', '/images/a.dcm'), (7, '1.2.3.2', '/images/b.dcm')");
+			db.PathToImages = "/images";
+			Assert.True(db.ArchiveSeries("7", "/archive"));
+			Assert.True(db.ArchiveSeries("7", "/archive"));
+			db.GetSelectTableFromDB("SELECT ImgPath FROM vault_val_images ORDER BY ImgPath", out var links);
+			Assert.Equal(new[] { "/archive/a.dcm", "/archive/b.dcm" }, links.Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
+			Assert.Equal(1, db.GetTableRowCount("vault_labels"));
+		}
+	}
+}
