@@ -123,6 +123,11 @@ namespace Momentum.Tests
 			DBUtils.ParseMySqlLogLines(lines, true, true, out var parsed);
 			Assert.Equal(new[] { IPCEventType.DBEvent, IPCEventType.Error, IPCEventType.Warning }, parsed.Select(p => p.Item2).ToArray());
 			Assert.Equal(new DateTime(2024, 1, 15, 10, 23, 45), parsed[1].Item1);
+			string logFile = Path.Combine(Path.GetTempPath(), "momentum_test.err");
+			File.WriteAllLines(logFile, lines);
+			// Read from the newest line back to the newest one already buffered (10:23:40).
+			Assert.True(db.ReverseReadMySqlLogFile(ref logFile, false, true, new DateTime(2024, 1, 15, 10, 23, 40), out var recent, out var errors));
+			Assert.Equal(new[] { lines[2], lines[1] }, errors.ToArray());
 			DBUtils.IsMariaDbLogCorruptionEvent("Note   InnoDB: Table '.\\DICOM\\Images' is corrupted: Can't find record in 'Images'", out bool images, out bool system);
 			Assert.True(images);
 			Assert.False(system);

@@ -63,7 +63,8 @@ namespace PelvoNo.Database
 				strYear = StringUtils.SubstringFrom(strLogLine, 0, 4);
 				strMonth = StringUtils.SubstringFrom(strLogLine, 5, 2);
 				strDay = StringUtils.SubstringFrom(strLogLine, 8, 2);
-				strTime = StringUtils.SubstringFrom(strLogLine, 11, 15);
+				// MySQL writes "2024-02-13T18:43:15.723429Z", MariaDB "2024-01-15 10:23:45 0 [Note]".
+				strTime = StringUtils.SubstringFrom(strLogLine, 11, bIsMariaDb10pt2OrLater ? 8 : 15);
 			}
 			else
 			{
