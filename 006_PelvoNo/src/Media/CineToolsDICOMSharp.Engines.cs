@@ -21,20 +21,21 @@ namespace PelvoNo.Media
     public partial class CineToolsDICOMSharp
     {
         /// <summary>
-        /// An AVI of uncompressed frames at the file's frame rate.
+        /// An AVI of uncompressed 24-bit frames at the file's frame rate (its width a multiple of
+        /// 4, so that rows need no padding).
         /// </summary>
         internal static ConvertCineRet CreateAVIFromDicomFile(CineToolsDICOMSharp owner, string strDICOMFile, string strOutputAVI, bool bAnonymous, bool bFlipRotate, bool bCrop)
         {
             AviWriter writer = null;
             IAviVideoStream stream = null;
-            return owner.WriteFrames(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop, false, (size, fps) =>
+            return owner.WriteFrames(strDICOMFile, strOutputAVI, bAnonymous, bFlipRotate, bCrop, 4, (size, fps) =>
             {
                 writer = new AviWriter(strOutputAVI) { FramesPerSecond = fps, EmitIndex1 = true };
-                stream = writer.AddVideoStream(size.Width, size.Height, BitsPerPixel.Bpp32);
+                stream = writer.AddVideoStream(size.Width, size.Height, BitsPerPixel.Bpp24);
                 stream.Codec = CodecIds.Uncompressed;
             }, frame =>
             {
-                byte[] bytes = GetBgr32Bytes(frame);
+                byte[] bytes = GetBgr24Bytes(frame);
                 stream.WriteFrame(true, bytes, 0, bytes.Length);
             }, () => writer?.Close());
         }
@@ -47,7 +48,7 @@ namespace PelvoNo.Media
             VideoCodec VCodec, string strMegabitTarget)
         {
             var writer = new VideoFileWriter();
-            return owner.WriteFrames(strDICOMFile, strOutputVideo, bAnonymous, bFlipRotate, bCrop, true,
+            return owner.WriteFrames(strDICOMFile, strOutputVideo, bAnonymous, bFlipRotate, bCrop, 2,
                 (size, fps) => writer.Open(strOutputVideo, size.Width, size.Height, Rational.FromDecimal(fps, 0.001m), VCodec, GetBitRate(strMegabitTarget)),
                 frame => writer.WriteVideoFrame(frame), writer.Close);
         }
@@ -61,7 +62,7 @@ namespace PelvoNo.Media
             FileStream output = null;
             GifEncoder gif = null;
             TimeSpan delay = TimeSpan.Zero;
-            ConvertCineRet ret = WriteFrames(strDICOMFile, strOutputGIF, bAnonymous, false, false, false, (size, fps) =>
+            ConvertCineRet ret = WriteFrames(strDICOMFile, strOutputGIF, bAnonymous, false, false, 1, (size, fps) =>
             {
                 output = new FileStream(strOutputGIF, FileMode.Create);
                 gif = new GifEncoder(output, size.Width, size.Height);
@@ -80,12 +81,13 @@ namespace PelvoNo.Media
         }
 
         /// <summary>
-        /// Renders the frames of the file (at their own size, made even for a video) and hands
+        /// Renders the frames of the file (at their own size; for iAlign above 1 the width cut to a
+        /// multiple of it and the height to an even number, as video encoders need) and hands
         /// them in order to write, once open has their size and rate (frames per second); close
         /// ends the output, which is removed when the conversion failed. The duration is in whole
         /// seconds, rounded up.
         /// </summary>
-        private ConvertCineRet WriteFrames(string strDICOMFile, string strOutputFile, bool bAnonymous, bool bFlipRotate, bool bCrop, bool bEvenSize,
+        private ConvertCineRet WriteFrames(string strDICOMFile, string strOutputFile, bool bAnonymous, bool bFlipRotate, bool bCrop, int iAlign,
             Action<Size, decimal> open, Action<Bitmap> write, Action close)
         {
             var ret = new ConvertCineRet(false);
@@ -112,7 +114,7 @@ namespace PelvoNo.Media
                 int frames = Math.Max(1, (int)ReadNumber(dd, DICOMTags.NumberOfFrames, 1));
                 decimal fps = GetFramesPerSecond(dd);
                 var bounds = new Size(first.Width, first.Height);
-                Size size = bEvenSize ? new Size(Math.Max(2, bounds.Width & ~1), Math.Max(2, bounds.Height & ~1)) : bounds;
+                Size size = iAlign > 1 ? new Size(Math.Max(iAlign, bounds.Width / iAlign * iAlign), Math.Max(2, bounds.Height & ~1)) : bounds;
                 open(size, fps);
 
                 int batch = m_FrameBatchSize > 0 ? m_FrameBatchSize : Environment.ProcessorCount;
@@ -211,16 +213,16 @@ namespace PelvoNo.Media
         }
 
         /// <summary>
-        /// The pixels of the frame, 4 bytes each (blue, green, red, unused), rows from the top.
+        /// The pixels of the frame, 3 bytes each (blue, green, red), rows from the top.
         /// </summary>
-        private static byte[] GetBgr32Bytes(Bitmap frame)
+        private static byte[] GetBgr24Bytes(Bitmap frame)
         {
-            BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+            BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
             try
             {
-                var bytes = new byte[frame.Width * 4 * frame.Height];
+                var bytes = new byte[frame.Width * 3 * frame.Height];
                 for (int y = 0; y < frame.Height; y++)
-                    Marshal.Copy(data.Scan0 + y * data.Stride, bytes, y * frame.Width * 4, frame.Width * 4);
+                    Marshal.Copy(data.Scan0 + y * data.Stride, bytes, y * frame.Width * 3, frame.Width * 3);
                 return bytes;
             }
             finally

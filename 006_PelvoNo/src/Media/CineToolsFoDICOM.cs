@@ -135,6 +135,12 @@ namespace PelvoNo.Media
                 args[9] = string.Empty;
 
                 string strArgs = string.Concat(args).Trim();
+                // ffmpeg runs with the arguments after its own path; a non-zero exit is the error.
+                int iExit = new Utils.ProcessUtil(strFFMPEG, strArgs.Substring(strFFMPEG.Length).Trim()).StartAsync().Result;
+                if (iExit != 0)
+                {
+                    strError = strFFMPEG + " returned " + iExit;
+                }
             }
             else
             {

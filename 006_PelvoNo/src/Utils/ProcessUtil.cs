@@ -23,6 +23,7 @@ namespace PelvoNo.Utils
             var story = process.StartInfo;
 
             story.FileName = exePath;
+            story.UseShellExecute = false;
             story.RedirectStandardOutput = true;
             story.RedirectStandardError = true;
             story.RedirectStandardInput = true;

@@ -4,11 +4,12 @@ namespace PelvoNo.Utils
 {
     /// <summary>
     /// The delimiters of the flat files that PelvoNo writes: line end, field separator, quote
-    /// around a text value, and label separator.
+    /// around a text value, and label separator ("token=value", as DICOMSR.ExportToExcel reads
+    /// the lines).
     /// </summary>
     public static class MomentumRecordLib
     {
-        public static readonly string[] delimiter = { "\r\n", ",", "\"", ":" };
+        public static readonly string[] delimiter = { "\r\n", ",", "\"", "=" };
     }
 
     public static class MomentumFileLib
