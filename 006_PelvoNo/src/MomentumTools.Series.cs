@@ -48,10 +48,11 @@ namespace PelvoNo
                         for (int i = 0; i < files.Count; i++)
                         {
                             DicomFile df = DicomFile.Open(files[i]);
+                            string strThumb = GetThumbImagePathForDICOMFile(files[i]);
                             using (Bitmap bmp = MediaUtils.RenderDicomImage(df, out _, out _))
                             {
-                                if (bmp != null && CreateThumbnail(bmp, GetThumbImagePathForDICOMFile(files[i]), m_ThumbWidth, m_ThumbHeight, m_CompressionLevel))
-                                    thumbs.Add(Tuple.Create(GetThumbImagePathForDICOMFile(files[i]), CineTools.IsCine(df), i));
+                                if (bmp != null && CreateThumbnail(bmp, strThumb, m_ThumbWidth, m_ThumbHeight, m_CompressionLevel))
+                                    thumbs.Add(Tuple.Create(strThumb, CineTools.IsCine(df), i));
                             }
                         }
                         ret.FileList.AddRange(thumbs.Select(t => t.Item1));
@@ -76,11 +77,12 @@ namespace PelvoNo
                             ret.RetStr = "Could not write the web page of " + strSeriesPath;
                         break;
                     case ImageProcessMode.StitchedExport:
-                        Bitmap[] bitmaps = files.Select(f => MediaUtils.RenderDicomImage(f, out _, out _)).ToArray();
+                        DicomFile[] dicomFiles = files.Select(f => DicomFile.Open(f)).ToArray();
+                        Bitmap[] bitmaps = dicomFiles.Select(df => MediaUtils.RenderDicomImage(df, out _, out _)).ToArray();
                         var reportIndexes = new List<int>();
                         for (int i = 0; i < files.Count; i++)
                         {
-                            if (bitmaps[i] != null && MediaUtils.IsReportWorksheetImage(DicomFile.Open(files[i]), bitmaps[i], m_PhilipsAffinitiReports, m_SamsungMedisonReports, m_SamsungMedisonAccuvixReports))
+                            if (bitmaps[i] != null && MediaUtils.IsReportWorksheetImage(dicomFiles[i], bitmaps[i], m_PhilipsAffinitiReports, m_SamsungMedisonReports, m_SamsungMedisonAccuvixReports))
                                 reportIndexes.Add(i);
                         }
                         string strStitched = single(MediaUtils.GetFileExtForImageFormat(outputFormat));
