@@ -81,6 +81,7 @@ namespace Momentum.Tests
 			Assert.Equal("1", db.GetPatNumForPatNameAndDoB("DOE^JANE", "19800101"));
 			Assert.True(db.PastStudyHasThisAccessionNum("P1", "1", "1", "A1", out DateTime found));
 			Assert.Equal(new DateTime(2024, 1, 15, 10, 15, 0), found);
+			Assert.False(db.PastStudyHasThisAccessionNum("P1", "1", "1", "A9", out found));
 			Assert.True(db.SetEmailAddrAndPhoneForPatientByID("P1", "jane@example.org", "555"));
 			db.GetEmailAddrAndPhoneForPatient("P1", out string email, out string phone);
 			Assert.Equal(("jane@example.org", "555"), (email, phone));
@@ -92,10 +93,11 @@ namespace Momentum.Tests
 		public void LoginNeedsTheStoredPassword()
 		{
 			// The stored form of "secret" (DBUtils' MD5 of the password's characters).
-			Sql("INSERT INTO user_accounts (LOGIN_NAME, PASSWORD, USER_LEVEL) VALUES ('tech', 'e288aea8954eda8e2ade3b663964bab3', 2)");
+			Sql("INSERT INTO user_accounts (LOGIN_NAME, PASSWORD, USER_LEVEL) VALUES ('tech', '5ebe2294ecd0e0f08eab7690d2a6ee69', 2)");
 			Assert.True(db.CheckLogin("tech", "secret", out int level));
 			Assert.Equal(2, level);
 			Assert.False(db.CheckLogin("tech", "Secret", out level));
+			Assert.False(db.CheckLogin("tech", "sxcxex", out level));
 			Assert.False(db.CheckLogin("nobody", "secret", out level));
 			Assert.Equal(-1, level);
 		}

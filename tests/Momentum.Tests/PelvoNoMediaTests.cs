@@ -144,6 +144,7 @@ namespace Momentum.Tests
 			{
 				ds.AddOrUpdate(DicomTag.SOPClassUID, "1.2.840.10008.5.1.4.1.1.88.11");
 				ds.AddOrUpdate(new DicomTag(0x0010, 0x0010), "DOE^JANE");
+				ds.AddOrUpdate(new DicomTag(0x0010, 0x0020), "P1");
 				ds.AddOrUpdate(new DicomTag(0x0010, 0x0040), "F");
 			});
 			var report = new DICOMSR();
@@ -151,6 +152,9 @@ namespace Momentum.Tests
 			report.GetDICOMDemographics(DICOMSR.SRFlatFileFormat.Momentum, out var lines);
 			Assert.Contains("PatientName=\"DOE JANE\"", lines);
 			Assert.Contains("Gender=Female", lines);
+			report.GetDICOMDemographics(DICOMSR.SRFlatFileFormat.GE, out var geLines);
+			Assert.Contains("Patient_Name\"DOE^JANE", geLines);
+			Assert.Contains("Patient_ID\"P1", geLines);
 			string xlsx = Path.Combine(dir, "sr.xlsx");
 			report.LoadExcelConfig(new[] { "PatientName\\40:Name", "Gender\\41:Sex" });
 			report.ExportToExcel(xlsx, lines);

@@ -58,7 +58,7 @@ namespace Momentum.Tests
 		{
 			PATIENT_ID = id, PATIENT_NAME = name, PATIENT_BIRTH_DATE = birth, PATIENT_SEX = "M", PATIENT_WEIGHT = 80,
 			MODALITY = "MR", SCHEDULED_PROCEDURE_STEP_DESCRIPTION = procedure, REFERRING_PHYSICIAN_NAME = "Jane Doe",
-			SCHEDULED_PROCEDURE_STEP_START_DATE = new DateTime(2026, 12, 14), STUDY_INSTANCE_UID = "1.2.3"
+			SCHEDULED_PROCEDURE_STEP_START_DATE = new DateTime(2026, 12, 14), SCHEDULED_PROCEDURE_STEP_START_TIME = new DateTime(2026, 12, 14, 14, 45, 0), STUDY_INSTANCE_UID = "1.2.3"
 		};
 
 		static void Save(params worklist[] orders)
@@ -166,6 +166,8 @@ namespace Momentum.Tests
 			Assert.Equal(new[] { "C3", "B2", "A1" }, Index(null, "Order_PatientName", null, null, null).Select(w => w.PATIENT_ID));
 			var page = Index(null, null, null, 2, 2);
 			Assert.Equal("A1", page.Single().PATIENT_ID);
+			// The list shows an order's time on a 24-hour clock.
+			Assert.Equal("14:45:00", MyMvcRazorHelpers.HtmlHelperExtensions.OnlyTimeFormat(null, page.Single().SCHEDULED_PROCEDURE_STEP_START_TIME.Value).ToString());
 			Assert.Equal(2, page.PageCount);
 
 			// Without Results_Per_Page the DefaultResultsPerPage setting decides.

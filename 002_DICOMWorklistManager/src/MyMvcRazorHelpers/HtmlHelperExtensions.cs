@@ -14,7 +14,7 @@ namespace MyMvcRazorHelpers
         public static MvcHtmlString OnlyTimeFormat(this HtmlHelper html, DateTime value)
         {
             // Hours, minutes and seconds only; no date part is included.
-            return new MvcHtmlString(value.ToString("hh:mm:ss"));
+            return new MvcHtmlString(value.ToString("HH:mm:ss"));
         }
     }
 }

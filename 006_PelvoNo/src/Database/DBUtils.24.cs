@@ -268,7 +268,7 @@ namespace PelvoNo.Database
                 string varMsg = "'log_error'";
                 // The variable name is passed with its single quotes included.
                 sqlCmd = StringHelpers.GetStringFromDbField(GetSelectFieldFromDB("SHOW GLOBAL VARIABLES WHERE Variable_name = " + varMsg, 1), false);
-                sqlLog = sqlCmd.Trim();
+                sqlLog = sqlCmd?.Trim();
                 if (!string.IsNullOrEmpty(sqlLog))
                 {
                     logName = sqlLog;

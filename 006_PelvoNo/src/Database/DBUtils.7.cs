@@ -86,10 +86,10 @@ namespace PelvoNo.Database
 
         private string HashPassword(string strToHash)
         {
-            byte[] hash = new byte[16];
+            byte[] hash = new byte[Math.Max(16, strToHash.Length)];
             string strRet = string.Empty;
 
-            for (int i = 0; i < 16; i += 2)
+            for (int i = 0; i < hash.Length; i++)
             {
                 if (i < strToHash.Length)
                 {

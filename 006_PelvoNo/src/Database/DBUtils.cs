@@ -393,7 +393,7 @@ namespace PelvoNo.Database
                 // SHOW VARIABLES returns Variable_name and Value columns, so index 1 reads the
                 // value.
                 object objBaseDir = GetSelectFieldFromDB(strBaseDirSql, 1);
-                MariaDbBaseDir = StringHelpers.GetStringFromDbField(objBaseDir, true);
+                MariaDbBaseDir = StringHelpers.GetStringFromDbField(objBaseDir, true) ?? string.Empty;
                 return;
             }
             MariaDbBaseDir = string.Empty;
@@ -405,7 +405,7 @@ namespace PelvoNo.Database
             {
                 string strDataDirSql = "SHOW VARIABLES WHERE Variable_name = '" + Constants.MariaDBStrings.COL_DATADIR + "';";
                 object objDataDir = GetSelectFieldFromDB(strDataDirSql, 1);
-                MariaDbDataDir = StringHelpers.GetStringFromDbField(objDataDir, true);
+                MariaDbDataDir = StringHelpers.GetStringFromDbField(objDataDir, true) ?? string.Empty;
                 return;
             }
             MariaDbDataDir = string.Empty;

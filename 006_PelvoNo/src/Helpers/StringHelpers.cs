@@ -40,12 +40,12 @@ namespace PelvoNo
         }
 
         /// <summary>
-        /// The text of a database field, empty for NULL.
+        /// The text of a database field, null for a missing value or NULL (its callers test IsNothing).
         /// </summary>
         public static string GetStringFromDbField(object field, bool bTrim)
         {
-            string text = field == null || field is DBNull ? string.Empty : Convert.ToString(field);
-            return bTrim ? text.Trim() : text;
+            string text = field == null || field is DBNull ? null : Convert.ToString(field);
+            return bTrim ? text?.Trim() : text;
         }
     }
 }

@@ -615,9 +615,9 @@ namespace PelvoNo.Utils
                 value = GetDICOMValue ((ushort) 0x0008, (ushort) 0x1050, (uint) 0x0);
                 outputList.Add (String.Concat ("Results_MD_Name", strDelimiter, value));
                 value = GetDICOMValue ((ushort) 0x0010, (ushort) 0x0010, (uint) 0x0);
-                outputList.Add (String.Concat ("Patient_ID", strDelimiter, value));
-                value = GetDICOMValue ((ushort) 0x0010, (ushort) 0x0020, (uint) 0x0);
                 outputList.Add (String.Concat ("Patient_Name", strDelimiter, value));
+                value = GetDICOMValue ((ushort) 0x0010, (ushort) 0x0020, (uint) 0x0);
+                outputList.Add (String.Concat ("Patient_ID", strDelimiter, value));
                 value = GetDICOMValue ((ushort) 0x0010, (ushort) 0x0030, (uint) 0x0);
                 outputList.Add (String.Concat ("Birthday", strDelimiter, value));
                 value = GetDICOMValue ((ushort) 0x0010, (ushort) 0x0040, (uint) 0x0);
