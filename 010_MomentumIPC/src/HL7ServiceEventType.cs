@@ -33,6 +33,15 @@ namespace MomentumIPC
         DICOM_Query_Triggered,
         DB_Trigger_Start,
         RecMsg_Ack_HL7_Service_Started,
-        Unknown
+        Unknown,
+        /// <summary>
+        /// The HL7 service's own kinds: a service failure, a generic event, a user event (looked up
+        /// in HL7ServiceDescToEventMap), and log lines at error and warning level.
+        /// </summary>
+        ServiceError,
+        GENERIC,
+        USER,
+        LOG_ERROR,
+        LOG_WARN
     }
 }

@@ -33,6 +33,10 @@ namespace MomentumIPC
         /// A line of a service's log, and an exception it logged.
         /// </summary>
         ServiceLogEvent,
-        ExceptionEvent
+        ExceptionEvent,
+        /// <summary>
+        /// A debug-level line of a service's log.
+        /// </summary>
+        Trace
     }
 }

@@ -28,30 +28,30 @@ namespace SolraNix
             {
                 now = DateTime.Now;
 
-                string[] timeParts = new string[Helpers2.EmbeddedData.ReadInt32(3880)];
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3884)] = now.Year.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3888)] = now.Month.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3892)] = now.Day.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3896)] = Helpers2.EmbeddedStrings.ReadString(18836);
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3900)] = now.Hour.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3904)] = now.Minute.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3908)] = now.Second.ToString();
-                timeParts[Helpers2.EmbeddedData.ReadInt32(3912)] = now.Millisecond.ToString();
+                string[] timeParts = new string[EmbeddedData.ReadInt32(3880)];
+                timeParts[EmbeddedData.ReadInt32(3884)] = now.Year.ToString();
+                timeParts[EmbeddedData.ReadInt32(3888)] = now.Month.ToString();
+                timeParts[EmbeddedData.ReadInt32(3892)] = now.Day.ToString();
+                timeParts[EmbeddedData.ReadInt32(3896)] = EmbeddedStrings.ReadString(18836);
+                timeParts[EmbeddedData.ReadInt32(3900)] = now.Hour.ToString();
+                timeParts[EmbeddedData.ReadInt32(3904)] = now.Minute.ToString();
+                timeParts[EmbeddedData.ReadInt32(3908)] = now.Second.ToString();
+                timeParts[EmbeddedData.ReadInt32(3912)] = now.Millisecond.ToString();
                 timestamp = string.Concat(timeParts);
 
-                int number = ParseNumberInRange(Helpers2.EmbeddedData.ReadInt32(3916), Helpers2.EmbeddedData.ReadInt32(3920));
+                int number = ParseNumberInRange(EmbeddedData.ReadInt32(3916), EmbeddedData.ReadInt32(3920));
                 randomPart = number.ToString();
 
-                string[] nameParts = new string[Helpers2.EmbeddedData.ReadInt32(3924)];
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3928)] = basePath;
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3932)] = Helpers2.EmbeddedStrings.ReadString(5573);
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3936)] = prefix;
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3940)] = Helpers2.EmbeddedStrings.ReadString(18836);
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3944)] = timestamp;
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3948)] = Helpers2.EmbeddedStrings.ReadString(18836);
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3952)] = randomPart;
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3956)] = Helpers2.EmbeddedStrings.ReadString(3017);
-                nameParts[Helpers2.EmbeddedData.ReadInt32(3960)] = suffix;
+                string[] nameParts = new string[EmbeddedData.ReadInt32(3924)];
+                nameParts[EmbeddedData.ReadInt32(3928)] = basePath;
+                nameParts[EmbeddedData.ReadInt32(3932)] = EmbeddedStrings.ReadString(5573);
+                nameParts[EmbeddedData.ReadInt32(3936)] = prefix;
+                nameParts[EmbeddedData.ReadInt32(3940)] = EmbeddedStrings.ReadString(18836);
+                nameParts[EmbeddedData.ReadInt32(3944)] = timestamp;
+                nameParts[EmbeddedData.ReadInt32(3948)] = EmbeddedStrings.ReadString(18836);
+                nameParts[EmbeddedData.ReadInt32(3952)] = randomPart;
+                nameParts[EmbeddedData.ReadInt32(3956)] = EmbeddedStrings.ReadString(3017);
+                nameParts[EmbeddedData.ReadInt32(3960)] = suffix;
                 result = string.Concat(nameParts);
 
                 exists = File.Exists(result);
@@ -62,7 +62,7 @@ namespace SolraNix
         private string GetNonEmptyValue(string value)
         {
             string result = string.Empty;
-            if (value.Replace(delimiter.ToString(), string.Empty).Length > Helpers2.EmbeddedData.ReadInt32(3964))
+            if (value.Replace(delimiter.ToString(), string.Empty).Length > EmbeddedData.ReadInt32(3964))
             {
                 result = value;
             }
@@ -71,7 +71,7 @@ namespace SolraNix
 
         private bool IsFileNewerThanLimit(string path)
         {
-            bool result = Helpers2.EmbeddedData.ReadInt32(3968) != 0;
+            bool result = EmbeddedData.ReadInt32(3968) != 0;
             try
             {
                 if (File.Exists(path))
@@ -79,7 +79,7 @@ namespace SolraNix
                     DateTime written = File.GetLastWriteTime(path);
                     DateTime now = DateTime.Now;
                     TimeSpan age = now.Subtract(written);
-                    result = (age.TotalMinutes < minimumAge ? 1 : 0) == Helpers2.EmbeddedData.ReadInt32(3972);
+                    result = (age.TotalMinutes < minimumAge ? 1 : 0) == EmbeddedData.ReadInt32(3972);
                 }
             }
             catch (Exception)
@@ -90,7 +90,7 @@ namespace SolraNix
 
         private bool IsFileNewerThanSecondaryLimit(string path)
         {
-            bool result = Helpers2.EmbeddedData.ReadInt32(3976) != 0;
+            bool result = EmbeddedData.ReadInt32(3976) != 0;
             try
             {
                 if (File.Exists(path))
@@ -98,7 +98,7 @@ namespace SolraNix
                     DateTime written = File.GetLastWriteTime(path);
                     DateTime now = DateTime.Now;
                     TimeSpan age = now.Subtract(written);
-                    result = (age.TotalMinutes < heartbeatMs ? 1 : 0) == Helpers2.EmbeddedData.ReadInt32(3980);
+                    result = (age.TotalMinutes < heartbeatMs ? 1 : 0) == EmbeddedData.ReadInt32(3980);
                 }
             }
             catch (Exception)
@@ -109,7 +109,7 @@ namespace SolraNix
 
         private int ParseNumberInRange(int minimum, int maximum)
         {
-            string seedText = Guid.NewGuid().ToString().Substring(Helpers2.EmbeddedData.ReadInt32(3984), Helpers2.EmbeddedData.ReadInt32(3988));
+            string seedText = Guid.NewGuid().ToString().Substring(EmbeddedData.ReadInt32(3984), EmbeddedData.ReadInt32(3988));
             return new Random(int.Parse(seedText, NumberStyles.HexNumber)).Next(minimum, maximum);
         }
 
@@ -124,26 +124,26 @@ namespace SolraNix
             {
                 return;
             }
-            if (records.Tables[Helpers2.EmbeddedData.ReadInt32(3996)].Rows.Count == 0)
+            if (records.Tables[EmbeddedData.ReadInt32(3996)].Rows.Count == 0)
             {
                 return;
             }
-            DbConnection connection = DBCommon.OpenConnection(this, Helpers2.EmbeddedData.ReadInt32(4000) != 0);
-            string sql = string.Concat(Helpers2.EmbeddedStrings.ReadString(18839), target, Helpers2.EmbeddedStrings.ReadString(18864));
-            for (int row = Helpers2.EmbeddedData.ReadInt32(4004); row < records.Tables[Helpers2.EmbeddedData.ReadInt32(4056)].Rows.Count; row += Helpers2.EmbeddedData.ReadInt32(4052))
+            DbConnection connection = GetDBConnection(EmbeddedData.ReadInt32(4000) != 0);
+            string sql = string.Concat(EmbeddedStrings.ReadString(18839), target, EmbeddedStrings.ReadString(18864));
+            for (int row = EmbeddedData.ReadInt32(4004); row < records.Tables[EmbeddedData.ReadInt32(4056)].Rows.Count; row += EmbeddedData.ReadInt32(4052))
             {
                 if (!skippedRows.Contains(row))
                 {
-                    if (row > Helpers2.EmbeddedData.ReadInt32(4008))
+                    if (row > EmbeddedData.ReadInt32(4008))
                     {
-                        sql = string.Concat(sql, Helpers2.EmbeddedStrings.ReadString(18877));
+                        sql = string.Concat(sql, EmbeddedStrings.ReadString(18877));
                     }
-                    string[] parts = new string[Helpers2.EmbeddedData.ReadInt32(4012)];
-                    parts[Helpers2.EmbeddedData.ReadInt32(4016)] = sql;
-                    parts[Helpers2.EmbeddedData.ReadInt32(4020)] = Helpers2.EmbeddedStrings.ReadString(18765);
-                    parts[Helpers2.EmbeddedData.ReadInt32(4024)] = records.Tables[Helpers2.EmbeddedData.ReadInt32(4028)].Columns[Helpers2.EmbeddedData.ReadInt32(4032)].ColumnName;
-                    parts[Helpers2.EmbeddedData.ReadInt32(4036)] = Helpers2.EmbeddedStrings.ReadString(18884);
-                    parts[Helpers2.EmbeddedData.ReadInt32(4040)] = records.Tables[Helpers2.EmbeddedData.ReadInt32(4044)].Rows[row][Helpers2.EmbeddedData.ReadInt32(4048)].ToString();
+                    string[] parts = new string[EmbeddedData.ReadInt32(4012)];
+                    parts[EmbeddedData.ReadInt32(4016)] = sql;
+                    parts[EmbeddedData.ReadInt32(4020)] = EmbeddedStrings.ReadString(18765);
+                    parts[EmbeddedData.ReadInt32(4024)] = records.Tables[EmbeddedData.ReadInt32(4028)].Columns[EmbeddedData.ReadInt32(4032)].ColumnName;
+                    parts[EmbeddedData.ReadInt32(4036)] = EmbeddedStrings.ReadString(18884);
+                    parts[EmbeddedData.ReadInt32(4040)] = records.Tables[EmbeddedData.ReadInt32(4044)].Rows[row][EmbeddedData.ReadInt32(4048)].ToString();
                     sql = string.Concat(parts);
                 }
             }
@@ -163,8 +163,8 @@ namespace SolraNix
             }
             catch (Exception ex)
             {
-                string message = string.Concat(Helpers2.EmbeddedStrings.ReadString(18891), sql, Helpers2.EmbeddedStrings.ReadString(4831), ex.ToString());
-                MomentumServiceCommon.LogIPCMessage(this, LogLevel.Error, message, message, Helpers2.EmbeddedStrings.ReadString(18954), HL7ServiceEventType.ServiceError, Helpers2.EmbeddedData.ReadInt32(4068) != 0, ex);
+                string message = string.Concat(EmbeddedStrings.ReadString(18891), sql, EmbeddedStrings.ReadString(4831), ex.ToString());
+                HLog(LogLevel.Error, message, message, EmbeddedStrings.ReadString(18954), HL7ServiceEventType.ServiceError, EmbeddedData.ReadInt32(4068) != 0, ex);
             }
             if (connection.State != ConnectionState.Closed)
             {
@@ -174,13 +174,13 @@ namespace SolraNix
 
         private void RunDatabaseSync()
         {
-            string sql = Helpers2.EmbeddedStrings.ReadString(19025);
+            string sql = EmbeddedStrings.ReadString(19025);
             var sessions = new DataSet();
             var sessionRecords = new DataSet();
             var skippedRows = new List<int>();
             try
             {
-                DbConnection connection = DBCommon.OpenConnection(this, Helpers2.EmbeddedData.ReadInt32(4072) != 0);
+                DbConnection connection = GetDBConnection(EmbeddedData.ReadInt32(4072) != 0);
                 try
                 {
                     if (connectionMode == 0)
@@ -197,12 +197,12 @@ namespace SolraNix
                             adapter.Fill(sessions);
                         }
                     }
-                    for (int row = Helpers2.EmbeddedData.ReadInt32(4076); row < sessions.Tables[Helpers2.EmbeddedData.ReadInt32(4108)].Rows.Count; row += Helpers2.EmbeddedData.ReadInt32(4104))
+                    for (int row = EmbeddedData.ReadInt32(4076); row < sessions.Tables[EmbeddedData.ReadInt32(4108)].Rows.Count; row += EmbeddedData.ReadInt32(4104))
                     {
                         sql = string.Concat(
-                            Helpers2.EmbeddedStrings.ReadString(19106),
-                            sessions.Tables[Helpers2.EmbeddedData.ReadInt32(4080)].Rows[row][Helpers2.EmbeddedData.ReadInt32(4084)].ToString(),
-                            Helpers2.EmbeddedStrings.ReadString(19213));
+                            EmbeddedStrings.ReadString(19106),
+                            sessions.Tables[EmbeddedData.ReadInt32(4080)].Rows[row][EmbeddedData.ReadInt32(4084)].ToString(),
+                            EmbeddedStrings.ReadString(19213));
                         sessionRecords.Reset();
                         if (connectionMode == 0)
                         {
@@ -218,11 +218,11 @@ namespace SolraNix
                                 adapter.Fill(sessionRecords);
                             }
                         }
-                        if (sessionRecords.Tables[Helpers2.EmbeddedData.ReadInt32(4088)].Rows.Count > Helpers2.EmbeddedData.ReadInt32(4092))
+                        if (sessionRecords.Tables[EmbeddedData.ReadInt32(4088)].Rows.Count > EmbeddedData.ReadInt32(4092))
                         {
                             skippedRows.Clear();
-                            skippedRows.Add(sessionRecords.Tables[Helpers2.EmbeddedData.ReadInt32(4096)].Rows.Count - Helpers2.EmbeddedData.ReadInt32(4100));
-                            SendPendingRecords(ref sessionRecords, Helpers2.EmbeddedStrings.ReadString(1015), skippedRows);
+                            skippedRows.Add(sessionRecords.Tables[EmbeddedData.ReadInt32(4096)].Rows.Count - EmbeddedData.ReadInt32(4100));
+                            SendPendingRecords(ref sessionRecords, EmbeddedStrings.ReadString(1015), skippedRows);
                         }
                     }
                 }
@@ -236,8 +236,8 @@ namespace SolraNix
             }
             catch (Exception ex)
             {
-                string message = string.Concat(Helpers2.EmbeddedStrings.ReadString(19258), ex.ToString());
-                MomentumServiceCommon.LogIPCMessage(this, LogLevel.Error, message, message, Helpers2.EmbeddedStrings.ReadString(18954), HL7ServiceEventType.ServiceError, Helpers2.EmbeddedData.ReadInt32(4120) != 0, ex);
+                string message = string.Concat(EmbeddedStrings.ReadString(19258), ex.ToString());
+                HLog(LogLevel.Error, message, message, EmbeddedStrings.ReadString(18954), HL7ServiceEventType.ServiceError, EmbeddedData.ReadInt32(4120) != 0, ex);
             }
         }
     }

@@ -20,7 +20,7 @@ namespace SolraNix
             string info;
             try
             {
-                using (DbConnection conn = this.OpenMomentumDBConnection(true))
+                using (DbConnection conn = this.GetDBConnection(true))
                 {
                     string name;
                     // connectionMode 0 means SQL Server, which uses EXEC syntax; any other value
@@ -188,7 +188,7 @@ namespace SolraNix
                         catch (Exception exc)
                         {
                             info = "Momentum Server error: " + exc.Message;
-                            LogMessage(LogLevel.Error, info, info, "HL7MONITOR", HL7ServiceEventType.GENERIC, true, exc);
+                            HLog(LogLevel.Error, info, info, "HL7MONITOR", HL7ServiceEventType.GENERIC, true, exc);
                         }
                     }
                 }
@@ -199,7 +199,7 @@ namespace SolraNix
                 // This catch covers connection, read and parse errors for the pass. The exception
                 // is logged, not rethrown, so the service keeps running.
                 info = "Hl7 Server error: " + ex.Message;
-                LogMessage(LogLevel.Error, info, info, "HL7MONITOR", HL7ServiceEventType.GENERIC, true, ex);
+                HLog(LogLevel.Error, info, info, "HL7MONITOR", HL7ServiceEventType.GENERIC, true, ex);
             }
         }
     }

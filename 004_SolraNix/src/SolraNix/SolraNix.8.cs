@@ -13,7 +13,6 @@ using log4net.Util;
 
 using MomentumIPC;
 using PelvoNo;
-using PelvoNo.Exceptions;
 using PelvoNo.Logging;
 
 #nullable enable
@@ -29,7 +28,7 @@ namespace SolraNix
         /// <returns>The new connection.</returns>
         public DbConnection? GetDBConnection(bool bMaster = false)
         {
-            string? strConn = GetConnectionString(bMaster);
+            string? strConn = GetDBConnString(bMaster);
             DbConnection? conn = null;
             bool bOK = true;
 
@@ -53,7 +52,7 @@ namespace SolraNix
 
                 // An exception occured creating the connection
                 string strMsg = string.Format(Constants.Status.ERR_CONNECTION_STRING_EX, ex.ToString());
-                HLog(LogLevel.LL_CRITICAL_ERROR, strMsg, strMsg, ex: ex);
+                HLog(LogLevel.Error, strMsg, strMsg, ex: ex);
             }
 
             // A connection that was built but failed to open is closed and discarded. Callers only
@@ -106,7 +105,7 @@ namespace SolraNix
             catch (Exception ex)
             {
                 string strMsg = string.Format(Constants.Status.ERR_DB_COMMAND_EX, strQuery, ex.ToString());
-                HLog(LogLevel.LL_CRITICAL_ERROR, strMsg, strMsg, ex: ex);
+                HLog(LogLevel.Error, strMsg, strMsg, ex: ex);
             }
 
             return bResult;
@@ -124,14 +123,14 @@ namespace SolraNix
                 if (!ipcReady)
                 {
                     ipcSender =
-                        IPCEventSender<HL7ServiceIPCEvent<IPCCommandResponse>>.CreateNamedPipeClient(
-                            IPCConstants.IpcEvents.HL7SERVICE_TO_INTEGRATION_SERVICE_EVENT);
+                        new IPCEventSender<HL7ServiceIPCEvent<IPCCommandResponse>>(
+                            IPCGlobals.HL7ServiceIPCEventPipeName);
                     if (ipcSender != null)
                     {
                         // Setup event handlers
-                        ipcSender.Error += OnIpcStatusChanged;
-                        ipcSender.EventReceived += OnIpcEventReceived;
-                        ipcSender.Exception += OnIpcEventException;
+                        ipcSender.OnClientConnectedChanged += OnIpcStatusChanged;
+                        ipcSender.OnReceived += OnIpcEventReceived;
+                        ipcSender.OnException += OnIpcEventException;
 
                         ipcReady = true;
                     }
@@ -164,11 +163,11 @@ namespace SolraNix
             IPCEventReceivedArgs<HL7ServiceIPCEvent<IPCCommandResponse>> e)
         {
             var strMsgLog = "HL7ServiceEventSender.OnEventReceived";
-            string strMsg = $"{strMsgLog}: EventType: [{e.Message.Type.ToString()}]{Environment.NewLine}Message: [{e.Message.ToString()}]";
-            if (e.Message.Type == HL7ServiceEventType.LOG_ERROR)
+            string strMsg = $"{strMsgLog}: EventType: [{e.Message.HL7EventType.ToString()}]{Environment.NewLine}Message: [{e.Message.ToString()}]";
+            if (e.Message.HL7EventType == HL7ServiceEventType.LOG_ERROR)
             {
                 logger?.Error(strMsg);
-            } else if (e.Message.Type == HL7ServiceEventType.LOG_WARN)
+            } else if (e.Message.HL7EventType == HL7ServiceEventType.LOG_WARN)
             {
                 logger?.Warn(strMsg);
             }
@@ -178,13 +177,13 @@ namespace SolraNix
             }
             // The HL7 text is logged as a separate entry at the same level as the event. This only
             // happens when the text is present.
-            if (!string.IsNullOrEmpty(e.Message.HL7Message))
+            if (!string.IsNullOrEmpty(e.Message.FullMessage))
             {
-                var HL7LogMsg = $"{strMsgLog}: HL7 Message: [{e.Message.HL7Message}]";
-                if (e.Message.Type == HL7ServiceEventType.LOG_ERROR)
+                var HL7LogMsg = $"{strMsgLog}: HL7 Message: [{e.Message.FullMessage}]";
+                if (e.Message.HL7EventType == HL7ServiceEventType.LOG_ERROR)
                 {
                     logger?.Error($"{HL7LogMsg}");
-                } else if (e.Message.Type == HL7ServiceEventType.LOG_WARN)
+                } else if (e.Message.HL7EventType == HL7ServiceEventType.LOG_WARN)
                 {
                     logger?.Warn($"{HL7LogMsg}");
                 }
@@ -239,7 +238,7 @@ namespace SolraNix
         /// <param name="fullMsg">The full message to log that may contain PHI (i.e. the HL7)</param>
         /// <param name="fullMsgNoPHI">The full message to log without PHI</param>
         /// <param name="shortMsg">A short message describing the issue for the event log or database</param>
-        public void HLog(LogLevel logLvl, string fullMsg, string fullMsgNoPHI, string shortMsg = "", MomentumIPC.HL7ServiceEventType hl7EventType = HL7ServiceEventType.UNKNOWN,
+        public void HLog(LogLevel logLvl, string fullMsg, string fullMsgNoPHI, string shortMsg = "", MomentumIPC.HL7ServiceEventType hl7EventType = HL7ServiceEventType.Unknown,
             bool bLogToDB = true, Exception? ex = null)
         {
             // Determine the msg that goes to the log
@@ -255,33 +254,33 @@ namespace SolraNix
 
             // This stays UNKNOWN only if the switch throws before assigning it. It is then passed
             // on to the audit record and the pipe.
-            IPCEventType ipcEventType = IPCEventType.UNKNOWN;
+            IPCEventType ipcEventType = IPCEventType.Unknown;
             // Attempt to log the event first
             try
             {
                 // This leads to flat file logging
                 switch (logLvl)
                 {
-                    case LogLevel.LL_CRITICAL_ERROR:
-                        ipcEventType = IPCEventType.ERROR;
+                    case LogLevel.Error:
+                        ipcEventType = IPCEventType.Error;
                         logger?.Error(msg);
                         break;
-                    case LogLevel.LL_WARNING:
-                        ipcEventType = IPCEventType.WARNING;
+                    case LogLevel.Warning:
+                        ipcEventType = IPCEventType.Warning;
                         logger?.Warn(msg);
                         break;
-                    case LogLevel.LL_INFO:
-                        ipcEventType = IPCEventType.INFO;
+                    case LogLevel.Info:
+                        ipcEventType = IPCEventType.Info;
                         logger?.Info(msg);
                         break;
-                    case LogLevel.LL_DEBUG:
-                        ipcEventType = IPCEventType.TRACE;
+                    case LogLevel.Debug:
+                        ipcEventType = IPCEventType.Trace;
                         logger?.Debug(msg);
                         break;
                     // Unknown levels are treated like debug, both for the file log and for the IPC
                     // event type.
                     default:
-                        ipcEventType = IPCEventType.TRACE;
+                        ipcEventType = IPCEventType.Trace;
                         logger?.Debug(msg);
                         break;
                 }
@@ -300,9 +299,9 @@ namespace SolraNix
             if (logger == null)
             {
                 EventLogEntryType entryType;
-                if (logLvl == LogLevel.LL_CRITICAL_ERROR)
+                if (logLvl == LogLevel.Error)
                     entryType = EventLogEntryType.Error;
-                else if (logLvl == LogLevel.LL_WARNING)
+                else if (logLvl == LogLevel.Warning)
                     entryType = EventLogEntryType.Warning;
                 else
                     entryType = EventLogEntryType.Information;
@@ -321,7 +320,7 @@ namespace SolraNix
             bool bLogToDBWithLogLvl = true;
             if (dbLogOverride == false)
             {
-                if (logLvl == LogLevel.LL_INFO)
+                if (logLvl == LogLevel.Info)
                 {
                     if (isPaused)
                     {
@@ -374,20 +373,20 @@ namespace SolraNix
                         }
                     }
 
-                    bool dbLogResult = momentumTools.m_DBUtils.AuditLog(dt, ipcEventType, hl7EventType, shortMsg, 
+                    bool dbLogResult = momentumTools.m_DBUtils.PushToHL7LogBuffer(dt, ipcEventType, hl7EventType, shortMsg, 
                         dbMessage, dbMessageNoPHI, exceptionToString);
                     if (!dbLogResult)
                     {
                         // A failed audit write makes the service rebuild its connection setup with
                         // the current pause, override and masking flags, so later calls can
                         // succeed.
-                        SetupConnection(isPaused, dbLogOverride, maskPhi);
+                        DumpErrorLog(isPaused, dbLogOverride, maskPhi);
                     }
                 }
 
                 if (bLogToDBWithLogLvl)
                 {
-                    PostToIPCPipe(dt, ipcEventType, hl7EventType,
+                    LogToViewer(dt, ipcEventType, hl7EventType,
                         shortMsg, dbMessage, dbMessageNoPHI, ex);
                 }
             }
@@ -397,9 +396,9 @@ namespace SolraNix
                 if (logger != null)
                 {
                     EventLogEntryType entryType;
-                    if (logLvl == LogLevel.LL_CRITICAL_ERROR)
+                    if (logLvl == LogLevel.Error)
                         entryType = EventLogEntryType.Error;
-                    else if (logLvl == LogLevel.LL_WARNING)
+                    else if (logLvl == LogLevel.Warning)
                         entryType = EventLogEntryType.Warning;
                     else
                         entryType = EventLogEntryType.Information;

@@ -29,9 +29,9 @@ namespace SolraNix
                 {
                     return false;
                 }
-                else if (!ipcSender.DoSend(new HL7ServiceIPCEvent<IPCCommandResponse>(dtEventTime, eventType, hl7EventType, shortMessage, fullMessage, fullMessageNoPHI, ex, PelvoNo.Constants.Globals.StartupGUID)))
+                else if (ipcSender.PushEvent(HL7ServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(dtEventTime, eventType, hl7EventType, shortMessage, fullMessage, fullMessageNoPHI, ex)))
                 {
-                    logger.Error("Momentum BCS Service: Failed to send Event: " + HL7ServiceIPCEvent<IPCCommandResponse>.GenerateLogMessage(dtEventTime, eventType, hl7EventType, shortMessage, ex));
+                    logger.Error("Momentum BCS Service: Failed to send Event: " + GenerateLogMessage(dtEventTime, eventType, hl7EventType, shortMessage, ex));
                 }
             }
 
@@ -40,37 +40,37 @@ namespace SolraNix
 
         private void WriteEventLog(string sMessage, EventLogEntryType eLogType, int nEventCode, short nCategoryCode)
         {
-            EventLog.WriteEntry(this.ServiceName, sMessage, eLogType, nEventCode, nCategoryCode);
+            System.Diagnostics.EventLog.WriteEntry(this.ServiceName, sMessage, eLogType, nEventCode, nCategoryCode);
         }
 
         private void WriteEventLog(string sMessage, EventLogEntryType eLogType, int nEventCode)
         {
-            EventLog.WriteEntry(this.ServiceName, sMessage, eLogType, nEventCode);
+            System.Diagnostics.EventLog.WriteEntry(this.ServiceName, sMessage, eLogType, nEventCode);
         }
 
         private void WriteEventLog(string sMessage, EventLogEntryType eLogType)
         {
-            EventLog.WriteEntry(this.ServiceName, sMessage, eLogType);
+            System.Diagnostics.EventLog.WriteEntry(this.ServiceName, sMessage, eLogType);
         }
 
         private void WriteEventLog(string sMessage)
         {
-            EventLog.WriteEntry(this.ServiceName, sMessage);
+            System.Diagnostics.EventLog.WriteEntry(this.ServiceName, sMessage);
         }
 
         public bool InitDBUtils()
         {
-            momentumTools.m_DBUtils.Init(dbServer, 
+            momentumTools.m_DBUtils.SetConnectInfo(dbServer, 
                                         dbName, 
                                         archivePath, 
                                         databaseName, 
                                         connectionState);
 
-            var bGoodToGo = momentumTools.m_DBUtils.Okay();
+            var bGoodToGo = momentumTools.m_DBUtils.TestDBConn();
 
             if (bGoodToGo)
             {
-                bGoodToGo = momentumTools.m_DBUtils.Connect2Mom(dbName);
+                bGoodToGo = momentumTools.m_DBUtils.ConnectDBHelper();
             }
 
             return bGoodToGo;
@@ -82,11 +82,11 @@ namespace SolraNix
         {
             if (Globals.ErrorLog.Lines.Any())
             {
-                var chosenLevel = LogLevel.INFO;
+                var chosenLevel = LogLevel.Info;
 
                 if (bErrors)
                 {
-                    chosenLevel = LogLevel.ERROR;
+                    chosenLevel = LogLevel.Error;
                 }
 
                 foreach (var line in Globals.ErrorLog.Lines)
@@ -128,11 +128,11 @@ namespace SolraNix
 
                         EventLogEntryType eLogType;
 
-                        if (chosenLevel == LogLevel.ERROR)
+                        if (chosenLevel == LogLevel.Error)
                         {
                             eLogType = EventLogEntryType.Error;
                         }
-                        else if (chosenLevel == LogLevel.WARN)
+                        else if (chosenLevel == LogLevel.Warning)
                         {
                             eLogType = EventLogEntryType.Warning;
                         }
@@ -145,7 +145,7 @@ namespace SolraNix
                     }
                     else
                     {
-                        LogError(chosenLevel, line.Text, line.TextNoPHI, sText, HL7ServiceEventType.Unknown, bLogToDB, line.Ex);
+                        HLog(chosenLevel, line.Text, line.TextNoPHI, sText, HL7ServiceEventType.Unknown, bLogToDB, line.Ex);
                     }
                 }
 
@@ -153,7 +153,7 @@ namespace SolraNix
             }
             else if (!string.IsNullOrEmpty(Globals.strLastErrorMessage))
             {
-                LogError(LogLevel.ERROR, Globals.strLastErrorMessage, Globals.strLastErrorMessage, Globals.strLastErrorMessage, HL7ServiceEventType.Unknown, bLogToDB);
+                HLog(LogLevel.Error, Globals.strLastErrorMessage, Globals.strLastErrorMessage, Globals.strLastErrorMessage, HL7ServiceEventType.Unknown, bLogToDB);
             }
 
             Globals.strLastErrorMessage = string.Empty;

@@ -106,80 +106,80 @@ namespace SolraNix
 			installPath = ResolveOutputFolder();
 			InitLog4Net();
 			momentumTools = new MomentumTools();
-			momentumTools.m_DBUtils = new DBUtils();
+			momentumTools.m_DBUtils = new PelvoNo.Database.DBUtils();
 
 			string message;
 			bool settingsChanged;
-			LoadSettings(out settingsChanged);
+			ReadRegistrySettings(out settingsChanged);
 
 			// When the configured connection mode fails, the other two modes are tried in a fixed
 			// order. connectionState keeps the mode that worked. If all three fail, the settings
 			// are loaded again, which leaves connectionState as the settings give it.
-			if (!TryConnect())
+			if (!InitDBUtils())
 			{
 				if (string.Equals(connectionState, EmbeddedStrings.ReadString(116)))
 				{
 					connectionState = EmbeddedStrings.ReadString(125);
-					if (TryConnect())
+					if (InitDBUtils())
 					{
 						message = EmbeddedStrings.ReadString(134);
-						LogEvent((LogLevel)EmbeddedData.ReadInt32(20), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(24), EmbeddedData.ReadInt32(28) != 0, null);
+						HLog((LogLevel)EmbeddedData.ReadInt32(20), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(24), EmbeddedData.ReadInt32(28) != 0, null);
 					}
 					else
 					{
 						connectionState = EmbeddedStrings.ReadString(236);
-						if (TryConnect())
+						if (InitDBUtils())
 						{
 							message = EmbeddedStrings.ReadString(245);
-							LogEvent((LogLevel)EmbeddedData.ReadInt32(32), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(36), EmbeddedData.ReadInt32(40) != 0, null);
+							HLog((LogLevel)EmbeddedData.ReadInt32(32), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(36), EmbeddedData.ReadInt32(40) != 0, null);
 						}
 						else
 						{
-							LoadSettings(out settingsChanged);
+							ReadRegistrySettings(out settingsChanged);
 						}
 					}
 				}
 				else if (string.Equals(connectionState, EmbeddedStrings.ReadString(125)))
 				{
 					connectionState = EmbeddedStrings.ReadString(116);
-					if (TryConnect())
+					if (InitDBUtils())
 					{
 						message = EmbeddedStrings.ReadString(342);
-						LogEvent((LogLevel)EmbeddedData.ReadInt32(44), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(48), EmbeddedData.ReadInt32(52) != 0, null);
+						HLog((LogLevel)EmbeddedData.ReadInt32(44), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(48), EmbeddedData.ReadInt32(52) != 0, null);
 					}
 					else
 					{
 						connectionState = EmbeddedStrings.ReadString(236);
-						if (TryConnect())
+						if (InitDBUtils())
 						{
 							message = EmbeddedStrings.ReadString(431);
-							LogEvent((LogLevel)EmbeddedData.ReadInt32(56), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(60), EmbeddedData.ReadInt32(64) != 0, null);
+							HLog((LogLevel)EmbeddedData.ReadInt32(56), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(60), EmbeddedData.ReadInt32(64) != 0, null);
 						}
 						else
 						{
-							LoadSettings(out settingsChanged);
+							ReadRegistrySettings(out settingsChanged);
 						}
 					}
 				}
 				else if (string.Equals(connectionState, EmbeddedStrings.ReadString(236)))
 				{
 					connectionState = EmbeddedStrings.ReadString(116);
-					if (TryConnect())
+					if (InitDBUtils())
 					{
 						message = EmbeddedStrings.ReadString(342);
-						LogEvent((LogLevel)EmbeddedData.ReadInt32(68), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(72), EmbeddedData.ReadInt32(76) != 0, null);
+						HLog((LogLevel)EmbeddedData.ReadInt32(68), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(72), EmbeddedData.ReadInt32(76) != 0, null);
 					}
 					else
 					{
 						connectionState = EmbeddedStrings.ReadString(125);
-						if (TryConnect())
+						if (InitDBUtils())
 						{
 							message = EmbeddedStrings.ReadString(518);
-							LogEvent((LogLevel)EmbeddedData.ReadInt32(80), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(84), EmbeddedData.ReadInt32(88) != 0, null);
+							HLog((LogLevel)EmbeddedData.ReadInt32(80), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(84), EmbeddedData.ReadInt32(88) != 0, null);
 						}
 						else
 						{
-							LoadSettings(out settingsChanged);
+							ReadRegistrySettings(out settingsChanged);
 						}
 					}
 				}
@@ -192,10 +192,10 @@ namespace SolraNix
 			bool dbLogReady = false;
 			// dbLogReady is passed by reference and set by the check. The IPC event is raised only
 			// when both it and the returned result are true.
-			bool dbOk = momentumTools.m_DBUtils.CheckLogDatabase(logFilePath, ref dbLogReady);
+			bool dbOk = momentumTools.m_DBUtils.InitHL7LogBuffer(logFilePath, out dbLogReady);
 			if (dbLogReady & dbOk)
 			{
-				RaiseIpcEvent(CreateEventId(), (IPCEventType)EmbeddedData.ReadInt32(92), (HL7ServiceEventType)EmbeddedData.ReadInt32(96), EmbeddedStrings.ReadString(603), EmbeddedStrings.ReadString(603), EmbeddedStrings.ReadString(603), null);
+				LogToViewer(CreateEventId(), (IPCEventType)EmbeddedData.ReadInt32(92), (HL7ServiceEventType)EmbeddedData.ReadInt32(96), EmbeddedStrings.ReadString(603), EmbeddedStrings.ReadString(603), EmbeddedStrings.ReadString(603), null);
 			}
 			// InitLog4Net must follow StopLog4Net. The later LogEvent calls rely on a configured
 			// logger, and InitLog4Net does nothing while logger is non-null.
@@ -204,20 +204,20 @@ namespace SolraNix
 			if (dbOk)
 			{
 				message = EmbeddedStrings.ReadString(648);
-				LogEvent((LogLevel)EmbeddedData.ReadInt32(100), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(104), EmbeddedData.ReadInt32(108) != 0, null);
+				HLog((LogLevel)EmbeddedData.ReadInt32(100), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(104), EmbeddedData.ReadInt32(108) != 0, null);
 			}
 			else
 			{
 				message = EmbeddedStrings.ReadString(701);
-				LogEvent((LogLevel)EmbeddedData.ReadInt32(112), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(116), EmbeddedData.ReadInt32(120) != 0, null);
+				HLog((LogLevel)EmbeddedData.ReadInt32(112), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(116), EmbeddedData.ReadInt32(120) != 0, null);
 				// When the database check fails, the service state is set from three stored flags
 				// before polling starts.
-				SetServiceState(EmbeddedData.ReadInt32(124) != 0, EmbeddedData.ReadInt32(128) != 0, EmbeddedData.ReadInt32(132) != 0);
+				DumpErrorLog(EmbeddedData.ReadInt32(124) != 0, EmbeddedData.ReadInt32(128) != 0, EmbeddedData.ReadInt32(132) != 0);
 			}
 
 			// Settings are applied before the timer callback is created and polling starts, so the
 			// first tick sees the loaded values.
-			ApplySettings(settingsChanged);
+			LogStartupInfo(settingsChanged);
 			pollTick = new TimerCallback(OnPollTick);
 			StartPolling();
 
@@ -226,7 +226,7 @@ namespace SolraNix
 			// only. Assembly.GetEntryAssembly itself is not null-checked.
 			string assemblyTitle = assemblyName == null ? null : assemblyName.Name;
 			message = assemblyTitle + EmbeddedStrings.ReadString(754);
-			LogEvent((LogLevel)EmbeddedData.ReadInt32(136), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(140), EmbeddedData.ReadInt32(144) != 0, null);
+			HLog((LogLevel)EmbeddedData.ReadInt32(136), message, message, EmbeddedStrings.ReadString(221), (HL7ServiceEventType)EmbeddedData.ReadInt32(140), EmbeddedData.ReadInt32(144) != 0, null);
 		}
 
 		/// <summary>
@@ -288,7 +288,7 @@ namespace SolraNix
 		protected override void OnStop()
 		{
 			string message = EmbeddedStrings.ReadString(873);
-			LogEvent((LogLevel)EmbeddedData.ReadInt32(156), message, message, EmbeddedStrings.ReadString(873), (HL7ServiceEventType)EmbeddedData.ReadInt32(160), EmbeddedData.ReadInt32(164) != 0, null);
+			HLog((LogLevel)EmbeddedData.ReadInt32(156), message, message, EmbeddedStrings.ReadString(873), (HL7ServiceEventType)EmbeddedData.ReadInt32(160), EmbeddedData.ReadInt32(164) != 0, null);
 			// This is set before the IPC sender is disconnected and polling stops, so it takes
 			// effect for anything that runs during shutdown.
 			dbLogOverride = EmbeddedData.ReadInt32(168) != 0;
