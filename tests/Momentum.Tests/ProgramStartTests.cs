@@ -38,6 +38,16 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
+		public void ControlPanelStopsAtTheFirstHiddenReadOfItsMain()
+		{
+			var (code, error) = Start(Path.Combine(Root, "003_Helpers/bin/Debug/MomentumControlPanel.exe"));
+			Assert.NotEqual(0, code);
+			Assert.Contains("The type initializer for 'Helpers.ResourceData' threw an exception", error);
+			Assert.Contains("The encoded resource of MomentumControlPanel is not part of this source.", error);
+			Assert.Contains("at Helpers.Program.Main (System.String[] args)", error);
+		}
+
+		[Fact]
 		public void SolraNixStopsAtTheHiddenReadOfItsFieldInitialisers()
 		{
 			var (code, error) = Start(Path.Combine(Root, "004_SolraNix/bin/Debug/SolraNix.exe"));

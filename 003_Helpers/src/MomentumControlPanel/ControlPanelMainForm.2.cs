@@ -8,8 +8,6 @@ namespace MomentumControlPanel
 {
     public partial class ControlPanelMainForm : Form
     {
-        private string startupPath;
-
         /// <summary>
         /// Takes the install folder from the machine-wide uninstall entry, keeping the first value
         /// that is not blank.

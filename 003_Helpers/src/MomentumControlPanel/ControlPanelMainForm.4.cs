@@ -135,7 +135,7 @@ namespace MomentumControlPanel
 
             recordCheckBox.Enabled = enableRecord;
             // Extension mode is on only when the selected item is the one read from 3598.
-            this.hl7AdvancedForm.SetExtensionMode(this.exportExtensionComboBox.SelectedIndex == this.exportExtensionComboBox.Items.IndexOf(ResourceStrings.ReadString(3598)));
+            this.hl7AdvancedForm.setEMReClinical(this.exportExtensionComboBox.SelectedIndex == this.exportExtensionComboBox.Items.IndexOf(ResourceStrings.ReadString(3598)));
         }
 
         /// <summary>

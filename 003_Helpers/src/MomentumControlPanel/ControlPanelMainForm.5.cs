@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.Import2;
-using PelvoNo.Interface;
 using System.Net.Sockets;
 using System.Management;
 using LogicNP.CryptoLicensing;
@@ -18,6 +16,7 @@ using Microsoft.Win32;
 
 using System.Resources;
 using Helpers;
+using ResourceStrings = Helpers.ResourceStrings;
 
 namespace MomentumControlPanel
 {

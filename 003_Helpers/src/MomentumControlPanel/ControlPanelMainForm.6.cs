@@ -8,7 +8,7 @@ using Helpers;
 using MomentumControlPanel.Properties;
 using PelvoNo;
 using PelvoNo.Licensing;
-using SystemLib.Misc;
+using ResourceStrings = Helpers.ResourceStrings;
 
 namespace MomentumControlPanel
 {
@@ -57,7 +57,7 @@ namespace MomentumControlPanel
                 }
                 catch (Exception ex)
                 {
-                    Logging.Instance.LogError(LocalizedStrings.AppTitle, $@"{LocalizedStrings.UnhandledException} -> {configPathTextBox.Text} -> {ex.Message}");
+                    PelvoNo.Logging.Common.Log(LocalizedStrings.AppTitle, $@"{LocalizedStrings.UnhandledException} -> {configPathTextBox.Text} -> {ex.Message}");
                 }
             }
         }
@@ -176,9 +176,9 @@ namespace MomentumControlPanel
             string message = string.Empty;
             CryptoLicenseRet license = default;
 
-            bool isValid = CryptoLicenseHelper.CheckLicense(
+            bool isValid = CryptoLicenseTools.CheckLicense(
                 ResourceData.ReadInt32(1740) != 0,
-                ref license,
+                out license,
                 ResourceData.ReadInt32(1744) != 0,
                 ResourceData.ReadInt32(1748) != 0,
                 ResourceData.ReadInt32(1752) != 0);

@@ -42,7 +42,7 @@ namespace MomentumControlPanel
                 // checked state.
                 RefreshFeatureState();
                 subfoldersCheckBox.Checked = true;
-                RefreshSubfolderState();
+                EnableFileLoggingGroupBox();
             }
             if (success && isValidating)
             {

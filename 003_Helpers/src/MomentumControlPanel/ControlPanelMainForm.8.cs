@@ -29,14 +29,14 @@ namespace MomentumControlPanel
                 CancellationToken ct = cancelSource.Token;
                 // The license email and user key are read before the flag is set, so a missing
                 // license throws into the catch below and is reported through commonDirCache.
-                ObmelorMDPAgentConnection con = await ObmelorMDPAgent.ConnectAsync(RecordTypes.ALL, email, userKey, lastArchivePath, titleText, pdfReportPathText, lastExportPath, isBusy, ct);
+                ObmelorMDPAgentConnection con = await ObmelorMDPAgentConnection.CreateConnectionAsync(PelvoNo.Constants.Globals.conObmelorMDPAgentAPIVersion, email, userKey, lastArchivePath, pdfReportPathText, titleText, lastExportPath, isBusy, ct);
 
                 // The sign-in message is treated as a failure only while no session is stored.
                 // Once lastArchivePath holds a session id, a login message is ignored and settings
                 // are fetched.
-                if (string.IsNullOrEmpty(lastArchivePath) && !string.IsNullOrEmpty(con.LoginMessage))
+                if (string.IsNullOrEmpty(lastArchivePath) && !string.IsNullOrEmpty(con.LastErrorMessage))
                 {
-                    commonDirCache = string.Concat(con.LoginMessage, "=>", con.ConnectionError);
+                    commonDirCache = string.Concat(con.LastErrorMessage, "=>", con.LastExceptionMessage);
                 }
                 else
                 {
@@ -45,7 +45,7 @@ namespace MomentumControlPanel
                     {
                         // Keeping the session id here is what bypasses the sign-in message check
                         // on later calls.
-                        lastArchivePath = con.SessionId;
+                        lastArchivePath = con.GetToken();
                         activityLogText = con.OrderTypes;
                         // While busy, the department and practice ids shown are left as they were.
                         if (!isBusy)
@@ -65,20 +65,20 @@ namespace MomentumControlPanel
                         {
                             // Results are reparsed from their string form so they can be
                             // pretty-printed later.
-                            settingsJson = JToken.Parse(ret.Result.ToString());
+                            settingsJson = (JObject)JToken.Parse(ret.Result.ToString());
                             ObmelorMDPAgentRet hl7Ret = await ObmelorMDPAgent.GetHl7SettingsAsync(con, ct);
                             if (hl7Ret.Success && hl7Ret.Result != null)
                             {
-                                hl7SettingsJson = JToken.Parse(hl7Ret.Result.ToString());
+                                hl7SettingsJson = (JObject)JToken.Parse(hl7Ret.Result.ToString());
                             }
                             else
                             {
                                 // The main settings stay parsed even when the HL7 fetch fails. The
                                 // message makes the caller treat the whole refresh as failed.
                                 commonDirCache = hl7Ret.RetMessage;
-                                if (!string.IsNullOrEmpty(con.ConnectionError))
+                                if (!string.IsNullOrEmpty(con.LastExceptionMessage))
                                 {
-                                    commonDirCache = string.Concat(commonDirCache, "=>", con.ConnectionError);
+                                    commonDirCache = string.Concat(commonDirCache, "=>", con.LastExceptionMessage);
                                 }
                             }
                         }
@@ -90,9 +90,9 @@ namespace MomentumControlPanel
                     else
                     {
                         commonDirCache = ret.RetMessage;
-                        if (!string.IsNullOrEmpty(con.ConnectionError))
+                        if (!string.IsNullOrEmpty(con.LastExceptionMessage))
                         {
-                            commonDirCache = string.Concat(commonDirCache, "=>", con.ConnectionError);
+                            commonDirCache = string.Concat(commonDirCache, "=>", con.LastExceptionMessage);
                         }
                     }
                 }
@@ -160,6 +160,10 @@ namespace MomentumControlPanel
             if (((TabControl)sender).SelectedTab != obmelorTabPage)
             {
                 obmelorWorklistLabel.Text = previousExportPath;
+            }
+            else
+            {
+                await RefreshObmelorSettingsAsync();
             }
         }
     }

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using PelvoNo;
 using Newtonsoft.Json.Linq;
 using Helpers;
+using ResourceStrings = Helpers.ResourceStrings;
 
 namespace MomentumControlPanel
 {
@@ -397,6 +398,8 @@ namespace MomentumControlPanel
 			// This is a provisional value. It is replaced further down when the HL7 message folder
 			// exists under the guardian directory.
 			m_DefaultHL7MsgDirSFTP = MomentumUtilities.MomentumUtilities.CreatePath(GeneralFunctions.GetDefaultWorkingDirectory(), ResourceStrings.ReadString(17225));
+
+			InitializeComponent();
 
 			InitializeDefaultPaths();
 

@@ -6,6 +6,7 @@ using PelvoNo;
 using Newtonsoft.Json;
 
 using Helpers;
+using ResourceStrings = Helpers.ResourceStrings;
 
 namespace MomentumControlPanel
 {

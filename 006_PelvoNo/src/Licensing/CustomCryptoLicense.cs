@@ -105,6 +105,20 @@ namespace PelvoNo.Licensing
         }
 
         /// <summary>
+        /// The e-mail and the user key that the licence's user data carries, laid out as
+        /// FormatUserData reads it ("user:key,e-mail"); empty where the licence has none.
+        /// </summary>
+        public string email
+        {
+            get { string[] fields = UserData.Split( ',' ); return fields.Length > 1 ? fields[1] : string.Empty; }
+        }
+
+        public string user_key
+        {
+            get { string[] user = UserData.Split( ',' )[0].Split( ':' ); return user.Length > 1 ? user[1] : string.Empty; }
+        }
+
+        /// <summary>
         /// The status exception of the open licence, for the debug log; empty without one.
         /// </summary>
         public static string GetStatusExceptionDebugDetail()

@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using PelvoNo;
+using PelvoNo.Cloud;
+
+namespace MomentumUtilities
+{
+    /// <summary>
+    /// Paths, and the Guardian's registry values that name Momentum's folders.
+    /// </summary>
+    public static class MomentumUtilities
+    {
+        public static string CreatePath(string folder, string name)
+        {
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>
+        /// True when the value exists under the Guardian's key (HKLM); the value, as a flag, in
+        /// value.
+        /// </summary>
+        public static bool RegGetDWORDValue(string name, out bool value)
+        {
+            object stored = GetGuardianValue(name);
+            value = stored != null && Convert.ToInt32(stored) != 0;
+            return stored != null;
+        }
+
+        public static string RegGetStringValue(string name)
+        {
+            return Convert.ToString(GetGuardianValue(name)) ?? string.Empty;
+        }
+
+        private static object GetGuardianValue(string name)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PelvoNo.Constants.Globals.conGuardianServiceRegKey))
+            {
+                return key?.GetValue(name);
+            }
+        }
+    }
+}
+
+namespace MomentumControlPanel
+{
+    /// <summary>
+    /// The folders the control panel starts from: Momentum's own (the program's), and the common
+    /// application data folder under which the shared folder lies.
+    /// </summary>
+    public static class GeneralFunctions
+    {
+        public static string GetDefaultWorkingDirectory()
+        {
+            return Application.StartupPath;
+        }
+
+        public static DirectoryInfo GetBaseCommonWorkingDirectory()
+        {
+            return new DirectoryInfo(PelvoNo.Utils.Utils.GetDirectory_CommonApplicationData());
+        }
+
+        /// <summary>
+        /// Makes the folder read-only, or writable again.
+        /// </summary>
+        public static void ApplyDirectorySetting(string folder, bool readOnly)
+        {
+            var info = new DirectoryInfo(folder);
+            info.Attributes = readOnly ? info.Attributes | FileAttributes.ReadOnly : info.Attributes & ~FileAttributes.ReadOnly;
+        }
+    }
+
+    /// <summary>
+    /// The application's folders that its file pickers fall back to.
+    /// </summary>
+    public static class myAppObject
+    {
+        public static string folderPath_LogMonitoring = GeneralFunctions.GetDefaultWorkingDirectory();
+    }
+
+    /// <summary>
+    /// The Obmelor agent's settings, which the Obmelor tab shows.
+    /// </summary>
+    public static class ObmelorMDPAgent
+    {
+        public static Task<ObmelorMDPAgentRet> GetSettingsAsync(ObmelorMDPAgentConnection con, CancellationToken ct)
+        {
+            return GetAsync(con, "settings", ct);
+        }
+
+        public static Task<ObmelorMDPAgentRet> GetHl7SettingsAsync(ObmelorMDPAgentConnection con, CancellationToken ct)
+        {
+            return GetAsync(con, "settings/hl7", ct);
+        }
+
+        private static async Task<ObmelorMDPAgentRet> GetAsync(ObmelorMDPAgentConnection con, string path, CancellationToken ct)
+        {
+            JToken result = await con.GET(path, ct);
+            return new ObmelorMDPAgentRet(result != null) { Result = result, RetMessage = result == null ? con.LastErrorMessage : string.Empty };
+        }
+    }
+}
+
+namespace Helpers
+{
+    /// <summary>
+    /// What runs before the licence test: the certificate prompt back to its default, a fresh
+    /// error log, and the licence tools.
+    /// </summary>
+    internal static class AppHelpers
+    {
+        internal static class RequestMarker { internal static void Invoke() => PelvoNo.Constants.Globals.SetDefaultInvalidCertificatePromptEnabled(); }
+        internal static class ResponseToken { internal static void Invoke() => PelvoNo.Constants.Globals.ClearLog(); }
+        internal static class Startup { internal static void Invoke() => PelvoNo.Licensing.CryptoLicenseTools.InitTools(); }
+    }
+}
