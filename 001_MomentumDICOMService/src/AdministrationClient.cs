@@ -7,12 +7,10 @@ using System.IO;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
-using static PelvoNo.Logging;
+using PelvoNo.Logging;
 using DICOMSharp.Network.Connections;
-using DICOMSharp.Protocol.Elements;
-using DICOMSharp.Protocol.Tags;
 using PelvoNo;
-using DICOMSharp.Protocol;
+using MomentumIPC;
 
 namespace MomentumDICOMService
 {
@@ -68,7 +66,7 @@ namespace MomentumDICOMService
         private void DoListen()
         {
             string sAuditEntry = "server_conn_from" + client.RemoteEndPoint.ToString();
-            DGlobals.service.LogDICOMEvent(LogLevel.INFORMATIONAL, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+            DGlobals.service.DLog(LogLevel.Info, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
 
             byte CommandCode = 0;
             try
@@ -82,7 +80,7 @@ namespace MomentumDICOMService
                     DICOMUtil.SafeDisconnectAndClose(client);
 
                     sAuditEntry = "BAD_HEADER" + client.RemoteEndPoint.ToString();
-                    DGlobals.service.LogDICOMEvent(LogLevel.ERROR, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                    DGlobals.service.DLog(LogLevel.Error, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                     return;
                 }
 
@@ -93,7 +91,7 @@ namespace MomentumDICOMService
 
                 if (db.IsConnected)
                 {
-                    user = db.getUser(username);
+                    user = db.GetUser(username);
                     if (user == null)
                     {
                         writer.Write(false);
@@ -101,7 +99,7 @@ namespace MomentumDICOMService
                         DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_USERNAME: " + username + ", from " + client.RemoteEndPoint.ToString();
-                        DGlobals.service.LogDICOMEvent(LogLevel.WARNING, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                         return;
                     }
                     else if (!user.password.Equals(password))
@@ -111,7 +109,7 @@ namespace MomentumDICOMService
                         DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_PASSWORD: " + username + ", from " + client.RemoteEndPoint.ToString();
-                        DGlobals.service.LogDICOMEvent(LogLevel.WARNING, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                         return;
                     }
                     else if (user.access < IPCUtil.ACCESSLEVEL_ADMIN && !username.ToLower().Equals("service_account"))
@@ -121,26 +119,26 @@ namespace MomentumDICOMService
                         DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_ACCESSLEVEL: " + username + ", from " + client.RemoteEndPoint.ToString();
-                        DGlobals.service.LogDICOMEvent(LogLevel.WARNING, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                         return;
                     }
                     else
                     {
                         sAuditEntry = "LOGIN_OK" + client.RemoteEndPoint.ToString();
-                        DGlobals.service.LogDICOMEvent(LogLevel.INFORMATIONAL, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DGlobals.service.DLog(LogLevel.Info, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
 
                         // update the user in the local DB for new status
                         string remoteAddress = client.RemoteEndPoint.ToString();
                         user.lastIP = remoteAddress.Substring(0, remoteAddress.IndexOf(':'));
                         user.lastAction = DateTime.Now;
-                        db.saveUser(user.username, user);
+                        db.UserUpdate(user.username, user);
                     }
                 }
                 else
                 {
                     // no user database available, the client is let in without a login
                     sAuditEntry = "NO_USER_DATABASE" + client.RemoteEndPoint.ToString();
-                    DGlobals.service.LogDICOMEvent(LogLevel.INFORMATIONAL, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                    DGlobals.service.DLog(LogLevel.Info, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
 
                     string content = db.IsConfigured ? "INVALID_PASSWORD" : "DB_NOT_CONFIGURED";
                     SendMessage(content);
@@ -167,7 +165,7 @@ namespace MomentumDICOMService
                                         {
                                             writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LOG_NAMES);
 
-                                            List<DBUserInfo> users = db.getAllUsers();
+                                            List<DBUserInfo> users = db.GetUsers();
                                             if (users != null)
                                             {
                                                 writer.Write(users.Count);
@@ -205,7 +203,7 @@ namespace MomentumDICOMService
                                         entry.password = string.Empty;
                                         entry.realname = MomentumMain.ReadStringFromStream(reader);
                                         entry.access = reader.ReadInt32();
-                                        db.addUser(entry);
+                                        db.UserInsert(entry);
                                     }
                                     break;
                                 }
@@ -219,7 +217,7 @@ namespace MomentumDICOMService
                                         entry.password = string.Empty;
                                         entry.realname = MomentumMain.ReadStringFromStream(reader);
                                         entry.access = reader.ReadInt32();
-                                        db.saveUser(oldUsername, entry);
+                                        db.UserUpdate(oldUsername, entry);
                                     }
                                     break;
                                 }
@@ -227,12 +225,12 @@ namespace MomentumDICOMService
                                 {
                                     if (db.IsConnected)
                                     {
-                                        DBUserInfo resetUser = db.getUser(MomentumMain.ReadStringFromStream(reader));
+                                        DBUserInfo resetUser = db.GetUser(MomentumMain.ReadStringFromStream(reader));
                                         string newPassword = ConvertUtil.ByteArrayToString(reader.ReadBytes(16));
                                         if (resetUser != null)
                                         {
                                             resetUser.password = newPassword;
-                                            db.saveUser(resetUser.username, resetUser);
+                                            db.UserUpdate(resetUser.username, resetUser);
                                         }
                                     }
                                     break;
@@ -247,7 +245,7 @@ namespace MomentumDICOMService
                                             writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LOG_FILE);
                                             writer.Write(name);
 
-                                            List<DBLogEntry> entries = db.getLog(name);
+                                            List<DBLogEntry> entries = db.GetLogsForUser(name);
                                             if (entries != null)
                                             {
                                                 writer.Write(entries.Count);
@@ -272,7 +270,7 @@ namespace MomentumDICOMService
                                         writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_GET_INSTANCE_CONFIGURATION);
                                         writer.Write(service.dbUserName);
                                         writer.Write(service.dbPassword);
-                                        writer.Write((byte)((service.dbType == DBHelper.DBType.MYSQL) ? (byte)DBHelper.DBType.MYSQL : (byte)DBHelper.DBType.SQLITE));
+                                        writer.Write((byte)((service.dbType == DBHelper.DBType.MySQL) ? (byte)DBHelper.DBType.MySQL : (byte)DBHelper.DBType.SQLITE));
                                         writer.Write(service.dbName);
                                         writer.Write(service.dbPort);
                                         writer.Write(service.myAE.Title);
@@ -295,7 +293,7 @@ namespace MomentumDICOMService
 
                                     service.dbUserName = MomentumMain.ReadStringFromStream(reader);
                                     service.dbPassword = MomentumMain.ReadStringFromStream(reader);
-                                    service.dbType = (reader.ReadByte() == 0) ? DBHelper.DBType.SQLITE : DBHelper.DBType.MYSQL;
+                                    service.dbType = (reader.ReadByte() == 0) ? DBHelper.DBType.SQLITE : DBHelper.DBType.MySQL;
                                     service.dbName = MomentumMain.ReadStringFromStream(reader);
                                     service.dbPort = MomentumMain.ReadStringFromStream(reader);
                                     service.myAE.Title = MomentumMain.ReadStringFromStream(reader);
@@ -330,7 +328,7 @@ namespace MomentumDICOMService
                                         {
                                             service._DICOMListener.Disconnect();
                                         }
-                                        db.createDatabase(service.dbName);
+                                        db.CreateFullDB(service.dbName);
                                         service.RestartService();
                                     }
                                     break;
@@ -343,7 +341,7 @@ namespace MomentumDICOMService
                                         {
                                             service._DICOMListener.Disconnect();
                                         }
-                                        db.clearDatabase(service.dbName);
+                                        db.RecreateImagesDB(service.dbName);
                                         service.RestartService();
                                     }
                                     break;
@@ -375,7 +373,7 @@ namespace MomentumDICOMService
                                         {
                                             writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LIST_OF_ASSOCIATIONS);
 
-                                            List<Tuple<ApplicationEntity, string>> assocs = db.getListOfActiveConnections();
+                                            List<Tuple<ApplicationEntity, string>> assocs = db.GetEntities();
                                             if (assocs != null)
                                             {
                                                 writer.Write(assocs.Count);
@@ -399,7 +397,7 @@ namespace MomentumDICOMService
                                 {
                                     if (db.IsConnected)
                                     {
-                                        db.deleteAE(MomentumMain.ReadStringFromStream(reader));
+                                        db.EntityDelete(MomentumMain.ReadStringFromStream(reader));
                                     }
                                     break;
                                 }
@@ -411,7 +409,7 @@ namespace MomentumDICOMService
                                         string address = MomentumMain.ReadStringFromStream(reader);
                                         ushort port = reader.ReadUInt16();
                                         string description = MomentumMain.ReadStringFromStream(reader);
-                                        db.addAE(new ApplicationEntity(title, address, port), description);
+                                        db.EntityInsert(new ApplicationEntity(title, address, port), description);
                                     }
                                     break;
                                 }
@@ -420,13 +418,13 @@ namespace MomentumDICOMService
                                     if (db.IsConnected)
                                     {
                                         string aeTitle = MomentumMain.ReadStringFromStream(reader);
-                                        Tuple<ApplicationEntity, string> remote = db.getAE(aeTitle);
+                                        Tuple<ApplicationEntity, string> remote = db.GetEntity(aeTitle);
                                         if (remote != null)
                                         {
                                             new EchoClient(logger, aeTitle, false).Echo(service.myAE, remote.Item1);
 
                                             sAuditEntry = "ECHO_SENT" + aeTitle;
-                                            DGlobals.service.LogDICOMEvent(LogLevel.INFORMATIONAL, sAuditEntry, sAuditEntry, "_AUDIT_ECHO", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                                            DGlobals.service.DLog(LogLevel.Info, sAuditEntry, sAuditEntry, "_AUDIT_ECHO", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                                         }
                                     }
                                     break;
@@ -436,7 +434,7 @@ namespace MomentumDICOMService
                                     bShowMessages = false;
 
                                     sAuditEntry = "CLIENT_LOGOUT" + client.RemoteEndPoint.ToString();
-                                    DGlobals.service.LogDICOMEvent(LogLevel.INFORMATIONAL, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                                    DGlobals.service.DLog(LogLevel.Info, sAuditEntry, sAuditEntry, "_AUDIT_BASE", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                                     return;
                                 }
                         }
@@ -452,12 +450,12 @@ namespace MomentumDICOMService
             catch (SocketException) // This can happen if the client's socket is closed unexpectedly
             {
                 sAuditEntry = "CONN_DROP";
-                DGlobals.service.LogDICOMEvent(LogLevel.ERROR, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                DGlobals.service.DLog(LogLevel.Error, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
             }
             catch (System.Threading.ThreadAbortException)
             {
                 sAuditEntry = "ABORT_THREAD";
-                DGlobals.service.LogDICOMEvent(LogLevel.ERROR, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                DGlobals.service.DLog(LogLevel.Error, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
                 // the thread was aborted, this is intentional, it happens on app close or crash.
                 // the thread is aborted so it doesn't block while waiting for an admin client command.
             }
@@ -469,7 +467,7 @@ namespace MomentumDICOMService
                     stacktrace = stacktrace + "\n" + e.InnerException.ToString();
                 }
                 sAuditEntry = "GENERAL_ERROR : COMMAND_BYTE=" + CommandCode.ToString("X2") + "\n" + stacktrace;
-                DGlobals.service.LogDICOMEvent(LogLevel.ERROR, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                DGlobals.service.DLog(LogLevel.Error, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
             }
         }
         #region Message Window

@@ -68,7 +68,7 @@ namespace MomentumDICOMService
             // be added to the set while it is being walked.
             foreach (var client in this.clients)
             {
-                client.Close();
+                client.Stop();
             }
         }
 
@@ -88,7 +88,7 @@ namespace MomentumDICOMService
                     message = message.Substring(0, MFSocket.CONTENT_MAX_LENGTH);
                 }
 
-                client.Write(message);
+                client.SendMessage(message);
             }
         }
 
@@ -105,7 +105,7 @@ namespace MomentumDICOMService
             try
             {
                 methodName = "LoadAssemblies";
-                DGlobals.service.WriteToDICOMLog(LogLevel.DEBUG, methodName, methodName, "Loading DICOMSharp assemblies...", DICOMEventType.LOAD_ASSEMBLIES, true , null);
+                DGlobals.service.DLog(LogLevel.Debug, methodName, methodName, "Loading DICOMSharp assemblies...", DICOMEventType.LOAD_ASSEMBLIES, true , null);
 
                 while (this.socket.IsBound)
                 {
@@ -135,12 +135,12 @@ namespace MomentumDICOMService
             catch (ThreadAbortException)
             {
                 methodName = "ThreadAbortException";
-                DGlobals.service.WriteToDICOMLog(LogLevel.DEBUG, methodName, methodName, "Administration service stopping", DICOMEventType.ABORT_EXCEPTION, true , null);
+                DGlobals.service.DLog(LogLevel.Debug, methodName, methodName, "Administration service stopping", DICOMEventType.ABORT_EXCEPTION, true , null);
             }
             catch (SocketException e)
             {
                 methodName = string.Format("Error occurred during administration host communication. Error: {0}", e.ErrorCode, "SocketException");
-                DGlobals.service.WriteToDICOMLog(LogLevel.DEBUG, methodName, methodName, "Administration service stopping", DICOMEventType.TCP_COMMUNICATION, true , e);
+                DGlobals.service.DLog(LogLevel.Debug, methodName, methodName, "Administration service stopping", DICOMEventType.TCP_COMMUNICATION, true , e);
             }
         }
 

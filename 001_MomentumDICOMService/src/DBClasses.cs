@@ -17,6 +17,8 @@ namespace MomentumDICOMService
     }
     public class DBUserInfo
     {
+        public const string kDBTableName = "dicom_users";
+
         public string username;
         public string password;
         public string realname;

@@ -11,12 +11,13 @@ using MomentumIPC;
 
 namespace MomentumDICOMService
 {
-    public class DBHelper
+    public partial class DBHelper
     {
         public enum DBType
         {
             MySQL = 1,
             MSSQL = 2,
+            SQLITE = 3,
         }
 
         private DBType _dbType;
@@ -103,12 +104,12 @@ namespace MomentumDICOMService
                 if (bRes)
                 {
                     string dbDetail = string.Format("Successfully connected to Database {0}", dbAddress);
-                    DGlobals.service.WriteToLog(LogLevel.Info, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, null);
+                    DGlobals.service.DLog(LogLevel.Info, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, null);
                 }
                 else
                 {
                     string dbDetail = "Unable to connect to Database";
-                    DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, null);
+                    DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, null);
                 }
             }
             catch (Exception ex)
@@ -119,7 +120,7 @@ namespace MomentumDICOMService
                     detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                 }
                 string dbDetail = string.Format("Error while connecting to Database : {0}", detailLog);
-                DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Connect", DICOMEventType.DATABASE_ERROR, true, ex);
             }
             return bRes;
         }
@@ -144,7 +145,7 @@ namespace MomentumDICOMService
                     detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                 }
                 string dbDetail = string.Format("Error while disconnecting from Database : {0}", detailLog);
-                DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Disconnect", DICOMEventType.DATABASE_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Disconnect", DICOMEventType.DATABASE_ERROR, true, ex);
 
                 try
                 {
@@ -181,7 +182,7 @@ namespace MomentumDICOMService
                     detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                 }
                 string dbDetail = string.Format("Error while checking alive Database : {0}", detailLog);
-                DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::IsAlive", DICOMEventType.DATABASE_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::IsAlive", DICOMEventType.DATABASE_ERROR, true, ex);
             }
 
             return isAlive;
@@ -209,7 +210,7 @@ namespace MomentumDICOMService
                         detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                     }
                     string dbDetail = string.Format("Error while reconnecting Database : {0}", detailLog);
-                    DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Reconnect", DICOMEventType.DATABASE_ERROR, true, ex);
+                    DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Reconnect", DICOMEventType.DATABASE_ERROR, true, ex);
                 }
 
                 if (bRes)
@@ -227,7 +228,7 @@ namespace MomentumDICOMService
                             detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                         }
                         string dbDetail = string.Format("Error while reusing Database : {0}", detailLog);
-                        DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Reconnect", DICOMEventType.DATABASE_ERROR, true, ex);
+                        DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::Reconnect", DICOMEventType.DATABASE_ERROR, true, ex);
                         // A connection that cannot select the database is dropped so IsConnected
                         // does not report it as usable.
                         Disconnect();
@@ -245,17 +246,17 @@ namespace MomentumDICOMService
             if (!IsConnected)
             {
                 string successLog = "No valid DB connection - Reconnecting...";
-                DGlobals.service.WriteToLog(LogLevel.Info, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
+                DGlobals.service.DLog(LogLevel.Info, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
                 bRes = Reconnect();
                 if (bRes)
                 {
                     successLog = "Successfully reconnected to DB";
-                    DGlobals.service.WriteToLog(LogLevel.Info, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
+                    DGlobals.service.DLog(LogLevel.Info, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
                 }
                 else
                 {
                     successLog = "Cannot reconnect to DB - Please check DB Connection";
-                    DGlobals.service.WriteToLog(LogLevel.Error, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
+                    DGlobals.service.DLog(LogLevel.Error, successLog, successLog, "DBHelper::CheckConnection", DICOMEventType.DATABASE_ERROR, true, null);
                 }
             }
             return bRes;
@@ -285,7 +286,7 @@ namespace MomentumDICOMService
                     detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                 }
                 string dbDetail = string.Format("Error using Database : {0}", detailLog);
-                DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::UseDatabase", DICOMEventType.DATABASE_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::UseDatabase", DICOMEventType.DATABASE_ERROR, true, ex);
             }
 
             return bRes;
@@ -316,7 +317,7 @@ namespace MomentumDICOMService
                     detailLog += "\nInner Exception: " + Convert.ToString(ex.InnerException);
                 }
                 string dbDetail = string.Format("Error creating Command with Database : {0}", detailLog);
-                DGlobals.service.WriteToLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::CreateCommand", DICOMEventType.DATABASE_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, dbDetail, dbDetail, "DBHelper::CreateCommand", DICOMEventType.DATABASE_ERROR, true, ex);
             }
 
             // A command is always returned: if reopening or the USE step fails, the error is only

@@ -3,16 +3,10 @@ using PelvoNo;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using DICOMSharp.Network;
-using DICOMSharp.Messaging;
 using DICOMSharp.Data;
 using DICOMSharp.Data.Dictionary;
 using DICOMSharp.Data.Tags;
-using DICOMSharp.Data.TransferSyntaxes;
-using DICOMSharp.Data.UIDs;
-using DICOMSharp.Data.VRs;
-using DICOMSharp.IO;
 using DICOMSharp.Logging;
-using DICOMSharp.Messaging.PDUs;
 
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
@@ -38,15 +32,15 @@ namespace MomentumDICOMService
             bool bSuccess = false;
             // The object is built only while it is null, so an existing DBUtils and its connection
             // are kept across calls.
-            if (momentumTools == null) { momentumTools = new PelvoNo.MomentumTools() { m_DBUtils = new PelvoNo.DBUtils() }; }
+            if (momentumTools == null) { momentumTools = new PelvoNo.MomentumTools() { m_DBUtils = new PelvoNo.Database.DBUtils() }; }
             if (bConnectDB == true) {
-                momentumTools.m_DBUtils.ConnectDB(dbHelper.dbAddress, dbHelper.dbName, dbHelper.dbUserName, dbHelper.dbPassword, dbHelper.dbPort);
-                bSuccess = momentumTools.m_DBUtils.IsConnected();
+                momentumTools.m_DBUtils.SetConnectInfo(dbHelper.dbAddress, dbHelper.dbName, dbHelper.dbUserName, dbHelper.dbPassword, dbHelper.dbPort); momentumTools.m_DBUtils.ConnectDBHelper();
+                bSuccess = momentumTools.m_DBUtils.TestDBConn();
                 // The schema check runs only after the connection is confirmed, so a failed
                 // connect returns false without querying.
                 if (bSuccess)
                 {
-                    bSuccess = momentumTools.m_DBUtils.IsSchemaExist(dbHelper.dbName);
+                    bSuccess = momentumTools.m_DBUtils.VerifyDatabaseExists(dbHelper.dbName) == 1;
                 }
             }
             return bSuccess;
@@ -142,7 +136,7 @@ namespace MomentumDICOMService
         public long TotalSizeKB 
         { 
             get { return lastPurgeTicks; }
-            private set 
+            internal set 
             {
                 lastPurgeTicks = value;    
             }
@@ -153,7 +147,7 @@ namespace MomentumDICOMService
         public long TotalArchiveSizeKB
         {
             get { return lastCheckTicks; }
-            private set
+            internal set
             {
                 lastCheckTicks = value;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+using DICOMSharp;
 using DICOMSharp.Data;
 using DICOMSharp.Data.Elements;
 using DICOMSharp.Data.Tags;
@@ -61,7 +62,7 @@ namespace MomentumDICOMService
                 {
                     momentumTools.m_ObmelorMDPAgentToken = string.Empty;
                 }
-                ObmelorMDPAgentConnection agentConnection = await ObmelorMDPAgentConnection.Initialize("v1",
+                ObmelorMDPAgentConnection agentConnection = await ObmelorMDPAgentConnection.CreateConnectionAsync("v1",
                                                                                                    momentumTools.m_ObmelorMDPAgentKey,
                                                                                                    momentumTools.m_ObmelorMDPAgentSecret,
                                                                                                    momentumTools.m_ObmelorMDPAgentToken,
@@ -73,7 +74,7 @@ namespace MomentumDICOMService
                 // returns with ErrMsg set and no rows, and skips the later fetches. An example
                 // message is "Failed in QueryRetrieveCloud: RetrieveAppointmentsFromCloud",
                 // followed by a newline and RetMessage when one is given.
-                ObmelorMDPAgentRet apptRet = await momentumTools.RetrieveAppointmentsFromCloud(agentConnection);
+                ObmelorMDPAgentRet apptRet = await momentumTools.RefreshObmelorMDPAppointments(agentConnection);
                 if (!(apptRet.Success && (apptRet.Result != null)))
                 {
                     sessionKey = string.Concat(localAeTitle, ": RetrieveAppointmentsFromCloud");
@@ -81,13 +82,13 @@ namespace MomentumDICOMService
                     {
                         sessionKey = $"{sessionKey}\n{apptRet.RetMessage}";
                     }
-                    ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                    DGlobals.service.DLog(LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                     response.Success = true;
                     response.ErrMsg = sessionKey;
                     response.ResponseData = responseData;
                     return response;
                 }
-                ObmelorMDPAgentRet retAgent = await momentumTools.RetrieveOrdersFromCloud(agentConnection);
+                ObmelorMDPAgentRet retAgent = await momentumTools.ObmelorGetOrdersThenable(agentConnection, System.Threading.CancellationToken.None);
                 if (!(retAgent.Success && (retAgent.Result != null)))
                 {
                     sessionKey = string.Concat(localAeTitle, ": RetrieveOrdersFromCloud");
@@ -95,13 +96,13 @@ namespace MomentumDICOMService
                     {
                         sessionKey = $"{sessionKey}\n{retAgent.RetMessage}";
                     }
-                    ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                    DGlobals.service.DLog(LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                     response.Success = true;
                     response.ErrMsg = sessionKey;
                     response.ResponseData = responseData;
                     return response;
                 }
-                ObmelorMDPAgentRet providerRet = await momentumTools.RetrieveProvidersFromCloud(agentConnection);
+                ObmelorMDPAgentRet providerRet = await momentumTools.RefreshObmelorMDPProviders(agentConnection);
                 if (!(providerRet.Success && (providerRet.Result != null)))
                 {
                     sessionKey = string.Concat(localAeTitle, ": RetrieveProvidersFromCloud");
@@ -109,7 +110,7 @@ namespace MomentumDICOMService
                     {
                         sessionKey = $"{sessionKey}\n{providerRet.RetMessage}";
                     }
-                    ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                    DGlobals.service.DLog(LogLevel.Error, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                     response.Success = true;
                     response.ErrMsg = sessionKey;
                     response.ResponseData = responseData;
@@ -168,7 +169,7 @@ namespace MomentumDICOMService
                                         {
                                             sessionKey = string.Concat(sessionKey, "\nOrderID: ", sOrderID);
                                         }
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                        DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                     }
                                     continue;
                                 }
@@ -181,7 +182,7 @@ namespace MomentumDICOMService
                                 {
                                     sessionKey = string.Concat(sessionKey, "\nOrderID: ", sOrderID);
                                 }
-                                ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                 continue;
                             }
                             // Cancelled or rescheduled appointments produce no worklist row. Any
@@ -195,7 +196,7 @@ namespace MomentumDICOMService
                                     {
                                         sessionKey = string.Concat(sessionKey, "\nOrderID: ", sOrderID);
                                     }
-                                    ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                    DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                 }
                             }
                             else
@@ -358,7 +359,7 @@ namespace MomentumDICOMService
                                         if (string.IsNullOrEmpty(sAccn))
                                         {
                                             sessionKey = "Accn Number not determined! No Orders from Cloud";
-                                            ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                            DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                         }
                                     }
                                 }
@@ -367,7 +368,7 @@ namespace MomentumDICOMService
                                     if (string.IsNullOrEmpty(sAccn))
                                     {
                                         sessionKey = "Not A Processable Appointment";
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                        DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                     }
                                 }
                                 // Date and time are joined with a space only when both are
@@ -398,14 +399,14 @@ namespace MomentumDICOMService
                                     {
                                         if (!string.IsNullOrEmpty(sessionKey))
                                         {
-                                            ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                            DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                         }
                                     }
                                 }
                                 if (VerboseLogging)
                                 {
                                     sessionKey = "Processing Acceptable Appointment";
-                                    ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                    DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                 }
                                 remoteAeTitle = "Building Worklist Entry";
                                 Dictionary<uint, object> dictEntry = new Dictionary<uint, object>();
@@ -617,7 +618,7 @@ namespace MomentumDICOMService
                                         string sDetail = string.Concat(segments);
                                         string sSummary = sDetail;
                                         sDetail = string.Concat(sDetail, ":", strData);
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sDetail, sSummary, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                        DGlobals.service.DLog(LogLevel.Info, sDetail, sSummary, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                     }
                                     // A failure here drops only this tag from the row. It is
                                     // logged and the loop goes on with the next tag.
@@ -652,7 +653,7 @@ namespace MomentumDICOMService
                                         string messageuse = "Exception while replacing Element DICOMTags";
                                         string strExceptiondata = ex.Message;
                                         sessionKey = string.Concat(messageuse, strExceptiondata);
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Error, sessionKey, sessionKey, "GetRTRecordJSON", DICOMEventType.SYSTEMEVENT_AGENT, true, ex);
+                                        DGlobals.service.DLog(LogLevel.Error, sessionKey, sessionKey, "GetRTRecordJSON", DICOMEventType.SYSTEMEVENT_AGENT, true, ex);
                                     }
                                 }
                                 // All scheduled procedure step tags go into this one item, so each
@@ -730,7 +731,7 @@ namespace MomentumDICOMService
                                         string sDetail = string.Concat(segments);
                                         string sSummary = sDetail;
                                         sDetail = string.Concat(sDetail, ":", strData);
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sDetail, sSummary, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                        DGlobals.service.DLog(LogLevel.Info, sDetail, sSummary, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                     }
                                     try
                                     {
@@ -756,12 +757,12 @@ namespace MomentumDICOMService
                                         string messageuse = "Exception while replacing newStepList Element DICOMTags";
                                         string strExceptiondata = ex.Message;
                                         sessionKey = string.Concat(messageuse, strExceptiondata);
-                                        ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Error, sessionKey, sessionKey, "GetRTRecordJSON", DICOMEventType.SYSTEMEVENT_AGENT, true, ex);
+                                        DGlobals.service.DLog(LogLevel.Error, sessionKey, sessionKey, "GetRTRecordJSON", DICOMEventType.SYSTEMEVENT_AGENT, true, ex);
                                     }
                                 }
 
                                 sessionKey = string.Concat("Making DICOMRT_Log entry for Patient_ID:: ", sPatientID, " Accession_Number:: ", sAccn);
-                                ResponseMessageHandler.OperationInformation(DGlobals.service, LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
+                                DGlobals.service.DLog(LogLevel.Info, sessionKey, sessionKey, "ObmelorMDPAgent", DICOMEventType.SYSTEMEVENT_AGENT, false, null);
                                 // This key must not already be in dictEntry. Dictionary.Add throws
                                 // on a duplicate key, and the outer catch would then end the
                                 // query.

@@ -5,13 +5,10 @@ using System.Data.Common;
 using System.Linq;
 using PelvoNo.Logging;
 using System.Threading;
-using Path = PelvoNo.Path;
 using System.Collections.Generic;
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.MomentumIPCService;
 using MomentumIPC;
-using PelvoNo.MomentumRPC;
 
 namespace MomentumDICOMService
 {
@@ -44,7 +41,7 @@ namespace MomentumDICOMService
                     // The format string has no placeholder, so the title is always the fixed text
                     // and the exception only travels as the last notification argument.
                     title = string.Format( "DICOM service error", x.ToString() );
-                    DGlobals.service.SendMomentumNotification( LogLevel.Secure, title, title, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
+                    DGlobals.service.DLog( LogLevel.Secure, title, title, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
                     return false;
                 }
 
@@ -58,7 +55,7 @@ namespace MomentumDICOMService
                 catch (Exception x)
                 {
                     title = string.Format( "DICOM service error", x.ToString() );
-                    DGlobals.service.SendMomentumNotification( LogLevel.Secure, title, title, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
+                    DGlobals.service.DLog( LogLevel.Secure, title, title, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
                     return false;
                 }
             }
@@ -77,7 +74,7 @@ namespace MomentumDICOMService
             SetUseSplitFolders(false);
 
             bool exists;
-            bool result = momentumTools.m_DBUtils.CreateDB( dbName, out exists, DBUtils.CreateDBSchemaMode.forceNoBackup, false );
+            bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.Full, false );
 
             SetDefaultSystemConfig();
 
@@ -96,7 +93,7 @@ namespace MomentumDICOMService
             }
 
             bool exists;
-            bool result = momentumTools.m_DBUtils.CreateDB( dbName, out exists, DBUtils.CreateDBSchemaMode.forceNoBackup, false );
+            bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.ImagesOnly, false );
 
             SetDefaultSystemConfig();
 
@@ -115,7 +112,7 @@ namespace MomentumDICOMService
             }
 
             bool exists;
-            bool result = momentumTools.m_DBUtils.CreateDB( dbName, out exists, false );
+            bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.Full, false );
 
             SetDefaultArchiveSystemConfig();
 
@@ -168,7 +165,7 @@ namespace MomentumDICOMService
                     error += Environment.NewLine + "Inner error: " + x.InnerException.ToString();
 
                 string message = string.Format( "DICOM service error: {0}", error );
-                DGlobals.service.SendMomentumNotification( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
+                DGlobals.service.DLog( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
             }
             finally
             {
@@ -213,7 +210,7 @@ namespace MomentumDICOMService
                     error += Environment.NewLine + "Inner error: " + x.InnerException.ToString();
 
                 string message = string.Format( "DICOM service error: {0}", error );
-                DGlobals.service.SendMomentumNotification( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
+                DGlobals.service.DLog( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBError, false, x );
             }
             finally
             {
@@ -243,7 +240,7 @@ namespace MomentumDICOMService
                 if( !CheckDB() || !CheckArchiveDB() )
                     return rval;
 
-                if( dbHelper.IsConnected() )
+                if( dbHelper.IsConnected )
                 {
                     DbDataReader reader = null;
                     try
@@ -253,7 +250,7 @@ namespace MomentumDICOMService
                         reader = dbHelper.CreateCommand( "SELECT * FROM " + DBUserInfo.kDBTableName + " WHERE `login`='" +
                                                          dbHelper.EscapeString( login ) + "'" ).ExecuteReader();
                         if( reader.Read() )
-                            rval = DBUserInfo.CreateFromData( reader );
+                            rval = new DBUserInfo( reader );
                     }
                     catch( Exception x )
                     {
@@ -262,7 +259,7 @@ namespace MomentumDICOMService
                             error += Environment.NewLine + "Inner error: " + x.InnerException.ToString();
 
                         string message = string.Format( "DICOM service error: {0}", error );
-                        DGlobals.service.SendMomentumNotification( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
+                        DGlobals.service.DLog( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
                     }
                     finally
                     {
@@ -302,14 +299,14 @@ namespace MomentumDICOMService
                 if( !CheckDB() || !CheckArchiveDB() )
                     return new List<DBUserInfo>();
 
-                if( dbHelper.IsConnected() )
+                if( dbHelper.IsConnected )
                 {
                     DbDataReader reader = null;
                     try
                     {
                         reader = dbHelper.CreateCommand( "select * from " + DBUserInfo.kDBTableName ).ExecuteReader();
                         while( reader.Read() )
-                            rval.Add( DBUserInfo.CreateFromData( reader ) );
+                            rval.Add( new DBUserInfo( reader ) );
                     }
                     catch( Exception x )
                     {
@@ -318,7 +315,7 @@ namespace MomentumDICOMService
                             error += Environment.NewLine + "Inner error: " + x.InnerException.ToString();
 
                         string message = string.Format( "DICOM service error: {0}", error );
-                        DGlobals.service.SendMomentumNotification( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
+                        DGlobals.service.DLog( LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x );
                     }
                     finally
                     {
@@ -366,7 +363,7 @@ namespace MomentumDICOMService
                     error += Environment.NewLine + "Inner error: " + x.InnerException.ToString();
 
                 string message = string.Format("DICOM service error: {0}", error);
-                DGlobals.service.SendMomentumNotification(LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x);
+                DGlobals.service.DLog(LogLevel.Secure, message, message, "MomentumDICOMService.DICOMDB", DICOMEventType.DICOM_DBBug, false, x);
             }
             finally
             {

@@ -1,7 +1,5 @@
 using DICOMSharp.Network.Connections;
-using PelvoNo.DBHelper;
 using PelvoNo.Logging;
-using PelvoNo.Nonpersistent;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -34,7 +32,7 @@ namespace MomentumDICOMService
                         msg = msg + " - " + ex.InnerException.Message;
                     }
                     String msg2 = "Error inserting dicom user: " + msg;
-                    DGlobals.service.Log(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
+                    DGlobals.service.DLog(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
                 }
             }
         }
@@ -86,7 +84,7 @@ namespace MomentumDICOMService
                         msg = msg + " - " + ex.InnerException.Message;
                     }
                     String msg2 = "Error modifying dicom user: " + msg;
-                    DGlobals.service.Log(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
+                    DGlobals.service.DLog(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
                 }
             }
         }
@@ -113,7 +111,7 @@ namespace MomentumDICOMService
                         msg = msg + " - " + ex.InnerException.Message;
                     }
                     string msg2 = "Error modifying dicom user: " + msg;
-                    DGlobals.service.Log(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
+                    DGlobals.service.DLog(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
                 }
                 if (rdr != null)
                 {
@@ -130,7 +128,7 @@ namespace MomentumDICOMService
             {
                 if (!DGlobals.Settings.loaded)
                     return ret;
-                if (!dbHelper.Connected)
+                if (!dbHelper.IsConnected)
                     return ret;
 
                 DbDataReader rdr = null;
@@ -150,7 +148,7 @@ namespace MomentumDICOMService
                         msg = msg + " - " + ex.InnerException.Message;
                     }
                     String msg2 = "Error getting dicom target: " + msg;
-                    DGlobals.service.Log(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
+                    DGlobals.service.DLog(LogLevel.Error, msg2, msg2, "RemoteMessageBox", MomentumIPC.DICOMEventType.General, false, ex);
                 }
                 if (rdr != null)
                 {

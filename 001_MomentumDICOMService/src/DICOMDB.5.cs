@@ -17,7 +17,7 @@ namespace MomentumDICOMService
                 if (!IsEnabled || !IsConnectionValid())
                     return list;
 
-                if (!dbHelper.IsConnectionExist())
+                if (!dbHelper.IsConnected)
                     return list;
 
                 DbDataReader dr = null;
@@ -25,7 +25,7 @@ namespace MomentumDICOMService
                 {
                     dr = dbHelper.CreateCommand(DB_PARAMS.GTE_ENTITIES).ExecuteReader();
                     while (dr.Read())
-                        list.Add(new Tuple<ApplicationEntity, string>(new ApplicationEntity(DBTypeUtils.GetString(dr[DB_PARAMS.C_ENTITY], true), DBTypeUtils.GetString(dr[DB_PARAMS.C_HOST], true), (ushort)DBTypeUtils.GetInt(dr[DB_PARAMS.C_PORT], 0)), DBTypeUtils.GetString(dr[DB_PARAMS.C_NOTE], true)));
+                        list.Add(new Tuple<ApplicationEntity, string>(new ApplicationEntity(PelvoNo.Database.DBUtils.GetDbString(dr[DB_PARAMS.C_ENTITY], true), PelvoNo.Database.DBUtils.GetDbString(dr[DB_PARAMS.C_HOST], true), (ushort)PelvoNo.Database.DBUtils.GetDbInt(dr[DB_PARAMS.C_PORT], 0)), PelvoNo.Database.DBUtils.GetDbString(dr[DB_PARAMS.C_NOTE], true)));
                 }
                 catch (Exception ex)
                 {
@@ -34,7 +34,7 @@ namespace MomentumDICOMService
                         szError += ", " + ex.InnerException.ToString();
 
                     string szEMailMsg = "Database Error: " + szError;
-                    DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                    DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
                 }
                 if (dr != null)
                     dr.Close();
@@ -51,7 +51,7 @@ namespace MomentumDICOMService
                 if (!IsEnabled || !IsConnectionValid())
                     return counter;
 
-                if (!dbHelper.IsConnectionExist())
+                if (!dbHelper.IsConnected)
                     return counter;
 
                 try
@@ -65,7 +65,7 @@ namespace MomentumDICOMService
                         szError += ", " + ex.InnerException.ToString();
 
                     string szEMailMsg = "Database Error: " + szError;
-                    DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                    DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
                 }
             }
             return (counter);
@@ -86,7 +86,7 @@ namespace MomentumDICOMService
                         szError += ", " + ex.InnerException.ToString();
 
                     string szEMailMsg = "Database Error: " + szError;
-                    DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                    DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace MomentumDICOMService
                         szError += ", " + ex.InnerException.ToString();
 
                     string szEMailMsg = "Database Error: " + szError;
-                    DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                    DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace MomentumDICOMService
                     szError += ", " + ex.InnerException.ToString();
 
                 string szEMailMsg = "Database Error: " + szError;
-                DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
             }
             return size;
         }
@@ -162,7 +162,7 @@ namespace MomentumDICOMService
                     szError += ", " + ex.InnerException.ToString();
 
                 string szEMailMsg = "Database Error: " + szError;
-                DGlobals.service.dqUniversalLogDBError(LogLevel.ERROR, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
+                DGlobals.service.DLog(LogLevel.Error, szEMailMsg, szEMailMsg, "", MomentumIPC.DICOMEventType.DIET_DB_ERROR, true, ex);
             }
             return maxSize;
         }

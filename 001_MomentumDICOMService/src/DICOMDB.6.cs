@@ -1,6 +1,5 @@
 using System;
 using MomentumIPC;
-using PelvoNo.models.Preferences;
 using PelvoNo.Logging;
 using CodeHelpers;
 
@@ -33,7 +32,7 @@ namespace MomentumDICOMService
 
             try
             {
-                object pid = dbHelper.Queryx(StringResources.ReadString(12236) + vistaLookupVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteScalar();
+                object pid = dbHelper.CreateCommand(StringResources.ReadString(12236) + vistaLookupVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteScalar();
                 // ExecuteScalar returns object, so this unbox needs the first query to yield a
                 // 64-bit integer. Null, DBNull or an Int32 throws here and lands in the catch; the
                 // study is then neither created nor updated.
@@ -41,7 +40,7 @@ namespace MomentumDICOMService
                 {
                     // Only reached when the count is zero. The value read here is unboxed as a
                     // 32-bit int below, so the column must come back as Int32.
-                    pid = dbHelper.Queryx(StringResources.ReadString(7114) + defaultVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteScalar();
+                    pid = dbHelper.CreateCommand(StringResources.ReadString(7114) + defaultVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteScalar();
                     if (pid != null)
                     {
                         if (!DBNull.Value.Equals(pid))
@@ -49,7 +48,7 @@ namespace MomentumDICOMService
                             // The statement built from 7321 runs before the descent. If series
                             // processing then fails, that failure is logged inside
                             // ProcessSeriesRecord and does not undo this step.
-                            dbHelper.Queryx(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteNonQuery();
+                            dbHelper.CreateCommand(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(7569) + studyID.ToString()).ExecuteNonQuery();
                             int id = (int)pid;
                             // Work goes down one level at a time: study to series here, series to
                             // image in ProcessSeriesRecord. The same vistaLookup flag is passed so
@@ -67,7 +66,7 @@ namespace MomentumDICOMService
                         + StringResources.ReadString(12307) + vistaLookupVal + StringResources.ReadString(7569) + studyID.ToString()
                         + StringResources.ReadString(12424) + vistaLookupVal + StringResources.ReadString(7569) + studyID.ToString()
                         + StringResources.ReadString(12515) + studyID.ToString();
-                    dbHelper.Queryx(query).ExecuteNonQuery();
+                    dbHelper.CreateCommand(query).ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -83,7 +82,7 @@ namespace MomentumDICOMService
                 // Failures are swallowed after logging, so the caller never learns this record was
                 // skipped. The last flag argument comes from a resource integer and is true only
                 // when that value is non-zero.
-                DGlobals.service.LogItem(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3028) != 0, ex);
+                DGlobals.service.DLog(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3028) != 0, ex);
             }
         }
 
@@ -109,15 +108,15 @@ namespace MomentumDICOMService
 
             try
             {
-                object pid = dbHelper.Queryx(StringResources.ReadString(12613) + vistaLookupVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteScalar();
+                object pid = dbHelper.CreateCommand(StringResources.ReadString(12613) + vistaLookupVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteScalar();
                 // Same rule as at study level: the scalar must be a boxed Int64 or the whole step
                 // is logged and skipped.
                 if ((Int64)pid == 0)
                 {
-                    pid = dbHelper.Queryx(StringResources.ReadString(6958) + defaultVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteScalar();
+                    pid = dbHelper.CreateCommand(StringResources.ReadString(6958) + defaultVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteScalar();
                     if (pid != null && !DBNull.Value.Equals(pid))
                     {
-                        dbHelper.Queryx(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteNonQuery();
+                        dbHelper.CreateCommand(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(7489) + seriesID.ToString()).ExecuteNonQuery();
                         int id = (int)pid;
                         ProcessImageRecord(id, vistaLookup);
                     }
@@ -129,7 +128,7 @@ namespace MomentumDICOMService
                         + StringResources.ReadString(12795) + vistaLookupVal + StringResources.ReadString(7489) + seriesID.ToString()
                         + StringResources.ReadString(12906) + vistaLookupVal + StringResources.ReadString(7489) + seriesID.ToString()
                         + StringResources.ReadString(12995) + seriesID.ToString();
-                    dbHelper.Queryx(query).ExecuteNonQuery();
+                    dbHelper.CreateCommand(query).ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -140,7 +139,7 @@ namespace MomentumDICOMService
                     s += StringResources.ReadString(1207) + ex.InnerException.ToString();
                 }
                 string log = String.Format(StringResources.ReadString(13034), s);
-                DGlobals.service.LogItem(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3108) != 0, ex);
+                DGlobals.service.DLog(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3108) != 0, ex);
             }
         }
 
@@ -165,10 +164,10 @@ namespace MomentumDICOMService
 
             try
             {
-                object pid = dbHelper.Queryx(StringResources.ReadString(13091) + vistaLookupVal + StringResources.ReadString(13158) + imageID.ToString()).ExecuteScalar();
+                object pid = dbHelper.CreateCommand(StringResources.ReadString(13091) + vistaLookupVal + StringResources.ReadString(13158) + imageID.ToString()).ExecuteScalar();
                 if ((Int64)pid == 0)
                 {
-                    dbHelper.Queryx(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(13158) + imageID.ToString()).ExecuteNonQuery();
+                    dbHelper.CreateCommand(StringResources.ReadString(7321) + defaultVal + StringResources.ReadString(13158) + imageID.ToString()).ExecuteNonQuery();
                 }
                 else
                 {
@@ -181,7 +180,7 @@ namespace MomentumDICOMService
                         + StringResources.ReadString(13310) + vistaLookupVal + StringResources.ReadString(13158) + imageID.ToString()
                         + StringResources.ReadString(13401) + vistaLookupVal + StringResources.ReadString(7489) + imageID.ToString()
                         + StringResources.ReadString(13512) + imageID.ToString();
-                    dbHelper.Queryx(query).ExecuteNonQuery();
+                    dbHelper.CreateCommand(query).ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -192,7 +191,7 @@ namespace MomentumDICOMService
                     s += StringResources.ReadString(1207) + ex.InnerException.ToString();
                 }
                 string log = String.Format(StringResources.ReadString(13551), s);
-                DGlobals.service.LogItem(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3204) != 0, ex);
+                DGlobals.service.DLog(LogLevel.CRITICAL, log, log, StringResources.ReadString(2018), DICOMEventType.SUCCESS, ResourceData.ReadInt32(3204) != 0, ex);
             }
         }
         #endregion

@@ -16,7 +16,7 @@ namespace MomentumDICOMService
 		/// Sheds whole studies until the stored size is back under the limit; a failure anywhere is
 		/// logged and ends this pass, so the next call starts over.
 		/// </summary>
-		private void EnforceSizeLimit()
+		internal void EnforceSizeLimit()
 		{
 			long num = InstanceHolder106.Call(this);
 			long maxDBSizeMB = MaxDBSizeMB;

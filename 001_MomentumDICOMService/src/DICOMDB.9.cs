@@ -220,7 +220,7 @@ namespace MomentumDICOMService
 							if (VerboseLogging)
 							{
 								message = StringResources.ReadString(15226);
-								DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3696), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3700), ResourceData.ReadInt32(3704) != 0, null);
+								DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3696), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3700), ResourceData.ReadInt32(3704) != 0, null);
 							}
 							Dictionary<uint, object> row = new Dictionary<uint, object>();
 							object fieldValue = string.Empty;
@@ -241,7 +241,7 @@ namespace MomentumDICOMService
 										if (VerboseLogging)
 										{
 											message = StringResources.ReadString(15328);
-											DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3708), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3712), ResourceData.ReadInt32(3716) != 0, null);
+											DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3708), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3712), ResourceData.ReadInt32(3716) != 0, null);
 										}
 									}
 									else
@@ -285,7 +285,7 @@ namespace MomentumDICOMService
 									string logMessage = string.Concat(entry);
 									string logDetails = logMessage;
 									logMessage = logMessage + StringResources.ReadString(15672) + elementValue;
-									DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3748), logMessage, logDetails, StringResources.ReadString(15689), eventType, ResourceData.ReadInt32(3752) != 0, null);
+									DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3748), logMessage, logDetails, StringResources.ReadString(15689), eventType, ResourceData.ReadInt32(3752) != 0, null);
 								}
 								try
 								{
@@ -309,7 +309,7 @@ namespace MomentumDICOMService
 								catch (Exception ex)
 								{
 									message = StringResources.ReadString(15722) + ex.Message;
-									DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3764), message, message, StringResources.ReadString(5791), processEventType, ResourceData.ReadInt32(3768) != 0, ex);
+									DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3764), message, message, StringResources.ReadString(5791), processEventType, ResourceData.ReadInt32(3768) != 0, ex);
 								}
 							}
 							SQItem sequenceItem = new SQItem(null);
@@ -353,7 +353,7 @@ namespace MomentumDICOMService
 									string logMessage = string.Concat(entry);
 									string logDetails = logMessage;
 									logMessage = logMessage + StringResources.ReadString(15672) + elementValue;
-									DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3808), logMessage, logDetails, StringResources.ReadString(15689), eventType, ResourceData.ReadInt32(3812) != 0, null);
+									DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3808), logMessage, logDetails, StringResources.ReadString(15689), eventType, ResourceData.ReadInt32(3812) != 0, null);
 								}
 								try
 								{
@@ -377,11 +377,11 @@ namespace MomentumDICOMService
 								catch (Exception ex)
 								{
 									message = StringResources.ReadString(15875) + ex.Message;
-									DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3828), message, message, entryTitle, (DICOMEventType)ResourceData.ReadInt32(3832), ResourceData.ReadInt32(3836) != 0, ex);
+									DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3828), message, message, entryTitle, (DICOMEventType)ResourceData.ReadInt32(3832), ResourceData.ReadInt32(3836) != 0, ex);
 								}
 							}
 							message = StringResources.ReadString(15976) + patientId + StringResources.ReadString(16059) + accessionNumber;
-							DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(3840), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3844), ResourceData.ReadInt32(3848) != 0, null);
+							DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(3840), message, message, StringResources.ReadString(15271), (DICOMEventType)ResourceData.ReadInt32(3844), ResourceData.ReadInt32(3848) != 0, null);
 							row.Add(DICOMTags.ScheduledProcedureStepSequence, sequenceItems);
 							qrresponseData.AddResponseRow(row);
 						}
@@ -585,7 +585,7 @@ namespace MomentumDICOMService
 				entry[ResourceData.ReadInt32(4092)] = StringResources.ReadString(17028);
 				entry[ResourceData.ReadInt32(4096)] = query;
 				message = string.Concat(entry);
-				DGlobals.service.LogInfo((LogLevel)ResourceData.ReadInt32(4100), message, details, entryTitle, processEventType, ResourceData.ReadInt32(4104) != 0, ex);
+				DGlobals.service.DLog((LogLevel)ResourceData.ReadInt32(4100), message, details, entryTitle, processEventType, ResourceData.ReadInt32(4104) != 0, ex);
 			}
 			return qrresponseData;
 		}

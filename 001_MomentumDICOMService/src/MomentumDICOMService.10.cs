@@ -46,7 +46,7 @@ namespace MomentumDICOMService
                         string sMess = "Des: excluded file " + fd.Path +
                             " because it modified on " + fd.LastWriteTime +
                             " which is before " + startDT;
-                        LogEventMessage(LogLevel.Info, sMess, sMess, "", DICOMEventType.IMPORT, true, null);
+                        DLog(LogLevel.Info, sMess, sMess, "", DICOMEventType.ImagesImporting, true, null);
                     }
                 }
                 if (bProcDerFile)
@@ -117,13 +117,13 @@ namespace MomentumDICOMService
                 B4AftFolders = "After";
             }
             sMess = StringResources.ReadString(29593) + B4AftFolders + StringResources.ReadString(29666) + newInboundPath;
-            LogEventMessage(LogLevel.Info, sMess, sMess, isFromDSKs ? StringResources.ReadString(22118) : StringResources.ReadString(24494), DICOMEventType.IMPORT, true, null);
+            DLog(LogLevel.Info, sMess, sMess, isFromDSKs ? StringResources.ReadString(22118) : StringResources.ReadString(24494), DICOMEventType.ImagesImporting, true, null);
             DirectoryInfo di = new DirectoryInfo(newInboundPath);
             // A missing folder is logged as a warning and no import is attempted.
             if (!di.Exists)
             {
                 sMess = StringResources.ReadString(29701);
-                LogEventMessage(LogLevel.Warning, sMess, sMess, isFromDSKs ? StringResources.ReadString(22118) : StringResources.ReadString(24494), DICOMEventType.IMPORT, true, null);
+                DLog(LogLevel.Warning, sMess, sMess, isFromDSKs ? StringResources.ReadString(22118) : StringResources.ReadString(24494), DICOMEventType.ImagesImporting, true, null);
             }
             else
             {
@@ -139,11 +139,11 @@ namespace MomentumDICOMService
                 }
                 else if (isFromDSKs)
                 {
-                    FileUtil.AddFilesFromDirectory(this, di, StartDT, ref bw, StoreReceivedImage);
+                    ParseAndLoadImagesFromDirectoryRecursively(di, StartDT, ref bw, StoreReceivedImage);
                 }
-                else FileUtil.AddFilesFromDirectory(this, di, StartDT, ref bw, ReceiveImage);
+                else ParseAndLoadImagesFromDirectoryRecursively(di, StartDT, ref bw, ReceiveImage);
                 sMess = StringResources.ReadString(29742) + B4AftFolders + " new growth, directory available. ";
-                LogEventMessage(LogLevel.Info, sMess, sMess, isFromDSKs ? StringResources.ReadString(21926) : StringResources.ReadString(21865), DICOMEventType.IMPORT, true, null);
+                DLog(LogLevel.Info, sMess, sMess, isFromDSKs ? StringResources.ReadString(21926) : StringResources.ReadString(21865), DICOMEventType.ImagesImporting, true, null);
             }
         }
     }

@@ -7,28 +7,17 @@ using LogicNP.CryptoLicensing;
 using DICOMSharp.Logging;
 using DICOMSharp.Network;
 using DICOMSharp.Network.Workers;
-using DICOMSharp.Network.Workers.FileStorage;
 using DICOMSharp.Data;
 using DICOMSharp.Data.Tags;
-using DICOMSharp.Network.Workers.Query;
 using PelvoNo;
-using PelvoNo.Utilities;
-using DICOMSharp.Data.Identifier;
 using PelvoNo.Logging;
-using DICOMSharp.Data.Identifier.Queriable;
-using DICOMSharp.Network.Workers.Query.Match;
-using DICOMSharp.Network.Workers.Query.Match.Factories;
-using DICOMSharp.Network.Associations;
 using MomentumIPC;
-using DICOMSharp.Network.Workers.Archive;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 using System.Net.Mail;
-using DICOMSharp.Data.Tags.VR;
 using System.Security.Cryptography;
 using DICOMSharp;
 using System.Xml.Serialization;
-using PelvoNo.Dicom;
 using MomentumDICOMService;
 using LogLevel = PelvoNo.Logging.LogLevel;
 
@@ -101,15 +90,13 @@ namespace MomentumDICOMService
                     if (!renamedData.ParseFile(renamedFilename, true, logListener))
                     {
                         message = String.Concat(ipAddress, Resources.UnableToParseFile, renamedFilename);
-                        MDLogger.LogToLogger(
-                            this,
-                            LogLevel.Error,
+                        DLog(LogLevel.Error,
                             message,
                             message,
                             Resources.ProgressType,
-                            DICOMEventType.DICOMImageProcessed,
+                            DICOMEventType.PersistImage,
                             false,
-                            MDLogger.DICOMListenerLogEndpoints());
+                            null);
                         return;
                     }
                 }
@@ -118,15 +105,13 @@ namespace MomentumDICOMService
                     // If the move fails, nothing is stored and the partial file stays where it
                     // was.
                     message = String.Concat(ipAddress, Resources.UnableToRenameFile, absoluteFilename);
-                    MDLogger.LogToLogger(
-                        this,
-                        LogLevel.Error,
+                    DLog(LogLevel.Error,
                         message,
                         message,
                         Resources.ProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
-                        MDLogger.DICOMListenerLogEndpoints());
+                        null);
                     return;
                 }
             }
@@ -145,15 +130,13 @@ namespace MomentumDICOMService
                 if (!renamedData.Elements.ContainsKey(DICOMTags.PixelData) && !storeMetadata)
                 {
                     message = ipAddress + noPixelDataMessage;
-                    MDLogger.LogToLogger(
-                        this,
-                        LogLevel.Warning,
+                    DLog(LogLevel.Warning,
                         message,
                         message,
                         Resources.ProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
-                        MDLogger.DICOMListenerLogEndpoints());
+                        null);
                 }
                 else
                 {
@@ -167,21 +150,19 @@ namespace MomentumDICOMService
                         {
                             message += Resources.BlankPatientNameAndId;
                         }
-                        MDLogger.LogToLogger(
-                            this,
-                            LogLevel.Error,
+                        DLog(LogLevel.Error,
                             message,
                             message,
                             Resources.ProgressType,
-                            DICOMEventType.DICOMImageProcessed,
+                            DICOMEventType.PersistImage,
                             false,
-                            MDLogger.DICOMListenerLogEndpoints());
+                            null);
                     }
                     else if (_DICOMListener.VerboseLogging)
                     {
                         // A successful store is logged only when verbose logging is on. Failures
                         // are always logged.
-                        LogLevel level = LogLevel.Information;
+                        LogLevel level = LogLevel.Info;
                         message = String.Concat(ipAddress, Resources.StoredImage, setFilename);
                         // A blank name and ID that the database accepted still gets stored, but
                         // the log level is raised to Warning.
@@ -190,15 +171,13 @@ namespace MomentumDICOMService
                             level = LogLevel.Warning;
                             message += Resources.BlankPatientNameAndIdAccepted;
                         }
-                        MDLogger.LogToLogger(
-                            this,
-                            level,
+                        DLog(level,
                             message,
                             message,
                             overwrite ? Resources.OverwriteProgressType : Resources.StoreProgressType,
-                            DICOMEventType.DICOMImageProcessed,
+                            DICOMEventType.PersistImage,
                             false,
-                            MDLogger.DICOMListenerLogEndpoints());
+                            null);
                     }
                 }
 
@@ -209,13 +188,11 @@ namespace MomentumDICOMService
                 catch (Exception ex)
                 {
                     message = String.Concat(ipAddress, Resources.UnableToDeleteFile, renamedFilename, Resources.FromAddress, ex.Message);
-                    MDLogger.LogToLogger(
-                        this,
-                        LogLevel.Error,
+                    DLog(LogLevel.Error,
                         message,
                         message,
                         Resources.ProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
                         ex);
                 }
@@ -226,15 +203,13 @@ namespace MomentumDICOMService
                 if (!data.Elements.ContainsKey(DICOMTags.PixelData) && !storeMetadata)
                 {
                     message = ipAddress + noPixelDataMessage;
-                    MDLogger.LogToLogger(
-                        this,
-                        LogLevel.Warning,
+                    DLog(LogLevel.Warning,
                         message,
                         message,
                         Resources.ProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
-                        MDLogger.DICOMListenerLogEndpoints());
+                        null);
                     // Returning here keeps an image without pixel data out of the database.
                     return;
                 }
@@ -249,36 +224,32 @@ namespace MomentumDICOMService
                     {
                         message += Resources.BlankPatientNameAndId;
                     }
-                    MDLogger.LogToLogger(
-                        this,
-                        LogLevel.Error,
+                    DLog(LogLevel.Error,
                         message,
                         message,
                         Resources.ProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
-                        MDLogger.DICOMListenerLogEndpoints());
+                        null);
                     return;
                 }
 
                 if (_DICOMListener.VerboseLogging)
                 {
-                    LogLevel level = LogLevel.Information;
+                    LogLevel level = LogLevel.Info;
                     message = String.Concat(ipAddress, Resources.StoredImage, setFilename);
                     if (blankPatientInfo)
                     {
                         level = LogLevel.Warning;
                         message += Resources.BlankPatientNameAndIdAccepted;
                     }
-                    MDLogger.LogToLogger(
-                        this,
-                        level,
+                    DLog(level,
                         message,
                         message,
                         overwrite ? Resources.OverwriteProgressType : Resources.StoreProgressType,
-                        DICOMEventType.DICOMImageProcessed,
+                        DICOMEventType.PersistImage,
                         false,
-                        MDLogger.DICOMListenerLogEndpoints());
+                        null);
                 }
             }
         }

@@ -1,10 +1,7 @@
 using DICOMSharp.Network.Connections;
 using DICOMSharp.Network.QueryRetrieve;
 using Microsoft.Threading;
-using MomentumDICOMService.IPC;
 using MomentumIPC;
-using PelvoNo.CMC;
-using PelvoNo.CMC.API;
 using PelvoNo.Logging;
 using System;
 using System.IO;
@@ -26,26 +23,26 @@ namespace MomentumDICOMService
 			DICOMEventType momentumDICOMEventType;
 			if (request.level == 2)
 			{
-				momentumDICOMEventType = DICOMEventType.MWL_QUERY;
+				momentumDICOMEventType = DICOMEventType.CFindMWLRQ;
 			}
 			else
 			{
-				momentumDICOMEventType = DICOMEventType.DC_QUERY;
+				momentumDICOMEventType = DICOMEventType.CFindQRRQ;
 			}
 			if (request.level == 2)
 			{
 				logMsg = string.Concat(connection.NetConnection.ip.ToString(), " - CFind requested");
-				TransactionLog.AddACMOMEntry(this, LogLevel.INFO, logMsg, logMsg, "DICOMQR", DICOMEventType.MWL_QUERY, true, null);
+				DLog(LogLevel.Info, logMsg, logMsg, "DICOMQR", DICOMEventType.CFindMWLRQ, true, null);
 			}
 			else
 			{
 				logMsg = string.Concat(connection.NetConnection.ip.ToString(), " - CFind requested");
-				TransactionLog.AddACMOMEntry(this, LogLevel.DEBUG, logMsg, logMsg, "DICOMQR", DICOMEventType.DC_QUERY, true, null);
+				DLog(LogLevel.Debug, logMsg, logMsg, "DICOMQR", DICOMEventType.CFindQRRQ, true, null);
 			}
 			if (request.level == 2 && !isQueryDisabled)
 			{
 				logMsg = string.Concat(connection.NetConnection.ip.ToString(), " - CFind requested, discussion test mode");
-				TransactionLog.AddACMOMEntry(this, LogLevel.DEBUG, logMsg, logMsg, "DICOMQR", DICOMEventType.MWL_QUERY, true, null);
+				DLog(LogLevel.Debug, logMsg, logMsg, "DICOMQR", DICOMEventType.CFindMWLRQ, true, null);
 				return request.GenerateResponse();
 			}
 			if (enableNotification && obmelorMdpLicensed)
@@ -55,37 +52,37 @@ namespace MomentumDICOMService
 					// This flag is set to true before every call and only read after it, so the
 					// external result is returned only if the extension call clears it; if it
 					// stays set, the request falls through to the error log and an empty response.
-					db.momentumTools.m_ObmelorMDPLicenseMissingIDs = bool.Parse("true");
-					db.momentumTools.m_ObmelorMDPAgentBaseUrl = obmelorAgentBaseUrl;
-					db.momentumTools.m_ObmelorMDPAgentKey = obmelorAgentKey;
-					db.momentumTools.m_ObmelorMDPAgentSecret = obmelorAgentSecret;
-					db.momentumTools.m_bObmelorMDPOverrideIDs = obmelorOverrideIds;
+					Database.momentumTools.m_ObmelorMDPLicenseMissingIDs = bool.Parse("true");
+					Database.momentumTools.m_ObmelorMDPAgentBaseUrl = obmelorAgentBaseUrl;
+					Database.momentumTools.m_ObmelorMDPAgentKey = obmelorAgentKey;
+					Database.momentumTools.m_ObmelorMDPAgentSecret = obmelorAgentSecret;
+					Database.momentumTools.m_bObmelorMDPOverrideIDs = obmelorOverrideIds;
 					// Once the expiry has passed, the cached token is cleared both here and on the
 					// shared tools, so the next call has to get a new one. While the token is
 					// still valid, it is copied across only when the tools have lost theirs.
 					if (DateTime.Now > obmelorAgentTokenExpiration)
 					{
 						obmelorAgentToken = string.Empty;
-						db.momentumTools.m_ObmelorMDPAgentToken = string.Empty;
+						Database.momentumTools.m_ObmelorMDPAgentToken = string.Empty;
 						obmelorAgentTokenExpiration = DateTime.MinValue;
-						db.momentumTools.m_ObmelorMDPAgentTokenExpiration = DateTime.MinValue;
+						Database.momentumTools.m_ObmelorMDPAgentTokenExpiration = DateTime.MinValue;
 					}
-					else if (string.IsNullOrEmpty(db.momentumTools.m_ObmelorMDPAgentToken) && !(string.IsNullOrEmpty(obmelorAgentToken)))
+					else if (string.IsNullOrEmpty(Database.momentumTools.m_ObmelorMDPAgentToken) && !(string.IsNullOrEmpty(obmelorAgentToken)))
 					{
-						db.momentumTools.m_ObmelorMDPAgentToken = obmelorAgentToken;
-						db.momentumTools.m_ObmelorMDPAgentTokenExpiration = obmelorAgentTokenExpiration;
+						Database.momentumTools.m_ObmelorMDPAgentToken = obmelorAgentToken;
+						Database.momentumTools.m_ObmelorMDPAgentTokenExpiration = obmelorAgentTokenExpiration;
 					}
 					// Practice and department IDs are filled in only when both are empty, so IDs
 					// the tools already hold are never replaced by the configured ones.
-					if (string.IsNullOrEmpty(db.momentumTools.m_ObmelorMDPPracticeId) && string.IsNullOrEmpty(db.momentumTools.m_ObmelorMDPDepartmentId))
+					if (string.IsNullOrEmpty(Database.momentumTools.m_ObmelorMDPPracticeId) && string.IsNullOrEmpty(Database.momentumTools.m_ObmelorMDPDepartmentId))
 					{
-						db.momentumTools.m_ObmelorMDPPracticeId = obmelorPracticeId;
-						db.momentumTools.m_ObmelorMDPDepartmentId = obmelorDepartmentId;
+						Database.momentumTools.m_ObmelorMDPPracticeId = obmelorPracticeId;
+						Database.momentumTools.m_ObmelorMDPDepartmentId = obmelorDepartmentId;
 					}
 					// AsyncPump.Run blocks this DICOM handler thread until the asynchronous query
 					// finishes.
-					QRResponseRet res = AsyncPump.Run(() => db.CFindQueryForObmelorMDPExtension(request, db.momentumTools.m_ObmelorMDPPracticeId, db.momentumTools.m_ObmelorMDPDepartmentId));
-					if (res.Success && !db.momentumTools.m_ObmelorMDPLicenseMissingIDs)
+					QRResponseRet res = AsyncPump.Run(() => Database.QueryRetrieveCloud(request, "", Database.momentumTools.m_InstitutionName, 0));
+					if (res.Success && !Database.momentumTools.m_ObmelorMDPLicenseMissingIDs)
 					{
 						return res.ResponseData;
 					}
@@ -98,7 +95,7 @@ namespace MomentumDICOMService
 				{
 					logMsg = "RECIEVED INCOMING C-FIND BUT BASE URL NOT SET";
 				}
-				else if (db.momentumTools.m_ObmelorMDPLicenseMissingIDs)
+				else if (Database.momentumTools.m_ObmelorMDPLicenseMissingIDs)
 				{
 					logMsg = "RECIEVED INCOMING C-FIND BUT CANNOT MATCH UP BASE URL TO DP KEY";
 				}
@@ -107,27 +104,27 @@ namespace MomentumDICOMService
 					logMsg = errMsg;
 				}
 				logMsg = string.Concat(logMsg, ", USING WORKSPACE CONFIGURATION");
-				TransactionLog.AddACMOMEntry(this, LogLevel.ERROR, logMsg, logMsg, "DICOMTools", DICOMEventType.FHIR_ERROR, true, null);
+				DLog(LogLevel.Error, logMsg, logMsg, "DICOMTools", DICOMEventType.FHIR_ERROR, true, null);
 				return request.GenerateResponse();
 			}
-			return db.QueryRetrieveHandler(request, true, momentumDICOMEventType);
+			return Database.GetQRResponse(request, true, momentumDICOMEventType);
 		}
 		private QRResponseData HandleMoveRequest(DICOMConnection connection, QRRequestData request)
 		{
 			string logMsg = string.Concat(connection.NetConnection.ip.ToString(), " - CMove requested");
-			TransactionLog.AddACMOMEntry(this, LogLevel.DEBUG, logMsg, logMsg, "DICOMQR", DICOMEventType.DC_QUERY, true, null);
-			return db.QueryRetrieveHandler(request, true, DICOMEventType.DC_QUERY);
+			DLog(LogLevel.Debug, logMsg, logMsg, "DICOMQR", DICOMEventType.CFindQRRQ, true, null);
+			return Database.GetQRResponse(request, true, DICOMEventType.CFindQRRQ);
 		}
 		private QRResponseData HandleGetRequest(DICOMConnection connection, QRRequestData request)
 		{
 			string logMsg = string.Concat(connection.NetConnection.ip.ToString(), " - CGet requested");
-			TransactionLog.AddACMOMEntry(this, LogLevel.DEBUG, logMsg, logMsg, "DICOMQR", DICOMEventType.DC_QUERY, true, null);
-			return db.QueryRetrieveHandler(request, true, DICOMEventType.DC_QUERY);
+			DLog(LogLevel.Debug, logMsg, logMsg, "DICOMQR", DICOMEventType.CFindQRRQ, true, null);
+			return Database.GetQRResponse(request, true, DICOMEventType.CFindQRRQ);
 		}
 
 		private ApplicationEntity FindApplicationEntity(string defaultAETitle)
 		{
-			return (ApplicationEntity)db.ExtractActualDicomService(defaultAETitle);
+			return Database.GetEntity(defaultAETitle).Item1;
 		}
 
 		/// <summary>
@@ -146,7 +143,7 @@ namespace MomentumDICOMService
 				catch (Exception ex)
 				{
 					string infoMsg = "のの FATAL ERROR: Failed to create the executing directory " + exeFolder + " -- error was " + ex.ToString();
-					TransactionLog.AddACMOMEntry(this, LogLevel.ERROR, infoMsg, infoMsg, "MomentumDICOMService", DICOMEventType.GENERAL, true, null);
+					DLog(LogLevel.Error, infoMsg, infoMsg, "MomentumDICOMService", DICOMEventType.General, true, null);
 					exeFolder = string.Empty;
 				}
 			}
@@ -164,12 +161,12 @@ namespace MomentumDICOMService
 			{
 				if (!eventSenderInitialized)
 				{
-					eventSender = IPCEventSender<DICOMServiceIPCEvent<IPCCommandResponse>>.GetInstance(NativeDICOMQueryRetrieveManager.DICOMServiceIPCSenderHandleName);
+					eventSender = new IPCEventSender<DICOMServiceIPCEvent<IPCCommandResponse>>(IPCGlobals.DICOMServiceIPCEventPipeName);
 					if ((!(eventSender == null)))
 					{
-						eventSender.OnMonitorUpdate += OnAgentStatusChanged;
-						eventSender.OnEventReceived += OnEventReceived;
-						eventSender.OnMonitorException += OnEventException;
+						eventSender.OnClientConnectedChanged += OnAgentStatusChanged;
+						eventSender.OnReceived += OnEventReceived;
+						eventSender.OnException += OnEventException;
 						eventSenderInitialized = true;
 					}
 				}
@@ -177,7 +174,7 @@ namespace MomentumDICOMService
 				// enough for this to return true.
 				if (eventSenderInitialized && eventSender != null)
 				{
-					eventSenderConnected = eventSender.IsMonitoring;
+					eventSenderConnected = eventSender.Start();
 				}
 				else
 				{
@@ -191,12 +188,12 @@ namespace MomentumDICOMService
 		private void OnEventReceived(object src, IPCEventReceivedArgs<DICOMServiceIPCEvent<IPCCommandResponse>> e)
 		{
 			string debugMsg = "Momentum DICOM Service Extension received command ";
-			string e233BMsg = string.Concat(debugMsg, e.Message.Response.ToString(), " with detail ", e.Message.Details);
-			if (e.Message.Response == IPCCommandResponse.IPC_COMMAND_SUCCESS)
+			string e233BMsg = string.Concat(debugMsg, e.Message.CommandResponse.Success.ToString(), " with detail ", e.Message.CommandResponse.ErrorMsg);
+			if (e.Message.CommandResponse.Success)
 			{
 				log.Debug(e233BMsg);
 			}
-			else if (e.Message.Response == IPCCommandResponse.IPC_COMMAND_FAILED)
+			else if (!e.Message.CommandResponse.Success)
 			{
 				log.Warn(e233BMsg);
 			}
@@ -206,15 +203,15 @@ namespace MomentumDICOMService
 			}
 			// Details are logged a second time at the same level as the response; any response
 			// that is neither success nor failure is logged as Info.
-			if (!string.IsNullOrEmpty(e.Message.Details))
+			if (!string.IsNullOrEmpty(e.Message.CommandResponse.ErrorMsg))
 			{
-				string informMsg = string.Concat(debugMsg, " QR service received other information ", e.Message.Details);
-				if (e.Message.Response == IPCCommandResponse.IPC_COMMAND_SUCCESS)
+				string informMsg = string.Concat(debugMsg, " QR service received other information ", e.Message.CommandResponse.ErrorMsg);
+				if (e.Message.CommandResponse.Success)
 				{
 					log.Debug(informMsg);
 					return;
 				}
-				if (e.Message.Response == IPCCommandResponse.IPC_COMMAND_FAILED)
+				if (!e.Message.CommandResponse.Success)
 				{
 					log.Warn(informMsg);
 					return;
@@ -246,7 +243,7 @@ namespace MomentumDICOMService
 			{
 				if (eventSenderInitialized && eventSender != null)
 				{
-					eventSender.StopMonitoring();
+					eventSender.Stop();
 				}
 				eventSenderConnected = false;
 			}
@@ -261,7 +258,7 @@ namespace MomentumDICOMService
 			{
 				if (commandReceiverInitialized && commandReceiver != null)
 				{
-					commandReceiver.StopReceiving();
+					commandReceiver.Stop();
 				}
 				commandReceiverConnected = false;
 			}

@@ -7,13 +7,9 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
 using DICOMSharp;
-using DICOMSharp.Network.DICOMImage;
 using DICOMSharp.Network.QueryRetrieve;
-using DICOMSharp.Network.DICOMPrint;
 using DICOMSharp.Data;
 using DICOMSharp.Network;
-using DICOMSharp.Helper;
-using DICOMSharp.Network.Verification;
 using DICOMSharp.Util;
 using System.Configuration.Install;
 using MomentumIPC;
@@ -41,15 +37,16 @@ namespace MomentumDICOMService
 
                 if (!commandReceiverInitialized)
                 {
-                    commandReceiver = new IPCEventReceiver<DICOMServiceIPCCommand>(Globals.IPCEventCategory + "_" + Globals.IPC_DICOM_SERVICE_FILTER);
-                    commandReceiver.Message += new EventHandler<IPCEventReceivedArgs<DICOMServiceIPCCommand>>(OnCommandReceived);
-                    commandReceiver.MessageError += new EventHandler<Tuple<bool, string>>(OnCommandCompleted);
-                    commandReceiver.MessageException += new EventHandler<IPCEventExceptionArgs>(OnIpcEventException);
+                    commandReceiver = new IPCEventReceiver<DICOMServiceIPCCommand>(IPCGlobals.DICOMServiceIPCCommandPipeName);
+                    commandReceiver.OnReceived += new EventHandler<IPCEventReceivedArgs<DICOMServiceIPCCommand>>(OnCommandReceived);
+                    commandReceiver.OnConnectedChanged += new EventHandler<Tuple<bool, string>>(OnCommandCompleted);
+                    commandReceiver.OnException += new EventHandler<IPCEventExceptionArgs>(OnIpcEventException);
                     commandReceiverInitialized = true;
+                    commandReceiver.Start();
                 }
                 // Once the receiver exists, later calls only report whether it is subscribed. They
                 // never try to build it again.
-                return commandReceiver.Subscribed;
+                return commandReceiver.Connected;
             }
             finally
             {
@@ -67,7 +64,7 @@ namespace MomentumDICOMService
             string strSource = "IPCPluginCommandReceiver_MessageError: " + (e.Item1 ? "Subscribed" : "NotSubscribed");
 
             // note that the MomentumService may not be running. We don't want to error on this.
-            PelvoNo.Constants.Globals.LogEvent(this, PelvoNo.Logging.LogLevel.DEBUG, strMsg, strMsg, strSource, DICOMEventType.LOG_ENTRY, true, null);
+            DLog(PelvoNo.Logging.LogLevel.Debug, strMsg, strMsg, strSource, DICOMEventType.LOG_ENTRY, true, null);
         }
 
         private void OnIpcEventException(object sender, IPCEventExceptionArgs e)
@@ -79,7 +76,7 @@ namespace MomentumDICOMService
             string strMsg = "IPCPluginCommandReceiver exception: " + e.msg + Globals.HEADER_CHAR + e.ex.Message;
 
             // log exception and send to the server as an event
-            PelvoNo.Constants.Globals.LogEvent(this, PelvoNo.Logging.LogLevel.WARN, strMsg, strMsg, "IPCPluginCommandReceiver_MessageException", DICOMEventType.LOG_ENTRY, true, e.ex);
+            DLog(PelvoNo.Logging.LogLevel.Warning, strMsg, strMsg, "IPCPluginCommandReceiver_MessageException", DICOMEventType.LOG_ENTRY, true, e.ex);
         }
 
         /// Received a IPC command from the plugin.
@@ -105,7 +102,7 @@ namespace MomentumDICOMService
                     strMsg += ex.InnerException.Message;
 
                 // log exception and send to the server as an event
-                PelvoNo.Constants.Globals.LogEvent(this, PelvoNo.Logging.LogLevel.ERROR, strMsg, strMsg, "IPCPluginCommandReceiver_Message", DICOMEventType.LOG_ENTRY, true, ex);
+                DLog(PelvoNo.Logging.LogLevel.Error, strMsg, strMsg, "IPCPluginCommandReceiver_Message", DICOMEventType.LOG_ENTRY, true, ex);
             }
         }
 
@@ -134,18 +131,11 @@ namespace MomentumDICOMService
             DICOMServiceIPCEvent<IPCCommandResponse> dicomSvcEvent;
             // The success flag sets both the event id and the event-type text, so these two always
             // agree.
-            DICOMEventType dicomEvent = success ? DICOMEventType.SUCCESS : DICOMEventType.ERROR;
+            DICOMEventType dicomEvent = success ? DICOMEventType.SUCCESS : DICOMEventType.Error;
             string strMsg = success ? Globals.IPC_EVENT_SUCCESS : Globals.IPC_EVENT_ERROR;
 
-            dicomSvcEvent = new DICOMServiceIPCEvent<IPCCommandResponse>(
-                                eventDate: DateTime.Now,
-                                category: IPCEventType.DICOM_SERVICE_RESPONSE,
-                                eventId: dicomEvent,
-                                eventType: strMsg,
-                                plugin_md5: pluginMd5,
-                                msg: msg,
-                                ex: null,
-                                message: new IPCCommandResponse()
+            dicomSvcEvent = DICOMServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(DateTime.Now, IPCEventType.CommandResponse, dicomEvent, strMsg, msg, msg, null,
+                                new IPCCommandResponse()
                                 {
                                     CommandType = commandType,
                                     Success = success,
@@ -157,12 +147,12 @@ namespace MomentumDICOMService
                                 });
 
             // send response
-            if (!eventSender.SendMessage(dicomSvcEvent))
+            if (eventSender.PushEvent(dicomSvcEvent))
             {
                 string strError = "Failed to send IPC command response";
                 // Channel details are added only when the sender reported a last error message.
                 // Otherwise a fixed note is appended.
-                if (String.IsNullOrEmpty(eventSender.LastErrorMessage))
+                if (String.IsNullOrEmpty(eventSender.LastExceptionMessage))
                     strError += " (no error details)";
                 else
                 {
@@ -171,9 +161,9 @@ namespace MomentumDICOMService
                     strExceptionMsgs[1] = Globals.IPC_CHANNEL_FAILURE;
                     // The sender's exception list is reduced for PHI before it is written to the
                     // log.
-                    strExceptionMsgs[2] = Globals.StringArrayToStringPHIReduction(eventSender.Exceptions.ToArray());
+                    strExceptionMsgs[2] = Globals.StringArrayToStringPHIReduction(new[] { eventSender.LastExceptionMessage });
                     strExceptionMsgs[3] = Globals.HEADER_CHAR.ToString();
-                    strExceptionMsgs[4] = eventSender.LastErrorMessage;
+                    strExceptionMsgs[4] = eventSender.LastExceptionMessage;
                     strError = String.Concat(strExceptionMsgs);
                 }
 
@@ -189,9 +179,9 @@ namespace MomentumDICOMService
             // cut before the header character.
             if (PelvoNo.Constants.Globals.ErrorLog.Lines.Any())
             {
-                LogLevel logLevel = LogLevel.ERROR;
+                LogLevel logLevel = LogLevel.Error;
                 if (bLevelTrace)
-                    logLevel = LogLevel.TRACE;
+                    logLevel = LogLevel.Trace;
 
                 int index;
                 string strLineMessage;
@@ -238,9 +228,9 @@ namespace MomentumDICOMService
                         EventLogEntryType eventEntryType;
                         // Only ERROR and WARN map to their own entry types. TRACE and any other
                         // level are written as Information.
-                        if (logLevel == LogLevel.ERROR)
+                        if (logLevel == LogLevel.Error)
                             eventEntryType = EventLogEntryType.Error;
-                        else if (logLevel == LogLevel.WARN)
+                        else if (logLevel == LogLevel.Warning)
                             eventEntryType = EventLogEntryType.Warning;
                         else
                             eventEntryType = EventLogEntryType.Information;
@@ -250,7 +240,7 @@ namespace MomentumDICOMService
                     }
 
                     // send error event to remote device
-                    PelvoNo.Constants.Globals.LogEvent(this, logLevel, logLine.Text, logLine.TextNoPHI, strLineMessage, DICOMEventType.LOG_ENTRY, bLogEntry, logLine.Ex);
+                    DLog(logLevel, logLine.Text, logLine.TextNoPHI, strLineMessage, DICOMEventType.LOG_ENTRY, bLogEntry, logLine.Ex);
                 }
 
                 // Clear out the error list
@@ -267,7 +257,7 @@ namespace MomentumDICOMService
                 else
                 {
                     // send error event to remote device
-                    PelvoNo.Constants.Globals.LogEvent(this, LogLevel.ERROR, PelvoNo.Constants.Globals.strLastErrorMessage, PelvoNo.Constants.Globals.strLastErrorMessage, "DumpErrorLogData()", DICOMEventType.LOG_ENTRY, bLogEntry, null);
+                    DLog(LogLevel.Error, PelvoNo.Constants.Globals.strLastErrorMessage, PelvoNo.Constants.Globals.strLastErrorMessage, "DumpErrorLogData()", DICOMEventType.LOG_ENTRY, bLogEntry, null);
                 }
             }
 
@@ -290,7 +280,7 @@ namespace MomentumDICOMService
         /// Informs the User to stop the service properly
         void LogStartup()
         {
-            LogWarn("Please Stop the Service before Images load");
+            DLog(LogLevel.Warning, "Please Stop the Service before Images load", "Please Stop the Service before Images load");
         }
         #endregion
 

@@ -10,10 +10,8 @@ using log4net.Appender;
 using log4net.Config;
 using Newtonsoft.Json.Linq;
 
-using PelvoNo.DB;
 using PelvoNo.Logging;
 using PelvoNo.Licensing;
-using PelvoNo.HTTP;
 using PelvoNo;
 using MomentumIPC;
 
@@ -25,7 +23,7 @@ namespace MomentumDICOMService
         {
             CryptoLicenseRet cryptoRet;
 
-            bool ret = CryptoLicensing.ValidateLicense(MomentumDICOMServiceData.Default.WebServiceHostPublic, out cryptoRet, MomentumDICOMServiceData.Default.LicenseHostname, MomentumDICOMServiceData.Default.LicenseIPAddress != 0, MomentumDICOMServiceData.Default.NeverCheckLicense != 0, MomentumDICOMServiceData.Default.ConfigurationID > 0);
+            bool ret = CryptoLicenseTools.CheckLicense(false, out cryptoRet);
 
             // Set on every call, success or failure, so the fallback decision below always
             // reflects this attempt.
@@ -51,7 +49,7 @@ namespace MomentumDICOMService
                 if (isScheduled)
                 {
                     string msg = "Unable to access/verify license via our web server. Server will now run using Free Edition mode.";
-                    DICOMEvents.LogEvent(this, LogLevel.Information, msg, msg, "Valid: 0", DICOMEventType.LICENSING, true, LogNotification.SEND_NONE);
+                    DLog(LogLevel.Info, msg, msg, "Valid: 0", DICOMEventType.LICENSING, true);
                 }
             }
 
@@ -60,7 +58,7 @@ namespace MomentumDICOMService
             if (isLicensed && ret)
             {
                 string result = "License server is now available. Restart this application to use normal licensing (non Free Edition) functionality.";
-                DICOMEvents.LogEvent(this, LogLevel.Information, result, result, "Valid: 1", DICOMEventType.LICENSING, true, LogNotification.SEND_NONE);
+                DLog(LogLevel.Info, result, result, "Valid: 1", DICOMEventType.LICENSING, true);
             }
             // True only when validation failed because the web server could not be reached, so the
             // next successful check can report that full licensing needs a restart.
@@ -139,7 +137,7 @@ namespace MomentumDICOMService
             // just the prefix when nothing is licensed.
             string start = "Your license includes: ";
             string str = start + msg;
-            DICOMEvents.LogEvent(this, LogLevel.Information, str, str, "Valid: 1", DICOMEventType.LICENSING, true, LogNotification.SEND_NONE);
+            DLog(LogLevel.Info, str, str, "Valid: 1", DICOMEventType.LICENSING, true);
         }
 
         public void TestStart(string[] args)

@@ -12,12 +12,9 @@ using System.ComponentModel;
 using MomentumIPC;
 using PelvoNo;
 using PelvoNo.Logging;
-using DICOMSharp.Dictionary;
-using DICOMSharp.Messaging;
 using DICOMSharp.Network;
 using LogicNP.CryptoLicensing;
 using Newtonsoft.Json.Linq;
-using PelvoNo.Exceptions;
 using System.Net.Sockets;
 using System.Data.SqlClient;
 using MySql.Data.MySqlClient;
@@ -32,7 +29,7 @@ namespace MomentumDICOMService
             // The cast assumes the worker always sets a LogRecord as its result.
             LogRecord result = (LogRecord)e.Result;
 
-            string logTitle = Consts.SERVICE_NAME;
+            string logTitle = PelvoNo.Constants.Globals.conDICOMServiceName;
 
             // Notify tells an internal database run apart from a database storage cleaning run. It
             // picks the log title, the event text prefix and the DICOMEventType below.
@@ -50,7 +47,7 @@ namespace MomentumDICOMService
             if (e.Cancelled)
             {
                 logMessage = logTitle + " - " + Momentum.Strs.aborted;
-                logLevel = LogLevel.Warn;
+                logLevel = LogLevel.Warning;
             }
             else if (result.Visible)
             {
@@ -63,13 +60,13 @@ namespace MomentumDICOMService
                 logLevel = LogLevel.Info;
             }
 
-            Log.log(this, logLevel, logMessage, logMessage, result.Notify ? Momentum.Strs.internalDatabase + " : " + logMessage : Momentum.Strs.databaseStorageCleaner + " : " + logMessage, result.Notify ? DICOMEventType.internalDatabaseCleaner : DICOMEventType.databaseStorageCleaner, true, null);
+            DLog(logLevel, logMessage, logMessage, result.Notify ? Momentum.Strs.internalDatabase + " : " + logMessage : Momentum.Strs.databaseStorageCleaner + " : " + logMessage, result.Notify ? DICOMEventType.internalDatabaseCleaner : DICOMEventType.databaseStorageCleaner, true, null);
 
             // Only a pending cleanUpDatabase command is answered and cleared. A pending command of
             // any other type stays in place for its own handler.
             if (pendingCommand != null)
             {
-                if (pendingCommand.type == IPCCommandType.cleanUpDatabase)
+                if (pendingCommand.CommandType == IPCCommandType.cleanUpDatabase)
                 {
                     SendCommandResponse(IPCCommandType.cleanUpDatabase, result.Visible, result.Notify, "", "", "", "", "", "");
                     pendingCommand = null;
@@ -91,9 +88,9 @@ namespace MomentumDICOMService
                     {
 
                         logMessage = logTitle + " - Storage file cleaner is busy";
-                        logLevel = LogLevel.Warn;
+                        logLevel = LogLevel.Warning;
 
-                        Log.log(this, logLevel, logMessage, logMessage, logTitle + " : " + logMessage, DICOMEventType.databaseStorageCleaner, true, null);
+                        DLog(logLevel, logMessage, logMessage, logTitle + " : " + logMessage, DICOMEventType.databaseStorageCleaner, true, null);
                     }
                 }
             }
@@ -112,7 +109,7 @@ namespace MomentumDICOMService
 
             try
             {
-                dbBack.create(dbType,
+                dbBack.SetDBConnectionParams(dbType,
                               dbAddress,
                               dbUserName,
                               dbPassword,
@@ -125,10 +122,10 @@ namespace MomentumDICOMService
                     // attachToDatabase works on whatever dbBack was last created with. On success
                     // dbPort keeps the port that answered, so later use of dbPort refers to the
                     // live instance rather than the configured one.
-                    if (dbPort == DBHelper.LegacyMySQLPort)             // We are using legacy port
+                    if (dbPort == conOldDBPort)             // We are using legacy port
                     {
-                        dbPort = DBHelper.DefaultMySQLPort;     // Try to attach to database running on default port
-                        dbBack.create(dbType,
+                        dbPort = conMariaDBPort;     // Try to attach to database running on default port
+                        dbBack.SetDBConnectionParams(dbType,
                                       dbAddress,
                                       dbUserName,
                                       dbPassword,
@@ -138,17 +135,17 @@ namespace MomentumDICOMService
                         if (Database.attachToDatabase(false))         // Try to attach to database running on default port, but don't create new database if not found
                         {
                             logMessage = "Detected operational database instance running on default port.";
-                            Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on default port.", DICOMEventType.none, true, null);
+                            DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on default port.", DICOMEventType.None, true, null);
 
                             // The warning must reach the database before startup continues.
-                            Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                            FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                         }
                         else
                         {
-                            dbPort = DBHelper.LegacyMySQLPort2;      // Try to attach to database running on legacy port 2
+                            dbPort = conNewDBPort;      // Try to attach to database running on legacy port 2
 
-                            dbBack.create(dbType,
+                            dbBack.SetDBConnectionParams(dbType,
                                           dbAddress,
                                           dbUserName,
                                           dbPassword,
@@ -158,9 +155,9 @@ namespace MomentumDICOMService
                             if (Database.attachToDatabase(false))          // Try to attach to database running on legacy port 2, but don't create new database if not found
                             {
                                 logMessage = "Detected operational database instance running on legacy port 2.";
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on legacy port 2.", DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on legacy port 2.", DICOMEventType.None, true, null);
 
-                                Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                                FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                             }
                             else
@@ -172,15 +169,15 @@ namespace MomentumDICOMService
                                 setMax = true;
 
                                 logMessage = "Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort;
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.None, true, null);
 
                             }
                         }
                     }
-                    else if (dbPort == DBHelper.DefaultMySQLPort)        // We are using default port
+                    else if (dbPort == conMariaDBPort)        // We are using default port
                     {
-                        dbPort = DBHelper.LegacyMySQLPort;                // Try to attach to db running on legacy port
-                        dbBack.create(dbType,
+                        dbPort = conOldDBPort;                // Try to attach to db running on legacy port
+                        dbBack.SetDBConnectionParams(dbType,
                                       dbAddress,
                                       dbUserName,
                                       dbPassword,
@@ -190,16 +187,16 @@ namespace MomentumDICOMService
                         if (Database.attachToDatabase(false))        // Try to attach to database running on legacy port, but don't create new database if not found
                         {
                             logMessage = "Detected operational database instance running on legacy port.";
-                            Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on the legacy port.", DICOMEventType.none, true, null);
+                            DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on the legacy port.", DICOMEventType.None, true, null);
 
-                            Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                            FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                         }
                         else
                         {
-                            dbPort = DBHelper.LegacyMySQLPort2;   // Try to attach to DB running on legacy port2
+                            dbPort = conNewDBPort;   // Try to attach to DB running on legacy port2
 
-                            dbBack.create(dbType,
+                            dbBack.SetDBConnectionParams(dbType,
                                           dbAddress,
                                           dbUserName,
                                           dbPassword,
@@ -209,9 +206,9 @@ namespace MomentumDICOMService
                             if (Database.attachToDatabase(false))              // Try to attach to database running on legacy port 2, but don't create new database if not found
                             {
                                 logMessage = "Detected operational database instance running on legacy port 2.";
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on legacy port 2.", DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on legacy port 2.", DICOMEventType.None, true, null);
 
-                                Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                                FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                             }
                             else
@@ -222,15 +219,15 @@ namespace MomentumDICOMService
                                 setMax = true;
 
                                 logMessage = "Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort;
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.None, true, null);
 
                             }
                         }
                     }
-                    else if (dbPort == DBHelper.LegacyMySQLPort2)       // We are using legacy port 2 
+                    else if (dbPort == conNewDBPort)       // We are using legacy port 2 
                     {
-                        dbPort = DBHelper.LegacyMySQLPort;              // Try to attach to db running on legacy port
-                        dbBack.create(dbType,
+                        dbPort = conOldDBPort;              // Try to attach to db running on legacy port
+                        dbBack.SetDBConnectionParams(dbType,
                                       dbAddress,
                                       dbUserName,
                                       dbPassword,
@@ -240,16 +237,16 @@ namespace MomentumDICOMService
                         if (Database.attachToDatabase(false))        // Try to attach to database running on legacy port, but don't create new database if not found
                         {
                             logMessage = "Detected operational database instance running on legacy port.";
-                            Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on the legacy port.", DICOMEventType.none, true, null);
+                            DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on the legacy port.", DICOMEventType.None, true, null);
 
-                            Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                            FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                         }
                         else
                         {
-                            dbPort = DBHelper.DefaultMySQLPort;  // Try to attach to DB running on default port
+                            dbPort = conMariaDBPort;  // Try to attach to DB running on default port
 
-                            dbBack.create(dbType,
+                            dbBack.SetDBConnectionParams(dbType,
                                           dbAddress,
                                           dbUserName,
                                           dbPassword,
@@ -259,9 +256,9 @@ namespace MomentumDICOMService
                             if (Database.attachToDatabase(false))              // Try to attach to database running on default port, but don't create new database if not found
                             {
                                 logMessage = "Detected operational database instance running on default port.";
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Detected operational database instance running on the default port.", DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Detected operational database instance running on the default port.", DICOMEventType.None, true, null);
 
-                                Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
+                                FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written to the database before we continue
 
                             }
                             else
@@ -272,7 +269,7 @@ namespace MomentumDICOMService
                                 setMax = true;
 
                                 logMessage = "Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort;
-                                Log.log(this, LogLevel.Warn, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.none, true, null);
+                                DLog(LogLevel.Warning, logMessage, logMessage, "Warning : Unable find operational DB instance on default port. Please configure Momentum with the correct parameters. Using configured port: " + dbConfiguredPort, DICOMEventType.None, true, null);
 
                             }
                         }
@@ -286,7 +283,7 @@ namespace MomentumDICOMService
 
                 logMessage = "Cannot connect to database. Service terminated. Check service installation or database configuration. Error: " + ex.Message;
 
-                Log.log(this, LogLevel.Error, logMessage, logMessage, logMessage, DICOMEventType.dbConnectionFailed, true, null);
+                DLog(LogLevel.Error, logMessage, logMessage, logMessage, DICOMEventType.dbConnectionFailed, true, null);
             }
 
             return setMax;
@@ -299,6 +296,7 @@ namespace MomentumDICOMService
             Boolean OK = ThreadPool.QueueUserWorkItem(new WaitCallback((a) =>
             {
                 ipcDisabled = false;
+                InitializeService(args);
 
             }));
 
@@ -314,11 +312,11 @@ namespace MomentumDICOMService
 
             string logMessage = "Shutting down service.";
 
-            Log.log(this, LogLevel.Info, logMessage, logMessage, logMessage, DICOMEventType.serviceShutdown, true, null);
+            DLog(LogLevel.Info, logMessage, logMessage, logMessage, DICOMEventType.DICOM_SYS_Stopping, true, null);
 
             // The shutdown entry is flushed before the database is detached at the end of this
             // method. The log is written to the database, so it needs the connection.
-            Log.writeLog(this);        // Log function is normally delayed few seconds - we have to wait for the log to be written before we continue
+            FlushErrorLog();        // Log function is normally delayed few seconds - we have to wait for the log to be written before we continue
 
             // Each step below tolerates a part that startup never created. That is why the
             // listener, the administration service and dbBack are null-checked.
@@ -330,11 +328,11 @@ namespace MomentumDICOMService
                 _DICOMListener.StopListening();
 
             if (administrationService != null)
-                administrationService.StopImageFileMonitorService();
+                administrationService.Stop();
 
             // The database is detached last, because the steps above may still log to it.
             if (dbBack != null)
-                dbBack.detachDatabase();
+                dbBack.Disconnect();
         }
 
 

@@ -1,9 +1,6 @@
 using DICOMSharp.Network.Connections;
 using DICOMSharp.Network.Workers;
 using log4net;
-using MomentumDICOMService.Infrastructure.Database;
-using MomentumDICOMService.Infrastructure.Exceptions;
-using MomentumDICOMService.Models;
 using PelvoNo;
 using System;
 using System.ServiceProcess;
@@ -63,14 +60,14 @@ namespace MomentumDICOMService
 
             string strAETitle = "";
             MomentumTools.Util.ReadStringValueFromConfig(section, configFilename, "AETitle", ref strAETitle, "",  true);
-            AEExtender.SetAETitle(myAE, strAETitle);
+            myAE.Title = strAETitle;
 
 
             int port = 0;
             MomentumTools.Util.ReadIntegerValueFromConfig(section, configFilename, "Port", ref port, 105);
             // The port is narrowed to ushort, so a configured value above 65535 wraps; for example
             // 65641 becomes 105.
-            AEExtender.SetPort(myAE, (ushort)port);
+            myAE.Port = (ushort)port;
             MomentumTools.Util.ReadStringValueFromConfig(section, configFilename, "ImageStoragePath", ref m_ImageStoragePath, "", true);
 
             MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "EnableListening", ref enableListening, true);
@@ -164,12 +161,12 @@ namespace MomentumDICOMService
             }
 
 
-            if (!String.IsNullOrEmpty(AEExtender.GetAETitle(myAE)))
+            if (!String.IsNullOrEmpty(myAE.Title))
             {
-                MomentumTools.Util.SaveStringValueToConfig(section, configFilename, "AETitle", AEExtender.GetAETitle(myAE));
+                MomentumTools.Util.SaveStringValueToConfig(section, configFilename, "AETitle", myAE.Title);
             }
 
-            MomentumTools.Util.SaveIntegerValueToConfig(section, configFilename, "Port", AEExtender.GetPort(myAE));
+            MomentumTools.Util.SaveIntegerValueToConfig(section, configFilename, "Port", myAE.Port);
             if (!String.IsNullOrEmpty(m_ImageStoragePath))
             {
                 MomentumTools.Util.SaveStringValueToConfig(section, configFilename, "ImageStoragePath", m_ImageStoragePath);

@@ -3,12 +3,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using DICOMSharp.Network.Workers;
 using DICOMSharp.Network.Connections;
-using DICOMSharp.Network.Workers.Transcoding;
-using DICOMSharp.Network.Contexts.Transfers;
 using PelvoNo;
 using PelvoNo.Logging;
-using PelvoNo.Processing;
-using PelvoNo.Configuration;
 using MomentumIPC;
 using Newtonsoft.Json;
 using System.ServiceProcess;
@@ -40,12 +36,12 @@ namespace MomentumDICOMService
             catch (Exception e)
             {
                 Message = "MomentumDICOMService::ReflectSettings::AE Title::" + e.Message;
-                logMessage(LogLevel.EXCEPTION, Message, Message, "", DICOMEventType.Error, false, e);
+                DLog(LogLevel.Exception, Message, Message, "", DICOMEventType.Error, false, e);
             }
 
             // The backup connection is reset before TryConnectDatabase so the check and the setup
             // below start from a fresh connection rather than a stale session.
-            dbBack.resetConnection();
+            dbBack.Reconnect();
 
             if (TryConnectDatabase())
             {
@@ -62,41 +58,41 @@ namespace MomentumDICOMService
                     // The port is included so a connection failure can be traced to the configured
                     // endpoint; the method returns without touching the listener.
                     Message = "MomentumDICOMService::ReflectSettings::CONFIG::DBERROR::" + dbPort + "-" + e.Message;
-                    logMessage(LogLevel.EXCEPTION, Message, Message, "", DICOMEventType.Error, false, e);
+                    DLog(LogLevel.Exception, Message, Message, "", DICOMEventType.Error, false, e);
 
-                    db.resetConnection();
+                    dbBack.Reconnect();
                     return;
                 }
             }
 
             if (changeOccurred)
             {
-                logMessage(LogLevel.INFORMATIONAL, "Change detected configuration!", "Change detected configuration!", "", DICOMEventType.DatabaseConnection, false, null);
+                DLog(LogLevel.Info, "Change detected configuration!", "Change detected configuration!", "", DICOMEventType.DatabaseConnection, false, null);
                 try
                 {
                     // The primary connection is built from the backup's connection string, so it
                     // reuses whatever setupMySQLConnection resolved there.
-                    db.setupMySQLConnection(dbBack.ConnectionString, dbName);
+                    dbBack.setupMySQLConnection(dbBack.ConnectionString, dbName);
                 }
                 catch (Exception e)
                 {
                     Message = "MomentumDICOMService::ReflectSettings::CONFIG::dbName::" + e.Message;
-                    logMessage(LogLevel.EXCEPTION, Message, Message, "", DICOMEventType.Error, false, e);
-                    db.resetConnection();
+                    DLog(LogLevel.Exception, Message, Message, "", DICOMEventType.Error, false, e);
+                    dbBack.Reconnect();
                     return;
                 }
                 // The primary connection is reset right after setup, before isConfigurationSet is
                 // queried below.
-                db.resetConnection();
+                dbBack.Reconnect();
 
                 // -- actually listen
                 if (enableListening)
                 {
                     // Unfortunately, startListening() will just return if we are not configured, so we need to test that before attempting
-                    if (!db.isConfigurationSet())
+                    if (!dbBack.isConfigurationSet())
                     {
                         Message = "Unable to start listening, database not properly configured";
-                        logMessage(LogLevel.INFORMATIONAL, Message, Message, "", DICOMEventType.DatabaseConnection, false, null);
+                        DLog(LogLevel.Info, Message, Message, "", DICOMEventType.DatabaseConnection, false, null);
                         return;
                     }
 
@@ -109,7 +105,7 @@ namespace MomentumDICOMService
                     catch (Exception e)
                     {
                         string newMessage = "MomentumDICOMService::ReflectSettings::START LISTEN::" + myAE.AE_Port + "::Message::" + e.Message;
-                        logMessage(LogLevel.EXCEPTION, newMessage, newMessage, "", DICOMEventType.Error, false, e);
+                        DLog(LogLevel.Exception, newMessage, newMessage, "", DICOMEventType.Error, false, e);
                     }
                 }
             }
@@ -118,7 +114,7 @@ namespace MomentumDICOMService
                 // This branch runs whenever no change was detected, not only when enableListening
                 // is false.
                 Message = "Listening option is currently disabled";
-                logMessage(LogLevel.DEBUG, Message, Message, "", DICOMEventType.Configuration, true, null);
+                DLog(LogLevel.Debug, Message, Message, "", DICOMEventType.Configuration, true, null);
 
             }
         }
@@ -142,7 +138,7 @@ namespace MomentumDICOMService
             if (!string.IsNullOrEmpty(notification))
             {
                 string Message = "Current settings: " + notification;
-                logMessage(LogLevel.INFORMATIONAL, Message, Message, "Configuration", DICOMEventType.Configuration, false, null);
+                DLog(LogLevel.Info, Message, Message, "Configuration", DICOMEventType.Configuration, false, null);
             }
         }
 
@@ -234,7 +230,7 @@ namespace MomentumDICOMService
             {
                 try
                 {
-                    administrationService.SendData(logMe);
+                    administrationService.SendMessage(logMe);
                 }
                 catch (Exception ex)
                 {

@@ -21,7 +21,7 @@ namespace MomentumDICOMService
     public partial class MomentumDICOMService : ServiceBase
     {
         #region LOGGING
-        public void DLog(LogLevel logLvl, string fullMsg, string fullMsgNoPHI, string shortMsg = "", DICOMEventType dcmEventType = DICOMEventType.UNKNOWN, bool bLogToDB = true, Exception excep = null)
+        public void DLog(LogLevel logLvl, string fullMsg, string fullMsgNoPHI, string shortMsg = "", DICOMEventType dcmEventType = DICOMEventType.Unknown, bool bLogToDB = true, Exception excep = null)
         {
             string eventlogMsg;
 
@@ -58,20 +58,20 @@ namespace MomentumDICOMService
                     ipcEventType = IPCEventType.VERBOSE;
                     ipcLogLevel = DICOMSharp.Logging.LogLevel.VERBOSE;
                     break;
-                case LogLevel.INFO:
-                    ipcEventType = IPCEventType.INFORMATION;
+                case LogLevel.Info:
+                    ipcEventType = IPCEventType.Info;
                     ipcLogLevel = DICOMSharp.Logging.LogLevel.INFO;
                     break;
-                case LogLevel.WARNING:
-                    ipcEventType = IPCEventType.WARNING;
+                case LogLevel.Warning:
+                    ipcEventType = IPCEventType.Warning;
                     ipcLogLevel = DICOMSharp.Logging.LogLevel.WARNING;
                     break;
                 case LogLevel.FATAL:
-                    ipcEventType = IPCEventType.ERROR;
+                    ipcEventType = IPCEventType.Error;
                     ipcLogLevel = DICOMSharp.Logging.LogLevel.ERROR;
                     break;
                 default:
-                    ipcEventType = IPCEventType.UNKNOWN;
+                    ipcEventType = IPCEventType.Unknown;
                     ipcLogLevel = DICOMSharp.Logging.LogLevel.INFO;
                     break;
             }
@@ -90,11 +90,11 @@ namespace MomentumDICOMService
                     EventLogEntryType eventLogEntryType;
                     // The levels are compared by their integer value, so the mapping depends on
                     // the two enums keeping the same numbering.
-                    if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.INFO)
+                    if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Info)
                     {
                         eventLogEntryType = EventLogEntryType.Information;
                     }
-                    else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.WARNING)
+                    else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Warning)
                     {
                         eventLogEntryType = EventLogEntryType.Warning;
                     }
@@ -119,11 +119,11 @@ namespace MomentumDICOMService
             else
             {
                 EventLogEntryType eventLogEntryType;
-                if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.INFO)
+                if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Info)
                 {
                     eventLogEntryType = EventLogEntryType.Information;
                 }
-                else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.WARNING)
+                else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Warning)
                 {
                     eventLogEntryType = EventLogEntryType.Warning;
                 }
@@ -160,7 +160,7 @@ namespace MomentumDICOMService
                 {
                     //don't allow an element to have a DICOMEventType of anything but UNKNOWN unless
                     //the UI knows it's associated with a certain pipe
-                    if (dcmEventType == DICOMEventType.UNKNOWN)
+                    if (dcmEventType == DICOMEventType.Unknown)
                     {
                         // An explicit event type from the caller is kept; only UNKNOWN is resolved
                         // through the short-message map, and a short message not in the map stays
@@ -228,7 +228,7 @@ namespace MomentumDICOMService
                             }
                         }
 
-                        if (!Database.momentumTools.m_DBUtils.InsertLog(utcDateTime, ipcEventType, dcmEventType, shortMsg,
+                        if (!Database.momentumTools.m_DBUtils.PushToDICOMLogBuffer(utcDateTime, ipcEventType, dcmEventType, shortMsg,
                             fullMsg, fullMsgNoPHI, ExceptionOrInnermostException))
                         {
                             // The retry notice passes bLogToDB false, so this nested call never
@@ -252,11 +252,11 @@ namespace MomentumDICOMService
                         // With no listener the PHI-free message has already been written above, so
                         // it is written again only when a listener exists.
                         EventLogEntryType eventLogEntryType;
-                        if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.INFO)
+                        if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Info)
                         {
                             eventLogEntryType = EventLogEntryType.Information;
                         }
-                        else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.WARNING)
+                        else if ((int)logLvl == (int)PelvoNo.Logging.LogLevel.Warning)
                         {
                             eventLogEntryType = EventLogEntryType.Warning;
                         }
@@ -301,11 +301,11 @@ namespace MomentumDICOMService
                     return false;
                 }
 
-                var ret = eventSender.SendLogResult(dateTime, ipcEventType, dcmEventType, shortMsg,
-                                    longMessage, longMessageNoPHI, excep, LogSource.SERVICE);
+                var ret = eventSender.PushEvent(DICOMServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(dateTime, ipcEventType, dcmEventType, shortMsg,
+                                    longMessage, longMessageNoPHI, excep));
 
-                // A null result is treated as a failed send and recorded in the log4net log.
-                if (ret == null)
+                // A failed push is recorded in the log4net log.
+                if (ret)
                 {
                     log.Error("Unable to send logResult: " + JsonConvert.SerializeObject(ret));
                     return false;

@@ -15,10 +15,10 @@ namespace MomentumDICOMService
 		/// </summary>
 		private void OnAssociateRequest(DICOMConnection connection)
 		{
-			Log(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " (" + connection.RemoteIPAddress + ")", "Connection Opened", "", DICOMEventType.CONNECTION_OPENED, true, null);
+			DLog(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " (" + connection.RemoteIPAddress + ")", "Connection Opened", "", DICOMEventType.AssociateRQ, true, null);
 			if (!Database.ValidLicenseLoaded)
 			{
-				Log(LogLevel.Error, "Not licensed", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.CONNECTION_REJECTED, true, null);
+				DLog(LogLevel.Error, "Not licensed", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.AssociateRJ, true, null);
 				connection.SendAssociateRJ(AssociateRJResults.RejectedPermanent, AssociateRJSources.ULProviderPresentationQ, AssociateRJReasons.NoReasonGiven);
 				return;
 			}
@@ -28,7 +28,7 @@ namespace MomentumDICOMService
 				// if we are checking the CalledAE, our AEtitle MUST match the called AE, or IN COMING connections will fail
 				if (connection.CalledAETitle.Trim() != myAE.AETitle.Trim())
 				{
-					Log(LogLevel.Info, "Mismatched AETItle " + connection.CalledAETitle.Trim() + "!=" + myAE.AETitle.Trim(), "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.CONNECTION_REJECTED, true, null);
+					DLog(LogLevel.Info, "Mismatched AETItle " + connection.CalledAETitle.Trim() + "!=" + myAE.AETitle.Trim(), "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.AssociateRJ, true, null);
 					connection.SendAssociateRJ(AssociateRJResults.RejectedPermanent, AssociateRJSources.ULServicePresentation, AssociateRJReasons.CalledNotRecognized);
 					return;
 				}
@@ -53,19 +53,19 @@ namespace MomentumDICOMService
 					// matches here.
 					if (connection.CallingAE.AETitle.Trim() != whiteListEntry.Item1.AETitle)
 					{
-						Log(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " (" + connection.RemoteIPAddress + ") : IP White List Rejected : " + whiteListEntry.Item1.AETitle + ")", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.CONNECTION_REJECTED, true, null);
+						DLog(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " (" + connection.RemoteIPAddress + ") : IP White List Rejected : " + whiteListEntry.Item1.AETitle + ")", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.AssociateRJ, true, null);
 						connection.SendAssociateRJ(AssociateRJResults.RejectedPermanent, AssociateRJSources.ULServicePresentation, AssociateRJReasons.NoReasonGiven);
 						return;
 					}
 
 					connection.SendAssociateAC();
-					Log(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " : Sent associate response", "Connection Accepted", "", DICOMEventType.CONNECTION_ACCEPTED, true, null);
+					DLog(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " : Sent associate response", "Connection Accepted", "", DICOMEventType.AssociateAC, true, null);
 					return;
 				}
 
 				// Reached when no whitelist entry exists for the sender's IP, so unknown addresses
 				// are rejected regardless of their title.
-				Log(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " : IP White List Rejected (" + connection.RemoteIPAddress + ")", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.CONNECTION_REJECTED, true, null);
+				DLog(LogLevel.Info, connection.CallingAE.AETitle.Trim() + " : IP White List Rejected (" + connection.RemoteIPAddress + ")", "Unfortunately the DICOM Service is in a state that it cannot handle your request. Please check with your system administrator", "", DICOMEventType.AssociateRJ, true, null);
 				connection.SendAssociateRJ(AssociateRJResults.RejectedPermanent, AssociateRJSources.ULServicePresentation, AssociateRJReasons.NoReasonGiven);
 			}
 		}

@@ -9,10 +9,8 @@ using DICOMSharp.Network.Connections;
 using DICOMSharp.Network.Workers;
 using DICOMSharp.Util;
 using PelvoNo.Logging;
-using PelvoNo.Logging.Loggers;
 using MomentumIPC;
 using System.ComponentModel;
-using PelvoNo.StateMachines;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 
@@ -27,7 +25,7 @@ namespace MomentumDICOMService
         private void HandleStoreRequest(DICOMConnection connection, DICOMData data)
         {
             string msg = connection.GetAssociation().GetCallingAETitle() + " : Instance received";
-            WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_RECEIVED_IMAGE, false);
+            DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRQ, false);
 
             try
             {
@@ -38,7 +36,7 @@ namespace MomentumDICOMService
                 {
                     string contents = "No pixel data";
                     msg = connection.GetAssociation().GetCallingAETitle() + " : Ignored image - " + contents;
-                    WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_CORRUPT_IMAGE, false);
+                    DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRSPError, false);
 
                     connection.SendResponseMessage(CommandStatus.WARNING);
                     return;
@@ -57,16 +55,16 @@ namespace MomentumDICOMService
                 // SavePath. A failed save skips the upload entirely.
                 if (data.Save(SavePath, logListener))
                 {
-                    if (Database.UploadImage(data, SavePath, out bool blankPatient, false, false, false))
+                    if (Database.StoreImage(data, SavePath, out bool blankPatient, false, false, false))
                     {
-                        LogLevel level = LogLevel.Log;
+                        LogLevel level = LogLevel.Info;
                         msg = connection.GetAssociation().GetCallingAETitle() + " : Image Processed";
                         if (blankPatient && _DICOMListener.VerboseLogging)
                         {
                             level = LogLevel.Warning;
                             msg = msg + " with blank patient name or ID";
                         }
-                        WriteLine(this, level, msg, msg, "", DICOMEventType.DICOM_RECEIVED_IMAGE, false);
+                        DLog(level, msg, msg, "", DICOMEventType.CStoreRQ, false);
                         connection.SendResponseMessage(CommandStatus.SUCCESS);
                     }
                     else
@@ -76,7 +74,7 @@ namespace MomentumDICOMService
                         {
                             msg = msg + " - blank patient name or ID not accepted";
                         }
-                        WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_CORRUPT_IMAGE, false);
+                        DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRSPError, false);
 
                         // Only a blank patient refused by the database config gets ERROR. Every
                         // other upload failure gets WARNING.
@@ -93,7 +91,7 @@ namespace MomentumDICOMService
                 else
                 {
                     msg = connection.GetAssociation().GetCallingAETitle() + " : Failed to Save " + SavePath;
-                    WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_CORRUPT_IMAGE, false);
+                    DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRSPError, false);
 
                     connection.SendResponseMessage(CommandStatus.WARNING);
                 }
@@ -103,7 +101,7 @@ namespace MomentumDICOMService
                 // Any exception still answers with WARNING, so the sender is not left without a
                 // reply.
                 msg = connection.GetAssociation().GetCallingAETitle() + " : Failed to Save " + e.ToString();
-                WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_FAILED, false);
+                DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRSPError, false);
                 connection.SendResponseMessage(CommandStatus.WARNING);
             }
         }
@@ -124,7 +122,7 @@ namespace MomentumDICOMService
                         if (logVerbose && _DICOMListener.VerboseLogging)
                         {
                             string msg = "Skipped " + fi.FullName + " at " + fi.CreationTime.ToString() + " as prescan starts at " + startDT.ToString();
-                            WriteLine(this, LogLevel.Warning, msg, msg, "", DICOMEventType.DICOM_FAILED, false);
+                            DLog(LogLevel.Warning, msg, msg, "", DICOMEventType.CStoreRSPError, false);
                         }
                     }
                 }

@@ -111,7 +111,7 @@ namespace MomentumDICOMService {
 		private string fallbackPath = string.Empty;
 		private bool isIpcConnected;
 
-		private static MomentumIPC.IPCEventSender<MomentumIPC.DICOMServiceIPCEvent<MomentumIPC.IPCCommandResponse>> eventSender = new MomentumIPC.IPCEventSender<MomentumIPC.DICOMServiceIPCEvent<MomentumIPC.IPCCommandResponse>>();
+		private static MomentumIPC.IPCEventSender<MomentumIPC.DICOMServiceIPCEvent<MomentumIPC.IPCCommandResponse>> eventSender = new MomentumIPC.IPCEventSender<MomentumIPC.DICOMServiceIPCEvent<MomentumIPC.IPCCommandResponse>>(MomentumIPC.IPCGlobals.DICOMServiceIPCEventPipeName);
 		
         /// <summary>
         /// Guards the shared static IPC sender and its initialized/connected flags across threads.
@@ -141,6 +141,7 @@ namespace MomentumDICOMService {
 		/// an existing source throws.
 		/// </summary>
 		public MomentumDICOMService() {
+			InitializeComponent();
 			LogStartup();
 			DGlobals.service = this;
 			((ISupportInitialize)EventLog).BeginInit();
@@ -170,7 +171,7 @@ namespace MomentumDICOMService {
 				message = message + StringResources.ReadString(1207) + exception.InnerException.Message;
 			}
 			string text = string.Concat(StringResources.ReadString(19561), message, Environment.NewLine, Environment.NewLine, StringResources.ReadString(19604), Environment.StackTrace);
-			LogEvent((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4376), text, text, StringResources.ReadString(19631), (DICOMEventType)ResourceData.ReadInt32(4380), ResourceData.ReadInt32(4384) != 0, exception);
+			DLog((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4376), text, text, StringResources.ReadString(19631), (DICOMEventType)ResourceData.ReadInt32(4380), ResourceData.ReadInt32(4384) != 0, exception);
 		}
 
 		/// <summary>
@@ -193,7 +194,7 @@ namespace MomentumDICOMService {
 				// flooded every interval.
 				if (!isExportEnabled) {
 					isExportEnabled = ResourceData.ReadInt32(4388) != 0;
-					LogEvent((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4392), message, message, StringResources.ReadString(19895), (DICOMEventType)ResourceData.ReadInt32(4396), ResourceData.ReadInt32(4400) != 0, args.Exception);
+					DLog((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4392), message, message, StringResources.ReadString(19895), (DICOMEventType)ResourceData.ReadInt32(4396), ResourceData.ReadInt32(4400) != 0, args.Exception);
 				}
 				// On failure the licence state is always reset, whether or not the event was
 				// logged, so the database sees the current state on every beat.
@@ -209,7 +210,7 @@ namespace MomentumDICOMService {
 				isLicensed = ResourceData.ReadInt32(4420) != 0;
 				Database.ValidLicenseLoaded = ResourceData.ReadInt32(4424) != 0;
 				string restored = StringResources.ReadString(19932);
-				LogEvent((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4428), restored, restored, StringResources.ReadString(20043), (DICOMEventType)ResourceData.ReadInt32(4432), ResourceData.ReadInt32(4436) != 0, ExceptionHolder107.Error);
+				DLog((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4428), restored, restored, StringResources.ReadString(20043), (DICOMEventType)ResourceData.ReadInt32(4432), ResourceData.ReadInt32(4436) != 0, ExceptionHolder107.Error);
 			}
 		}
 
@@ -227,7 +228,7 @@ namespace MomentumDICOMService {
 						message = message + StringResources.ReadString(19890) + ea.Exception.InnerException.Message + StringResources.ReadString(1673);
 					}
 				}
-				LogEvent((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4440), message, message, StringResources.ReadString(19895), (DICOMEventType)ResourceData.ReadInt32(4444), ResourceData.ReadInt32(4448) != 0, ea.Exception);
+				DLog((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4440), message, message, StringResources.ReadString(19895), (DICOMEventType)ResourceData.ReadInt32(4444), ResourceData.ReadInt32(4448) != 0, ea.Exception);
 				isScheduled = ResourceData.ReadInt32(4452) != 0;
 				isLicensed = ResourceData.ReadInt32(4456) != 0;
 				Database.ValidLicenseLoaded = ResourceData.ReadInt32(4460) != 0;
@@ -238,7 +239,7 @@ namespace MomentumDICOMService {
 				isLicensed = ResourceData.ReadInt32(4468) != 0;
 				Database.ValidLicenseLoaded = ResourceData.ReadInt32(4472) != 0;
 				string restored = StringResources.ReadString(19932);
-				LogEvent((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4476), restored, restored, StringResources.ReadString(20043), (DICOMEventType)ResourceData.ReadInt32(4480), ResourceData.ReadInt32(4484) != 0, ExceptionHolder107.Error);
+				DLog((PelvoNo.Logging.LogLevel)ResourceData.ReadInt32(4476), restored, restored, StringResources.ReadString(20043), (DICOMEventType)ResourceData.ReadInt32(4480), ResourceData.ReadInt32(4484) != 0, ExceptionHolder107.Error);
 			}
 		}
     }

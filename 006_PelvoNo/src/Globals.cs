@@ -323,6 +323,23 @@ namespace PelvoNo.Constants
 		}
 
 		/// <summary>
+		/// The separator between the source of a log text and its detail; the longest source a log
+		/// row keeps; the short texts of a command's IPC answer and of a failed IPC channel.
+		/// </summary>
+		public const char HEADER_CHAR = ':';
+		public const int MAX_SMALL = 60;
+		public const string IPC_EVENT_SUCCESS = "Success", IPC_EVENT_ERROR = "Error", IPC_CHANNEL_FAILURE = " - IPC channel failure: ";
+
+		/// <summary>
+		/// The texts joined by ", "; while patient information is hidden, each only up to its first
+		/// HEADER_CHAR, where the detail that may carry it begins.
+		/// </summary>
+		public static string StringArrayToStringPHIReduction(string[] texts)
+		{
+			return string.Join(", ", Array.ConvertAll(texts, t => bHidePatientInfo && t != null && t.IndexOf(HEADER_CHAR) >= 0 ? t.Substring(0, t.IndexOf(HEADER_CHAR)) : t));
+		}
+
+		/// <summary>
 		/// Converts a NameValueCollection to a string with the format "key=val&key=val..."
 		/// The returned string has no leading '?' nor '&'
 		/// </summary>

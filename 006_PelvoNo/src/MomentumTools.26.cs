@@ -16,6 +16,7 @@ using PelvoNo.Structures;
 using MomentumIPC;
 using EnterpriseServiceWrapper;
 using PelvoNo.Logging;
+using LogLevel = PelvoNo.Logging.LogLevel;
 
 namespace PelvoNo
 {

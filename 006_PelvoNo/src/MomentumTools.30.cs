@@ -89,7 +89,7 @@ namespace PelvoNo
         /// <summary>
         /// Mirrors the appointments method, reading the "orders" key into m_ObmelorOrders.
         /// </summary>
-        private async Task<ObmelorMDPAgentRet> ObmelorGetOrdersThenable(ObmelorMDPAgentConnection Connection, CancellationToken Cancel)
+        public async Task<ObmelorMDPAgentRet> ObmelorGetOrdersThenable(ObmelorMDPAgentConnection Connection, CancellationToken Cancel)
         {
             string baseMessage = "ObmelorGetOrdersThenable: ";
 

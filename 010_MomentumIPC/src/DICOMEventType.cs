@@ -38,6 +38,31 @@ namespace MomentumIPC
         ArchiveImagesImporting, // 29
         ArchiveImagesImported, // 30
         /// <summary>
+        /// The DICOM service's own kinds of event: the Obmelor agent, the administration client,
+        /// database errors, log entries, command results, licensing, configuration, the storage
+        /// cleaners, the admin connection and its threads, and the cloud worklist.
+        /// </summary>
+        SYSTEMEVENT_AGENT,
+        MANAGER_INTERACTION,
+        DATABASE_ERROR,
+        DIET_DB_ERROR,
+        LOG_ENTRY,
+        SUCCESS,
+        General,
+        DICOM_DBBug,
+        LICENSING,
+        DICOM_DBError,
+        DatabaseConnection,
+        Configuration,
+        databaseStorageCleaner,
+        internalDatabaseCleaner,
+        dbConnectionFailed,
+        DBCONFIG,
+        TCP_COMMUNICATION,
+        LOAD_ASSEMBLIES,
+        ABORT_EXCEPTION,
+        FHIR_ERROR,
+        /// <summary>
         /// Inert, Resumed and None use 98, 99 and 100 here as in the other service event enums, so
         /// status handling can share those values.
         /// </summary>

@@ -8,6 +8,10 @@ namespace MomentumIPC
         ConvertCines,   // 0
         AddImages, // 1
         /// <summary>
+        /// The DICOM service cleans its database storage down to its size limit.
+        /// </summary>
+        cleanUpDatabase,
+        /// <summary>
         /// 99 and 100 sit apart from the sequential commands, leaving room for new commands to be
         /// added after 1.
         /// </summary>

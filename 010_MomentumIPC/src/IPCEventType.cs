@@ -15,6 +15,10 @@ namespace MomentumIPC
         /// Marks a message whose detail is a ProgressBarEventType command.
         /// </summary>
         ProgressBar, // 5
+        /// <summary>
+        /// A verbose line of a service's log.
+        /// </summary>
+        VERBOSE,
         LogInitialized = 100,
         Unknown,
         EventStartApplication,

@@ -1,7 +1,8 @@
-// Stand-in for DICOMSharp's data model (DICOMSharp.Data and its Elements, Tags, Logging and Util
-// namespaces), written from PelvoNo's calls. A file is parsed by the fo-dicom stand-in's Part 10
-// reader and turned into DICOMSharp's shape: a dictionary of elements by tag, each with its value,
-// and sequences as lists of items whose elements know the item that owns them.
+// Stand-in for DICOMSharp's data model (DICOMSharp.Data and its Elements, Tags, Dictionary, Logging
+// and Util namespaces), written from the calls of PelvoNo and the DICOM service. A file is parsed by
+// the fo-dicom stand-in's Part 10 reader and turned into DICOMSharp's shape: a dictionary of elements
+// by tag, each with its value, and sequences as lists of items whose elements know the item that owns
+// them; a data set is written back as a Part 10 file the same way. The network side is in Network.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +18,37 @@ namespace DICOMSharp.Logging
 	public interface ILogger
 	{
 		void Log(string message);
+	}
+
+	public enum LogLevel
+	{
+		VERBOSE,
+		INFO,
+		WARNING,
+		ERROR,
+		INFORMATIONAL,
+		EXCEPTION,
+		DEBUG
+	}
+
+	/// <summary>
+	/// A logger whose messages go to the handlers of LoggedMessage.
+	/// </summary>
+	public class SubscribableListener : ILogger
+	{
+		public delegate void LoggedMessageHandler(LogLevel level, string message);
+
+		public event LoggedMessageHandler LoggedMessage;
+
+		public void eventListHandler(LogLevel level, string message)
+		{
+			LoggedMessage?.Invoke(level, message);
+		}
+
+		public void Log(string message)
+		{
+			eventListHandler(LogLevel.INFO, message);
+		}
 	}
 }
 
@@ -38,12 +70,23 @@ namespace DICOMSharp.Data.Elements
 
 		public static explicit operator List<SQItem>(ElementData data) => data._Items ?? throw new InvalidCastException("The element is not a sequence.");
 
+		public static explicit operator string(ElementData data) => data.ToString();
+
 		public override string ToString() => _Items != null ? string.Empty : Encoding.UTF8.GetString(_Bytes).TrimEnd('\0', ' ');
 	}
 
 	public class DICOMElement
 	{
-		internal DICOMElement(long address, uint tag, string vr, ElementData data, SQItem ownedItem)
+		/// <summary>
+		/// An element of the tag, with the VR the data dictionary gives it ("UN" for a tag it does
+		/// not know) and no value yet.
+		/// </summary>
+		public static DICOMElement CreateFromTag(uint tag)
+		{
+			return new DICOMElement(0, tag, DICOMSharp.Data.Dictionary.DataDictionary.LookupVR(tag), null, null);
+		}
+
+		internal DICOMElement(long address, uint tag, string vr, object data, SQItem ownedItem)
 		{
 			Address = address;
 			Tag = tag;
@@ -61,7 +104,53 @@ namespace DICOMSharp.Data.Elements
 		public ushort Group => (ushort)(Tag >> 16);
 		public ushort Elem => (ushort)(Tag & 0xFFFF);
 		public string VR { get; }
-		public ElementData Data { get; internal set; }
+		public string VRShort => VR;
+
+		/// <summary>
+		/// The value: an ElementData for an element read from a file (its bytes, its text, or its
+		/// items), or what was set (a string, a number, a list of items).
+		/// </summary>
+		public dynamic Data { get; set; }
+
+		public void InitWithData(object data)
+		{
+			Data = data;
+		}
+
+		/// <summary>
+		/// The value as text.
+		/// </summary>
+		public string Display => Data == null ? string.Empty : (string)Data.ToString();
+
+		/// <summary>
+		/// The value as the bytes of a Part 10 file: those read, text (padded to even length), a
+		/// number in the VR's binary form, or nothing for a sequence.
+		/// </summary>
+		internal byte[] Encode()
+		{
+			object data = Data;
+			switch (data)
+			{
+				case null:
+					return new byte[0];
+				case ElementData read:
+					return (byte[])read;
+				case ushort us:
+					return BitConverter.GetBytes(us);
+				case uint ul when VR == "UL":
+					return BitConverter.GetBytes(ul);
+				case long l when VR == "UL":
+					return BitConverter.GetBytes((uint)l);
+				case ulong ul2 when VR == "UL":
+					return BitConverter.GetBytes((uint)ul2);
+				case int i when VR == "US":
+					return BitConverter.GetBytes((ushort)i);
+			}
+			string text = Convert.ToString(data, System.Globalization.CultureInfo.InvariantCulture);
+			if (text.Length % 2 == 1)
+				text += VR == "UI" ? "\0" : " ";
+			return Encoding.ASCII.GetBytes(text);
+		}
 
 		/// <summary>
 		/// The sequence item that holds this element; null for an element of the data set itself.
@@ -71,7 +160,7 @@ namespace DICOMSharp.Data.Elements
 
 	public class SQItem
 	{
-		internal SQItem(DICOMElement parent)
+		public SQItem(DICOMElement parent)
 		{
 			Parent = parent;
 		}
@@ -81,6 +170,8 @@ namespace DICOMSharp.Data.Elements
 		/// </summary>
 		public DICOMElement Parent { get; }
 		public List<DICOMElement> DICOMElements { get; } = new List<DICOMElement>();
+		public List<DICOMElement> Elements => DICOMElements;
+		public List<DICOMElement> ElementList => DICOMElements;
 	}
 }
 
@@ -112,6 +203,51 @@ namespace DICOMSharp.Data
 	{
 		public Dictionary<uint, DICOMElement> Elements { get; } = new Dictionary<uint, DICOMElement>();
 		public Dictionary<uint, DICOMElement> DICOMElements => Elements;
+
+		public DICOMElement this[uint tag] => Elements[tag];
+
+		public bool ContainsElement(uint tag) => Elements.ContainsKey(tag);
+
+		/// <summary>
+		/// Writes the elements as a Part 10 file (explicit VR little endian, its meta group made
+		/// from the SOP class and instance); false, with the reason given to the logger, when it
+		/// can't be written.
+		/// </summary>
+		public bool Save(string fileName, ILogger logger)
+		{
+			try
+			{
+				var file = new Dicom.DicomFile(ToDataset(Elements.Values.Where(e => e.Group != 0x0002)));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName)));
+				file.Save(fileName);
+				return true;
+			}
+			catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is Dicom.DicomDataException || ex is ArgumentException)
+			{
+				logger?.Log("Could not write " + fileName + ": " + ex.Message);
+				return false;
+			}
+		}
+
+		static Dicom.DicomDataset ToDataset(IEnumerable<DICOMElement> elements)
+		{
+			var dataset = new Dicom.DicomDataset();
+			foreach (DICOMElement element in elements)
+			{
+				var tag = new Dicom.DicomTag(element.Group, element.Elem);
+				object data = element.Data;
+				if (element.VR == "SQ")
+				{
+					var items = data is ElementData read ? (List<SQItem>)read : data as List<SQItem> ?? new List<SQItem>();
+					dataset.Add(new Dicom.DicomSequence(tag, items.Select(item => ToDataset(item.DICOMElements))));
+				}
+				else
+				{
+					dataset.Add(new Dicom.DicomElement(tag, element.VR, new Dicom.IO.Buffer.MemoryByteBuffer(element.Encode())));
+				}
+			}
+			return dataset;
+		}
 
 		/// <summary>
 		/// The data set and the file it was read from.
@@ -211,12 +347,20 @@ namespace DICOMSharp.Data.Tags
 	public static class DICOMTags
 	{
 		public const uint
-			AccessionNumber = 0x00080050,
+			TransferSyntaxUID = 0x00020010,
+			SourceApplicationEntityTitle = 0x00020016,
+			SOPInstanceUID = 0x00080018,
 			StudyDate = 0x00080020,
+			SeriesDate = 0x00080021,
 			StudyTime = 0x00080030,
+			SeriesTime = 0x00080031,
+			AccessionNumber = 0x00080050,
+			Modality = 0x00080060,
 			InstitutionName = 0x00080080,
 			ReferringPhysicianName = 0x00080090,
 			StudyDescription = 0x00081030,
+			SeriesDescription = 0x0008103E,
+			InstitutionalDepartmentName = 0x00081040,
 			PerformingPhysicianName = 0x00081050,
 			OperatorsName = 0x00081070,
 			RecommendedDisplayFrameRate = 0x00082144,
@@ -225,14 +369,162 @@ namespace DICOMSharp.Data.Tags
 			PatientBirthDate = 0x00100030,
 			PatientSex = 0x00100040,
 			PatientAge = 0x00101010,
-			FrameTime = 0x00181063,
+			PatientWeight = 0x00101030,
+			LastMenstrualDate = 0x001021D0,
+			BodyPartExamined = 0x00180015,
 			CineRate = 0x00180040,
+			FrameTime = 0x00181063,
+			StudyInstanceUID = 0x0020000D,
+			SeriesInstanceUID = 0x0020000E,
+			StudyID = 0x00200010,
+			SeriesNumber = 0x00200011,
+			InstanceNumber = 0x00200013,
+			NumberOfPatientRelatedStudies = 0x00201200,
+			NumberOfPatientRelatedSeries = 0x00201202,
+			NumberOfPatientRelatedInstances = 0x00201204,
+			NumberOfStudyRelatedSeries = 0x00201206,
+			NumberOfStudyRelatedInstances = 0x00201208,
+			NumberOfSeriesRelatedInstances = 0x00201209,
+			PhotometricInterpretation = 0x00280004,
 			NumberOfFrames = 0x00280008,
 			// The reason for the study (0032,1030), which states the indication.
 			IndicationLabel = 0x00321030,
-			StudyComments = 0x00324000;
+			RequestingPhysician = 0x00321032,
+			RequestedProcedureDescription = 0x00321060,
+			StudyComments = 0x00324000,
+			AdmissionID = 0x00380010,
+			ScheduledStationAETitle = 0x00400001,
+			ScheduledProcedureStepStartDate = 0x00400002,
+			ScheduledProcedureStepStartTime = 0x00400003,
+			ScheduledPerformingPhysicianName = 0x00400006,
+			ScheduledProcedureStepDescription = 0x00400007,
+			ScheduledProcedureStepID = 0x00400009,
+			ScheduledStationName = 0x00400010,
+			ScheduledProcedureStepLocation = 0x00400011,
+			ScheduledProcedureStepSequence = 0x00400100,
+			RequestedProcedureID = 0x00401001,
+			ReasonForTheRequestedProcedure = 0x00401002,
+			RequestedProcedurePriority = 0x00401003,
+			PixelData = 0x7FE00010;
 	}
 
+}
+
+namespace DICOMSharp.Data.Dictionary
+{
+	using DICOMSharp.Data.Tags;
+
+	public class DataDictionaryElement
+	{
+		public DataDictionaryElement(uint tag, string vr, string description)
+		{
+			Group = (ushort)(tag >> 16);
+			Elem = (ushort)(tag & 0xFFFF);
+			VR = vr;
+			Description = description;
+		}
+
+		public ushort Group { get; }
+		public ushort Elem { get; }
+		public string VR { get; }
+		public string Description { get; }
+	}
+
+	/// <summary>
+	/// The tags of DICOMTags with their VR and name, as the DICOM standard's data dictionary (part
+	/// 6) gives them.
+	/// </summary>
+	public static class DataDictionary
+	{
+		static readonly Dictionary<uint, DataDictionaryElement> Entries = new Dictionary<uint, DataDictionaryElement>
+		{
+			{ DICOMTags.TransferSyntaxUID, new DataDictionaryElement(DICOMTags.TransferSyntaxUID, "UI", "Transfer Syntax UID") },
+			{ DICOMTags.SourceApplicationEntityTitle, new DataDictionaryElement(DICOMTags.SourceApplicationEntityTitle, "AE", "Source Application Entity Title") },
+			{ DICOMTags.SOPInstanceUID, new DataDictionaryElement(DICOMTags.SOPInstanceUID, "UI", "SOP Instance UID") },
+			{ DICOMTags.StudyDate, new DataDictionaryElement(DICOMTags.StudyDate, "DA", "Study Date") },
+			{ DICOMTags.SeriesDate, new DataDictionaryElement(DICOMTags.SeriesDate, "DA", "Series Date") },
+			{ DICOMTags.StudyTime, new DataDictionaryElement(DICOMTags.StudyTime, "TM", "Study Time") },
+			{ DICOMTags.SeriesTime, new DataDictionaryElement(DICOMTags.SeriesTime, "TM", "Series Time") },
+			{ DICOMTags.AccessionNumber, new DataDictionaryElement(DICOMTags.AccessionNumber, "SH", "Accession Number") },
+			{ DICOMTags.Modality, new DataDictionaryElement(DICOMTags.Modality, "CS", "Modality") },
+			{ DICOMTags.InstitutionName, new DataDictionaryElement(DICOMTags.InstitutionName, "LO", "Institution Name") },
+			{ DICOMTags.ReferringPhysicianName, new DataDictionaryElement(DICOMTags.ReferringPhysicianName, "PN", "Referring Physician's Name") },
+			{ DICOMTags.StudyDescription, new DataDictionaryElement(DICOMTags.StudyDescription, "LO", "Study Description") },
+			{ DICOMTags.SeriesDescription, new DataDictionaryElement(DICOMTags.SeriesDescription, "LO", "Series Description") },
+			{ DICOMTags.InstitutionalDepartmentName, new DataDictionaryElement(DICOMTags.InstitutionalDepartmentName, "LO", "Institutional Department Name") },
+			{ DICOMTags.PerformingPhysicianName, new DataDictionaryElement(DICOMTags.PerformingPhysicianName, "PN", "Performing Physician's Name") },
+			{ DICOMTags.OperatorsName, new DataDictionaryElement(DICOMTags.OperatorsName, "PN", "Operators' Name") },
+			{ DICOMTags.RecommendedDisplayFrameRate, new DataDictionaryElement(DICOMTags.RecommendedDisplayFrameRate, "IS", "Recommended Display Frame Rate") },
+			{ DICOMTags.PatientName, new DataDictionaryElement(DICOMTags.PatientName, "PN", "Patient's Name") },
+			{ DICOMTags.PatientID, new DataDictionaryElement(DICOMTags.PatientID, "LO", "Patient ID") },
+			{ DICOMTags.PatientBirthDate, new DataDictionaryElement(DICOMTags.PatientBirthDate, "DA", "Patient's Birth Date") },
+			{ DICOMTags.PatientSex, new DataDictionaryElement(DICOMTags.PatientSex, "CS", "Patient's Sex") },
+			{ DICOMTags.PatientAge, new DataDictionaryElement(DICOMTags.PatientAge, "AS", "Patient's Age") },
+			{ DICOMTags.PatientWeight, new DataDictionaryElement(DICOMTags.PatientWeight, "DS", "Patient's Weight") },
+			{ DICOMTags.LastMenstrualDate, new DataDictionaryElement(DICOMTags.LastMenstrualDate, "DA", "Last Menstrual Date") },
+			{ DICOMTags.BodyPartExamined, new DataDictionaryElement(DICOMTags.BodyPartExamined, "CS", "Body Part Examined") },
+			{ DICOMTags.CineRate, new DataDictionaryElement(DICOMTags.CineRate, "IS", "Cine Rate") },
+			{ DICOMTags.FrameTime, new DataDictionaryElement(DICOMTags.FrameTime, "DS", "Frame Time") },
+			{ DICOMTags.StudyInstanceUID, new DataDictionaryElement(DICOMTags.StudyInstanceUID, "UI", "Study Instance UID") },
+			{ DICOMTags.SeriesInstanceUID, new DataDictionaryElement(DICOMTags.SeriesInstanceUID, "UI", "Series Instance UID") },
+			{ DICOMTags.StudyID, new DataDictionaryElement(DICOMTags.StudyID, "SH", "Study ID") },
+			{ DICOMTags.SeriesNumber, new DataDictionaryElement(DICOMTags.SeriesNumber, "IS", "Series Number") },
+			{ DICOMTags.InstanceNumber, new DataDictionaryElement(DICOMTags.InstanceNumber, "IS", "Instance Number") },
+			{ DICOMTags.NumberOfPatientRelatedStudies, new DataDictionaryElement(DICOMTags.NumberOfPatientRelatedStudies, "IS", "Number of Patient Related Studies") },
+			{ DICOMTags.NumberOfPatientRelatedSeries, new DataDictionaryElement(DICOMTags.NumberOfPatientRelatedSeries, "IS", "Number of Patient Related Series") },
+			{ DICOMTags.NumberOfPatientRelatedInstances, new DataDictionaryElement(DICOMTags.NumberOfPatientRelatedInstances, "IS", "Number of Patient Related Instances") },
+			{ DICOMTags.NumberOfStudyRelatedSeries, new DataDictionaryElement(DICOMTags.NumberOfStudyRelatedSeries, "IS", "Number of Study Related Series") },
+			{ DICOMTags.NumberOfStudyRelatedInstances, new DataDictionaryElement(DICOMTags.NumberOfStudyRelatedInstances, "IS", "Number of Study Related Instances") },
+			{ DICOMTags.NumberOfSeriesRelatedInstances, new DataDictionaryElement(DICOMTags.NumberOfSeriesRelatedInstances, "IS", "Number of Series Related Instances") },
+			{ DICOMTags.PhotometricInterpretation, new DataDictionaryElement(DICOMTags.PhotometricInterpretation, "CS", "Photometric Interpretation") },
+			{ DICOMTags.NumberOfFrames, new DataDictionaryElement(DICOMTags.NumberOfFrames, "IS", "Number of Frames") },
+			{ DICOMTags.IndicationLabel, new DataDictionaryElement(DICOMTags.IndicationLabel, "LO", "Reason for Study") },
+			{ DICOMTags.RequestingPhysician, new DataDictionaryElement(DICOMTags.RequestingPhysician, "PN", "Requesting Physician") },
+			{ DICOMTags.RequestedProcedureDescription, new DataDictionaryElement(DICOMTags.RequestedProcedureDescription, "LO", "Requested Procedure Description") },
+			{ DICOMTags.StudyComments, new DataDictionaryElement(DICOMTags.StudyComments, "LT", "Study Comments") },
+			{ DICOMTags.AdmissionID, new DataDictionaryElement(DICOMTags.AdmissionID, "LO", "Admission ID") },
+			{ DICOMTags.ScheduledStationAETitle, new DataDictionaryElement(DICOMTags.ScheduledStationAETitle, "AE", "Scheduled Station AE Title") },
+			{ DICOMTags.ScheduledProcedureStepStartDate, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepStartDate, "DA", "Scheduled Procedure Step Start Date") },
+			{ DICOMTags.ScheduledProcedureStepStartTime, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepStartTime, "TM", "Scheduled Procedure Step Start Time") },
+			{ DICOMTags.ScheduledPerformingPhysicianName, new DataDictionaryElement(DICOMTags.ScheduledPerformingPhysicianName, "PN", "Scheduled Performing Physician's Name") },
+			{ DICOMTags.ScheduledProcedureStepDescription, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepDescription, "LO", "Scheduled Procedure Step Description") },
+			{ DICOMTags.ScheduledProcedureStepID, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepID, "SH", "Scheduled Procedure Step ID") },
+			{ DICOMTags.ScheduledStationName, new DataDictionaryElement(DICOMTags.ScheduledStationName, "SH", "Scheduled Station Name") },
+			{ DICOMTags.ScheduledProcedureStepLocation, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepLocation, "SH", "Scheduled Procedure Step Location") },
+			{ DICOMTags.ScheduledProcedureStepSequence, new DataDictionaryElement(DICOMTags.ScheduledProcedureStepSequence, "SQ", "Scheduled Procedure Step Sequence") },
+			{ DICOMTags.RequestedProcedureID, new DataDictionaryElement(DICOMTags.RequestedProcedureID, "SH", "Requested Procedure ID") },
+			{ DICOMTags.ReasonForTheRequestedProcedure, new DataDictionaryElement(DICOMTags.ReasonForTheRequestedProcedure, "LO", "Reason for the Requested Procedure") },
+			{ DICOMTags.RequestedProcedurePriority, new DataDictionaryElement(DICOMTags.RequestedProcedurePriority, "SH", "Requested Procedure Priority") },
+			{ DICOMTags.PixelData, new DataDictionaryElement(DICOMTags.PixelData, "OW", "Pixel Data") },
+		};
+
+		/// <summary>
+		/// The entry of the tag; null for a tag the dictionary does not hold.
+		/// </summary>
+		public static DataDictionaryElement LookupElement(uint tag)
+		{
+			return Entries.TryGetValue(tag, out DataDictionaryElement element) ? element : null;
+		}
+
+		internal static string LookupVR(uint tag)
+		{
+			return LookupElement(tag)?.VR ?? "UN";
+		}
+	}
+}
+
+namespace DICOMSharp
+{
+	public static class DICOM
+	{
+		/// <summary>
+		/// A new element of the tag, typed by the data dictionary.
+		/// </summary>
+		public static DICOMElement LookupDICOMElement(uint tag)
+		{
+			return DICOMElement.CreateFromTag(tag);
+		}
+	}
 }
 
 namespace DICOMSharp.Util
@@ -240,6 +532,19 @@ namespace DICOMSharp.Util
 	public static class FileUtil
 	{
 		public delegate void ImageAddedHandler(DICOMSharp.Data.DICOMData data, string fileName);
+
+		public static bool ParseDICOMFile(DICOMSharp.Data.DICOMData data, string fileName, bool loadPixelData, ILogger logger)
+		{
+			return data.ParseFile(fileName, loadPixelData, logger);
+		}
+
+		/// <summary>
+		/// The instance's file name under an archive: its storage path (study, series, instance UID).
+		/// </summary>
+		public static string GenerateFilenameFromImage(DICOMSharp.Data.DICOMData data, ILogger logger)
+		{
+			return data.GetStoragePath(logger);
+		}
 
 		/// <summary>
 		/// A new DICOM UID under the 2.25 root: a UUID as a decimal number, unique whatever the

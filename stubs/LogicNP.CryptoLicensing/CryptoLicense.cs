@@ -25,8 +25,22 @@ namespace LogicNP.CryptoLicensing
 		ToFile = 1
 	}
 
+	/// <summary>
+	/// Failed is zero.
+	/// </summary>
+	public enum FloatingHeartBeatResult
+	{
+		Failed = 0,
+		Succeeded = 1
+	}
+
+	/// <summary>
+	/// A floating licence's heartbeat; the stand-in never beats, so none is ever raised.
+	/// </summary>
 	public class FloatingHeartBeatEventArgs : EventArgs
 	{
+		public FloatingHeartBeatResult Result { get; }
+		public Exception Exception { get; }
 	}
 
 	public delegate void FloatingHeartBeatHandler(object sender, FloatingHeartBeatEventArgs e);

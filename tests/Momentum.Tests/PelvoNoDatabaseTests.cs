@@ -90,6 +90,21 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
+		public void AnEncounterBecomesTheAccessionNumberOfThePatientsStudyOfItsDayAndTheOldestStudyDatesTheStoreCleanup()
+		{
+			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE')");
+			Sql("INSERT INTO studies (stuNum, patNum, stuInstId, stuDate) VALUES (1, 1, '1.2.3', '20240115'), (2, 1, '1.2.4', '20240220')");
+			Assert.True(db.SetNewAccessionNumber("P1", "E7", "2024-02-20"));
+			Assert.False(db.SetNewAccessionNumber("P1", "E8", "2024-02-20"));
+			Assert.False(db.SetNewAccessionNumber("P9", "E9", string.Empty));
+			db.GetSelectTableFromDB("SELECT accessionNum FROM studies ORDER BY stuNum", out var studies);
+			Assert.Equal(new[] { "", "E7" }, studies.Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
+			Assert.Equal(new DateTime(2024, 1, 15), db.deleteFilesOlderThanDate());
+			Sql("DELETE FROM studies");
+			Assert.Equal(DateTime.MinValue, db.deleteFilesOlderThanDate());
+		}
+
+		[Fact]
 		public void LoginNeedsTheStoredPassword()
 		{
 			// The stored form of "secret" (DBUtils' MD5 of the password's characters).

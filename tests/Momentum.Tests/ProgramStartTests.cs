@@ -38,6 +38,17 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
+		public void DICOMServiceStopsAtTheHiddenReadsOfItsStaticFields()
+		{
+			var (code, error) = Start(Path.Combine(Root, "001_MomentumDICOMService/bin/Debug/MomentumDICOMService.exe"));
+			Assert.NotEqual(0, code);
+			Assert.Contains("The type initializer for 'MomentumDICOMService.MomentumDICOMService' threw an exception", error);
+			Assert.Contains("The type initializer for 'CodeHelpers.ResourceData' threw an exception", error);
+			Assert.Contains("The encoded resource of MomentumDICOMService is not part of this source.", error);
+			Assert.Contains("at MomentumDICOMService.Program.Main ()", error);
+		}
+
+		[Fact]
 		public void ControlPanelStopsAtTheFirstHiddenReadOfItsMain()
 		{
 			var (code, error) = Start(Path.Combine(Root, "003_Helpers/bin/Debug/MomentumControlPanel.exe"));

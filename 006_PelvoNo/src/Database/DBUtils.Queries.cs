@@ -88,7 +88,7 @@ namespace PelvoNo.Database
         /// <summary>
         /// 1 when the database exists, 2 when it does not, -1 when that can't be checked.
         /// </summary>
-        private int VerifyDatabaseExists(string strDBName)
+        public int VerifyDatabaseExists(string strDBName)
         {
             using (MySqlConnection conn = GetMySqlConnection(true))
             {

@@ -15,5 +15,13 @@ public enum LogLevel
     NoLog = 4,
     Trace = 5,
     Exception = 6,
-    Moderate = 7
+    Moderate = 7,
+    /// <summary>
+    /// The services' own levels: verbose detail, security-related entries, and critical and fatal
+    /// errors.
+    /// </summary>
+    VERBOSE = 8,
+    Secure = 9,
+    CRITICAL = 10,
+    FATAL = 11
 }

@@ -197,7 +197,7 @@ namespace PelvoNo.Media
         {
             decimal value;
             return dd.Elements.TryGetValue(tag, out var element)
-                && decimal.TryParse(element.Data.ToString().Split('\\')[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dDefault;
+                && decimal.TryParse(element.Display.Split('\\')[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dDefault;
         }
 
         /// <summary>

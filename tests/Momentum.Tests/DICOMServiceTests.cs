@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using MySql.Data.MySqlClient;
+using PelvoNo;
+using Xunit;
+
+namespace Momentum.Tests
+{
+	/// <summary>
+	/// What the DICOM service's jobs rest on and runs without its service object (which stops at its
+	/// static fields): its settings file, through PelvoNo's MomentumTools.Util as LoadOptions and
+	/// SaveOptions use it, and its tables, on the MariaDB server of test.sh.
+	/// </summary>
+	public class DICOMServiceTests
+	{
+		[Fact]
+		public void ServiceSettingsAreWrittenAndReadBackAndMissingOnesGiveTheirDefaults()
+		{
+			string file = "settings-" + Guid.NewGuid().ToString("N") + ".config";
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+			File.WriteAllText(path, "<configuration />");
+			try
+			{
+				MomentumTools.Util.SaveStringValueToConfig("MomentumDICOMService", file, "DBAddress", " 127.0.0.1 ");
+				MomentumTools.Util.SaveIntegerValueToConfig("MomentumDICOMService", file, "EnableListening", 0);
+				string address = null;
+				MomentumTools.Util.ReadStringValueFromConfig("MomentumDICOMService", file, "DBAddress", ref address, "", true);
+				Assert.Equal("127.0.0.1", address);
+				bool listening = true;
+				MomentumTools.Util.ReadBooleanValueFromConfig("MomentumDICOMService", file, "EnableListening", ref listening, true);
+				Assert.False(listening);
+				int port = 0;
+				MomentumTools.Util.ReadIntegerValueFromConfig("MomentumDICOMService", file, "Port", ref port, 105);
+				Assert.Equal(105, port);
+
+				MomentumTools.Util.SaveStringValueToConfig("MomentumDICOMService", file, "DBAddress", "db2");
+				MomentumTools.Util.ReadStringValueFromConfig("MomentumDICOMService", file, "DBAddress", ref address, "", true);
+				Assert.Equal("db2", address);
+				Assert.Single(System.Xml.Linq.XDocument.Load(path).Descendants("add"), a => (string)a.Attribute("key") == "DBAddress");
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void TheServiceTablesLoadOnMariaDB()
+		{
+			string script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_MomentumDICOMService/MomentumDICOMService.sql"));
+			using (var conn = new MySqlConnection("server=127.0.0.1;port=3307;uid=momentum;pwd=momentum"))
+			{
+				conn.Open();
+				new MySqlCommand("DROP DATABASE IF EXISTS dicom_test; CREATE DATABASE dicom_test; USE dicom_test;", conn).ExecuteNonQuery();
+				new MySqlScript(conn, script).Execute();
+				new MySqlCommand("INSERT INTO dicom_targets (title, address, port, target) VALUES ('US1', '127.0.0.1', 104, 'Ultrasound')", conn).ExecuteNonQuery();
+				new MySqlCommand("INSERT INTO dicom_users (login, password, roles, access) VALUES ('service_account', 'x', 'Service', 2)", conn).ExecuteNonQuery();
+				Assert.Equal(1L, new MySqlCommand("SELECT COUNT(*) FROM dicom_targets WHERE address = '127.0.0.1'", conn).ExecuteScalar());
+				new MySqlCommand("DROP DATABASE dicom_test", conn).ExecuteNonQuery();
+			}
+		}
+	}
+}
