@@ -323,6 +323,20 @@ namespace PelvoNo.Constants
 		}
 
 		/// <summary>
+		/// The metadata of the database-first model dicomimagesEntities, embedded in PelvoNo, for the
+		/// metadata part of its Entity Framework connection string.
+		/// </summary>
+		public const string MomentumModelMetadata = "res://PelvoNo/Momentum.csdl|res://PelvoNo/Momentum.ssdl|res://PelvoNo/Momentum.msl";
+
+		/// <summary>
+		/// The model's context on an Entity Framework connection string.
+		/// </summary>
+		public static Model.dicomimagesEntities GetMomentumContext(string connectionString)
+		{
+			return new Model.dicomimagesEntities(connectionString);
+		}
+
+		/// <summary>
 		/// The separator between the source of a log text and its detail; the longest source a log
 		/// row keeps; the short texts of a command's IPC answer and of a failed IPC channel.
 		/// </summary>

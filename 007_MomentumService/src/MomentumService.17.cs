@@ -7,6 +7,7 @@ using System.Data.Entity;
 
 using MomentumIPC;
 using PelvoNo;
+using PelvoNo.Model;
 using PelvoNo.Logging;
 using log4net;
 using System.Reflection;

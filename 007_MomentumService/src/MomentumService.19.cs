@@ -10,9 +10,6 @@ using PelvoNo.Logging;
 using MomentumIPC;
 using LogicNP.CryptoLicensing;
 using System.Data;
-using PelvoNo.Delivery;
-using PelvoNo.Ingestion;
-using MomentumService.Extensions;
 using Holders;
 
 namespace MomentumService

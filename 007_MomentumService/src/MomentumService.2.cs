@@ -289,7 +289,7 @@ namespace MomentumService
 
         private bool IsDirty;
 
-        private QueuedJob CurrentOperation;
+        private BackupOperation CurrentOperation;
 
         private bool IsStartPending;
 

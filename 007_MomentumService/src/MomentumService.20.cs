@@ -3,6 +3,7 @@ using System.Data.Entity.Validation;
 using System.ServiceProcess;
 using MomentumIPC;
 using PelvoNo.Logging;
+using PelvoNo.Model;
 
 namespace MomentumService
 {

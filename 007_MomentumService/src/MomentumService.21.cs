@@ -1,6 +1,6 @@
-using MomentumDB;
 using MomentumIPC;
 using PelvoNo;
+using PelvoNo.Model;
 using PelvoNo.Logging;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using PelvoNo.Logging;
 using PelvoNo.Database;
 using PelvoNo;
 using PelvoNo.Constants;
-using PelvoNo.Serialized;
 using MomentumIPC;
 
 namespace MomentumService

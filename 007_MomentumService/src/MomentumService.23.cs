@@ -4,15 +4,10 @@ using System.Configuration.Install;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
-using MomentumService.Service;
 
 using PelvoNo;
-using PelvoNo.ConfigMgr.Service;
-using PelvoNo.ConfigMgr.Cmd;
 using PelvoNo.Database;
 using PelvoNo.Logging;
-using PelvoNo.RemoteCommunication;
-using PelvoNo.ExtendedProperties;
 using MomentumIPC;
 using MySql.Data.MySqlClient;
 

@@ -9,6 +9,7 @@ using System.Net.NetworkInformation;
 using MomentumIPC;
 
 using PelvoNo;
+using PelvoNo.Model;
 using PelvoNo.Logging;
 using System.Data.Entity;
 using System.Collections;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Sockets;
 using PelvoNo;
+using PelvoNo.Model;
 using PelvoNo.Logging;
 using MomentumIPC;
 

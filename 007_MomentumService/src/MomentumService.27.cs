@@ -1,9 +1,6 @@
 using MomentumIPC;
 using PelvoNo;
 using PelvoNo.Logging;
-using PelvoNo.Server;
-using MomentumService.DB;
-using MomentumService.Properties;
 using System;
 using System.Data.Entity;
 using System.IO.Compression;

@@ -10,7 +10,6 @@ using MomentumIPC;
 using PelvoNo.Logging;
 using System.Threading;
 using PelvoNo.Utils;
-using MomentumIPC.Events;
 
 namespace MomentumService
 {

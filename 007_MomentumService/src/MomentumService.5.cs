@@ -7,10 +7,8 @@ using MomentumIPC;
 
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.Database.Model;
 using PelvoNo.Logging;
 
-using Momentum.Service;
 using PelvoNo.Licensing;
 
 using Holders;

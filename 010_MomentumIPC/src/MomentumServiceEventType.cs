@@ -60,6 +60,38 @@ namespace MomentumIPC
         SYS_Stopping,
         SYS_PID_Change,
         Unknown,
-        MomentumNotRunning
+        MomentumNotRunning,
+        /// <summary>
+        /// The background service's own kinds of event: its log levels, database, licence,
+        /// worklist, IPC command and thread events.
+        /// </summary>
+        CheckForUploadHL7HttpsFiles,
+        Critical,
+        DB,
+        DatabaseError,
+        DatabaseInfo,
+        Error,
+        EvtCompletedPreviewDataProcessing,
+        EvtGeneralError,
+        FunctionCalled,
+        GeneralError,
+        Information,
+        LicenseInvalid,
+        LicenseRestored,
+        MatchingWorkList,
+        MemoryWarning,
+        MomentumIPCCommand,
+        MoveLogDefsError,
+        MultiAccessCollision,
+        NonCritical,
+        PacsBadLocalPath,
+        RawResult,
+        ServiceError,
+        ServiceWarning,
+        SqlConnectionFail,
+        System,
+        ThreadUpdate,
+        WarnMismatch,
+        Warning
     }
 }

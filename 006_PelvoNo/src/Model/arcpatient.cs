@@ -1,11 +1,10 @@
-using PelvoNo.NPoco;
 using System;
 
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Spatial;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Plain record for one stored patient with aggregate counts and delivery flags; setters

@@ -1,4 +1,4 @@
-namespace MomentumViewer
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Holds one setting as a number, name and value, all stored as plain properties.

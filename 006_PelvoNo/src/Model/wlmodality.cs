@@ -1,4 +1,4 @@
-namespace MomentumViewer
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Holds one modality code with its number.

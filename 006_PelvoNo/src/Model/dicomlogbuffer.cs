@@ -1,6 +1,6 @@
 using System;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     using System;
 

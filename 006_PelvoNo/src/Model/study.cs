@@ -1,12 +1,10 @@
-namespace MomentumService
+using System;
+
+namespace PelvoNo.Model
 {
-    /// <summary>
-    /// Plain data record for one archived study. Every property is a direct field wrapper with no
-    /// validation, so any range or format rule lives with whatever code fills or reads these
-    /// objects.
-    /// </summary>
-    public class arcstudy
+    public class study
     {
+        // Fields
         private int intStuID;
         private string stuInstID;
         private int intPatID;
@@ -16,14 +14,10 @@ namespace MomentumService
         private int stuSizeKB;
         private string stuID;
         /// <summary>
-        /// Stored as a plain int rather than a DateTime, so no calendar check happens here and any
-        /// integer, including zero, is accepted.
+        /// The date is held as an int and the time as a double, not as DateTime. Any conversion has
+        /// to follow the encoding used by whatever writes these values.
         /// </summary>
         private int stuDate;
-        /// <summary>
-        /// Kept as a double, separate from StuDate; this class never combines the two, so callers
-        /// must read both to get a full point in time.
-        /// </summary>
         private double stuTime;
         private string accessionNum;
         private string modality;
@@ -31,41 +25,34 @@ namespace MomentumService
         private string stuDesc;
         private string deptName;
         /// <summary>
-        /// Same int date and double time pairing as the study date and time, applied to when the
-        /// record was inserted.
+        /// Uses the same int-date and double-time pair as StuDate and StuTime, unlike
+        /// sftpuploadlog, which uses a DateTime.
         /// </summary>
         private int insertDate;
         private double insertTime;
-
         /// <summary>
-        /// Nullable, so there are three states: true, false and null. A check such as "Exported ==
-        /// true" treats null the same as false, but "Exported != false" does not.
+        /// Each nullable flag has three states, and null is different from false. Filters such as
+        /// "not yet exported" must decide whether null rows count.
         /// </summary>
-        private System.Nullable<bool> exported;
+        private bool? exported;
         /// <summary>
-        /// Nullable sbyte, so the range is -128 to 127 when a value is present. Nothing in this
-        /// class ties it to Exported, so a code can be present whatever Exported holds.
+        /// Nullable signed byte, so any fail code must fit in the range -128 to 127, and null means
+        /// no code was recorded.
         /// </summary>
-        private System.Nullable<sbyte> exportFailCode;
-        /// <summary>
-        /// Each upload and conversion flag is an independent nullable bool; setting one never
-        /// changes another, and this class enforces no ordering between them.
-        /// </summary>
-        private System.Nullable<bool> sftpUploaded;
-        /// <summary>
-        /// Paths are stored as given; this class does not check that the file exists or that the
-        /// path is well formed.
-        /// </summary>
+        private sbyte? exportFailCode;
+        private bool? sftpUploaded;
         private string exportFilePath;
         private string reportExportFilePath;
         private string perfPhysician;
-        private System.Nullable<bool> converted;
-        private System.Nullable<bool> obmelorMDPUploaded;
+        private bool? converted;
+        private bool? obmelorMDPUploaded;
 
-        /// <summary>
-        /// IntStuID and StuInstID are separate members and nothing here keeps them consistent with
-        /// each other.
-        /// </summary>
+        // Methods
+        public study()
+        {
+        }
+
+        // Properties
         public int IntStuID
         {
             get
@@ -90,10 +77,6 @@ namespace MomentumService
             }
         }
 
-        /// <summary>
-        /// IntPatID and PatID are likewise independent, one numeric and one string, with no link
-        /// enforced here.
-        /// </summary>
         public int IntPatID
         {
             get
@@ -274,7 +257,7 @@ namespace MomentumService
             }
         }
 
-        public System.Nullable<bool> Exported
+        public bool? Exported
         {
             get
             {
@@ -286,7 +269,7 @@ namespace MomentumService
             }
         }
 
-        public System.Nullable<sbyte> ExportFailCode
+        public sbyte? ExportFailCode
         {
             get
             {
@@ -298,7 +281,7 @@ namespace MomentumService
             }
         }
 
-        public System.Nullable<bool> SFTPUploaded
+        public bool? SFTPUploaded
         {
             get
             {
@@ -346,7 +329,7 @@ namespace MomentumService
             }
         }
 
-        public System.Nullable<bool> Converted
+        public bool? Converted
         {
             get
             {
@@ -358,7 +341,7 @@ namespace MomentumService
             }
         }
 
-        public System.Nullable<bool> ObmelorMDPUploaded
+        public bool? ObmelorMDPUploaded
         {
             get
             {
@@ -369,5 +352,5 @@ namespace MomentumService
                 this.obmelorMDPUploaded = value;
             }
         }
-    }
+        }
 }

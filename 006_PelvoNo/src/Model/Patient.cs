@@ -1,6 +1,6 @@
 using System;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Mutable record of one patient with no validation; counts, sizes and flags hold whatever the

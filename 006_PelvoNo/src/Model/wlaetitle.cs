@@ -1,4 +1,4 @@
-namespace MomentumViewer
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Holds one AE title with its number.

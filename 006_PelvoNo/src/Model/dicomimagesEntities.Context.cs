@@ -1,7 +1,7 @@
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     using System.Configuration;
     using PelvoNo;

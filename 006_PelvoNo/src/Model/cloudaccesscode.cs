@@ -1,4 +1,4 @@
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Plain data record for one patient access code entry. The properties add no checks, so

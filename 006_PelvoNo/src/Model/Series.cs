@@ -1,6 +1,6 @@
 using System;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Mutable record of one image series with no validation; all values are taken as assigned.

@@ -1,10 +1,9 @@
-using PelvoNo.NPoco;
 
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Spatial;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Plain record for one image series; fields map one to one to properties with no checks.

@@ -1,4 +1,4 @@
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Plain data record for one buffered imaging error log entry. It has no behaviour of its own,

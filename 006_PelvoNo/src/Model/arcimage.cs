@@ -1,10 +1,9 @@
-using PelvoNo.NPoco;
 
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Spatial;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// Plain record for one stored image; every property is a bare field pass-through with no

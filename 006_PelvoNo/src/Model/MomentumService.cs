@@ -1,6 +1,6 @@
 using System;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
 	/// <summary>
 	/// Entity Framework entity. Nullable properties accept NULL columns, while non-nullable ones

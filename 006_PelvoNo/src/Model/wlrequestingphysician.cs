@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Spatial;
 
-namespace MomentumService
+namespace PelvoNo.Model
 {
     public class wlrequestingphysician
     {

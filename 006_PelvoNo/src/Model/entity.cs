@@ -1,4 +1,4 @@
-namespace MomentumService
+namespace PelvoNo.Model
 {
     /// <summary>
     /// A network peer reached by AE title, address and port.
