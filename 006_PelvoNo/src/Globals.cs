@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -308,6 +309,32 @@ namespace PelvoNo.Constants
 		public static void SetLastError(string strMsg)
 		{
 			SetLastError(null, strMsg);
+		}
+
+		/// <summary>
+		/// The exception's type and message (not its inner exception) for a log line.
+		/// </summary>
+		public static string ErrorMsgStrFromEx(Exception ex)
+		{
+			return ex.GetType().Name + ": " + ex.Message;
+		}
+
+		/// <summary>
+		/// Writes a small file to prove its folder can be written to; false (with the last error
+		/// set) when it cannot.
+		/// </summary>
+		public static bool WriteTestFile(string strPath)
+		{
+			try
+			{
+				File.WriteAllText(strPath, PRODUCTNAME);
+				return true;
+			}
+			catch (Exception ex)
+			{
+				SetLastError("WriteTestFile", ex.Message);
+				return false;
+			}
 		}
 
 		public static readonly FileLog ErrorLog = new FileLog();

@@ -10,9 +10,14 @@ namespace PelvoNo
         {
             Success = inp_Success;
             CreatedBackupPath = string.Empty;
+            Log = new Logging.MomLog();
         }
 
         public bool Success;
         public string CreatedBackupPath;
+        /// <summary>
+        /// The lines of the run for the service's log.
+        /// </summary>
+        public readonly Logging.MomLog Log;
     }
 }

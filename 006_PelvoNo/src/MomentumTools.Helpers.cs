@@ -336,6 +336,15 @@ namespace PelvoNo
             }
         }
 
+        /// <summary>
+        /// A database value as text: empty for null or DBNull, trimmed when bTrim.
+        /// </summary>
+        public static string ToSafeString(object value, bool bTrim)
+        {
+            string text = value == null || value is DBNull ? string.Empty : value.ToString();
+            return bTrim ? text.Trim() : text;
+        }
+
         public static class StringUtilities
         {
             public static bool IsNullOrEmpty(string str)

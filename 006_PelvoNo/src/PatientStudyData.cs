@@ -45,5 +45,30 @@ namespace PelvoNo
             }
             return copy;
         }
+
+        /// <summary>
+        /// The study as upload log lines name it: the patient's ID and name and the study date.
+        /// </summary>
+        public string GetStudyLabel()
+        {
+            return string.Concat(PatientID, " ", PatientName, " ", StudyDate.ToString("yyyy-MM-dd"));
+        }
+
+        /// <summary>
+        /// The letter the study files under: the initial of the patient's name, upper case; empty
+        /// without a name.
+        /// </summary>
+        public string DriveLetter()
+        {
+            return string.IsNullOrEmpty(PatientName) ? string.Empty : char.ToUpperInvariant(PatientName[0]).ToString();
+        }
+
+        /// <summary>
+        /// The record numbers and study ID, without patient details, for log lines.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Concat("[IntPatID=", IntPatID.ToString(), ", IntStuID=", IntStuID.ToString(), ", StudyID=", StudyID, "]");
+        }
     }
 }

@@ -19,6 +19,9 @@ using System.Runtime.InteropServices;
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(false)]
 
+// log4net reads its configuration (the log file) from MomentumService.exe.config.
+[assembly: log4net.Config.XmlConfigurator]
+
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("7fbcf70a-5349-468f-a386-01ac1893cfc6")]
 

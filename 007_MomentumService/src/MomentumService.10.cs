@@ -38,14 +38,14 @@ namespace MomentumService
                 query = EmbeddedStrings.ReadInternedString(6667);
             }
 
-            using (MySqlConnection dbConn = dbUtils.GetMySQLConnection(EmbeddedBlob.ReadInt32(1224) != 0))
+            using (MySqlConnection dbConn = dbUtils.GetMySqlConnection(EmbeddedBlob.ReadInt32(1224) != 0))
             {
                 if (dbConn == null)
                 {
                     if (BackupEnabled)
                     {
                         logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(6794), Globals.strLastErrorMessage);
-                        WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
+                        WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
                             MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1236) != 0, ErrorHolder.LastError);
                     }
                     return;
@@ -55,7 +55,7 @@ namespace MomentumService
                 DataSet seriesSet = new DataSet();
                 int studyCount = 0;
                 int seriesCount = 0;
-                study = new PatientStudyData(EmbeddedBlob.ReadInt32(1248));
+                study = new PatientStudyData(EmbeddedBlob.ReadInt32(1248) != 0);
                 bool ok = true;
                 seriesResult = new ProcessDICOMSeriesRet(EmbeddedBlob.ReadInt32(1256) != 0);
                 bool skipStudy;
@@ -73,7 +73,7 @@ namespace MomentumService
                     ok = false;
                     logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(6859), SftpPassword,
                         EmbeddedStrings.ReadInternedString(270), ex.Message);
-                    WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                    WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                         MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1296) != 0, ex);
                 }
 
@@ -91,7 +91,7 @@ namespace MomentumService
                         ok = false;
                         logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(6930), query,
                             EmbeddedStrings.ReadInternedString(270), ex.Message);
-                        WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
+                        WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
                             MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1336) != 0, ex);
                     }
                 }
@@ -184,7 +184,7 @@ namespace MomentumService
                         {
                             studyKey = studiesSet.Tables[0].Rows[row][EmbeddedStrings.ReadInternedString(7036)].ToString();
                             studyUid = studiesSet.Tables[0].Rows[row][EmbeddedStrings.ReadInternedString(7053)].ToString();
-                            if (!momentumTools.TryProcess(ref study, studyKey, ref partialMatch, EmbeddedBlob.ReadInt32(1544) != 0))
+                            if (!momentumTools.FillPatientStudyData(ref study, studyKey, out partialMatch, EmbeddedBlob.ReadInt32(1544) != 0))
                             {
                                 skipStudy = true;
                                 logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(7070), studyUid);
@@ -192,7 +192,7 @@ namespace MomentumService
                                 {
                                     logMessage = logMessage + EmbeddedStrings.ReadInternedString(7141);
                                 }
-                                WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
+                                WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
                                     MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1560) != 0, ErrorHolder.LastError);
                                 DialogPresenter.Show(this, EmbeddedBlob.ReadInt32(1564) != 0, EmbeddedBlob.ReadInt32(1568) != 0,
                                     EmbeddedBlob.ReadInt32(1572) != 0, LogHolder.Log);
@@ -216,7 +216,7 @@ namespace MomentumService
                                 skipStudy = true;
                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(6930), seriesQuery,
                                     EmbeddedStrings.ReadInternedString(270), ex.Message);
-                                WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
+                                WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(1599),
                                     MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1616) != 0, ErrorHolder.LastError);
                             }
 
@@ -287,7 +287,7 @@ namespace MomentumService
                                                                 EmbeddedStrings.ReadInternedString(7447), now.ToString(),
                                                                 EmbeddedStrings.ReadInternedString(7498), studyTime.ToString(),
                                                                 EmbeddedStrings.ReadInternedString(7533));
-                                                            WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                                            WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                                                 MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(1856) != 0, ErrorHolder.LastError);
                                                         }
                                                     }
@@ -301,7 +301,7 @@ namespace MomentumService
                                                             EmbeddedStrings.ReadInternedString(7033), timePart,
                                                             EmbeddedStrings.ReadInternedString(551), rawValue,
                                                             EmbeddedStrings.ReadInternedString(556));
-                                                        WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                                        WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                                             MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(1912) != 0, ErrorHolder.LastError);
                                                     }
                                                 }
@@ -319,7 +319,7 @@ namespace MomentumService
                                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7593), datePart,
                                                     EmbeddedStrings.ReadInternedString(551), rawValue,
                                                     EmbeddedStrings.ReadInternedString(556));
-                                                WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                                WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                                     MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(1964) != 0, ErrorHolder.LastError);
                                             }
                                         }
@@ -331,7 +331,7 @@ namespace MomentumService
                                     if (IsSchedulerRunning)
                                     {
                                         logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7650));
-                                        WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                        WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                             MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(1988) != 0, ErrorHolder.LastError);
                                     }
                                 }
@@ -342,7 +342,7 @@ namespace MomentumService
                         {
                             try
                             {
-                                seriesResult = momentumTools.ProcessDICOMSeries(studyUid, ImageProcessMode.Insert, SftpPassword,
+                                seriesResult = momentumTools.ProcessDICOMSeries(studyUid, ImageProcessMode.Archive, SftpPassword,
                                     SingletonHolder079.Get(), EmbeddedBlob.ReadInt32(1996) != 0, EmbeddedBlob.ReadInt32(2000) != 0,
                                     EmbeddedBlob.ReadInt32(2004));
                             }
@@ -350,7 +350,7 @@ namespace MomentumService
                             {
                                 seriesResult.Success = false;
                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7735), ex.Message);
-                                WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                     MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(2020) != 0, ex);
                             }
 
@@ -376,7 +376,7 @@ namespace MomentumService
                                 {
                                     logMessage = logMessage + Globals.strLastErrorMessage;
                                 }
-                                WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                     MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(2080) != 0, ErrorHolder.LastError);
                             }
                             else
@@ -384,7 +384,7 @@ namespace MomentumService
                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7922), studyUid,
                                     EmbeddedStrings.ReadInternedString(7955), seriesResult.StudyPath,
                                     EmbeddedStrings.ReadInternedString(7984), SftpPassword);
-                                WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(8005),
+                                WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(8005),
                                     MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(2128) != 0, ErrorHolder.LastError);
 
                                 // mark the study as handled
@@ -393,7 +393,7 @@ namespace MomentumService
                                     if (IsSchedulerRunning)
                                     {
                                         logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(8036));
-                                        WriteLog(LogLevel.INFORMATION, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                        WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                             MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(2140) != 0, ErrorHolder.LastError);
                                     }
                                     query = EmbeddedStrings.ReadInternedString(8119) + studyUid;
@@ -407,7 +407,7 @@ namespace MomentumService
                                     ok = false;
                                     logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(8216), query,
                                         EmbeddedStrings.ReadInternedString(270), ex.Message);
-                                    WriteLog(LogLevel.ERROR, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
+                                    WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                         MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(2184) != 0, ex);
                                 }
                             }

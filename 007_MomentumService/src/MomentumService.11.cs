@@ -47,7 +47,7 @@ namespace MomentumService {
             #region Connect to the database.
             // A null connection means OpenConnection failed instead of throwing. The pass is
             // abandoned, and the failure is logged only when BackupEnabled is set.
-            using (MySqlConnection conn = dbUtils.OpenConnection(EmbeddedBlob.ReadInt32(2200) != 0)) {
+            using (MySqlConnection conn = dbUtils.GetMySqlConnection(EmbeddedBlob.ReadInt32(2200) != 0)) {
                 if (conn == null) {
                     if (BackupEnabled) {
                         // strLastErrorMessage is a shared global, so it holds whatever the most
@@ -70,9 +70,9 @@ namespace MomentumService {
                 // PD is reused by reference across every study in the loop and reset only here,
                 // before the first one. TryProcess is responsible for overwriting it for each
                 // study.
-                PatientStudyData.ClearValues(ref PD, EmbeddedBlob.ReadInt32(2224));
+                PD = new PatientStudyData(EmbeddedBlob.ReadInt32(2224) != 0);
                 bool bKeepProcessing = EmbeddedBlob.ReadInt32(2228) != 0;
-                ProcessDICOMSeriesRet.ClearValues(ref PDSR, EmbeddedBlob.ReadInt32(2232) != 0);
+                PDSR = new ProcessDICOMSeriesRet(EmbeddedBlob.ReadInt32(2232) != 0);
                 bool bSkipStudy;
 
                 try {
@@ -166,14 +166,14 @@ namespace MomentumService {
                             // TryProcess fills PD from the study's raw data column. On failure the
                             // study is skipped, and a notification is sent in addition to the log
                             // entry. bWarning adds extra text to that message.
-                            if (!momentumTools.TryProcess(ref PD, strStudyData, ref bWarning, EmbeddedBlob.ReadInt32(2480) != 0)) {
+                            if (!momentumTools.FillPatientStudyData(ref PD, strStudyData, out bWarning, EmbeddedBlob.ReadInt32(2480) != 0)) {
                                 bSkipStudy = EmbeddedBlob.ReadInt32(2484) != 0;
                                 strErrAppend = strMethodName + EmbeddedStrings.ReadInternedString(8490) + strStudyUID;
                                 if (bWarning) {
                                     strErrAppend = strErrAppend + EmbeddedStrings.ReadInternedString(7141);
                                 }
                                 WriteLog((LogLevel)EmbeddedBlob.ReadInt32(2488), strErrAppend, strErrAppend, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(2492), EmbeddedBlob.ReadInt32(2496) != 0, ErrorHolder.LastError);
-                                SendNotification(EmbeddedBlob.ReadInt32(2500) != 0, EmbeddedBlob.ReadInt32(2504) != 0, EmbeddedBlob.ReadInt32(2508) != 0, LogHolder.Log);
+                                DumpErrorLog(EmbeddedBlob.ReadInt32(2500) != 0, EmbeddedBlob.ReadInt32(2504) != 0, EmbeddedBlob.ReadInt32(2508) != 0, LogHolder.Log);
                             }
                         }
                         #endregion
@@ -288,7 +288,7 @@ namespace MomentumService {
                                 // The images are written under the system temp path. The returned
                                 // PDSR carries Success, StudyPath and RetStr, which are used in
                                 // the messages below.
-                                PDSR = momentumTools.ProcessDICOMSeries(strStudyUID, (ImageProcessMode)EmbeddedBlob.ReadInt32(2928), string.Empty, Path.GetTempPath(), EmbeddedBlob.ReadInt32(2932) != 0, EmbeddedBlob.ReadInt32(2936) != 0, EmbeddedBlob.ReadInt32(2940));
+                                PDSR = momentumTools.ProcessDICOMSeries(strStudyUID, (ImageProcessMode)EmbeddedBlob.ReadInt32(2928), Path.GetTempPath(), null, EmbeddedBlob.ReadInt32(2932) != 0, EmbeddedBlob.ReadInt32(2936) != 0, EmbeddedBlob.ReadInt32(2940));
                             } catch (Exception e) {
                                 // Only Success is set here. The other PDSR fields keep whatever
                                 // the previous study left in them.

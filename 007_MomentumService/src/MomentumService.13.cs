@@ -39,7 +39,7 @@ namespace MomentumService
 			String strSelectCadAiCandidates = EmbeddedStrings.ReadInternedString(10583);
 			// The connection is disposed when this block ends, on every path. A null connection
 			// skips all processing and is only logged, and only when BackupEnabled is set.
-			using (MySqlConnection oMySqlConnection = dbUtils.GetConnection(EmbeddedBlob.ReadInt32(5244) != 0))
+			using (MySqlConnection oMySqlConnection = dbUtils.GetMySqlConnection(EmbeddedBlob.ReadInt32(5244) != 0))
 			{
 
 				if (oMySqlConnection != null)
@@ -55,12 +55,12 @@ namespace MomentumService
 
 					// The study data and series result are initialised once and reused for every
 					// candidate row, so later log lines can carry values left by an earlier row.
-					PatientStudyData.Initialize(out pFoundPatientStudyData, EmbeddedBlob.ReadInt32(5260));
+					pFoundPatientStudyData = new PatientStudyData(EmbeddedBlob.ReadInt32(5260) != 0);
 
 					bDoCadAi = EmbeddedBlob.ReadInt32(5264) != 0;
 					bNeedBending = EmbeddedBlob.ReadInt32(5268) != 0;
 					bSkip = false;
-					ProcessDICOMSeriesRet.Initialize(out pProcessSeriesRet, EmbeddedBlob.ReadInt32(5272) != 0);
+					pProcessSeriesRet = new ProcessDICOMSeriesRet(EmbeddedBlob.ReadInt32(5272) != 0);
 
 					// A failed candidate query clears bDoCadAi, so nothing below runs and the
 					// dataset stays empty.
@@ -214,7 +214,7 @@ namespace MomentumService
 							// log message.
 							if (!bNeedBending)
 							{
-								if (!momentumTools.IsStudyOkForCadAi(ref pFoundPatientStudyData, strPatientId, ref bSkip, EmbeddedBlob.ReadInt32(5528) != 0))
+								if (!momentumTools.FillPatientStudyData(ref pFoundPatientStudyData, strPatientId, out bSkip, EmbeddedBlob.ReadInt32(5528) != 0))
 								{
 
 									bNeedBending = EmbeddedBlob.ReadInt32(5532) != 0;
@@ -233,7 +233,7 @@ namespace MomentumService
 
 									// The flag service is only called for studies that fail the
 									// eligibility check.
-									this.CallUpdateFlagService(EmbeddedBlob.ReadInt32(5548) != 0, EmbeddedBlob.ReadInt32(5552) != 0, EmbeddedBlob.ReadInt32(5556) != 0
+									this.DumpErrorLog(EmbeddedBlob.ReadInt32(5548) != 0, EmbeddedBlob.ReadInt32(5552) != 0, EmbeddedBlob.ReadInt32(5556) != 0
 										, LogHolder.Log);
 
 								}
@@ -464,8 +464,8 @@ namespace MomentumService
 
 									// The series call is given UTC time, while the timeout checks
 									// above use local time.
-									pProcessSeriesRet = momentumTools.ProcessDicomSeries(strStudyId
-										, (ImageProcessMode)EmbeddedBlob.ReadInt32(5976), String.Empty, DateTime.UtcNow
+									pProcessSeriesRet = momentumTools.ProcessDICOMSeries(strStudyId
+										, (ImageProcessMode)EmbeddedBlob.ReadInt32(5976), String.Empty, null
 										, EmbeddedBlob.ReadInt32(5980) != 0, EmbeddedBlob.ReadInt32(5984) != 0, EmbeddedBlob.ReadInt32(5988));
 
 								}

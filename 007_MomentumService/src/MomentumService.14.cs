@@ -395,7 +395,9 @@ namespace MomentumService
                     }
 
                     section = Text(14712);
-                    if (ConfigSectionChecker.Invoke(configFile, section))
+                    // The scheduled backup (IsSyncRequired) runs when its section is configured.
+                    IsSyncRequired = ConfigSectionChecker.Invoke(configFile, section);
+                    if (IsSyncRequired)
                     {
                         ReadText(14825, ref LastMessage, 6576);
                         // If the configured folder is empty or missing, the default under

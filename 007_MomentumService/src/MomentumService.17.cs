@@ -32,7 +32,7 @@ namespace MomentumService
                     var di = Directory.CreateDirectory(dicomPath);
                 } catch(Exception e) {
                     String strLogMsg = "MomentumService: Invalid DICOM Image Path(" + dicomPath + ") -> ERROR(" + e.ToString();
-                    this.WriteLog(LogLevel.ERR, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
+                    this.WriteLog(LogLevel.Error, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
 
                     // An empty string tells the caller the folder could not be created; the
                     // failure has already been logged.
@@ -62,7 +62,7 @@ namespace MomentumService
                         Directory.CreateDirectory(hl7Path);
                     } catch(Exception e) {
                         String strLogMsg = "MomentumService: Invalid HL7 Folder Path(" + hl7Path + ") -> ERROR(" + e.ToString();
-                        this.WriteLog(LogLevel.ERR, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
+                        this.WriteLog(LogLevel.Error, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
 
                         hl7Path = string.Empty;
                     }
@@ -86,7 +86,7 @@ namespace MomentumService
                     var di = Directory.CreateDirectory(imagePath);
                 } catch(Exception e) {
                     String strLogMsg = "MomentumService: Invalid Image Path(" + imagePath + ") -> ERROR(" + e.ToString();
-                    this.WriteLog(LogLevel.ERR, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
+                    this.WriteLog(LogLevel.Error, strLogMsg, strLogMsg, "Errors", MomentumServiceEventType.PacsBadLocalPath, true, null);
 
                     // Empty means the image folder is unusable; callers must check for it before
                     // building paths on it.
@@ -139,7 +139,7 @@ namespace MomentumService
             if (String.IsNullOrEmpty(idc3dDSN))
             {
                 string ConnString = LogString + "Connection String is Blank";
-                this.WriteLog(LogLevel.ERR, ConnString, ConnString, "Status", MomentumServiceEventType.SqlConnectionFail, true, null);
+                this.WriteLog(LogLevel.Error, ConnString, ConnString, "Status", MomentumServiceEventType.SqlConnectionFail, true, null);
                 return;
             }
 
@@ -150,7 +150,7 @@ namespace MomentumService
                 // block, so every row is copied into SFTPUploadLogRecord before the context is
                 // disposed.
                 IQueryable<sftpuploadlog> _uploadfiles =
-                        from x in db.sftpuploadlog
+                        from x in db.sftpuploadlogs
                         where x.Uploaded == false
                         select x;
 
@@ -166,8 +166,8 @@ namespace MomentumService
 
                         SFTPUploadLogRecord log = new SFTPUploadLogRecord
                         {
-                            IntLogID = record.SFTPUploadLogid,
-                            IntPatID = record.PatientID,
+                            IntLogID = record.IntLogID,
+                            IntPatID = record.IntPatID,
                             IntStuID = record.IntStuID,
                             HL7File = record.HL7File,
                             HL7FileWasPresent = File.Exists(record.HL7File),

@@ -19,7 +19,7 @@ namespace MomentumService
             List<string> _listSuccessLog = new List<string>();
             List<string> _listErrorLog = new List<string>();
             PatientStudyData _MergedPatInfo = new PatientStudyData();
-            _MergedPatInfo.Init(false);
+            _MergedPatInfo = new PatientStudyData(false);
             bool bPatSuccess = false;
             e.Result = null;
 
@@ -47,12 +47,12 @@ namespace MomentumService
                 {
                     string strCleanFilename = string.Empty;
                     // Use the same connection to upload all the files rather than reconnecting for each file - speeds things up a lot!
-                    MomentumSFTP.ConnectAndUpload(_ThreadData.Params, saHL7Files, out strLogMessage, ref _ThreadData.iFailCount, _ThreadData.DestPath, _ThreadData.IntermediaryPath, _ThreadData.bHL7, _ThreadData.bOverwrite, e);
+                    MomentumTools.UploadFilesViaSFTP(_ThreadData.Params, saHL7Files, out strLogMessage, out _ThreadData.iFailCount, _ThreadData.DestPath, _ThreadData.IntermediaryPath, _ThreadData.bHL7, _ThreadData.bOverwrite, e);
                     foreach (string strFilename in saHL7Files)
                     {
                         // The success marker is checked first and on its own, so that the patient
                         // info is built before the UPLOADED branch below reads the study label.
-                        int iIndexOfMessage = strFilename.IndexOf(MomentumSFTP.SUCCESSFUL_MESSAGE);
+                        int iIndexOfMessage = strFilename.IndexOf(MomentumTools.SFTP_UPLOADED_MESSAGE);
                         if (iIndexOfMessage >= 0)
                         {
                             strCleanFilename = strFilename.Substring(0, iIndexOfMessage);
@@ -83,7 +83,7 @@ namespace MomentumService
                         // This check is separate from the success check above. An entry can pass
                         // both, and the else chain below handles every entry without the uploaded
                         // marker.
-                        iIndexOfMessage = strFilename.IndexOf(MomentumSFTP.UPLOADED_MESSAGE);
+                        iIndexOfMessage = strFilename.IndexOf(MomentumTools.SFTP_UPLOADED_MESSAGE);
                         if (iIndexOfMessage >= 0)
                         {
                             strCleanFilename = strFilename.Substring(0, iIndexOfMessage);
@@ -132,7 +132,7 @@ namespace MomentumService
                         else
                         {
                             string strUploadError = bPatSuccess ? _MergedPatInfo.GetStudyLabel() : string.Empty;
-                            iIndexOfMessage = strFilename.IndexOf(MomentumSFTP.PATTERN_FILTER_MESSAGE);
+                            iIndexOfMessage = strFilename.IndexOf(MomentumTools.SFTP_PATTERN_FILTER_MESSAGE);
                             if (iIndexOfMessage >= 0)
                             {
                                 strCleanFilename = strFilename.Substring(0, iIndexOfMessage);
@@ -141,7 +141,7 @@ namespace MomentumService
                             }
                             else
                             {
-                                iIndexOfMessage = strFilename.IndexOf(MomentumSFTP.FAILED_MESSAGE);
+                                iIndexOfMessage = strFilename.IndexOf(MomentumTools.SFTP_FAILED_MESSAGE);
                                 if (iIndexOfMessage >= 0)
                                 {
                                     strCleanFilename = strFilename.Substring(0, iIndexOfMessage);
@@ -211,7 +211,7 @@ namespace MomentumService
             if (e.Cancelled)
             {
                 string sErrorMsg = AppResources.Momentum_Cancelled;
-                WriteLog(LogLevel.Warn, sErrorMsg, sErrorMsg, AppResources.MomentumServiceWorkerThreads, MomentumServiceEventType.ThreadUpdate, false);
+                WriteLog(LogLevel.Warning, sErrorMsg, sErrorMsg, AppResources.MomentumServiceWorkerThreads, MomentumServiceEventType.ThreadUpdate, false);
             }
             try
             {
@@ -238,7 +238,7 @@ namespace MomentumService
             catch (Exception _e)
             {
                 string sLogMsg = AppResources.Momentum_Couldnt_Sftp_Result + _e.ToString();
-                WriteLog(LogLevel.Error, sLogMsg, sLogMsg, AppResources.MomentumServiceWorkerThreads, MomentumServiceEventType.ThreadUpdate, false, _ex: _e);
+                WriteLog(LogLevel.Error, sLogMsg, sLogMsg, AppResources.MomentumServiceWorkerThreads, MomentumServiceEventType.ThreadUpdate, false, ex: _e);
             }
             // Queue processing resumes after every pass, including cancelled and failed ones, so
             // the queue is never left stalled.

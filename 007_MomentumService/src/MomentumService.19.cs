@@ -145,8 +145,8 @@ namespace MomentumService
 						if (nStudyWatchID > 24500)
 						{
 							PatientStudyData study = new PatientStudyData();
-							study.InitValues(0);
-							if (momentumTools.GetPatientStudyData(ref study, strStudyWatchID, ref bStudyFlag, EmbeddedBlob.ReadInt32(8004) != 0))
+							study = new PatientStudyData(false);
+							if (momentumTools.FillPatientStudyData(ref study, strStudyWatchID, out bStudyFlag, EmbeddedBlob.ReadInt32(8004) != 0))
 							{
 								strDrive = study.DriveLetter();
 							}
@@ -168,11 +168,11 @@ namespace MomentumService
 						strStudyName = EmbeddedStrings.ReadInternedString(22769);
 
 						sftpuploadlog s = new sftpuploadlog();
-						s.Study_ID = nStudyID;
+						s.IntStuID = nStudyID;
 						s.StudyWatchID = nStudyWatchID;
 						s.HL7File = strHL7File;
 						s.IsIIS = false;
-						s.CreateDate = DateTime.Now;
+						s.InsertDate = DateTime.Now;
 						sftpuploadlog newRecord = context.sftpuploadlogs.Add(s);
 					}
 					strStudyName = EmbeddedStrings.ReadInternedString(22806);
@@ -187,7 +187,7 @@ namespace MomentumService
 			{
 				// Each validation result is logged with its entity type and state, and then each
 				// of its property errors is logged on its own.
-				foreach (DbEntityValidationResult validationError in exVal.EntityValidationResults)
+				foreach (DbEntityValidationResult validationError in exVal.EntityValidationErrors)
 				{
 					string strErrVal = string.Concat(strFunc, strStudyName, EmbeddedStrings.ReadInternedString(270), string.Format(EmbeddedStrings.ReadInternedString(22835), validationError.Entry.Entity.GetType().Name, validationError.Entry.State.ToString()));
 					WriteLog(LogLevel.Error, strErrVal, strErrVal, EmbeddedStrings.ReadInternedString(1599), MomentumServiceEventType.CheckForUploadHL7HttpsFiles, false, ErrorHolder.LastError);

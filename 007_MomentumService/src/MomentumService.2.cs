@@ -23,7 +23,7 @@ namespace MomentumService
 			/// Named after the declaring type found by reflection, so the logger keeps the class
 			/// name if the type is renamed, and every instance shares this one logger.
 			/// </summary>
-			static private log4net.ILog log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+			static private log4net.ILog log = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Static fields are shared by every instance of the service class in the process; instance

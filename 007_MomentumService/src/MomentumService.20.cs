@@ -39,10 +39,10 @@ namespace MomentumService
                     var row = new sftpuploadlog();
                     row.SERVICE_ID = serviceId;
                     row.PWSESSION_ID = sessionId;
-                    row.FILE_NAME = fileName;
-                    row.TRANSFER_SUCCESS = Holders.EmbeddedBlob.ReadInt32(8108) != 0;
+                    row.HL7File = fileName;
+                    row.Uploaded = Holders.EmbeddedBlob.ReadInt32(8108) != 0;
                     // The transfer time is stored in UTC, not local server time.
-                    row.TRANSFER_DATE = DateTime.UtcNow;
+                    row.InsertDate = DateTime.UtcNow;
                     sftpuploadlog sftpuploadlog = row;
                     context.sftpuploadlogs.Add(sftpuploadlog);
                     step = Holders.EmbeddedStrings.ReadInternedString(22806);

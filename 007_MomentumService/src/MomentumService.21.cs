@@ -31,10 +31,10 @@ namespace MomentumService
 				string connectionString = BuildConnectionString();
 				if (string.IsNullOrWhiteSpace(connectionString))
 					return false;
-				using (dicomimagesEntities ctx = Helper.GetContext(connectionString))
+				using (dicomimagesEntities ctx = PelvoNo.Constants.Globals.GetMomentumContext(connectionString))
 				{
 					intentStr = "Checking the upload status of the log.";
-					DbSet<sftpuploadlog> x = ctx.sftpuploadlog;
+					DbSet<sftpuploadlog> x = ctx.sftpuploadlogs;
 					IQueryable<sftpuploadlog> notuploaded = x.Where(u => u.Uploaded == false);
 					// Where never yields null, so this branch always runs; an empty query leaves
 					// SaveChanges with nothing to write.
@@ -45,7 +45,7 @@ namespace MomentumService
 						// marks the entity as deleted; nothing is written until SaveChanges.
 						foreach (sftpuploadlog element in notuploaded)
 						{
-							sftpuploadlog otherElement = ctx.sftpuploadlog.Remove(element);
+							sftpuploadlog otherElement = ctx.sftpuploadlogs.Remove(element);
 						}
 						intentStr = "Saving the log to the database";
 						int result = ctx.SaveChanges();
@@ -68,7 +68,7 @@ namespace MomentumService
 			catch (Exception ex)
 			{
 				retVal = false;
-				string msg2 = string.Concat(strSummary, intentStr, " ", Utils.LogExceptionString(ex));
+				string msg2 = string.Concat(strSummary, intentStr, " ", StringHelpers.GetExceptionDetailsString(ex));
 				WriteLog(LogLevel.Error, msg2, msg2, "DB", MomentumServiceEventType.DB, true, ex);
 			}
 			return retVal;
@@ -176,11 +176,11 @@ namespace MomentumService
 			{
 				// The DoWorkEventArgs is passed on so the download can see a cancellation
 				// requested through CancelAsync.
-				Helper.SFTPDownloadFile(inputParam.Params, ref allSuccesses, ref errmsg, inputParam.LocalDestPath, inputParam.LocalIntermediaryPath, inputParam.ExtensionToGet, inputParam.ServerSourcePath, inputParam.bDeleteFiles, e);
+				MomentumTools.DownloadFilesViaSFTP(inputParam.Params, out allSuccesses, out errmsg, inputParam.LocalDestPath, inputParam.LocalIntermediaryPath, inputParam.ExtensionToGet, inputParam.ServerSourcePath, inputParam.bDeleteFiles, e);
 			}
 			catch (Exception ex)
 			{
-				string msg2 = string.Concat(" Unknown Error: ", Utils.LogExceptionString(ex));
+				string msg2 = string.Concat(" Unknown Error: ", StringHelpers.GetExceptionDetailsString(ex));
 				allErrors.Add(msg2);
 			}
 			if (!string.IsNullOrWhiteSpace(errmsg))

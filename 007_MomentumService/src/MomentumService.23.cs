@@ -33,7 +33,7 @@ namespace MomentumService
 			{
 				// MinValue is stored as 0 rather than converted to Unix seconds.
 				long lastBackupLong = (lastBackup != DateTime.MinValue) ? MomentumTools.DateTimeToUnixSec(lastBackup) : 0;
-				dbUtils.ExecStatement(Defines.UpdateData(
+				dbUtils.ExecuteSql(Defines.UpdateData(
 					Defines.STR_MOMENTUM_CONFIG,
 					Defines.STR_LAST_BACKUP,
 					lastBackupLong));
@@ -66,7 +66,7 @@ namespace MomentumService
 			try
 			{
 				long lastRestoreLong = (lastRestore != DateTime.MinValue) ? MomentumTools.DateTimeToUnixSec(lastRestore) : 0;
-				dbUtils.ExecStatement(Defines.UpdateData(
+				dbUtils.ExecuteSql(Defines.UpdateData(
 					Defines.STR_MOMENTUM_CONFIG,
 					Defines.STR_LAST_RESTORE,
 					lastRestoreLong));
@@ -88,7 +88,7 @@ namespace MomentumService
 
 			try
 			{
-				dbUtils.ExecStatement(Defines.UpdateData(
+				dbUtils.ExecuteSql(Defines.UpdateData(
 					Defines.STR_MOMENTUM_CONFIG,
 					Defines.STR_DO_UPDATE_LIC_TIMESTAMP,
 					(uint)(doComputeStartDate ? 1 : 0)));
@@ -160,7 +160,7 @@ namespace MomentumService
 				return new MariaDbBackupRet(true);
 			}
 
-			return momentumTools.BackupMariaDB(
+			return momentumTools.CreateMariaDbBackup(
 				DbServer,
 				dbUser,
 				dbPassword,
@@ -385,8 +385,8 @@ namespace MomentumService
 				WriteLog(logLevel, logMsg, logMsg, LoggingLookupStrings.RestoreResultLogger, MomentumServiceEventType.Critical, true, args.Error);
 
 				// Attaches the latest restore log entry to the notification.
-				MomLog restoreLog = dbUtils.GetSvcLog(SvcLogType.Restore, 1, false, false, true);
-				momentumTools.SendNotification(
+				MomLog restoreLog = dbUtils.GetRecentServiceLog(SvcLogType.DatabaseServer, 1, false, false, true);
+				momentumTools.SendEmailedErrorLog(
 					ServiceName + LoggingLookupStrings.NotificationTitleSeparator + alertTitle,
 					alertBody,
 					restoreLog,

@@ -48,54 +48,54 @@ namespace MomentumService
                         existingStudyRecord.Modality = output.Modality;
                     }
                 }
-                if (existingStudyRecord.ReferringPhysician != output.ReferringPhysician)
+                if (existingStudyRecord.RefPhysician != output.ReferringPhysician)
                 {
                     if (!string.IsNullOrEmpty(output.ReferringPhysician))
                     {
                         // Every field below sets the same flag, so the caller saves when any of
                         // these seven fields changed.
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.ReferringPhysician = output.ReferringPhysician;
+                        existingStudyRecord.RefPhysician = output.ReferringPhysician;
                     }
                 }
-                if (existingStudyRecord.PerformingPhysician != output.PerformingPhysician)
+                if (existingStudyRecord.PerfPhysician != output.PerformingPhysician)
                 {
                     if (!string.IsNullOrEmpty(output.PerformingPhysician))
                     {
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.PerformingPhysician = output.PerformingPhysician;
+                        existingStudyRecord.PerfPhysician = output.PerformingPhysician;
                     }
                 }
-                if (existingStudyRecord.StudyDesc != output.StudyDesc)
+                if (existingStudyRecord.StuDesc != output.StudyDesc)
                 {
                     if (!string.IsNullOrEmpty(output.StudyDesc))
                     {
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.StudyDesc = output.StudyDesc;
+                        existingStudyRecord.StuDesc = output.StudyDesc;
                     }
                 }
-                if (existingStudyRecord.StudyID != output.StudyID)
+                if (existingStudyRecord.StuID != output.StudyID)
                 {
                     if (!string.IsNullOrEmpty(output.StudyID))
                     {
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.StudyID = output.StudyID;
+                        existingStudyRecord.StuID = output.StudyID;
                     }
                 }
-                if (existingStudyRecord.DepartmentName != output.DepartmentName)
+                if (existingStudyRecord.DeptName != output.DepartmentName)
                 {
                     if (!string.IsNullOrEmpty(output.DepartmentName))
                     {
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.DepartmentName = output.DepartmentName;
+                        existingStudyRecord.DeptName = output.DepartmentName;
                     }
                 }
-                if (existingStudyRecord.AccessionNumber != output.AccessionNumber)
+                if (existingStudyRecord.AccessionNum != output.AccessionNumber)
                 {
                     if (!string.IsNullOrEmpty(output.AccessionNumber))
                     {
                         existingStudyNeedsModalityUpdated = true;
-                        existingStudyRecord.AccessionNumber = output.AccessionNumber;
+                        existingStudyRecord.AccessionNum = output.AccessionNumber;
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace MomentumService
                 }
                 // Logged at WARN and not rethrown. The caller sees only the false return value.
                 string logMessageBody1Line = util.concatenateWith4_allTrimmed(logBeginning, output.ToString(), Resources.Strings_misc.MethodEntry_StudyUpdateGeneralError, exceptionMessage);
-                WriteLog(LogLevel.WARN, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, exc);
+                WriteLog(LogLevel.Warning, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, exc);
             }
             return success;
         }
@@ -169,7 +169,7 @@ namespace MomentumService
                         // patient is logged at WARN.
                         success = false;
                         string logMessageBody1Line = util.concatenateWith4_allTrimmed(logBeginning, output.ToString(), Resources.Strings_misc.MethodEntry_StudyIDEntryNotFound, output.IntStuID.ToString());
-                        WriteLog(LogLevel.INFO, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, null);
+                        WriteLog(LogLevel.Info, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, null);
                     }
                     // The patient step runs only when the study was found and its validation or
                     // save did not fail.
@@ -195,7 +195,7 @@ namespace MomentumService
                         {
                             success = false;
                             string logMessageBody1Line = util.concatenateWith4_allTrimmed(logBeginning, output.ToString(), Resources.Strings_misc.MethodEntry_PatientIDEntryNotFound, output.IntPatID.ToString());
-                            WriteLog(LogLevel.WARN, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, null);
+                            WriteLog(LogLevel.Warning, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, null);
                         }
                     }
 
@@ -222,7 +222,7 @@ namespace MomentumService
                         // currentStep tells which SaveChanges call failed, the study save or the
                         // patient save.
                         string logMessageBody1Line = util.concatenateWith4_allTrimmed(logBeginning, currentStep, Environment.NewLine + Environment.NewLine, string.Format(Resources.Strings_misc.Entity_entityValidationFailTable, currentPropertyIndex.Entry.Entity.GetType().Name, currentPropertyIndex.Entry.State.ToString()));
-                        WriteLog(LogLevel.ERROR, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseError, true, null);
+                        WriteLog(LogLevel.Error, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseError, true, null);
                         using (IEnumerator<System.Data.Entity.Validation.DbValidationError> fieldValidationIndex = currentPropertyIndex.ValidationErrors.GetEnumerator())
                         {
                             while (fieldValidationIndex.MoveNext())
@@ -231,7 +231,7 @@ namespace MomentumService
                                 logMessageBody1Line = string.Format(Resources.Strings_misc.Entity_entityValidationFailField, fieldError.PropertyName, fieldError.ErrorMessage);
                                 // The exception is attached to each field entry but not to the
                                 // entity entry above it.
-                                WriteLog(LogLevel.ERROR, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseError, true, dbExc);
+                                WriteLog(LogLevel.Error, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseError, true, dbExc);
                             }
                         }
                     }
@@ -247,7 +247,7 @@ namespace MomentumService
                 }
                 string[] logMessageBody1Line_Components = { logBeginning, output.ToString(), currentStep, Resources.Strings_misc.MethodEntry_StudyUpdateGeneralError, exceptionMessage };
                 string logMessageBody1Line = util.concatenateWith9_allTrimmed(logMessageBody1Line_Components);
-                WriteLog(LogLevel.WARN, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, exc);
+                WriteLog(LogLevel.Warning, logMessageBody1Line, logMessageBody1Line, Resources.Strings_misc.Log_METHODSTRING, MomentumServiceEventType.DatabaseInfo, true, exc);
             }
             return success;
         }

@@ -28,18 +28,18 @@ namespace MomentumService
                 PSD.PatientName = foundWorkOrder.PATIENT_NAME;
                 // A null birth date becomes DateTime.MinValue, which the caller treats as "no
                 // birth date" when it sets FoundAppointmentData.
-                PSD.PatientBirthDate = foundWorkOrder.BIRTH_DATE ?? DateTime.MinValue;
-                PSD.PatientSex = foundWorkOrder.SEX;
+                PSD.PatientBirthDate = foundWorkOrder.PATIENT_BIRTH_DATE ?? DateTime.MinValue;
+                PSD.PatientSex = foundWorkOrder.PATIENT_SEX;
                 PSD.AccessionNumber = foundWorkOrder.REQUESTED_PROCEDURE_ID;
-                PSD.StudyDate = foundWorkOrder.SCHEDULED_DATE ?? DateTime.MinValue;
+                PSD.StudyDate = foundWorkOrder.SCHEDULED_PROCEDURE_STEP_START_DATE ?? DateTime.MinValue;
                 // StudyDateTime is the date part of SCHEDULED_DATE plus the time of day from
                 // SCHEDULED_TIME, so any time stored in SCHEDULED_DATE and any date stored in
                 // SCHEDULED_TIME are dropped. Example: 2020-03-05 00:00 with 1900-01-01 14:30
                 // gives 2020-03-05 14:30. If either is null the result is DateTime.MinValue.
-                PSD.StudyDateTime = ((foundWorkOrder.SCHEDULED_DATE.HasValue && foundWorkOrder.SCHEDULED_TIME.HasValue) ? foundWorkOrder.SCHEDULED_DATE.Value.Date + foundWorkOrder.SCHEDULED_TIME.Value.TimeOfDay : DateTime.MinValue);
+                PSD.StudyDateTime = ((foundWorkOrder.SCHEDULED_PROCEDURE_STEP_START_DATE.HasValue && foundWorkOrder.SCHEDULED_PROCEDURE_STEP_START_TIME.HasValue) ? foundWorkOrder.SCHEDULED_PROCEDURE_STEP_START_DATE.Value.Date + foundWorkOrder.SCHEDULED_PROCEDURE_STEP_START_TIME.Value.TimeOfDay : DateTime.MinValue);
                 PSD.Modality = foundWorkOrder.MODALITY;
-                PSD.ReferringPhysician = foundWorkOrder.ORDERING_PHYSICIAN;
-                PSD.PerformingPhysician = foundWorkOrder.ATTENDING_PHYSICIAN;
+                PSD.ReferringPhysician = foundWorkOrder.REQUESTING_PHYSICIAN;
+                PSD.PerformingPhysician = foundWorkOrder.SCHEDULED_PERFORMING_PHYSICIAN_NAME;
                 PSD.StudyDesc = foundWorkOrder.REQUESTED_PROCEDURE_DESCRIPTION;
             }
             catch (Exception exc)
@@ -59,7 +59,7 @@ namespace MomentumService
             string strErrMsg = string.Empty;
             // The worklist is searched only after the patient record loads, because the query
             // matches on PSD.PatientID that this call fills in.
-            if (momentumTools.RetrievePatientData(ref WD.PSD, strIntStuID, out bool bHardError, bViewingArchive))
+            if (momentumTools.FillPatientStudyData(ref WD.PatientStudy, strIntStuID, out bool bHardError, bViewingArchive))
             {
                 string strSubProc = "";
                 try
@@ -81,22 +81,22 @@ namespace MomentumService
                         strSubProc = "Find In Worklist";
 
                         //Only return the first one found due to multiple appointments for a person
-                        var foundWorkOrder = (from worklist in context.worklistTable
-                                              where worklist.PATIENT_ID == WD.PSD.PatientID
+                        var foundWorkOrder = (from worklist in context.worklists
+                                              where worklist.PATIENT_ID == WD.PatientStudy.PatientID
                                           select worklist).FirstOrDefault();
 
                         if (foundWorkOrder != null)
                         {
-                            WD.Success = CopyWorkOrderToPatientStudyData(foundWorkOrder, ref WD.PSD);
+                            WD.Success = CopyWorkOrderToPatientStudyData(foundWorkOrder, ref WD.PatientStudy);
                             if (WD.Success)
                             {
                                 // Appointment data counts as found only when birth date, sex and
                                 // referring physician are all present. A successful copy can still
                                 // report both flags false.
-                                WD.FoundAppointmentData = (WD.PSD.PatientBirthDate != DateTime.MinValue && !String.IsNullOrEmpty(WD.PSD.PatientSex) && !String.IsNullOrEmpty(WD.PSD.ReferringPhysician));
+                                WD.FoundAppointmentData = (WD.PatientStudy.PatientBirthDate != DateTime.MinValue && !String.IsNullOrEmpty(WD.PatientStudy.PatientSex) && !String.IsNullOrEmpty(WD.PatientStudy.ReferringPhysician));
                                 // Order data needs both the accession number and the study
                                 // description to be non-empty.
-                                WD.FoundOrderData = (!(String.IsNullOrEmpty(WD.PSD.AccessionNumber)) && !(String.IsNullOrEmpty(WD.PSD.StudyDesc)));
+                                WD.FoundOrderData = (!(String.IsNullOrEmpty(WD.PatientStudy.AccessionNumber)) && !(String.IsNullOrEmpty(WD.PatientStudy.StudyDesc)));
                             }
                             else
                                 WD.ErrorMsg = strErrMsg + " Error found copying worklist data.";
@@ -111,14 +111,14 @@ namespace MomentumService
                 catch (Exception exc)
                 {
                     WD.Success = false;
-                    string strErr = PelvoNo.Globals.ErrorMsgStrFromEx(exc);
+                    string strErr = PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc);
                     if (exc.InnerException != null)
                     {
-                        strErr += " " + PelvoNo.Globals.ErrorMsgStrFromEx(exc.InnerException);
+                        strErr += " " + PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc.InnerException);
                     }
                     String[] strMsgList = {
                         strProc,
-                        WD.PSD.ToString(),
+                        WD.PatientStudy.ToString(),
                         strSubProc,
                         "EndProc",
                         strErr
@@ -154,10 +154,10 @@ namespace MomentumService
                 // it is up to other code.
                 if (!IsDownloadEnabled)
                 {
-                    string strErrMsg = PelvoNo.Globals.ErrorMsgStrFromEx(exc);
+                    string strErrMsg = PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc);
                     if (exc.InnerException != null)
                     {
-                        strErrMsg += " " + PelvoNo.Globals.ErrorMsgStrFromEx(exc.InnerException);
+                        strErrMsg += " " + PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc.InnerException);
                     }
                     string strLog = ErrorMsgStr("Could not open DB using the connection string.", strErrMsg);
                     WriteLog(LogLevel.Error, strLog, strLog, "", MomentumServiceEventType.Error, false, null);
@@ -185,7 +185,7 @@ namespace MomentumService
                 // A test file is written and then deleted to prove that the folder can be written
                 // to, not only that it exists.
                 string strTestFile = Path.Combine(ConnectionString, "test.tmp", "");
-                if (!PelvoNo.Globals.WriteTestFile(strTestFile))
+                if (!PelvoNo.Constants.Globals.WriteTestFile(strTestFile))
                 {
                     throw new Exception("Could not write to folder: " + PelvoNo.Constants.Globals.strLastErrorMessage);
                 }
@@ -227,10 +227,10 @@ namespace MomentumService
                 // makes sure only the first failure is logged.
                 if (!IsSftpEnabled)
                 {
-                    string strErrMsg = PelvoNo.Globals.ErrorMsgStrFromEx(exc);
+                    string strErrMsg = PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc);
                     if (exc.InnerException != null)
                     {
-                        strErrMsg += " " + PelvoNo.Globals.ErrorMsgStrFromEx(exc.InnerException);
+                        strErrMsg += " " + PelvoNo.Constants.Globals.ErrorMsgStrFromEx(exc.InnerException);
                     }
                     string strLog = "Error connecting database. \r\nReason: " + strErrMsg;
                     WriteLog(LogLevel.Error, strLog, strLog, "", MomentumServiceEventType.Error, false, null);

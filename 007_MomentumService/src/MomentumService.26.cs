@@ -221,14 +221,14 @@ namespace MomentumService
             string strText = EmbeddedStrings.ReadInternedString(32488);
             // The same prefix is shared with the optional second line, so both entries from one
             // message can be matched in the log.
-            string strMsg = string.Concat(strText, e.Message.RaisedBy.ToString(), EmbeddedStrings.ReadInternedString(270), e.Message.ToString());
+            string strMsg = string.Concat(strText, e.Message.ServiceEventType.ToString(), EmbeddedStrings.ReadInternedString(270), e.Message.ToString());
             // The log level follows RaisedBy. ServiceError maps to Error, ServiceWarning maps to
             // Warn, and everything else maps to Info.
-            if (MomentumServiceEventType.ServiceError == e.Message.RaisedBy)
+            if (MomentumServiceEventType.ServiceError == e.Message.ServiceEventType)
             {
                 log.Error(strMsg);
             }
-            else if (MomentumServiceEventType.ServiceWarning == e.Message.RaisedBy)
+            else if (MomentumServiceEventType.ServiceWarning == e.Message.ServiceEventType)
             {
                 log.Warn(strMsg);
             }
@@ -238,14 +238,14 @@ namespace MomentumService
             }
             // A blank exception text adds no second entry. A non-blank one is logged at the same
             // level as the message itself.
-            if (!string.IsNullOrWhiteSpace(e.Message.ex))
+            if (!string.IsNullOrWhiteSpace(e.Message.Exception?.Message))
             {
-                string strTmp = string.Concat(strText, EmbeddedStrings.ReadInternedString(32529), e.Message.ex);
-                if (MomentumServiceEventType.ServiceError == e.Message.RaisedBy)
+                string strTmp = string.Concat(strText, EmbeddedStrings.ReadInternedString(32529), e.Message.Exception?.Message);
+                if (MomentumServiceEventType.ServiceError == e.Message.ServiceEventType)
                 {
                     log.Error(strTmp);
                 }
-                else if (MomentumServiceEventType.ServiceWarning == e.Message.RaisedBy)
+                else if (MomentumServiceEventType.ServiceWarning == e.Message.ServiceEventType)
                 {
                     log.Warn(strTmp);
                 }
@@ -281,7 +281,7 @@ namespace MomentumService
                 {
                     if (eventSender != null)
                     {
-                        eventSender.Dispose();
+                        eventSender.Stop();
                     }
                 }
                 // IsCommandHandlerBound is cleared whether or not anything was disposed.
@@ -303,9 +303,10 @@ namespace MomentumService
                     eventSender = new IPCEventSender<MomentumServiceIPCEvent<IPCCommandResponse>>(EmbeddedStrings.ReadInternedString(32617));
                     if (eventSender != null)
                     {
-                        eventSender.Command += OnSenderStatusChanged;
-                        eventSender.Received += OnSenderStatus;
-                        eventSender.Error += OnSenderException;
+                        eventSender.OnClientConnectedChanged += OnSenderStatusChanged;
+                        eventSender.OnReceived += OnSenderStatus;
+                        eventSender.OnException += OnSenderException;
+                        eventSender.Start();
                         IsEventReceiverReady = true;
                     }
                 }
@@ -313,7 +314,7 @@ namespace MomentumService
                 {
                     // This records the connection state at the time of the call and is refreshed
                     // on every call.
-                    IsCommandHandlerBound = eventSender.IsConnected;
+                    IsCommandHandlerBound = eventSender.IsRunning;
                 }
                 else
                 {
@@ -367,7 +368,7 @@ namespace MomentumService
                 {
                     if (EventReceiver != null)
                     {
-                        EventReceiver.Dispose();
+                        EventReceiver.Stop();
                         // IsShuttingDown is set from a stored value, and only when a receiver was
                         // actually disposed.
                         IsShuttingDown = EmbeddedBlob.ReadInt32(9476) != 0;
@@ -389,14 +390,15 @@ namespace MomentumService
                 {
                     // Create our event instance and subscribe to the commands sent to us
                     EventReceiver = new IPCEventReceiver<MomentumServiceIPCCommand>(EmbeddedStrings.ReadInternedString(32781));
-                    EventReceiver.Received += OnCommandReceived;
-                    EventReceiver.Command += OnConnectionStateChanged;
-                    EventReceiver.Error += OnIpcException;
+                    EventReceiver.OnReceived += OnCommandReceived;
+                    EventReceiver.OnConnectedChanged += OnConnectionStateChanged;
+                    EventReceiver.OnException += OnIpcException;
+                    EventReceiver.Start();
                     IsStaticInitialized = true;
                 }
                 // Unlike StartSender, this returns the live connection state. It can be false even
                 // after the receiver is created.
-                return EventReceiver.IsConnected;
+                return EventReceiver.Connected;
             }
         }
         #endregion Thread synchronization properties

@@ -6,6 +6,7 @@ using MomentumIPC;
 using PelvoNo;
 using PelvoNo.Constants;
 using PelvoNo.Logging;
+using Holders;
 
 namespace MomentumService
 {
@@ -28,14 +29,14 @@ namespace MomentumService
             {
                 // Filled in by PrepareToProcessDICOMData and later used to build the readable
                 // patient and study name in both the success and failure messages.
-                PatientStudyData pat = new PatientStudyData(0);
+                PatientStudyData pat = new PatientStudyData(false);
                 string strError;
                 string strDetails;
                 MomentumServiceEventType evtType;
 
                 // If preparation fails, ret stays unsuccessful, so the failure branch below still
                 // logs the outcome and notifies clients.
-                if (momentumTools.PrepareToProcessDICOMData(ref pat, strStudyNumber, out bFolderWasMoved, bViewingArchive))
+                if (momentumTools.FillPatientStudyData(ref pat, strStudyNumber, out bFolderWasMoved, bViewingArchive))
                 {
                     bool bPostProcessArchiveSucceeded = true;
 
@@ -67,7 +68,7 @@ namespace MomentumService
                                 {
                                     string strTitle = "Failed to delete previously processed file.";
                                     string msg = string.Concat(strTitle, Environment.NewLine, strProcessedFile, Environment.NewLine, Tools.BuildMessage(ex));
-                                    WriteLog(LogLevel.ERROR, msg, msg, strTitle, MomentumServiceEventType.EvtGeneralError, false, ex);
+                                    WriteLog(LogLevel.Error, msg, msg, strTitle, MomentumServiceEventType.EvtGeneralError, false, ex);
                                     bPostProcessArchiveSucceeded = false;
                                 }
                             }
@@ -81,7 +82,7 @@ namespace MomentumService
                                 {
                                     string strTitle = "Failed to delete previously processed file.";
                                     string msg = string.Concat(strTitle, Environment.NewLine, strPreviewFile, Environment.NewLine, Tools.BuildMessage(ex));
-                                    WriteLog(LogLevel.ERROR, msg, msg, strTitle, MomentumServiceEventType.EvtGeneralError, false, ex);
+                                    WriteLog(LogLevel.Error, msg, msg, strTitle, MomentumServiceEventType.EvtGeneralError, false, ex);
                                     bPostProcessArchiveSucceeded = false;
                                 }
                             }
@@ -102,7 +103,7 @@ namespace MomentumService
                         // other code that takes the same lock.
                         lock (StateLock)
                         {
-                            ret = momentumTools.ProcessDICOMSeries(strSeriesNumber, ImageProcessMode.Complete, string.Empty, Tools.GetSystemAccount(), bViewingArchive, false, 0);
+                            ret = momentumTools.ProcessDICOMSeries(strSeriesNumber, ImageProcessMode.Thumbnails, string.Empty, null, bViewingArchive, false, 0);
                         }
                     }
                 }
@@ -129,7 +130,7 @@ namespace MomentumService
                     }
                     strDetails = string.Concat(strStatus, Environment.NewLine, "Patient Number: ", strPatientNumber, Environment.NewLine, "Study Number: ", strStudyNumber, Environment.NewLine, "Series Number: ", strSeriesNumber, Environment.NewLine, ret.RetStr);
 
-                    WriteLog(LogLevel.INFO, strError, strDetails, Constants.STR_MEDGEOMETRY, MomentumServiceEventType.EvtCompletedPreviewDataProcessing, false, null);
+                    WriteLog(LogLevel.Info, strError, strDetails, Constants.STR_MEDGEOMETRY, MomentumServiceEventType.EvtCompletedPreviewDataProcessing, false, null);
                 }
                 else
                 {
@@ -162,7 +163,7 @@ namespace MomentumService
 
                     strError = string.Concat(strStatus, Environment.NewLine, Tools.GetPatientStudyFriendlyName(ref pat), strReason);
                     strDetails = string.Concat(Constants.INCOMING_COMMAND_PROCESS_HOSPITAL_DATA, Environment.NewLine, "Patient Number: ", strPatientNumber, Environment.NewLine, "Study Number: ", strStudyNumber, Environment.NewLine, "Series Number: ", strSeriesNumber, Environment.NewLine, strReason);
-                    WriteLog(LogLevel.ERROR, strError, strDetails, Constants.CONST_ERROR_TITLE, MomentumServiceEventType.EvtGeneralError, false, null);
+                    WriteLog(LogLevel.Error, strError, strDetails, Constants.CONST_ERROR_TITLE, MomentumServiceEventType.EvtGeneralError, false, null);
                 }
 
                 // strError and strDetails are assigned in both branches above, so they are always
@@ -171,7 +172,7 @@ namespace MomentumService
                 string title = ret.Success ? Constants.STR_MEDGEOMETRY : Constants.CONST_ERROR_TITLE;
                 // The same event goes out twice: as an IPC post together with the command
                 // response, and as a broadcast to connected clients.
-                MomentumServiceIPCEvent<IPCCommandResponse> evt = MomentumServiceIPCEvent<IPCCommandResponse>.Create(new DateTime?(CurrentTime.Now()), IPCEventType.EV_IPC_SERVICE, evtType, title, strError, strDetails, null, null);
+                MomentumServiceIPCEvent<IPCCommandResponse> evt = MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(new DateTime?(CurrentTime.Now()), IPCEventType.EV_IPC_SERVICE, evtType, title, strError, strDetails, null, null);
 
                 IPCCommandResponse ipcResponse = new IPCCommandResponse()
                 {
@@ -187,14 +188,14 @@ namespace MomentumService
                 MomentumIPCUtils.SendMomentumIPCPost(evt, ipcResponse);
 
                 // A failed broadcast is only logged. It does not change the returned result.
-                if (!eventSender.SendBroadcastEvent(evt))
+                if (eventSender.PushEvent(evt))
                 {
                     string strLogErrMsg = Constants.STR_SENT_UI_BROADCAST_FAILURE;
 
-                    if (string.IsNullOrEmpty(eventSender.LastError))
+                    if (string.IsNullOrEmpty(eventSender.LastExceptionMessage))
                         strLogErrMsg = string.Concat(strLogErrMsg, " No error details available.");
                     else
-                        strLogErrMsg = string.Concat(strLogErrMsg, " Sender: ", eventSender.Channel.Address.ToString(), Environment.NewLine, eventSender.LastError);
+                        strLogErrMsg = string.Concat(strLogErrMsg, " Sender: ", eventSender.PipeName, Environment.NewLine, eventSender.LastExceptionMessage);
 
                     log.Error(strLogErrMsg);
                 }

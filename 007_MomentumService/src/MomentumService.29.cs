@@ -29,7 +29,7 @@ namespace MomentumService
             {
                 // An alert with no payload is logged and ignored; it never becomes the current
                 // command.
-                if (command.Data == null)
+                if (command.Params == null)
                 {
                     string t = "Suppressed service log record received, source=" + command.CommandType.ToString();
                     WriteLog(LogLevel.Info, "ReceiveIPCCommand", t, t, MomentumServiceEventType.MomentumIPCCommand, false);
@@ -41,12 +41,14 @@ namespace MomentumService
                 if (CurrentIpcCommand == null)
                 {
                     //Clone the object so it doesn't get modified on me.
-                    CurrentIpcCommand = command.Copy();
+                    MomentumServiceIPCCommand copy = new MomentumServiceIPCCommand();
+                    copy.CopyFrom(command);
+                    CurrentIpcCommand = copy;
 
                     // PatNum, StuNum and SerNum are reported under the labels PatNum, TemplateNum
                     // and AlertStatus.
-                    string S = string.Concat(new string[] { "Decoded command: Alert PatNum=", command.Data.PatNum, ", TemplateNum=", command.Data.StuNum, ", AlertStatus=", command.Data.SerNum });
-                    if (command.Data.ViewingArchive)
+                    string S = string.Concat(new string[] { "Decoded command: Alert PatNum=", command.Params.PatNum, ", TemplateNum=", command.Params.StuNum, ", AlertStatus=", command.Params.SerNum });
+                    if (command.Params.ViewingArchive)
                         S = S + " [while ViewingArchive]";
                     else
                         S = S + " [while NOT ViewingArchive]";
@@ -55,7 +57,7 @@ namespace MomentumService
                     WriteLog(LogLevel.Info, S, S, "ReceiveIPCCommand", MomentumServiceEventType.MomentumIPCCommand, false);
 
                     //This is your first response. Let the other end know you received it.
-                    ThreadPool.QueueUserWorkItem(state => eventSender.Send(new MomentumServiceIPCCommand(IPCCommandType.SendAlert, command.Data, MomentumIPCCommand.LogEvent), null, null, 101));
+                    ThreadPool.QueueUserWorkItem(state => eventSender.PushEvent(MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(null, IPCEventType.CommandResponse, MomentumServiceEventType.MomentumIPCCommand, cmdResp: new IPCCommandResponse { CommandType = IPCCommandType.SendAlert, PatNum = command.Params.PatNum, StuNum = command.Params.StuNum, SerNum = command.Params.SerNum, ViewingArchive = command.Params.ViewingArchive, Success = true })));
                     // Returning here keeps the acknowledged alert from also being logged as
                     // unknown.
                     return;
@@ -78,16 +80,16 @@ namespace MomentumService
                 if (eventSender == null)
                     return false;
 
-                MomentumServiceIPCEvent<IPCCommandResponse> saei = new MomentumServiceIPCEvent<IPCCommandResponse>(serviceTimerTimeStamp, sev, type, eventNotificationFrom, txt, txtNoPHI, ex, null);
-                if (!eventSender.Send(saei))
+                MomentumServiceIPCEvent<IPCCommandResponse> saei = MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(serviceTimerTimeStamp, sev, type, eventNotificationFrom, txt, txtNoPHI, ex, null);
+                if (eventSender.PushEvent(saei))
                 {
                     string msg = "MomentumService";
                     // With no status text the channel state is not read, and a generic message is
                     // logged instead.
-                    if (string.IsNullOrEmpty(eventSender.StatusAsText))
+                    if (string.IsNullOrEmpty(eventSender.LastExceptionMessage))
                         msg += ".ServiceTimerOnElapsed : The service failed to respond!";
                     else
-                        msg = string.Concat(new string[] { msg, ".ServiceTimerOnElapsed : ", eventSender.Channel.State.ToString(), " ", eventSender.StatusAsText });
+                        msg = string.Concat(new string[] { msg, ".ServiceTimerOnElapsed : ", eventSender.IsRunning.ToString(), " ", eventSender.LastExceptionMessage });
                     log.Error(msg);
 
                     return false;
@@ -122,7 +124,7 @@ namespace MomentumService
 
             var tmr = DateTime.Now;
 
-            IPCEventType ev = IPCEventType.Information;
+            IPCEventType ev = IPCEventType.Info;
 
             try
             {
@@ -131,11 +133,11 @@ namespace MomentumService
                 {
                     case LogLevel.Info:
                     default:
-                        ev = IPCEventType.Information;
+                        ev = IPCEventType.Info;
                         if (log != null)
                             log.Info(s, ex);
                         break;
-                    case LogLevel.Warn:
+                    case LogLevel.Warning:
                         ev = IPCEventType.Warning;
                         if (log != null)
                             log.Warn(s, ex);
@@ -161,7 +163,7 @@ namespace MomentumService
                     EventLogEntryType elet = 0;
                     if (logLevel == LogLevel.Error)
                         elet = EventLogEntryType.Error;
-                    else if (logLevel == LogLevel.Warn)
+                    else if (logLevel == LogLevel.Warning)
                         elet = EventLogEntryType.Warning;
                     else
                         elet = EventLogEntryType.Information;
@@ -183,7 +185,7 @@ namespace MomentumService
                 EventLogEntryType elet = 0;
                 if (logLevel == LogLevel.Error)
                     elet = EventLogEntryType.Error;
-                else if (logLevel == LogLevel.Warn)
+                else if (logLevel == LogLevel.Warning)
                     elet = EventLogEntryType.Warning;
                 else
                     elet = EventLogEntryType.Information;
@@ -237,9 +239,9 @@ namespace MomentumService
 
                     // A failed database write makes the thread prepare its database state again,
                     // so the next entry can succeed; this entry is not retried.
-                    if (!dbUtils.LogApt(tmr, ev, type, eventNotificationFrom, cleansedLog, cleansedLogNoPHI, exString))
+                    if (!dbUtils.PushToServiceLogBuffer(tmr, ev, type, eventNotificationFrom, cleansedLog, cleansedLogNoPHI, exString))
                     {
-                        DB.PrepThread(this, true, true, true);
+                        DumpErrorLog(true, true, true);
                     }
                 }
 
@@ -257,7 +259,7 @@ namespace MomentumService
                     EventLogEntryType elet = 0;
                     if (logLevel == LogLevel.Error)
                         elet = EventLogEntryType.Error;
-                    else if (logLevel == LogLevel.Warn)
+                    else if (logLevel == LogLevel.Warning)
                         elet = EventLogEntryType.Warning;
                     else
                         elet = EventLogEntryType.Information;

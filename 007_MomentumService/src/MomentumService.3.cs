@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.ServiceProcess;
+using System.Threading;
 
 using MomentumIPC;
 using PelvoNo;
@@ -16,6 +17,18 @@ namespace MomentumService
     {
         public MomentumService()
         {
+            // The workers, their signals (the upload pass waits on workerSignal first, so it starts
+            // signalled), their thread data, and the lock of the IPC sender.
+            UploadWorker = new BackgroundWorker();
+            workerSignal = new AutoResetEvent(true);
+            DownloadWorker = new BackgroundWorker();
+            DownloadSignal = new AutoResetEvent(false);
+            ArchiveWorker = new BackgroundWorker();
+            ArchiveSignal = new AutoResetEvent(false);
+            UploadThreadData = new SFTPUpload_ThreadData();
+            DownloadThreadData = new SFTPDownload_ThreadData();
+            EventLock = new object();
+
             ApplyServiceTimeout();
 
             dbUtils = new DBUtils();
@@ -96,7 +109,7 @@ namespace MomentumService
                 }
 
                 if (bClearAfterDump) {
-                    MomLog.AppendMomLogLine(String.Empty, String.Empty);
+                    Globals.SetLastError(String.Empty, String.Empty);
                 }
                 return;
             }
@@ -109,7 +122,7 @@ namespace MomentumService
 
                 if (bErrors)
                 {
-                    level = LogLevel.ERROR;
+                    level = LogLevel.Error;
                 }
 
                 foreach (MomLogLine line in ErrorLog.Lines)
@@ -135,7 +148,7 @@ namespace MomentumService
                     // In error mode a line only raises the level when it is itself ERROR, so after
                     // the first ERROR line, later non-error lines still report as ERROR; otherwise
                     // each line keeps its own level.
-                    if (!bErrors || line.Level == LogLevel.ERROR)
+                    if (!bErrors || line.Level == LogLevel.Error)
                     {
                         level = line.Level;
                     }
@@ -162,7 +175,7 @@ namespace MomentumService
                         {
                             ELET = EventLogEntryType.SuccessAudit;
                         }
-                        else if (level == LogLevel.ERROR)
+                        else if (level == LogLevel.Error)
                         {
                             ELET = EventLogEntryType.Error;
                         }
@@ -188,8 +201,8 @@ namespace MomentumService
             // Clearing happens even after a failed dump, so lines not yet written are dropped.
             if (bClearAfterDump)
             {
-                Globals.ErrorLog.ClearLog();
-                MomLog.AppendMomLogLine("", "");
+                Globals.ErrorLog.Clear();
+                Globals.SetLastError("", "");
             }
         }
     }

@@ -37,7 +37,7 @@ namespace MomentumService
             string sFirstPattern = "*.pdf";
             string sSecondPattern = "*.tif";
 
-            PatientStudyData studyData = new PatientStudyData(0);
+            PatientStudyData studyData = new PatientStudyData(false);
             sTargetFolder = ConnectionString;
             // When IsWorkerBusy is set, and HL7 is not the only output, files go into a dated
             // subfolder (yyyyMMdd). For example, a pass run on 5 March 2024 would use
@@ -80,7 +80,7 @@ namespace MomentumService
                 sParams[3] = " - ";
                 sParams[4] = e.Message;
                 sMsg = string.Concat(sParams);
-                WriteLog(LogLevel.ERROR, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                WriteLog(LogLevel.Error, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                 return;
             }
             try
@@ -105,7 +105,7 @@ namespace MomentumService
                 sParams[3] = " - ";
                 sParams[4] = e.Message;
                 sMsg = string.Concat(sParams);
-                WriteLog(LogLevel.ERROR, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                WriteLog(LogLevel.Error, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                 return;
             }
 
@@ -167,38 +167,38 @@ namespace MomentumService
                         LockFilePath = string.Empty;
                         momentumTools.m_ObmelorMDPAgentToken = string.Empty;
                     }
-                    string sCompanyKey = CryptoLicenseTools.license.CompanyKey;
-                    string sLicenseId = CryptoLicenseTools.license.LicenseId;
+                    string sCompanyKey = CryptoLicenseTools.license.email;
+                    string sLicenseId = CryptoLicenseTools.license.user_key;
                     // The cached token, practice and department values are passed in so the
                     // connection can reuse them. After a successful send, they are refreshed from
                     // momentumTools.
-                    agentConnection = await ObmelorMDPAgentConnection.ConnectAsync("https://agent.example/api", sCompanyKey, sLicenseId, LockFilePath, ConnectionStatus, LastCommand, StatusFilePath, IsCommandPending, CancellationToken.None);
+                    agentConnection = await ObmelorMDPAgentConnection.CreateConnectionAsync("https://agent.example/api", sCompanyKey, sLicenseId, LockFilePath, ConnectionStatus, LastCommand, StatusFilePath, IsCommandPending, CancellationToken.None);
                     if (agentConnection == null)
                     {
                         sMsg = string.Concat(apiKey, " No agent connection available.");
-                        WriteLog(LogLevel.ERROR, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Error, true, null);
+                        WriteLog(LogLevel.Error, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Error, true, null);
                         // This pause stops a failing agent from being retried in a tight loop by
                         // the service timer. The return leaves every file in place for the next
                         // pass.
                         Thread.Sleep(5000);
                         return;
                     }
-                    if (!string.IsNullOrEmpty(agentConnection.ErrorMessage))
+                    if (!string.IsNullOrEmpty(agentConnection.LastErrorMessage))
                     {
                         string[] errParams = new string[11];
                         errParams[0] = apiKey;
                         errParams[1] = " Unable to connect to agent: ";
-                        errParams[2] = agentConnection.ErrorMessage;
+                        errParams[2] = agentConnection.LastErrorMessage;
                         errParams[3] = " - ";
-                        errParams[4] = agentConnection.BaseUri;
+                        errParams[4] = agentConnection.GetBaseUrl();
                         errParams[5] = " - ";
                         errParams[6] = agentConnection.PracticeId;
                         errParams[7] = ", ";
                         errParams[8] = agentConnection.DepartmentId;
                         errParams[9] = " - ";
-                        errParams[10] = agentConnection.TokenExpiration.ToString();
+                        errParams[10] = agentConnection.GetTokenExpiration().ToString();
                         sMsg = string.Concat(errParams);
-                        WriteLog(LogLevel.ERROR, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Error, true, null);
+                        WriteLog(LogLevel.Error, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Error, true, null);
                         Thread.Sleep(5000);
                         return;
                     }
@@ -353,14 +353,14 @@ namespace MomentumService
                     // Matching goes through three stages: patient, then a study by date and key,
                     // then an order for that study. The first stage that comes up empty marks the
                     // file unmatched, and the later stages are skipped.
-                    string sPatientDbId = dbUtils.GetPatientId(sPatientKey, false);
+                    string sPatientDbId = dbUtils.GetPatNumForPatId(sPatientKey, false);
                     string sStudyId = string.Empty;
                     string sOrderId = string.Empty;
                     if (string.IsNullOrEmpty(sPatientDbId))
                     {
                         bNotMatched = true;
                         sMsg = string.Concat(apiKey, "Patient not found.");
-                        WriteLog(LogLevel.WARN, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
+                        WriteLog(LogLevel.Warning, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
                     }
                     if (!bNotMatched)
                     {
@@ -369,13 +369,13 @@ namespace MomentumService
                             // sDatePart may be either the yyyyMMdd text from the file name or the
                             // formatted write time. DbFetch receives whichever one was chosen
                             // above.
-                            sStudyId = dbUtils.DbFetch(sDatePart, sPatientKey, false);
+                            sStudyId = dbUtils.GetStuNumForStuDateAndPatID(sDatePart, sPatientKey, false);
                         }
                         if (string.IsNullOrEmpty(sStudyId))
                         {
                             bNotMatched = true;
                             sMsg = string.Concat(apiKey, "Study not found.");
-                            WriteLog(LogLevel.WARN, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
+                            WriteLog(LogLevel.Warning, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
                         }
                         else
                         {
@@ -384,7 +384,7 @@ namespace MomentumService
                             {
                                 bNotMatched = true;
                                 sMsg = string.Concat(apiKey, "Order not found.");
-                                WriteLog(LogLevel.WARN, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
+                                WriteLog(LogLevel.Warning, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Warning, false, null);
                             }
                         }
                     }
@@ -403,15 +403,15 @@ namespace MomentumService
                         if (!string.IsNullOrEmpty(sStudyId))
                         {
                             bool bLocked = false;
-                            if (!momentumTools.TryProcess(ref studyData, sStudyId, ref bLocked, false))
+                            if (!momentumTools.FillPatientStudyData(ref studyData, sStudyId, out bLocked, false))
                             {
                                 sMsg = string.Concat(apiKey, " Unable to load study data for study id: ", sStudyId);
                                 if (bLocked)
                                 {
                                     sMsg = string.Concat(sMsg, " (locked)");
                                 }
-                                WriteLog(LogLevel.WARN, sMsg, sMsg, "LoadStudyData", MomentumServiceEventType.Warning, true, null);
-                                PresentDialog(false, true, false, null);
+                                WriteLog(LogLevel.Warning, sMsg, sMsg, "LoadStudyData", MomentumServiceEventType.Warning, true, null);
+                                DumpErrorLog(false, true, false, null);
                             }
                         }
                         TimeSpan age = DateTime.Now - fileInfo.LastWriteTime;
@@ -448,14 +448,14 @@ namespace MomentumService
                             sParams[4] = sUnmatchedFile;
                             sMsg = string.Concat(sParams);
                             sLogMsg = string.Concat(apiKey, "Moved unmatched file.");
-                            WriteLog(LogLevel.INFO, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.System, false, null);
+                            WriteLog(LogLevel.Info, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.System, false, null);
                             continue;
                         }
                         catch (Exception e)
                         {
                             string[] sParams = new string[8];
                             sParams[0] = apiKey;
-                            sParams[1] = studyData.StudyId;
+                            sParams[1] = studyData.StudyID;
                             sParams[2] = " Unable to move unmatched file from: ";
                             sParams[3] = currentMessage;
                             sParams[4] = " to folder: ";
@@ -463,8 +463,8 @@ namespace MomentumService
                             sParams[6] = " Error msg: ";
                             sParams[7] = e.Message;
                             sMsg = string.Concat(sParams);
-                            sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to move unmatched file.", e.Message);
-                            WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                            sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to move unmatched file.", e.Message);
+                            WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                             // A failed move clears both connection flags. The next pass then
                             // checks the connections again before it touches any more files.
                             IsFtpEnabled = false;
@@ -482,7 +482,7 @@ namespace MomentumService
                     // The study-data load is done again for matched files. On success, the target
                     // is named from the study date and the patient folder name, with FtpHost used
                     // as the separator.
-                    if (momentumTools.TryProcess(ref studyData, sStudyId, ref bStudyLocked, false))
+                    if (momentumTools.FillPatientStudyData(ref studyData, sStudyId, out bStudyLocked, false))
                     {
                         sTargetFolder = ConnectionString;
                         if (IsWorkerBusy)
@@ -496,7 +496,7 @@ namespace MomentumService
                         sDocSuffix = "Document";
                         string[] sFileParts = new string[5];
                         sFileParts[0] = sTargetFile;
-                        sFileParts[1] = momentumTools.GetPatientFolderName(studyData);
+                        sFileParts[1] = MomentumTools.GetNextGenGEExportPatientFolderName(studyData);
                         sFileParts[2] = FtpHost;
                         sFileParts[3] = sDocSuffix;
                         sFileParts[4] = Path.GetExtension(sFileName);
@@ -509,8 +509,8 @@ namespace MomentumService
                         {
                             sMsg = string.Concat(sMsg, " (locked)");
                         }
-                        WriteLog(LogLevel.WARN, sMsg, sMsg, "LoadStudyData", MomentumServiceEventType.Warning, true, null);
-                        PresentDialog(false, true, false, null);
+                        WriteLog(LogLevel.Warning, sMsg, sMsg, "LoadStudyData", MomentumServiceEventType.Warning, true, null);
+                        DumpErrorLog(false, true, false, null);
                         sTargetFolder = ConnectionString;
                         if (IsWorkerBusy)
                         {
@@ -549,7 +549,7 @@ namespace MomentumService
                     }
                     // The archive path is the study folder returned by the database, placed under
                     // LocalUser.
-                    sArchiveFolder = string.Concat(LocalUser, @"\", dbUtils.GetStudyFolder(sStudyId, false));
+                    sArchiveFolder = string.Concat(LocalUser, @"\", momentumTools.GetPathToStudy(sStudyId, false));
 
                     try
                     {
@@ -577,7 +577,7 @@ namespace MomentumService
                         sParams[3] = " - ";
                         sParams[4] = e.Message;
                         sMsg = string.Concat(sParams);
-                        WriteLog(LogLevel.ERROR, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                        WriteLog(LogLevel.Error, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                     }
                     if (!isSuccess)
                     {
@@ -593,20 +593,20 @@ namespace MomentumService
                         if (IsHeartbeatRunning && IsFileReadable || IsFileValid && IsArchiveQueued)
                         {
                             ExportFailCode failCode = default(ExportFailCode);
-                            if (!momentumTools.ValidateDataFields(studyData, ref failCode))
+                            if (!momentumTools.ValidatePatientStudyData(studyData, out failCode))
                             {
                                 bValid = false;
                                 string[] sParams = new string[6];
                                 sParams[0] = apiKey;
-                                sParams[1] = studyData.StudyId;
+                                sParams[1] = studyData.StudyID;
                                 sParams[2] = " Invalid data in file: ";
                                 sParams[3] = currentMessage;
                                 sParams[4] = " Fail code: ";
                                 sParams[5] = failCode.ToString();
                                 sMsg = string.Concat(sParams);
-                                sLogMsg = string.Concat(apiKey, studyData.StudyId, " Invalid data fields. Fail code: ", failCode.ToString());
-                                WriteLog(LogLevel.WARN, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Warning, true, null);
-                                PresentDialog(false, true, false, null);
+                                sLogMsg = string.Concat(apiKey, studyData.StudyID, " Invalid data fields. Fail code: ", failCode.ToString());
+                                WriteLog(LogLevel.Warning, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Warning, true, null);
+                                DumpErrorLog(false, true, false, null);
                             }
                         }
                     }
@@ -618,7 +618,7 @@ namespace MomentumService
                     FileInfo sourceInfo = new FileInfo(currentMessage);
                     string[] sInfoParams = new string[7];
                     sInfoParams[0] = apiKey;
-                    sInfoParams[1] = studyData.StudyId;
+                    sInfoParams[1] = studyData.StudyID;
                     sInfoParams[2] = " Processing file: ";
                     sInfoParams[3] = currentMessage;
                     sInfoParams[4] = " (";
@@ -627,12 +627,12 @@ namespace MomentumService
                     sMsg = string.Concat(sInfoParams);
                     string[] sShortParams = new string[5];
                     sShortParams[0] = apiKey;
-                    sShortParams[1] = studyData.StudyId;
+                    sShortParams[1] = studyData.StudyID;
                     sShortParams[2] = " Processing file (";
                     sShortParams[3] = sourceInfo.Length.ToString();
                     sShortParams[4] = " bytes)";
                     sLogMsg = string.Concat(sShortParams);
-                    WriteLog(LogLevel.INFO, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.System, false, null);
+                    WriteLog(LogLevel.Info, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.System, false, null);
                     string sArchiveFile = string.Concat(sArchiveFolder, @"\", sFileName);
                     try
                     {
@@ -645,7 +645,7 @@ namespace MomentumService
                     {
                         string[] sParams = new string[8];
                         sParams[0] = apiKey;
-                        sParams[1] = studyData.StudyId;
+                        sParams[1] = studyData.StudyID;
                         sParams[2] = " Unable to copy file: ";
                         sParams[3] = currentMessage;
                         sParams[4] = " to: ";
@@ -653,61 +653,61 @@ namespace MomentumService
                         sParams[6] = " - ";
                         sParams[7] = e.Message;
                         sMsg = string.Concat(sParams);
-                        sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to copy file: ", e.Message);
-                        WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                        sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to copy file: ", e.Message);
+                        WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                     }
 
                     if (IsHeartbeatRunning && IsFileReadable)
                     {
                         // The last two flags are true only when the counter equals exactly one.
-                        ObmelorMDPAgentRet obmelorRet = await momentumTools.CreateObmelorRequest(agentConnection, currentMessage, studyData, true, ProxyUser, RemainingFiles == 1, FailedItems == 1, CancellationToken.None);
+                        ObmelorMDPAgentRet obmelorRet = await momentumTools.UploadFileToObmelorMDP(agentConnection, currentMessage, studyData, true, ProxyUser, RemainingFiles == 1, FailedItems == 1, CancellationToken.None);
                         if (!obmelorRet.Success)
                         {
                             // Fail code 503 leaves the file in place for a later pass and logs it
                             // only at INFO level.
-                            if ((int)obmelorRet.FailCode == 503)
+                            if ((int)obmelorRet.m_FailCode == 503)
                             {
-                                sMsg = string.Concat(apiKey, studyData.StudyId, obmelorRet.RetMessage);
-                                WriteLog(LogLevel.INFO, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
+                                sMsg = string.Concat(apiKey, studyData.StudyID, obmelorRet.RetMessage);
+                                WriteLog(LogLevel.Info, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
                                 continue;
                             }
                             // Fail code 460 gets an extra log line, then also falls through to the
                             // general warning below.
-                            if ((int)obmelorRet.FailCode == 460)
+                            if ((int)obmelorRet.m_FailCode == 460)
                             {
-                                sMsg = string.Concat(apiKey, studyData.StudyId, " Unable to connect.");
-                                WriteLog(LogLevel.INFO, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
+                                sMsg = string.Concat(apiKey, studyData.StudyID, " Unable to connect.");
+                                WriteLog(LogLevel.Info, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
                             }
                             string[] errParams = new string[6];
                             errParams[0] = apiKey;
-                            errParams[1] = studyData.StudyId;
+                            errParams[1] = studyData.StudyID;
                             errParams[2] = " Request failed with FailCode: ";
-                            errParams[3] = obmelorRet.FailCode.ToString();
+                            errParams[3] = obmelorRet.m_FailCode.ToString();
                             errParams[4] = " - ";
                             errParams[5] = obmelorRet.RetMessage;
                             sMsg = string.Concat(errParams);
-                            WriteLog(LogLevel.WARN, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Warning, true, null);
+                            WriteLog(LogLevel.Warning, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.Warning, true, null);
                             if (!IsSchedulerRunning)
                             {
                                 continue;
                             }
                             string[] detailParams = new string[10];
                             detailParams[0] = apiKey;
-                            detailParams[1] = studyData.StudyId;
+                            detailParams[1] = studyData.StudyID;
                             detailParams[2] = " Agent error: ";
-                            detailParams[3] = agentConnection.ErrorMessage;
+                            detailParams[3] = agentConnection.LastErrorMessage;
                             detailParams[4] = " - ";
-                            detailParams[5] = agentConnection.BaseUri;
+                            detailParams[5] = agentConnection.GetBaseUrl();
                             detailParams[6] = " Status: ";
-                            detailParams[7] = agentConnection.StatusCode.ToString();
+                            detailParams[7] = agentConnection.LastHttpStatus.ToString();
                             detailParams[8] = " - ";
-                            detailParams[9] = agentConnection.ResponseContent;
+                            detailParams[9] = agentConnection.LastHttpResponse;
                             sMsg = string.Concat(detailParams);
-                            WriteLog(LogLevel.TRACE, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
+                            WriteLog(LogLevel.Trace, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
                             continue;
                         }
 
-                        LogLevel clLogLvl = LogLevel.TRACE;
+                        LogLevel clLogLvl = LogLevel.Trace;
                         sMsg = string.Empty;
                         // A successful return refreshes the cached token and expiry that the next
                         // pass hands to ConnectAsync. Practice and department are updated only
@@ -730,24 +730,24 @@ namespace MomentumService
                             sMsg = string.Concat(apiKey, sMsg);
                             IsReconnecting = true;
                             WriteLog(clLogLvl, sMsg, sMsg, "ProcessServerReturn", MomentumServiceEventType.System, false, null);
-                            if (clLogLvl == LogLevel.ERROR)
+                            if (clLogLvl == LogLevel.Error)
                             {
                                 return;
                             }
                         }
-                        sMsg = string.Concat(apiKey, studyData.StudyId, obmelorRet.RetMessage);
-                        WriteLog(LogLevel.INFO, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
+                        sMsg = string.Concat(apiKey, studyData.StudyID, obmelorRet.RetMessage);
+                        WriteLog(LogLevel.Info, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
                         if (IsSchedulerRunning)
                         {
                             string[] statusParams = new string[6];
                             statusParams[0] = apiKey;
-                            statusParams[1] = studyData.StudyId;
+                            statusParams[1] = studyData.StudyID;
                             statusParams[2] = " Agent status: ";
-                            statusParams[3] = agentConnection.StatusCode.ToString();
+                            statusParams[3] = agentConnection.LastHttpStatus.ToString();
                             statusParams[4] = " - ";
-                            statusParams[5] = agentConnection.ResponseContent;
+                            statusParams[5] = agentConnection.LastHttpResponse;
                             sMsg = string.Concat(statusParams);
-                            WriteLog(LogLevel.TRACE, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
+                            WriteLog(LogLevel.Trace, sMsg, sMsg, "ProcessExtracts", MomentumServiceEventType.System, false, null);
                         }
                         try
                         {
@@ -760,14 +760,14 @@ namespace MomentumService
                         {
                             string[] sParams = new string[6];
                             sParams[0] = apiKey;
-                            sParams[1] = studyData.StudyId;
+                            sParams[1] = studyData.StudyID;
                             sParams[2] = " Unable to delete file: ";
                             sParams[3] = currentMessage;
                             sParams[4] = " - ";
                             sParams[5] = e.Message;
                             sMsg = string.Concat(sParams);
-                            sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to delete file: ", e.Message);
-                            WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                            sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to delete file: ", e.Message);
+                            WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                             continue;
                         }
                     }
@@ -779,9 +779,9 @@ namespace MomentumService
                         CreateHL7Ret hl7Ret = momentumTools.CreateHL7Message(sOrderId, accessionNumber, currentMessage, false, false, "");
                         if (hl7Ret.Success)
                         {
-                            sMsg = string.Concat(apiKey, studyData.StudyId, " HL7 message created for file: ", currentMessage);
-                            sLogMsg = string.Concat(apiKey, studyData.StudyId, " HL7 message created.");
-                            WriteLog(LogLevel.INFO, sMsg, sLogMsg, "CreateHL7", MomentumServiceEventType.System, false, null);
+                            sMsg = string.Concat(apiKey, studyData.StudyID, " HL7 message created for file: ", currentMessage);
+                            sLogMsg = string.Concat(apiKey, studyData.StudyID, " HL7 message created.");
+                            WriteLog(LogLevel.Info, sMsg, sLogMsg, "CreateHL7", MomentumServiceEventType.System, false, null);
                             bool bRecorded = true;
                             if (IsMailSent && !string.IsNullOrEmpty(hl7Ret.CreatedHL7FileName))
                             {
@@ -791,18 +791,18 @@ namespace MomentumService
                                 if (!RecordSftpUpload(Convert.ToInt32(sPatientDbId), Convert.ToInt32(sStudyId), hl7Ret.CreatedHL7FileName))
                                 {
                                     bRecorded = false;
-                                    sMsg = string.Concat(apiKey, studyData.StudyId, " Unable to record upload for HL7 file: ", hl7Ret.CreatedHL7FileName);
-                                    WriteLog(LogLevel.WARN, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.Warning, true, null);
+                                    sMsg = string.Concat(apiKey, studyData.StudyID, " Unable to record upload for HL7 file: ", hl7Ret.CreatedHL7FileName);
+                                    WriteLog(LogLevel.Warning, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.Warning, true, null);
                                 }
                                 else
                                 {
-                                    sMsg = string.Concat(apiKey, studyData.StudyId, " Upload recorded for HL7 file: ", hl7Ret.CreatedHL7FileName);
-                                    WriteLog(LogLevel.TRACE, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
+                                    sMsg = string.Concat(apiKey, studyData.StudyID, " Upload recorded for HL7 file: ", hl7Ret.CreatedHL7FileName);
+                                    WriteLog(LogLevel.Trace, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
                                 }
                             }
-                            sMsg = string.Concat(apiKey, studyData.StudyId, " HL7 processing complete.");
-                            WriteLog(bRecorded ? LogLevel.INFO : LogLevel.WARN, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
-                            WriteHL7Log(hl7Ret.HL7Log, bRecorded, false, false);
+                            sMsg = string.Concat(apiKey, studyData.StudyID, " HL7 processing complete.");
+                            WriteLog(bRecorded ? LogLevel.Info : LogLevel.Warning, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
+                            DumpErrorLog(hl7Ret.HL7Log, bRecorded, false, false);
                             try
                             {
                                 File.Delete(currentMessage);
@@ -812,23 +812,23 @@ namespace MomentumService
                             {
                                 string[] sParams = new string[6];
                                 sParams[0] = apiKey;
-                                sParams[1] = studyData.StudyId;
+                                sParams[1] = studyData.StudyID;
                                 sParams[2] = " Unable to delete file: ";
                                 sParams[3] = currentMessage;
                                 sParams[4] = " - ";
                                 sParams[5] = e.Message;
                                 sMsg = string.Concat(sParams);
-                                sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to delete file: ", e.Message);
-                                WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                                sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to delete file: ", e.Message);
+                                WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                                 continue;
                             }
                         }
                         // After an HL7 failure the source file is kept, so the file is tried again
                         // on the next pass.
-                        sMsg = string.Concat(apiKey, studyData.StudyId, " Unable to create HL7 message for file: ", currentMessage);
-                        sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to create HL7 message.");
-                        WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "HL7Result", MomentumServiceEventType.Error, true, null);
-                        WriteHL7Log(hl7Ret.HL7Log, false, false, false);
+                        sMsg = string.Concat(apiKey, studyData.StudyID, " Unable to create HL7 message for file: ", currentMessage);
+                        sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to create HL7 message.");
+                        WriteLog(LogLevel.Error, sMsg, sLogMsg, "HL7Result", MomentumServiceEventType.Error, true, null);
+                        DumpErrorLog(hl7Ret.HL7Log, false, false, false);
                     }
                     else
                     {
@@ -841,20 +841,20 @@ namespace MomentumService
                                 File.Copy(currentMessage, sTargetFile, false);
                                 string[] sParams = new string[6];
                                 sParams[0] = apiKey;
-                                sParams[1] = studyData.StudyId;
+                                sParams[1] = studyData.StudyID;
                                 sParams[2] = " Copied file: ";
                                 sParams[3] = currentMessage;
                                 sParams[4] = " to: ";
                                 sParams[5] = sTargetFile;
                                 sMsg = string.Concat(sParams);
-                                sLogMsg = string.Concat(apiKey, studyData.StudyId, " File copied.");
-                                WriteLog(LogLevel.INFO, sMsg, sLogMsg, "CopyFile", MomentumServiceEventType.System, false, null);
+                                sLogMsg = string.Concat(apiKey, studyData.StudyID, " File copied.");
+                                WriteLog(LogLevel.Info, sMsg, sLogMsg, "CopyFile", MomentumServiceEventType.System, false, null);
                             }
                             catch (Exception e)
                             {
                                 string[] sParams = new string[8];
                                 sParams[0] = apiKey;
-                                sParams[1] = studyData.StudyId;
+                                sParams[1] = studyData.StudyID;
                                 sParams[2] = " Unable to copy file: ";
                                 sParams[3] = currentMessage;
                                 sParams[4] = " to: ";
@@ -862,8 +862,8 @@ namespace MomentumService
                                 sParams[6] = " - ";
                                 sParams[7] = e.Message;
                                 sMsg = string.Concat(sParams);
-                                sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to copy file.", e.Message);
-                                WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                                sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to copy file.", e.Message);
+                                WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                             }
                         }
                         if (File.Exists(sTargetFile))
@@ -875,9 +875,9 @@ namespace MomentumService
                                 CreateHL7Ret hl7Ret = momentumTools.CreateHL7Message(sOrderId, accessionNumber, sTargetFile, false, false, "");
                                 if (hl7Ret.Success)
                                 {
-                                    sMsg = string.Concat(apiKey, studyData.StudyId, " HL7 message created from copy: ", sTargetFile);
-                                    sLogMsg = string.Concat(apiKey, studyData.StudyId, " HL7 message created.");
-                                    WriteLog(LogLevel.INFO, sMsg, sLogMsg, "CreateHL7", MomentumServiceEventType.System, false, null);
+                                    sMsg = string.Concat(apiKey, studyData.StudyID, " HL7 message created from copy: ", sTargetFile);
+                                    sLogMsg = string.Concat(apiKey, studyData.StudyID, " HL7 message created.");
+                                    WriteLog(LogLevel.Info, sMsg, sLogMsg, "CreateHL7", MomentumServiceEventType.System, false, null);
                                     bool bRecorded = true;
                                     if (IsMailSent)
                                     {
@@ -886,19 +886,19 @@ namespace MomentumService
                                             if (!RecordSftpUpload(Convert.ToInt32(sPatientDbId), Convert.ToInt32(sStudyId), hl7Ret.CreatedHL7FileName))
                                             {
                                                 bRecorded = false;
-                                                sMsg = string.Concat(apiKey, studyData.StudyId, " Unable to record upload for HL7 file: ", hl7Ret.CreatedHL7FileName);
-                                                WriteLog(LogLevel.WARN, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.Warning, true, null);
+                                                sMsg = string.Concat(apiKey, studyData.StudyID, " Unable to record upload for HL7 file: ", hl7Ret.CreatedHL7FileName);
+                                                WriteLog(LogLevel.Warning, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.Warning, true, null);
                                             }
                                             else
                                             {
-                                                sMsg = string.Concat(apiKey, studyData.StudyId, " Upload recorded for HL7 file: ", hl7Ret.CreatedHL7FileName);
-                                                WriteLog(LogLevel.TRACE, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
+                                                sMsg = string.Concat(apiKey, studyData.StudyID, " Upload recorded for HL7 file: ", hl7Ret.CreatedHL7FileName);
+                                                WriteLog(LogLevel.Trace, sMsg, sMsg, "RecordSftpUpload", MomentumServiceEventType.System, false, null);
                                             }
                                         }
                                     }
-                                    sMsg = string.Concat(apiKey, studyData.StudyId, " HL7 processing complete.");
-                                    WriteLog(bRecorded ? LogLevel.INFO : LogLevel.WARN, sMsg, sMsg, "HL7Result", MomentumServiceEventType.System, false, null);
-                                    WriteHL7Log(hl7Ret.HL7Log, bRecorded, false, false);
+                                    sMsg = string.Concat(apiKey, studyData.StudyID, " HL7 processing complete.");
+                                    WriteLog(bRecorded ? LogLevel.Info : LogLevel.Warning, sMsg, sMsg, "HL7Result", MomentumServiceEventType.System, false, null);
+                                    DumpErrorLog(hl7Ret.HL7Log, bRecorded, false, false);
                                     try
                                     {
                                         File.Delete(currentMessage);
@@ -908,21 +908,21 @@ namespace MomentumService
                                     {
                                         string[] sParams = new string[6];
                                         sParams[0] = apiKey;
-                                        sParams[1] = studyData.StudyId;
+                                        sParams[1] = studyData.StudyID;
                                         sParams[2] = " Unable to delete file: ";
                                         sParams[3] = currentMessage;
                                         sParams[4] = " - ";
                                         sParams[5] = e.Message;
                                         sMsg = string.Concat(sParams);
-                                        sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to delete file: ", e.Message);
-                                        WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
+                                        sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to delete file: ", e.Message);
+                                        WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, e);
                                         continue;
                                     }
                                 }
-                                sMsg = string.Concat(apiKey, studyData.StudyId, " Unable to create HL7 message for file: ", sTargetFile);
-                                sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to create HL7 message.");
-                                WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "HL7Result", MomentumServiceEventType.Error, true, null);
-                                WriteHL7Log(hl7Ret.HL7Log, false, false, false);
+                                sMsg = string.Concat(apiKey, studyData.StudyID, " Unable to create HL7 message for file: ", sTargetFile);
+                                sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to create HL7 message.");
+                                WriteLog(LogLevel.Error, sMsg, sLogMsg, "HL7Result", MomentumServiceEventType.Error, true, null);
+                                DumpErrorLog(hl7Ret.HL7Log, false, false, false);
                             }
                             else
                             {
@@ -936,14 +936,14 @@ namespace MomentumService
                                 {
                                     string[] sParams = new string[6];
                                     sParams[0] = apiKey;
-                                    sParams[1] = studyData.StudyId;
+                                    sParams[1] = studyData.StudyID;
                                     sParams[2] = " Unable to delete file: ";
                                     sParams[3] = currentMessage;
                                     sParams[4] = " - ";
                                     sParams[5] = e.Message;
                                     sMsg = string.Concat(sParams);
-                                    sLogMsg = string.Concat(apiKey, studyData.StudyId, " Unable to delete file: ", e.Message);
-                                    WriteLog(LogLevel.ERROR, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, null);
+                                    sLogMsg = string.Concat(apiKey, studyData.StudyID, " Unable to delete file: ", e.Message);
+                                    WriteLog(LogLevel.Error, sMsg, sLogMsg, "LoopAsync", MomentumServiceEventType.Error, true, null);
                                 }
                             }
                         }
@@ -954,8 +954,8 @@ namespace MomentumService
             {
                 // Any exception that is not caught elsewhere ends the whole pass. The files that
                 // follow are left for the next run.
-                sMsg = string.Concat(apiKey, studyData.StudyId, " Exception: ", allError.Message);
-                WriteLog(LogLevel.ERROR, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, allError);
+                sMsg = string.Concat(apiKey, studyData.StudyID, " Exception: ", allError.Message);
+                WriteLog(LogLevel.Error, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, allError);
             }
         }
     }

@@ -16,6 +16,7 @@ using System.Security.Cryptography;
 using System.IO;
 using log4net;
 using PelvoNo;
+using Holders;
 
 namespace MomentumService
 {
@@ -29,7 +30,10 @@ namespace MomentumService
         {
             Stopped,
             Running,
-            Paused
+            Paused,
+            DoBackup,
+            DoRestore,
+            Unknown
         }
     }
 

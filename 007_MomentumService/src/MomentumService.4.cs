@@ -38,7 +38,7 @@ namespace MomentumService
 				if (!IsFtpConnected)
 				{
 					IsFtpConnected = EmbeddedBlob.ReadInt32(108) != 0;
-					WriteLog(LogLevel.Logwarning, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.MemoryWarning, shouldWriteToLocalFile: true, cryptoLicenseFloatingHeartBeatEventArgs.Exception);
+					WriteLog(LogLevel.Warning, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.MemoryWarning, log2EventViewer: true, cryptoLicenseFloatingHeartBeatEventArgs.Exception);
 				}
 				IsSftpConnected = EmbeddedBlob.ReadInt32(124) != 0;
 				IsCheckPending = EmbeddedBlob.ReadInt32(128) != 0;
@@ -58,7 +58,7 @@ namespace MomentumService
 						text = string.Format("{0}\nLicense custom data: {1}", text, ea.Exception.InnerException.Message) + EmbeddedStrings.ReadInternedString(556);
 					}
 				}
-				WriteLog(LogLevel.Logwarning, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.MemoryWarning, shouldWriteToLocalFile: true, ea.Exception);
+				WriteLog(LogLevel.Warning, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.MemoryWarning, log2EventViewer: true, ea.Exception);
 				IsSftpConnected = EmbeddedBlob.ReadInt32(144) != 0;
 				IsCheckPending = EmbeddedBlob.ReadInt32(148) != 0;
 			}
@@ -95,14 +95,14 @@ namespace MomentumService
 				if (wasPending)
 				{
 					text = EmbeddedStrings.ReadInternedString(578);
-					WriteLog(LogLevel.Loginfo, text, text, EmbeddedStrings.ReadInternedString(673), MomentumServiceEventType.LicenseRestored, EmbeddedBlob.ReadInt32(180) != 0, null);
+					WriteLog(LogLevel.Info, text, text, EmbeddedStrings.ReadInternedString(673), MomentumServiceEventType.LicenseRestored, EmbeddedBlob.ReadInt32(180) != 0, null);
 				}
 				LogLicenseFeatures();
 			}
 			else if (!IsSftpConnected)
 			{
 				text = EmbeddedStrings.ReadInternedString(704);
-				WriteLog(LogLevel.Logerror, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.LicenseInvalid, EmbeddedBlob.ReadInt32(192) != 0, null);
+				WriteLog(LogLevel.Error, text, text, "MomentumService.CheckCurrentLicense()", MomentumServiceEventType.LicenseInvalid, EmbeddedBlob.ReadInt32(192) != 0, null);
 			}
 			return isValid;
 		}

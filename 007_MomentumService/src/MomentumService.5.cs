@@ -129,7 +129,7 @@ namespace MomentumService
             {
                 // Exceptions are swallowed here. Success is judged only by whether a licence
                 // object exists afterwards.
-                LicenseManager.Initialize();
+                CryptoLicenseTools.InitTools();
             }
             catch { }
 
@@ -140,11 +140,11 @@ namespace MomentumService
                 sLogMsg = EmbeddedStrings.ReadInternedString(1076);
                 WriteLog((LogLevel)EmbeddedBlob.ReadInt32(336), sLogMsg, sLogMsg, EmbeddedStrings.ReadInternedString(559), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(340), bConnected, ErrorHolder.LastError);
 
-                ServiceTools.do_Service_Stop(this);
+                Stop();
             }
             else
             {
-                CryptoLicenseTools.do_FloatingHeartBeat_announceLicenseBeat(MyStandardFloatingHeartBeatHandler);
+                CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(MyStandardFloatingHeartBeatHandler);
                 InstanceHolder51.Invoke(new LicenseProgressEvent(OnLicenseProgress));
             }
 
@@ -163,7 +163,7 @@ namespace MomentumService
 
             bool Connect()
             {
-                return DBUtils.BuildConnectionStrings(dbUtils, DataSourceSetting, ApiKey, dbUser, dbPassword, BackupFolder);
+                return dbUtils.SetConnectInfo(DataSourceSetting, ApiKey, dbUser, dbPassword, BackupFolder);
             }
 
             // BackupFolder is overwritten before the attempt and is not restored on failure. That
@@ -192,7 +192,7 @@ namespace MomentumService
                 if (dbUtils.IsJobDatabaseLocked() == false)
                 {
                     //-- execute pre-upgrade
-                    MomentumDatabaseUpgrader.DoMomentumAppUpgrade(this, EmbeddedBlob.ReadInt32(iFlagIndex) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 4) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 8) != 0, LogHolder.Log);
+                    DumpErrorLog(EmbeddedBlob.ReadInt32(iFlagIndex) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 4) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 8) != 0, LogHolder.Log);
                 }
             }
         }
@@ -203,7 +203,7 @@ namespace MomentumService
             LicenseProgressEventArgs en = e as LicenseProgressEventArgs;
             if (en != null)
             {
-                WriteLog(en.level, en.message, en.message, en.detail, (MomentumServiceEventType)EmbeddedBlob.ReadInt32(356), EmbeddedBlob.ReadInt32(360) != 0, ErrorHolder.LastError);
+                WriteLog(en.Lvl, en.Message, en.Message, en.Title, (MomentumServiceEventType)EmbeddedBlob.ReadInt32(356), EmbeddedBlob.ReadInt32(360) != 0, ErrorHolder.LastError);
             }
         }
 
@@ -216,7 +216,7 @@ namespace MomentumService
                 this.InitializeComponents(args);
             }) == false)
             {
-                ServiceTools.do_Service_Stop(this);
+                Stop();
             }
         }
 

@@ -50,14 +50,14 @@ namespace MomentumService
 
                 if (dbUtils.IsOpen())
                 {
-                    if (!dbUtils.CheckVersion(ApiKey, ref bAutoCreatedConfigTables, (DBUtils.CreateDBSchemaMode)EmbeddedBlob.ReadInt32(392), EmbeddedBlob.ReadInt32(396) != 0))
+                    if (!dbUtils.CreateDBSchema(ApiKey, out bAutoCreatedConfigTables, (DBUtils.CreateDBSchemaMode)EmbeddedBlob.ReadInt32(392), EmbeddedBlob.ReadInt32(396) != 0))
                     {
                         strMsg = EmbeddedStrings.ReadInternedString(1532);
                         WriteLog((LogLevel)EmbeddedBlob.ReadInt32(400), strMsg, strMsg, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(404), (EmbeddedBlob.ReadInt32(408) != 0), ErrorHolder.LastError);
                         // Every failed check shuts the service down and returns at once, so the
                         // configuration load and file import never run against a schema that
                         // failed the version check.
-                        MomentumTools.ShutdownService(this, (EmbeddedBlob.ReadInt32(412) != 0), (EmbeddedBlob.ReadInt32(416) != 0), (EmbeddedBlob.ReadInt32(420) != 0), LogHolder.Log);
+                        DumpErrorLog((EmbeddedBlob.ReadInt32(412) != 0), (EmbeddedBlob.ReadInt32(416) != 0), (EmbeddedBlob.ReadInt32(420) != 0), LogHolder.Log);
                         return;
                     }
 
@@ -65,7 +65,7 @@ namespace MomentumService
                     {
                         strMsg = EmbeddedStrings.ReadInternedString(1628);
                         WriteLog((LogLevel)EmbeddedBlob.ReadInt32(428), strMsg, strMsg, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(432), (EmbeddedBlob.ReadInt32(436) != 0), ErrorHolder.LastError);
-                        MomentumTools.ShutdownService(this, (EmbeddedBlob.ReadInt32(440) != 0), (EmbeddedBlob.ReadInt32(444) != 0), (EmbeddedBlob.ReadInt32(448) != 0), LogHolder.Log);
+                        DumpErrorLog((EmbeddedBlob.ReadInt32(440) != 0), (EmbeddedBlob.ReadInt32(444) != 0), (EmbeddedBlob.ReadInt32(448) != 0), LogHolder.Log);
                         return;
                     }
 
@@ -90,7 +90,7 @@ namespace MomentumService
                         strMsg = EmbeddedStrings.ReadInternedString(1764);
                         WriteLog((LogLevel)EmbeddedBlob.ReadInt32(464), strMsg, strMsg, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(468), (EmbeddedBlob.ReadInt32(472) != 0), ErrorHolder.LastError);
                         // No return is needed here because the import is only in the else branch.
-                        MomentumTools.ShutdownService(this, (EmbeddedBlob.ReadInt32(476) != 0), (EmbeddedBlob.ReadInt32(480) != 0), (EmbeddedBlob.ReadInt32(484) != 0), LogHolder.Log);
+                        DumpErrorLog((EmbeddedBlob.ReadInt32(476) != 0), (EmbeddedBlob.ReadInt32(480) != 0), (EmbeddedBlob.ReadInt32(484) != 0), LogHolder.Log);
                     }
                     else if (IsMailSent && IsArchiveQueued)
                     {
@@ -112,7 +112,7 @@ namespace MomentumService
 
                         // Queued files are imported only when the query returns 0. For any other
                         // result the queue directory is left untouched until a later startup.
-                        if (dbUtils.GetDataSet(EmbeddedStrings.ReadInternedString(1855), ref dsTemp) == 0)
+                        if (dbUtils.GetQueryResults(EmbeddedStrings.ReadInternedString(1855), out dsTemp) == 0)
                         {
                             string[] files = Directory.GetFiles(momentumTools.m_HL7QueueDir, EmbeddedStrings.ReadInternedString(1946) + strExtension, (SearchOption)EmbeddedBlob.ReadInt32(488));
                             ImportFiles(files);
@@ -124,7 +124,7 @@ namespace MomentumService
                     // The stored error text is read before it is cleared on the next line.
                     // Swapping the two would log an empty reason.
                     string strErrorMessage = EmbeddedStrings.ReadInternedString(1951) + Globals.strLastErrorMessage;
-                    MomentumTools.strLastErrorMsg(string.Empty, string.Empty);
+                    Globals.SetLastError(string.Empty, string.Empty);
 
                     WriteLog((LogLevel)EmbeddedBlob.ReadInt32(492), strErrorMessage, strErrorMessage, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(496), (EmbeddedBlob.ReadInt32(500) != 0), ErrorHolder.LastError);
                 }

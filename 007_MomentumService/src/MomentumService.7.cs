@@ -154,7 +154,7 @@ namespace MomentumService
                     // the handler is unbound.
                     if (!IsCommandHandlerBound && !StartSender())
                     {
-                        message = Holders.EmbeddedStrings.ReadInternedString(2394) + eventSender.ErrorMessage;
+                        message = Holders.EmbeddedStrings.ReadInternedString(2394) + eventSender.LastExceptionMessage;
                         WriteLog((LogLevel)Holders.EmbeddedBlob.ReadInt32(608), message, message, Holders.EmbeddedStrings.ReadInternedString(2463), (MomentumServiceEventType)Holders.EmbeddedBlob.ReadInt32(612), Holders.EmbeddedBlob.ReadInt32(616) != 0, Holders.ErrorHolder.LastError);
                     }
 
@@ -172,7 +172,7 @@ namespace MomentumService
                             // and the event send as a unit that the host should not abort
                             // piecemeal. If either call throws, EndCriticalRegion is skipped.
                             Thread.BeginCriticalRegion();
-                            IsEventSenderReady = dbUtils.CheckConnection(PrimaryHost, ref isNewConnection);
+                            IsEventSenderReady = dbUtils.InitServiceLogBuffer(PrimaryHost, out isNewConnection);
                             // The event is sent only on a fresh connection, not on every tick
                             // where the connection is already up.
                             if (isNewConnection && IsEventSenderReady)

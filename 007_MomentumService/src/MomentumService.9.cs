@@ -37,7 +37,7 @@ namespace MomentumService
             else
             {
                 strResult = EmbeddedStrings.ReadInternedString(4277);
-                if (exportFailCode == ExportFailCode.Success)
+                if (exportFailCode == ExportFailCode.None)
                 {
                     return EmbeddedBlob.ReadInt32(804) != 0;
                 }

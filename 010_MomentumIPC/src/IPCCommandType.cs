@@ -19,6 +19,8 @@ namespace MomentumIPC
         None = 100,
         Unknown,
         Undefined,
-        DBGetPatientRecord
+        DBGetPatientRecord,
+        SendAlert,
+        IPC_SERVICE_COMMAND_PROCESS_HOSPITAL_DATA
     }
 }

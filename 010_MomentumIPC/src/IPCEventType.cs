@@ -41,6 +41,8 @@ namespace MomentumIPC
         /// <summary>
         /// A debug-level line of a service's log.
         /// </summary>
-        Trace
+        Trace,
+        Debug,
+        EV_IPC_SERVICE
     }
 }

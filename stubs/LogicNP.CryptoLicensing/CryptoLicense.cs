@@ -31,7 +31,8 @@ namespace LogicNP.CryptoLicensing
 	public enum FloatingHeartBeatResult
 	{
 		Failed = 0,
-		Succeeded = 1
+		Succeeded = 1,
+		ILLEGAL_DUPLICATION = 2
 	}
 
 	/// <summary>

@@ -12,7 +12,7 @@ namespace Momentum.Tests
 {
 	/// <summary>
 	/// The model dicomimagesEntities (PelvoNo.Model) on a database of the MariaDB server of test.sh,
-	/// made as the programs make theirs: PelvoNo's schema scripts, then the model's Momentum.sql.
+	/// made as the programs make theirs: PelvoNo's schema scripts, then the model's Momentum.sql (DBUtils.Tool_LoadHL7Config).
 	/// </summary>
 	public class MomentumModelTests
 	{
@@ -31,11 +31,7 @@ namespace Momentum.Tests
 			Assert.True(db.EnsureDatabaseExists(Name));
 			Assert.True(db.ConnectDBHelper());
 			Assert.True(db.CreateDBSchema(Name, out bool created, DBUtils.CreateDBSchemaMode.Full));
-			using (var conn = new MySqlConnection(Provider))
-			{
-				conn.Open();
-				new MySqlScript(conn, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../006_PelvoNo/src/Model/Momentum.sql"))).Execute();
-			}
+			Assert.True(db.Tool_LoadHL7Config(Name, ref created, false));
 		}
 
 		static dicomimagesEntities Context()

@@ -105,6 +105,44 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
+		public void TheBackgroundServiceFindsFacilityStudyOrderAndSeriesFilesAndNothingForUnknownKeys()
+		{
+			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE'), (2, 'P2', 'ROE, RICHARD')");
+			Sql("INSERT INTO studies (stuNum, patNum, stuInstId, stuDate, accessionNum) VALUES (1, 1, '1.2.3', '20240115', 'A1'), (2, 1, '1.2.4', '20240220', 'A2')");
+			Sql("INSERT INTO images (ImgNum, serNum, ImgPath) VALUES (2, 5, '/img/b.dcm'), (1, 5, '/img/a.dcm'), (3, 6, '/img/c.dcm')");
+			Assert.Equal("1", db.GetFacilityIDFromPID("P1"));
+			Assert.Equal("1", db.GetFacilityIDFromFullName("DOE", "JANE"));
+			Assert.Equal("2", db.GetFacilityIDFromFullName("ROE", "RICHARD"));
+			Assert.Equal("P2", db.GetPIDFromFacilityID("2"));
+			Assert.Equal("1", db.GetStudyWatchIDFromMatchKey("20240115", "P1"));
+			Assert.Equal("2", db.GetStudyWatchIDFromPID2("1"));
+			Assert.Equal("A2", db.GetOrderNumber("2"));
+			Assert.Equal(new[] { "/img/a.dcm", "/img/b.dcm" }, db.GetSeriesFiles("5"));
+			Assert.Equal(("", "", "", ""), (db.GetFacilityIDFromPID("P9"), db.GetStudyWatchIDFromMatchKey("20240116", "P1"), db.GetOrderNumber("9"), db.GetPIDFromFacilityID("x' OR '1'='1")));
+			Assert.Empty(db.GetSeriesFiles("9"));
+			Assert.True(db.IsDatabaseInitialized());
+			Assert.False(db.IsJobDatabaseLocked());
+		}
+
+		[Fact]
+		public void TheModelTablesAreCreatedOnceAndAPreparedCommandRuns()
+		{
+			bool created = false;
+			Assert.True(db.Tool_LoadHL7Config(Name, ref created, false));
+			Assert.True(created);
+			Assert.True(db.Tool_LoadHL7Config(Name, ref created, false));
+			Assert.False(created);
+			Sql("INSERT INTO wlmanagerconfig (SettingName, SettingValue) VALUES ('LastBackup', '0')");
+			var cmd = new MySqlCommand("UPDATE wlmanagerconfig SET SettingValue = @value WHERE SettingName = @name");
+			cmd.Parameters.AddWithValue("@value", "1700000000");
+			cmd.Parameters.AddWithValue("@name", "LastBackup");
+			Assert.True(db.ExecuteSql(cmd));
+			db.GetSelectTableFromDB("SELECT SettingValue FROM wlmanagerconfig", out var rows);
+			Assert.Equal("1700000000", rows.Tables[0].Rows[0][0]);
+			Assert.False(db.ExecuteSql(new MySqlCommand("UPDATE no_such_table SET x = 1")));
+		}
+
+		[Fact]
 		public void LoginNeedsTheStoredPassword()
 		{
 			// The stored form of "secret" (DBUtils' MD5 of the password's characters).

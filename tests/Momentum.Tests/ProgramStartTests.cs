@@ -67,5 +67,15 @@ namespace Momentum.Tests
 			Assert.Contains("The encoded resource of SolraNix is not part of this source.", error);
 			Assert.Contains("at SolraNix.SolraNix..ctor ()", error);
 		}
+
+		[Fact]
+		public void BackgroundServiceStopsAtTheFirstHiddenReadOfItsMain()
+		{
+			var (code, error) = Start(Path.Combine(Root, "007_MomentumService/bin/Debug/MomentumService.exe"));
+			Assert.NotEqual(0, code);
+			Assert.Contains("The type initializer for 'Holders.EmbeddedBlob' threw an exception", error);
+			Assert.Contains("The encoded resource of MomentumService is not part of this source.", error);
+			Assert.Contains("at Holders.ServiceBootstrap.Main ()", error);
+		}
 	}
 }

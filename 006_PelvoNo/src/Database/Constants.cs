@@ -207,6 +207,16 @@ namespace PelvoNo.Constants
     public static class Constants
     {
         /// <summary>
+        /// The order states and titles that the background service reports for a series it
+        /// processes on an IPC command.
+        /// </summary>
+        public const string ORDER_STATUS_IN_PROCESS_PREVIEW = "Preview processing complete", ORDER_STATUS_IN_PROCESS_COMPLETE = "Processing complete",
+            ORDER_STATUS_ERROR_POST_PROCESSING = "Preview processing failed", ORDER_STATUS_ERROR_IN_PROCESS = "Processing failed",
+            ORDER_STATUS_ARCHIVE = " (archive)", ORDER_STATUS_PACS = " (PACS)", STR_MEDGEOMETRY = "Series processing", CONST_ERROR_TITLE = "Error",
+            INCOMING_COMMAND_PROCESS_HOSPITAL_DATA = "Incoming command: process series", STR_SENT_UI_BROADCAST_FAILURE = "The broadcast to the clients failed.",
+            STR_SEND_ERROR = "Sending the series result failed: ";
+
+        /// <summary>
         /// The largest video frame, width by height, that cine conversion writes.
         /// </summary>
         public const int kMaxROWS = 1920, kMaxCOLS = 1080;

@@ -14,5 +14,6 @@ public enum CryptoLicenseFloatingHeartBeatResult
 {
     Failed = 0,
     Succeeded = 1,
+    ILLEGAL_DUPLICATION = 2,
 }
 #endregion

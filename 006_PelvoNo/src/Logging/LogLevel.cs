@@ -23,5 +23,6 @@ public enum LogLevel
     VERBOSE = 8,
     Secure = 9,
     CRITICAL = 10,
-    FATAL = 11
+    FATAL = 11,
+    CUSTOM = 12
 }

@@ -202,6 +202,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly ImageDirectory Value;
         #pragma warning restore 1591
+        internal static string Invoke() => PelvoNo.AppSettings.GetImageDirectory();
     }
 
     internal sealed class ServiceBaseDisposer
@@ -230,6 +231,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly SecureStringConverter Value;
         #pragma warning restore 1591
+        internal static string Invoke(System.Security.SecureString value) => PelvoNo.MomentumTools.ConvertToUnsecureString(value);
     }
 
     internal sealed class SingletonToken05
@@ -328,6 +330,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly DicomSeriesLoader Value;
         #pragma warning restore 1591
+        internal static void Invoke(ref PelvoNo.ProcessDICOMSeriesRet ret, bool bSuccess) => ret = new PelvoNo.ProcessDICOMSeriesRet(bSuccess);
     }
 
     internal sealed class SingletonToken12
@@ -567,6 +570,7 @@ namespace Holders
         #pragma warning disable 1591
         protected internal static readonly CommandDisposer Instance;
         #pragma warning restore 1591
+        internal static void Invoke(System.Security.SecureString value) => value.Dispose();
     }
 
     internal sealed class PatientSaver
@@ -595,6 +599,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly DirectoryExists Value;
         #pragma warning restore 1591
+        internal static bool Invoke(string path) => System.IO.Directory.Exists(path);
     }
 
     internal sealed class DbResolver
@@ -735,6 +740,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly DateTimeConfigAccessor Value;
         #pragma warning restore 1591
+        internal static void Invoke(string hive, string key, string name, ref long value, int defaultValue) => PelvoNo.MomentumTools.GetRegLongValue(hive, key, name, out value, defaultValue);
     }
 
     internal sealed class SingletonToken42
@@ -812,6 +818,8 @@ namespace Holders
         #pragma warning disable 1591
         protected internal static readonly ExceptionFormatter Instance;
         #pragma warning restore 1591
+        internal static string Invoke(System.Exception ex) => ex.Message;
+        internal static string Format(System.Exception ex) => ex.Message;
     }
 
     internal sealed class SingletonToken48
@@ -963,6 +971,7 @@ namespace Holders
         #pragma warning disable 1591
         protected internal static readonly WorkerBusyCheck Instance;
         #pragma warning restore 1591
+        internal static bool Call(System.ComponentModel.BackgroundWorker worker) => worker.IsBusy;
     }
 
     internal sealed class IntConfigAccessor
@@ -970,6 +979,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly IntConfigAccessor Value;
         #pragma warning restore 1591
+        internal static void Invoke(string hive, string key, string name, ref int value, int defaultValue) => PelvoNo.MomentumTools.GetRegIntValue(hive, key, name, out value, defaultValue);
     }
 
     internal sealed class SingletonToken57
@@ -991,6 +1001,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly ErrorMessageBuilder Value;
         #pragma warning restore 1591
+        internal static string Invoke(string a, string b, string c, string d) => string.Concat(a, b, c, d);
     }
 
     internal sealed class StaticToken50
@@ -1019,6 +1030,7 @@ namespace Holders
         #pragma warning disable 1591
         internal static readonly UIntConstants Value;
         #pragma warning restore 1591
+        internal static int Invoke(uint value) => (int)value;
     }
 
     internal sealed class SingletonToken61
