@@ -28,7 +28,8 @@ namespace DICOMSharp.Logging
 		ERROR,
 		INFORMATIONAL,
 		EXCEPTION,
-		DEBUG
+		DEBUG,
+		FATAL
 	}
 
 	/// <summary>
@@ -121,6 +122,7 @@ namespace DICOMSharp.Data.Elements
 		/// The value as text.
 		/// </summary>
 		public string Display => Data == null ? string.Empty : (string)Data.ToString();
+		public string ValueAsString => Display;
 
 		/// <summary>
 		/// The value as the bytes of a Part 10 file: those read, text (padded to even length), a
@@ -199,9 +201,17 @@ namespace DICOMSharp.Data
 		public string FileName() => _FileName;
 	}
 
+	/// <summary>
+	/// The elements of a data set by tag.
+	/// </summary>
+	public class ElementDictionary : Dictionary<uint, DICOMElement>
+	{
+		public bool Contains(uint tag) => ContainsKey(tag);
+	}
+
 	public class DICOMData
 	{
-		public Dictionary<uint, DICOMElement> Elements { get; } = new Dictionary<uint, DICOMElement>();
+		public ElementDictionary Elements { get; } = new ElementDictionary();
 		public Dictionary<uint, DICOMElement> DICOMElements => Elements;
 
 		public DICOMElement this[uint tag] => Elements[tag];

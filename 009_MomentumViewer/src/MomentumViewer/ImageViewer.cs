@@ -1,5 +1,4 @@
 using PelvoNo;
-using PelvoNo.Imaging;
 using Singletons;
 using System;
 using System.ComponentModel;
@@ -114,8 +113,8 @@ public void ImageSizeChanged(object sender, ThumbnailImageEventArgs e)
 {
 	// This only changes the placeholder shape while no bitmap is loaded. A loaded bitmap keeps its
 	// own size.
-	def_width = e.Size.Width;
-	def_height = e.Size.Height;
+	def_width = e.Size;
+	def_height = e.Size;
 	Invalidate();
 } // End of ImageSizeChanged
 #endregion Delegates and Events
@@ -263,7 +262,7 @@ if (ImageIndex != EmbeddedData.ReadInt(29180))
 if (IsCine)
 {
 
-	grfx.DrawImage(Utils.videoIcon,
+	grfx.DrawIcon(Utils.videoIcon,
 		new Rectangle( Width / EmbeddedData.ReadInt(29220) - EmbeddedData.ReadInt(29224),
 		Height / EmbeddedData.ReadInt(29228) - EmbeddedData.ReadInt(29232),
 		(int)(EmbeddedData.ReadFloat(29236) * PelvoNo.Constants.Globals.ScalingFactor.Width),

@@ -441,7 +441,7 @@ namespace MomentumViewer
                 // preview is drawn.
                 lstRegions.SelectedIndex = 0;
                 LoadSelectedRedaction();
-                MomentumTools.DrawSolidRectangles(bmp, rects, Color.Black);
+                PelvoNo.Media.MediaUtils.RedactImage(bmp, rects, Color.Black);
             }
 
             if (File.Exists(m_LogoFile))
@@ -537,7 +537,7 @@ namespace MomentumViewer
                     cColor = Color.White;
                 }
 
-                MomentumTools.DrawSolidRectangles(tmpbmp, args, cColor);
+                PelvoNo.Media.MediaUtils.RedactImage(tmpbmp, args, cColor);
             }
 
             // The logo is drawn after the boxes, so it sits on top of any box it overlaps.

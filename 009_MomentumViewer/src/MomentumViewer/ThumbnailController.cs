@@ -74,6 +74,11 @@ namespace MomentumViewer
         }
 
         /// <summary>
+        /// True while a scan of a file list runs.
+        /// </summary>
+        public bool IsScanning { get; set; }
+
+        /// <summary>
         /// Reads and writes go through the lock, so a cancel set on the UI thread is seen by the
         /// worker thread.
         /// </summary>

@@ -262,6 +262,11 @@ namespace MomentumViewer
 			}
 		}
 
+		public static bool IsStringEmpty(string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+
 		public static void ShowPelvoNoError()
 		{
 			DialogResult dlgResult = MessageBox.Show(null, Globals.strLastErrorMessage, Globals.strLastErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -306,7 +311,7 @@ namespace MomentumViewer
 			}
 
 			string sLogMsg = "SSL certificate is not valid";
-			LogUtils.Instance.Write(LogLevel.ERROR, sLogMsg);
+			LogUtils.Instance.Write(LogLevel.Error, sLogMsg);
 
 			if (Globals.InvalidCertificatePromptEnabled)
 			{

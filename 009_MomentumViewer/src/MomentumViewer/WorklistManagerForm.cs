@@ -37,7 +37,7 @@ namespace MomentumViewer
 
             _DBUtils = inp_DBUtils;
 
-            _Conn = _DBUtils.Connect(true);
+            _Conn = _DBUtils.GetMySqlConnection(true);
             // No connection leaves the adapter null, so the grid stays empty and closing skips the
             // save.
             if(_Conn == null) { return; }

@@ -18,7 +18,7 @@ namespace SplashScreenThreaded
     /// SplashScreen.ShowYesNoButtons("&Yes...","&No..."); - Shows and enables the Yes/No buttons - user can interact
     /// SplashScreen.HideSplashScreen(); - Hides the Splash Screen but doesn't close it
     /// SplashScreen.RevealSplashScreen(); - Shows the Splash Screen after it has been hidden
-    /// SplashScreen.ShowModalSplashMessage("Message",TypeOfMessage.YesNoCancel);
+    /// SplashScreen.ShowModalSplashMessage("Message",TypeOfMessage.Warning);
     ///                                                             - displays a modal form (on small/empty sc)
     /// _OKToContinue = SplashScreen.ShowYesNoSplashMessage("Message","&Yes...","&No...");
     ///                                                             - displays a modal form (empty splash sc)
@@ -89,10 +89,10 @@ namespace SplashScreenThreaded
                 // and message methods branch on this flag.
                 ssf.bThreaded = true;
 
-                ssf.SplashScreenCreated += ProcessSplashScreenCreated;
-                ssf.OKSelected += ProcessOKSelected;
-                ssf.YesSelected += ProcessYesSelected;
-                ssf.NoSelected += ProcessNoSelected;
+                ssf.FormClosedChanged += ProcessSplashScreenCreated;
+                ssf.OkayToProceedChanged += ProcessOKSelected;
+                ssf.YesSelectedChanged += ProcessYesSelected;
+                ssf.NoSelectedChanged += ProcessNoSelected;
 
                 ssf.Show();
             }
@@ -247,7 +247,7 @@ namespace SplashScreenThreaded
             {
                 // YesNoCancel gets an OK button; every other message type gets a Retry button,
                 // though both set the same OK flag.
-                if (msgType == TypeOfMessage.YesNoCancel)
+                if (msgType == TypeOfMessage.Warning)
                 {
                     ShowOKButton("&OK");
                 }
@@ -296,7 +296,7 @@ namespace SplashScreenThreaded
             if (ssf != null)
             {
                 ShowYesNoButtons(YesButtonText, NoButtonText, FocusYesButton);
-                UpdateStatusTextWithStatus(strMsg, TypeOfMessage.YesNo);
+                UpdateStatusTextWithStatus(strMsg, TypeOfMessage.Question);
 
                 if (ssf.bThreaded)
                 {
@@ -334,19 +334,19 @@ namespace SplashScreenThreaded
         /// </summary>
         public static TypeOfMessage GetMessageTypeForLogLevel(LogLevel lvl)
         {
-            if (lvl == LogLevel.DEBUG)
+            if (lvl == LogLevel.Debug)
             {
-                return TypeOfMessage.Info;
+                return TypeOfMessage.Success;
             }
-            else if (lvl == LogLevel.INFO)
+            else if (lvl == LogLevel.Info)
             {
-                return TypeOfMessage.YesNo;
+                return TypeOfMessage.Question;
             }
-            else if (lvl == LogLevel.WARN)
+            else if (lvl == LogLevel.Warning)
             {
-                return TypeOfMessage.YesNoCancel;
+                return TypeOfMessage.Warning;
             }
-            return TypeOfMessage.Info;
+            return TypeOfMessage.Success;
         }
 
         /// <summary>
@@ -355,15 +355,15 @@ namespace SplashScreenThreaded
         /// </summary>
         public static MessageBoxIcon GetMessageIconForLogLevel(LogLevel lvl)
         {
-            if (lvl == LogLevel.DEBUG)
+            if (lvl == LogLevel.Debug)
             {
                 return MessageBoxIcon.Information;
             } 
-            else if (lvl == LogLevel.INFO)
+            else if (lvl == LogLevel.Info)
             {
                 return MessageBoxIcon.Question;
             }
-            else if (lvl == LogLevel.WARN)
+            else if (lvl == LogLevel.Warning)
             {
                 return MessageBoxIcon.Exclamation;
             }

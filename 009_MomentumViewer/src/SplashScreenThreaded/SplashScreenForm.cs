@@ -48,6 +48,14 @@ namespace SplashScreenThreaded
         }
         #endregion
 
+        /// <summary>
+        /// True while the form is on screen.
+        /// </summary>
+        public bool IsShowing()
+        {
+            return !IsDisposed && Visible;
+        }
+
         #region Event Properties
         private EventHandler ButtonOkayToProceedClickedEvent;
 
