@@ -55,7 +55,32 @@ namespace MomentumIPC
             DICOM_SERVER_CREATE_LOG = 54,
             DICOM_SERVER_SET_CURRENT_LOG = 55,
             SHOW_GUI_MESSAGE_DIALOG = 128,
-            DISCONNECT = 255
+            DISCONNECT = 255,
+            /// <summary>
+            /// The requests for the entity and user lists (the protocol's CMD_REQUEST_AE_LIST and
+            /// CMD_REQUEST_USER_LIST).
+            /// </summary>
+            REQUEST_AES = 16,
+            REQUEST_USERS = 48
+        }
+
+        /// <summary>
+        /// A message's fields as the DICOM service reads them: a text length-prefixed
+        /// (ReadStringFromStream), a number as 32 bits, a port as 16 bits.
+        /// </summary>
+        public static void Write(BinaryWriter writer, string value)
+        {
+            writer.Write(value ?? string.Empty);
+        }
+
+        public static void Write(BinaryWriter writer, int value)
+        {
+            writer.Write(value);
+        }
+
+        public static void Write(BinaryWriter writer, uint port)
+        {
+            writer.Write((ushort)port);
         }
     }
 

@@ -22,6 +22,11 @@ namespace PelvoNo.Cloud
 
         public MomentumTools m_Tools;
 
+        /// <summary>
+        /// The link of this installation's registration: none.
+        /// </summary>
+        public Guid strRegistrationLink = Guid.Empty;
+
         private static bool Fail()
         {
             Globals.SetLastError("Cloud", NotAvailable);
@@ -86,6 +91,8 @@ namespace PelvoNo.Cloud
             clinics = new List<KeyValuePair<Guid, string>>();
             return Fail();
         }
+
+        public bool UnRegister(Guid registrationLink, Guid userLink, string keyFile, bool bRemoveLocal) => Fail();
 
         public bool CreateClinic(Guid customerId, string clinicName, out Guid clinicId)
         {

@@ -10,6 +10,15 @@ namespace PelvoNo
     /// </summary>
     public static class Utility
     {
+        /// <summary>
+        /// True while the socket's peer is still connected (a read poll that reports data or a
+        /// closed connection, with no data waiting, means it is gone).
+        /// </summary>
+        public static bool isConnected(System.Net.Sockets.Socket socket)
+        {
+            return socket != null && socket.Connected && !(socket.Poll(1000, System.Net.Sockets.SelectMode.SelectRead) && socket.Available == 0);
+        }
+
         public static bool StringIsEmpty(string str)
         {
             return str == string.Empty;

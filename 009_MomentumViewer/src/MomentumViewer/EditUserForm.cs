@@ -18,6 +18,20 @@ namespace MomentumViewer
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Whether the dialog shows its advanced options; the caller sets it before showing.
+        /// </summary>
+        public bool Advanced;
+
+        /// <summary>
+        /// Opens the dialog on an existing account: edit mode, with its values loaded.
+        /// </summary>
+        public void SetInformation(string strUserName, string strFullName, int iAccessLevel)
+        {
+            setModifyMode(true);
+            loadValues(strUserName, strFullName, iAccessLevel);
+        }
+
         public void setModifyMode( bool bFlag )
         {
             bModifyMode = bFlag;

@@ -55,14 +55,14 @@ namespace MomentumViewer
         /// </summary>
         private void SendEntry(String sName, String sHost, String sPort, String sTrans)
         {
-            writer.Write((byte)IPCMessage.Commands.ADD_AE);
+            writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_ADD_AE);
 
-            IPCMessage.Write(writer, sName);
-            IPCMessage.Write(writer, sHost);
+            IPCUtil.Write(writer, sName);
+            IPCUtil.Write(writer, sHost);
             // Convert.ToUInt32 throws on text that is not a non-negative number, e.g. "-1", before
             // any field after the command byte is written.
-            IPCMessage.Write(writer, Convert.ToUInt32(sPort));
-            IPCMessage.Write(writer, sTrans);
+            IPCUtil.Write(writer, Convert.ToUInt32(sPort));
+            IPCUtil.Write(writer, sTrans);
         }
 
         /// <summary>
@@ -124,26 +124,26 @@ namespace MomentumViewer
             // An edit is sent as a delete of the old name followed by an add, so a rename and a
             // field change take the same path. The delete goes first; if the name is unchanged,
             // the reverse order would add and then remove the same entry.
-            writer.Write((byte)IPCMessage.Commands.DELETE_AE);
+            writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_DELETE_AE);
 
-            IPCMessage.Write(writer, sOldName);
-            writer.Write((byte)IPCMessage.Commands.ADD_AE);
-            IPCMessage.Write(writer, sName);
-            IPCMessage.Write(writer, sHost);
-            IPCMessage.Write(writer, Convert.ToUInt32(sPort));
-            IPCMessage.Write(writer, sTrans);
+            IPCUtil.Write(writer, sOldName);
+            writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_ADD_AE);
+            IPCUtil.Write(writer, sName);
+            IPCUtil.Write(writer, sHost);
+            IPCUtil.Write(writer, Convert.ToUInt32(sPort));
+            IPCUtil.Write(writer, sTrans);
         }
 
         private void SendRefreshRequest()
         {
             // Asks the server for the entry list again so the view shows the change just sent.
-            writer.Write((byte)IPCMessage.Commands.REQUEST_AES);
+            writer.Write((byte)IPCUtil.CommandCode.REQUEST_AES);
         }
 
         private void SendCloseRequest()
         {
             // Sends REQUEST_USERS so the user list reflects the add or update just sent.
-            writer.Write((byte)IPCMessage.Commands.REQUEST_USERS);
+            writer.Write((byte)IPCUtil.CommandCode.REQUEST_USERS);
         }
 
         private void OnDeleteEntryClick(object sender, EventArgs e)
@@ -177,8 +177,8 @@ namespace MomentumViewer
             if (String.IsNullOrEmpty(sName))
                 return;
 
-            writer.Write((byte)IPCMessage.Commands.DELETE_AE);
-            IPCMessage.Write(writer, sName);
+            writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_DELETE_AE);
+            IPCUtil.Write(writer, sName);
 
             // Returns the view to the first tab after a delete.
             tabControl.SelectedIndex = 0;
@@ -209,7 +209,7 @@ namespace MomentumViewer
                 String Login, Name;
                 int Role;
                 String Password;
-                frmAdd.GetInformation(out Login, out Name, out Role, out Password);
+                frmAdd.readValues(out Login, out Name, out Role, out Password);
                 SendUser(Login, Name, Role, Password);
                 SendCloseRequest();
             }
@@ -217,18 +217,18 @@ namespace MomentumViewer
 
         private void SendUser(String sLogin, String sName, int iRole, String sPassword)
         {
-            writer.Write((byte)IPCMessage.Commands.ADD_USER);
+            writer.Write((byte)IPCUtil.CommandCode.ADD_USER);
 
-            IPCMessage.Write(writer, sLogin);
-            IPCMessage.Write(writer, sName);
-            IPCMessage.Write(writer, iRole);
+            IPCUtil.Write(writer, sLogin);
+            IPCUtil.Write(writer, sName);
+            IPCUtil.Write(writer, iRole);
 
             if (!String.IsNullOrEmpty(sPassword))
             {
                 // SET_PASSWORD is a separate command after ADD_USER and is only sent when a
                 // password was typed. An empty field adds the user without one.
-                writer.Write((byte)IPCMessage.Commands.SET_PASSWORD);
-                IPCMessage.Write(writer, sLogin);
+                writer.Write((byte)IPCUtil.CommandCode.RESET_PASS);
+                IPCUtil.Write(writer, sLogin);
                 // The password goes out only as its SHA-256 digest of the UTF-8 bytes. That is 32
                 // raw bytes written with no length prefix, so the reader must take exactly 32
                 // bytes after the login.
@@ -275,7 +275,7 @@ namespace MomentumViewer
             {
                 // Retrieve the information from the form
                 String Login, Password;
-                frmEdit.GetInformation(out Login, out sName, out iRole, out Password);
+                frmEdit.readValues(out Login, out sName, out iRole, out Password);
 
                 // The administrator account keeps its login and role.
                 if (sUser.ToLower() == "admin")
@@ -299,21 +299,21 @@ namespace MomentumViewer
                 iRole = 2;
             }
 
-            writer.Write((byte)IPCMessage.Commands.UPDATE_USER);
+            writer.Write((byte)IPCUtil.CommandCode.MODIFY_USER);
 
-            IPCMessage.Write(writer, sOldLogin);
-            IPCMessage.Write(writer, sLogin);
-            IPCMessage.Write(writer, sName);
-            IPCMessage.Write(writer, iRole);
+            IPCUtil.Write(writer, sOldLogin);
+            IPCUtil.Write(writer, sLogin);
+            IPCUtil.Write(writer, sName);
+            IPCUtil.Write(writer, iRole);
 
             // An empty password leaves the stored password unchanged; only a non-empty one
             // produces SET_PASSWORD.
             if (!String.IsNullOrEmpty(sPassword))
             {
-                writer.Write((byte)IPCMessage.Commands.SET_PASSWORD);
+                writer.Write((byte)IPCUtil.CommandCode.RESET_PASS);
                 // The password is keyed by the new login, because UPDATE_USER has already been
                 // sent and may rename the account.
-                IPCMessage.Write(writer, sLogin);
+                IPCUtil.Write(writer, sLogin);
                 writer.Write(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(sPassword)));
             }
         }

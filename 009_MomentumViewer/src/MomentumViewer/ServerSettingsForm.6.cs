@@ -3,7 +3,6 @@ using System.Linq;
 using System.Timers;
 using System.Net.Sockets;
 
-using DICOMSharp.Exceptions.Util;
 using DICOMSharp;
 using System.Windows.Forms;
 
@@ -190,13 +189,13 @@ namespace MomentumViewer
         private void SetControlStates(bool showWarnings)
         {
             bool installed, running, failed = false;
-            isPasswordValid = MomentumTools.IsServiceRunning(StringTable.ReadString(26750), ref failed);
+            isPasswordValid = MomentumTools.IsServiceRunning(StringTable.ReadString(26750), out failed);
             // Non-short-circuit & is used, so showWarnings is evaluated even when the service
             // check fails; both must hold for the health test to run.
             if (isPasswordValid & showWarnings)
             {
                 string testValue = StringTable.ReadString(26783);
-                MomentumTools.GuardianTestResult result = MomentumTools.TestGuardian(StringTable.ReadString(26838), testValue);
+                MomentumTools.GuardianTestResult result = MomentumTools.TestGuardianRegistryAccess(StringTable.ReadString(26838), testValue);
                 // Any result other than the expected one clears isPasswordValid, and the message
                 // text depends on which failure result came back.
                 if (result != (MomentumTools.GuardianTestResult)EmbeddedData.ReadInt(11056))
@@ -212,7 +211,7 @@ namespace MomentumViewer
                 }
             }
 
-            installed = MomentumTools.IsServiceInstalled(StringTable.ReadString(26633), ref failed);
+            installed = MomentumTools.IsServiceInstalled(StringTable.ReadString(26633), out failed);
             // When the installed check itself reported failure, installed is replaced by a stored
             // value instead of trusting the returned one.
             if (((installed ? 1 : 0) == EmbeddedData.ReadInt(11076)) & failed)
@@ -223,7 +222,7 @@ namespace MomentumViewer
                 rolesRefreshButton.Visible = EmbeddedData.ReadInt(11084) != 0;
                 startButton.Visible = EmbeddedData.ReadInt(11088) != 0;
 
-                running = MomentumTools.IsServiceRunning(StringTable.ReadString(26633), ref failed);
+                running = MomentumTools.IsServiceRunning(StringTable.ReadString(26633), out failed);
                 if (((running ? 1 : 0) == EmbeddedData.ReadInt(11092)) & failed)
                     running = EmbeddedData.ReadInt(11096) != 0;
 

@@ -2,6 +2,7 @@ namespace MomentumViewer
 {
     using System.IO;
     using System.Windows.Forms;
+    using Singletons;
 
     public partial class ServerSettingsForm : Form
     {
@@ -11,7 +12,7 @@ namespace MomentumViewer
         /// </summary>
         private void ValidatePathInput(object sender, System.EventArgs e)
         {
-            this.backupFolderDialog.Description = Support.StringTable.ReadString(28009);
+            this.backupFolderDialog.Description = StringTable.ReadString(28009);
 
             if (Directory.Exists(this.pathTextBox.Text))
             {
@@ -34,7 +35,7 @@ namespace MomentumViewer
         /// </summary>
         private void ValidateNameInput(object sender, System.EventArgs e)
         {
-            this.backupFolderDialog.Description = Support.StringTable.ReadString(28070);
+            this.backupFolderDialog.Description = StringTable.ReadString(28070);
             if (Directory.Exists(this.nameTextBox.Text))
             {
                 this.backupFolderDialog.SelectedPath = this.nameTextBox.Text;
@@ -54,7 +55,7 @@ namespace MomentumViewer
         /// </summary>
         private void ValidateUrlInput(object sender, System.EventArgs e)
         {
-            this.backupFolderDialog.Description = Support.StringTable.ReadString(28169);
+            this.backupFolderDialog.Description = StringTable.ReadString(28169);
             if (Directory.Exists(this.logPathTextBox.Text))
             {
                 this.backupFolderDialog.SelectedPath = this.logPathTextBox.Text;

@@ -26,6 +26,22 @@ namespace MomentumViewer
             REQUEST_CUSTOMER_ID = "Please enter the customer name", REQUEST_CLINIC_ID = "Please enter the clinic name",
             REQUEST_CLINIC_ID_CLINIC_DOES_NOT_EXIST_1 = "The clinic '", REQUEST_CLINIC_ID_CLINIC_DOES_NOT_EXIST_2 = "' (",
             REQUEST_CLINIC_ID_CLINIC_DOES_NOT_EXIST_3 = ") no longer exists in the cloud.";
+
+        /// <summary>
+        /// The settings commands of the server settings dialog to the DICOM service's
+        /// administration port (values of its protocol where it names them).
+        /// </summary>
+        public enum CommandType : byte
+        {
+            Save_Settings = 2,
+            Add_Database = 6,
+            Add_Archive = 8,
+            Delete_Database = 64,
+            Delete_Archive,
+            Save_Database,
+            Backup_Settings,
+            Select_Entry
+        }
     }
 
     /// <summary>
@@ -65,6 +81,69 @@ namespace MomentumViewer
     public static class MomentumUtils
     {
         public const string MELMERIA_48 = "MomentumViewer.Melmeria_48.ico", SELECT_WORKLIST = "SELECT * FROM worklist.worklist";
+    }
+
+    /// <summary>
+    /// The viewer's app settings (appSettings of MomentumViewer.exe.config).
+    /// </summary>
+    public static class APPSettings
+    {
+        public static string Get(string key) => System.Configuration.ConfigurationManager.AppSettings[key];
+    }
+
+    /// <summary>
+    /// Texts kept encrypted (AES with a key derived from a pass phrase) in the configuration.
+    /// </summary>
+    public static class StringCipher
+    {
+        /// <summary>
+        /// The text of a base64 cipher (a 16-byte salt, a 16-byte IV, then the data); empty for
+        /// no cipher.
+        /// </summary>
+        public static string Decrypt(string cipherText, string passPhrase)
+        {
+            if (string.IsNullOrEmpty(cipherText))
+                return string.Empty;
+            byte[] all = Convert.FromBase64String(cipherText);
+            using (var key = new System.Security.Cryptography.Rfc2898DeriveBytes(passPhrase, all.Take(16).ToArray(), 1000))
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var decryptor = aes.CreateDecryptor(key.GetBytes(32), all.Skip(16).Take(16).ToArray()))
+                return System.Text.Encoding.UTF8.GetString(decryptor.TransformFinalBlock(all, 32, all.Length - 32));
+        }
+    }
+
+    /// <summary>
+    /// The shared services of this instance; released before an elevated copy starts.
+    /// </summary>
+    public sealed class AppServices
+    {
+        private static AppServices instance;
+
+        public static AppServices Instance => instance ?? (instance = new AppServices());
+
+        public bool Enabled { get; set; } = true;
+
+        public static void Release()
+        {
+            instance = null;
+        }
+    }
+
+    /// <summary>
+    /// The cloud registration of this installation.
+    /// </summary>
+    public static class ConfigFile
+    {
+        public static PelvoNo.Cloud.CloudUtils GetCloudInstance() => new PelvoNo.Cloud.CloudUtils();
+    }
+
+    public static class ConfigUtils
+    {
+        /// <summary>
+        /// The user's link to the cloud: none (empty) while the cloud service is not part of this
+        /// installation.
+        /// </summary>
+        public static Guid GetMomentumCloudLink() => PelvoNo.Cloud.CloudUtils.GetAccount().UserId;
     }
 
     public static class WindowsAccountUtils

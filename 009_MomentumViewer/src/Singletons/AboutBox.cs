@@ -238,7 +238,7 @@ namespace Singletons {
             if ((disposing && (this.components != null))) {
                 Holder102.Invoke(this.components);
             }
-            InstanceHolder004.Call(this, disposing);
+            base.Dispose(disposing);
         }
         
         private void InitializeComponent() {
