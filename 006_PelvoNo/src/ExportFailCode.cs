@@ -60,5 +60,15 @@ public enum ExportFailCode
 	ExportFailRadiologistLastNameTooLong = 46,
 	ExportFailRadiologistLastNameInvalidChars = 47,
 	ExportFailRadiologistMiddleNameTooLong = 48,
-	ExportFailRadiologistMiddleNameInvalidChars = 49
+	ExportFailRadiologistMiddleNameInvalidChars = 49,
+	E_IOERROR,
+	E_IMPORTER,
+	E_INTERNAL_ASSERT_FAILURE,
+	E_OUT_OF_DISK_SPACE,
+	E_UPLOAD,
+	E_VERIFY_EXPORTED_DATA_FAILED_1,
+	E_VERIFY_EXPORTED_DATA_FAILED_2,
+	E_VERIFY_EXPORTED_DATA_FAILED_3,
+	E_VERIFY_EXPORTED_DATA_FAILED_4,
+	FailCode_attemptsMax
 }

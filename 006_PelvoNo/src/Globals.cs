@@ -225,6 +225,18 @@ namespace PelvoNo.Constants
 		public static SizeF ScalingFactor;
 		public static string LoggedInUserName = string.Empty;
 		public static int LoggedInAccessLevel = 0;
+		/// <summary>
+		/// Whether routine exceptions (a failed read of a log buffer) are shown to the user.
+		/// </summary>
+		public static bool bRoutineExceptionNotification = false;
+		/// <summary>
+		/// What the viewer knows of the background services' logging: how much of their buffered
+		/// logs it reads (0 nothing, 1 errors, 2 everything; the viewer's DebugLevel).
+		/// </summary>
+		public static class MomentumServicesCfg
+		{
+			public static int ServiceLogLevel = 2;
+		}
 		public static string strLastErrorTitle = string.Empty;
 		public static string strLastErrorMessage = string.Empty;
 		public static int iLastError;

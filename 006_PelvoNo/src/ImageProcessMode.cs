@@ -19,5 +19,14 @@ public enum ImageProcessMode
     Encrypt = 11,
     Decrypt = 12,
     ConvertCine = 13,
-    CloudUpload = 14
+    CloudUpload = 14,
+    Default,
+    OPEN_ALL,
+    OPEN,
+    CHANGE_ATTRIBUTE,
+    INSERT,
+    modeAll,
+    Regenerate,
+    ExportChart,
+    Standard
 }

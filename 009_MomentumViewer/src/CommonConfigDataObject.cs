@@ -286,4 +286,57 @@ public class CommonConfigDataObject
         get { return m_EmailLogoRectHeight; }
         set { m_EmailLogoRectHeight = value; }
     }
+
+    // the service and viewer addresses, the mail account and the window, kept for the viewer's
+    // user settings (MainForm.LoadFormSettings)
+
+    public string IPServerMachineName { get; set; }
+    public string HospitalNumericPrefix { get; set; }
+    public string DeviceCode { get; set; }
+    public string ServiceAddress { get; set; }
+    public string HostAddress { get; set; }
+    public Guid HostId { get; set; }
+    public string ArchiveAddress { get; set; }
+    public Guid ArchiveId { get; set; }
+    public string NotificationName { get; set; }
+    public string ViewerNetworkAddress { get; set; }
+    public string ViewerNetworkPort { get; set; }
+    public string VideoPath { get; set; }
+    public int VolumeControl { get; set; }
+    public string RecordingTimeoutMinutes { get; set; }
+    public string ExportPath { get; set; }
+    public int WindowLeft { get; set; }
+    public int WindowTop { get; set; }
+    public int WindowWidth { get; set; }
+    public int WindowHeight { get; set; }
+
+    /// <summary>
+    /// Free settings by name (AppSettings.Settings[name].Value); a name asked for is added.
+    /// </summary>
+    public ConfigAppSettings AppSettings { get; set; } = new ConfigAppSettings();
+}
+
+public class ConfigAppSettings
+{
+    public ConfigSettings Settings { get; set; } = new ConfigSettings();
+}
+
+public class ConfigSettings : System.Collections.Generic.List<ConfigSetting>
+{
+    public ConfigSetting this[string key]
+    {
+        get
+        {
+            ConfigSetting setting = Find(s => s.Key == key);
+            if (setting == null)
+                Add(setting = new ConfigSetting { Key = key });
+            return setting;
+        }
+    }
+}
+
+public class ConfigSetting
+{
+    public string Key { get; set; }
+    public string Value { get; set; }
 }

@@ -42,6 +42,11 @@ namespace MomentumIPC
         GENERIC,
         USER,
         LOG_ERROR,
-        LOG_WARN
+        LOG_WARN,
+        MessageReceived,
+        Connected,
+        Disconnected,
+        RequestReceived,
+        ResponseSent
     }
 }

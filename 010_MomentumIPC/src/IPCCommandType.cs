@@ -21,6 +21,9 @@ namespace MomentumIPC
         Undefined,
         DBGetPatientRecord,
         SendAlert,
-        IPC_SERVICE_COMMAND_PROCESS_HOSPITAL_DATA
+        IPC_SERVICE_COMMAND_PROCESS_HOSPITAL_DATA,
+        IPCEvtCloseViewer,
+        IPCEvtRefreshCustomData,
+        IPCQryModeFullImageSets
     }
 }

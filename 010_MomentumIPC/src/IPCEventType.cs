@@ -43,6 +43,8 @@ namespace MomentumIPC
         /// </summary>
         Trace,
         Debug,
-        EV_IPC_SERVICE
+        EV_IPC_SERVICE,
+        ConnectionException,
+        Disconnected
     }
 }

@@ -112,10 +112,37 @@ namespace BrightIdeasSoftware
 
 	public class FastObjectListView : ObjectListView
 	{
+		FastObjectListDataSource _Source;
+
+		/// <summary>
+		/// The list's data source; setting it shows its objects.
+		/// </summary>
+		public FastObjectListDataSource VirtualListDataSource
+		{
+			get { return _Source; }
+			set { _Source = value; ShowSource(); }
+		}
+
+		protected void ShowSource()
+		{
+			if (_Source != null)
+				SetObjects(Enumerable.Range(0, _Source.GetObjectCount()).Select(_Source.GetNthObject).ToList());
+		}
 	}
 
+	/// <summary>
+	/// With the two members MomentumViewer's lists add: a flag while rows are loaded from the
+	/// log buffers, and the refresh that shows the data source again from a first row.
+	/// </summary>
 	public class FastDataListView : FastObjectListView
 	{
+		public bool IsUsingDBLogBuffers { get; set; }
+
+		public void RefreshFilterList(int topIndex)
+		{
+			ShowSource();
+			TopItemIndex = topIndex;
+		}
 	}
 
 	/// <summary>

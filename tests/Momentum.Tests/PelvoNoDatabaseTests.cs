@@ -200,5 +200,19 @@ namespace Momentum.Tests
 			Assert.Equal(new[] { "/archive/a.dcm", "/archive/b.dcm" }, links.Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
 			Assert.Equal(1, db.GetTableRowCount("vault_labels"));
 		}
+	
+		[Fact]
+		public void APatientsStatusAndCategoryAreKeptAndAnUnknownPatientKeepsTheCallersValues()
+		{
+			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE')");
+			Assert.True(db.UpdatePatientStatus("P1", "Reviewed"));
+			Assert.True(db.UpdatePatientCategory("P1", "Follow-up"));
+			string status = null, category = null;
+			db.GetPatientStatusCategory("P1", ref status, ref category);
+			Assert.Equal(("Reviewed", "Follow-up"), (status, category));
+			string unknownStatus = "kept", unknownCategory = "kept";
+			db.GetPatientStatusCategory("P2", ref unknownStatus, ref unknownCategory);
+			Assert.Equal(("kept", "kept"), (unknownStatus, unknownCategory));
+		}
 	}
 }

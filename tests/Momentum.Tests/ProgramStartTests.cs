@@ -77,5 +77,15 @@ namespace Momentum.Tests
 			Assert.Contains("The encoded resource of MomentumService is not part of this source.", error);
 			Assert.Contains("at Holders.ServiceBootstrap.Main ()", error);
 		}
+	
+		[Fact]
+		public void ViewerStopsAtTheFirstHiddenReadOfItsMain()
+		{
+			var (code, error) = Start(Path.Combine(Root, "009_MomentumViewer/bin/Debug/MomentumViewer.exe"));
+			Assert.NotEqual(0, code);
+			Assert.Contains("The type initializer for 'Singletons.EmbeddedData' threw an exception", error);
+			Assert.Contains("The encoded resource of MomentumViewer is not part of this source.", error);
+			Assert.Contains("at Singletons.Launcher.Main (System.String[] args)", error);
+		}
 	}
 }

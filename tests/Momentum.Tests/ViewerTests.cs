@@ -85,5 +85,14 @@ namespace Momentum.Tests
 				Assert.Equal("DOE^JOHN", Assert.Single(table.Rows.Cast<DataRow>())["PATIENT_NAME"]);
 			}
 		}
+	
+		[Fact]
+		public void TheSplashScreenShowsAndCloses()
+		{
+			SplashScreenThreaded.SplashScreen.ShowSplashScreen();
+			Assert.True(SplashScreenThreaded.SplashScreen.IsShowing());
+			SplashScreenThreaded.SplashScreen.CloseSplashScreen();
+			Assert.False(SplashScreenThreaded.SplashScreen.IsShowing());
+		}
 	}
 }

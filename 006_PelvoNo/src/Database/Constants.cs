@@ -201,7 +201,8 @@ namespace PelvoNo.Constants
     public static class Labels
     {
         public const string strError = "Error", strNoFormattedManufValueReturned = "No manufacturer found: ",
-            strNoManufacturerModelRectangle = "No redaction rectangle for manufacturer ";
+            strNoManufacturerModelRectangle = "No redaction rectangle for manufacturer ",
+            WriteComment = "The comment could not be written: ";
     }
 
     public static class Constants
@@ -259,5 +260,25 @@ namespace PelvoNo.Constants
             strSeriesNumberCol = "serNum", strSeriesInstanceUIDCol = "serInstId", strFkStudyIDCol = "stuNum";
 
         public const string INSTALL_UTIL_PATH = @"\InstallUtil.exe", SERVICE_INSTALL = "/i", SERVICE_UNINSTALL = "/u";
+    }
+}
+
+namespace PelvoNo.Constants
+{
+    /// <summary>
+    /// The user levels of user_accounts.USER_LEVEL (root is 3).
+    /// </summary>
+    public static class Access_Levels
+    {
+        public const int User = 1, Technician = 2, Administrator = 3;
+    }
+
+    /// <summary>
+    /// The privilege names the viewer looks up and the answers of DBUtils.getUserPrivilegeValue.
+    /// </summary>
+    public static class Privileges
+    {
+        public const string LIMITED_STUDIES = "LimitedStudies", MODIFY = "Modify", COLLECTION_PROTOCOL_PRIVILEGE = "CollectionProtocol";
+        public const int PRIVILEGE_DISABLED = 0, PRIVILEGE_ENABLED = 1, PRIVILEGE_NOT_FOUND = -1;
     }
 }

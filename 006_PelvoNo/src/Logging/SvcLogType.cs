@@ -14,5 +14,16 @@ public enum SvcLogType
     /// </summary>
     SvcMon = 4,
     Svc = 5,
-    Teleplugins = 6
+    Teleplugins = 6,
+    Info,
+    Warning,
+    Error,
+    Debug,
+    Trace,
+    Fatal,
+    All,
+    ACTIVE_REFRESH_TARGET,
+    ACTIVE_REFRESH_OPTIONAL,
+    ACTIVE_REFRESH_WORKLIST_TARGET,
+    ACTIVE_REFRESH_WORKLIST_OPTIONAL
 }

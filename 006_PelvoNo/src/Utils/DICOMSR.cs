@@ -12,6 +12,11 @@ namespace PelvoNo.Utils
 {
     public partial class DICOMSR
     {
+        /// <summary>
+        /// The viewer's mappings of report fields, kept with the report it reads.
+        /// </summary>
+        public string[] SRMappings;
+
         #region Enumerations
         /// <summary>
         /// Selects both the field set and the delimiter used by GetDICOMDemographics. Momentum

@@ -56,6 +56,10 @@ namespace MomentumViewer
             ((IList) this).Clear();
         }
 
+        public int Count => ((ICollection)this).Count;
+
+        public void Clear() => ((IList)this).Clear();
+
         // Common helper method for raising the ListChanged event.
         private void RaiseResetEvent(ListChangedType listChangedType, int newIndex)
         {

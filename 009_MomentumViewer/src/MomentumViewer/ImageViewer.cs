@@ -105,6 +105,21 @@ public int DefHeight
 	get { return def_height; }
 	set { def_height = value; }
 }
+// Kept for the thumbnail list: the focus border, the frame, the overlay, the interpolation and the
+// transparent look of an unselected thumbnail.
+public bool FocusBorderEnabled { get; set; } = true;
+public bool HasBorder
+{
+	get { return BorderStyle != BorderStyle.None; }
+	set { BorderStyle = value ? BorderStyle.FixedSingle : BorderStyle.None; }
+}
+public bool ShowOverlay { get; set; }
+public InterpolationMode Interpolation { get; set; } = InterpolationMode.HighQualityBicubic;
+public bool Transparent
+{
+	get { return BackColor == Color.Transparent; }
+	set { BackColor = value ? Color.Transparent : Color.Black; }
+}
 #endregion Properties
 
 #region Delegates and Events (1)

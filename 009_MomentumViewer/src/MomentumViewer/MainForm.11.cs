@@ -8,20 +8,12 @@ using System.Linq;
 using System.Security.Cryptography;
 using WMPLib;
 using PelvoNo;
-using PelvoNo.Config;
 using PelvoNo.Database;
 using PelvoNo.Logging;
 using PelvoNo.Constants;
-using PelvoNo.Classes;
 using PelvoNo.Helpers;
-using PelvoNo.Enums;
-using MomentumViewer.Dialogs.Viewer.Word_Checker;
-using MomentumViewer.Dialogs.Viewer;
-using MomentumViewer.Dialogs.Viewer.DICOMLog;
-using MomentumViewer.Classes;
-using MomentumViewer.Database.Entities;
 using MomentumIPC;
-using PelvoNo.JSON;
+using PelvoNo.Model;
 
 namespace MomentumViewer
 {
@@ -59,7 +51,7 @@ namespace MomentumViewer
             DateTime maxDateTime;
             List<string> dxResults = null, dxDetails = null;
 
-            if (intSource == SvcLogType.DICOM)
+            if (intSource == SvcLogType.DICOMServer)
             {
                 //Check Service Log DB Buffers
                 if (dicomEventBuffer != null)
@@ -80,11 +72,11 @@ namespace MomentumViewer
                         {
                             // This is a cheap existence check, so the ordered query only runs when
                             // rows are present.
-                            if (dbMomentum.dicomlogbuffer.Any())
+                            if (dbMomentum.dicomlogbuffers.Any())
                             {
                                 // Position sets the order in which entries reach the buffer.
                                 // Without OrderBy, the row order from the database is not defined.
-                                lstDBBuffer = dbMomentum.dicomlogbuffer.OrderBy(p => p.Position);
+                                lstDBBuffer = dbMomentum.dicomlogbuffers.OrderBy(p => p.Position);
                                 if (lstDBBuffer.Any())
                                 {
                                     // The flag is raised before any rows are added. The list sees
@@ -97,10 +89,10 @@ namespace MomentumViewer
                                         // An empty or null LogMsg leaves the exception null, so
                                         // only rows that carry a message get an Exception
                                         // attached.
-                                        if (!string.IsNullOrEmpty(item.LogMsg))
-                                            logException = new Exception(item.LogMsg);
-                                        dicomEventBuffer.Add(new DICOMServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (DICOMEventType)item.EventSubType,
-                                            item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                        if (!string.IsNullOrEmpty(item.Exception))
+                                            logException = new Exception(item.Exception);
+                                        dicomEventBuffer.Add(DICOMServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (DICOMEventType)item.DICOMEventType,
+                                            item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                     }
                                 }
                             }
@@ -114,9 +106,9 @@ namespace MomentumViewer
                                 if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
                                     return;
 
-                                if (dbMomentum.dicomerrorlogbuffer.Any())
+                                if (dbMomentum.dicomerrorlogbuffers.Any())
                                 {
-                                    lstDBError = dbMomentum.dicomerrorlogbuffer.OrderBy(p => p.Position);
+                                    lstDBError = dbMomentum.dicomerrorlogbuffers.OrderBy(p => p.Position);
                                     if (lstDBError.Any())
                                     {
                                         // The flag may already be set by the main rows. It is only
@@ -125,10 +117,10 @@ namespace MomentumViewer
                                         foreach (var item in lstDBError)
                                         {
                                             logException = null;
-                                            if (!string.IsNullOrEmpty(item.LogMsg))
-                                                logException = new Exception(item.LogMsg);
-                                            dicomEventBackBuffer.Add(new DICOMServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (DICOMEventType)item.EventSubType,
-                                                item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                            if (!string.IsNullOrEmpty(item.Exception))
+                                                logException = new Exception(item.Exception);
+                                            dicomEventBackBuffer.Add(DICOMServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (DICOMEventType)item.DICOMEventType,
+                                                item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                         }
                                     }
                                 }
@@ -153,7 +145,7 @@ namespace MomentumViewer
                     }
                 }
             }
-            else if (intSource == SvcLogType.Service)
+            else if (intSource == SvcLogType.BackgroundService)
             {
                 //Check Service Log DB Buffers
                 if (momentumEventBuffer != null)
@@ -171,19 +163,19 @@ namespace MomentumViewer
 
                         using (dbMomentumService = Globals.GetMomentumContext(strServiceExec))
                         {
-                            if (dbMomentumService.servicelogbuffer.Any())
+                            if (dbMomentumService.servicelogbuffers.Any())
                             {
-                                lstDBServiceBuffer = dbMomentumService.servicelogbuffer.OrderBy(p => p.Position);
+                                lstDBServiceBuffer = dbMomentumService.servicelogbuffers.OrderBy(p => p.Position);
                                 if (lstDBServiceBuffer.Any())
                                 {
                                     backgroundLogList.IsUsingDBLogBuffers = true;
                                     foreach (var item in lstDBServiceBuffer)
                                     {
                                         logException = null;
-                                        if (!string.IsNullOrEmpty(item.LogMsg))
-                                            logException = new Exception(item.LogMsg);
-                                        momentumEventBuffer.Add(new MomentumServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (MomentumServiceEventType)item.EventSubType,
-                                            item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                        if (!string.IsNullOrEmpty(item.Exception))
+                                            logException = new Exception(item.Exception);
+                                        momentumEventBuffer.Add(MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (MomentumServiceEventType)item.ServiceEventType,
+                                            item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                     }
                                 }
                             }
@@ -195,19 +187,19 @@ namespace MomentumViewer
                                 if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
                                     return;
 
-                                if (dbMomentumService.serviceerrorlogbuffer.Any())
+                                if (dbMomentumService.serviceerrorlogbuffers.Any())
                                 {
-                                    lstDBServiceError = dbMomentumService.serviceerrorlogbuffer.OrderBy(p => p.Position);
+                                    lstDBServiceError = dbMomentumService.serviceerrorlogbuffers.OrderBy(p => p.Position);
                                     if (lstDBServiceError.Any())
                                     {
                                         if (!backgroundLogList.IsUsingDBLogBuffers) backgroundLogList.IsUsingDBLogBuffers = true;
                                         foreach (var item in lstDBServiceError)
                                         {
                                             logException = null;
-                                            if (!string.IsNullOrEmpty(item.LogMsg))
-                                                logException = new Exception(item.LogMsg);
-                                            momentumEventBackBuffer.Add(new MomentumServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (MomentumServiceEventType)item.EventSubType,
-                                                item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                            if (!string.IsNullOrEmpty(item.Exception))
+                                                logException = new Exception(item.Exception);
+                                            momentumEventBackBuffer.Add(MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (MomentumServiceEventType)item.ServiceEventType,
+                                                item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                         }
                                     }
                                 }
@@ -227,7 +219,7 @@ namespace MomentumViewer
                     }
                 }
             }
-            else if (intSource == SvcLogType.Worklist)
+            else if (intSource == SvcLogType.HL7Service)
             {
                 //Check Service Log DB Buffers
                 if (eventBuffer != null && m_WorklistLicensed)
@@ -252,10 +244,10 @@ namespace MomentumViewer
                                     foreach (var item in lstDBHL7Buffer)
                                     {
                                         logException = null;
-                                        if (!string.IsNullOrEmpty(item.LogMsg))
-                                            logException = new Exception(item.LogMsg);
-                                        eventBuffer.Add(new HL7ServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (HL7ServiceEventType)item.EventSubType,
-                                            item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                        if (!string.IsNullOrEmpty(item.Exception))
+                                            logException = new Exception(item.Exception);
+                                        eventBuffer.Add(HL7ServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (HL7ServiceEventType)item.HL7EventType,
+                                            item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                     }
                                 }
                             }
@@ -275,10 +267,10 @@ namespace MomentumViewer
                                         foreach (var item in lstDBHL7Error)
                                         {
                                             logException = null;
-                                            if (!string.IsNullOrEmpty(item.LogMsg))
-                                                logException = new Exception(item.LogMsg);
-                                            hl7EventBackBuffer.Add(new HL7ServiceIPCEvent<IPCCommandResponse>(item.LogTime, (IPCEventType)item.EventType, (HL7ServiceEventType)item.EventSubType,
-                                                item.WorkerName, item.LogDescription, item.EventObject, logException, null));
+                                            if (!string.IsNullOrEmpty(item.Exception))
+                                                logException = new Exception(item.Exception);
+                                            hl7EventBackBuffer.Add(HL7ServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(item.EventTime, (IPCEventType)item.EventType, (HL7ServiceEventType)item.HL7EventType,
+                                                item.ShortMessage, item.FullMessage, item.FullMessageNoPHI, logException, null));
                                         }
                                     }
                                 }
@@ -298,7 +290,7 @@ namespace MomentumViewer
                     }
                 }
             }
-            else if (intSource == SvcLogType.Chatbot && databaseLogBuffer != null)
+            else if (intSource == SvcLogType.DatabaseServer && databaseLogBuffer != null)
             {
                 // The first entry's timestamp is passed as the cut-off for the pipeline query. An
                 // empty buffer passes DateTime.MinValue, so no time limit applies. The code reads
@@ -306,12 +298,12 @@ namespace MomentumViewer
                 bool isEmpty = databaseLogBuffer.Count == 0;
                 maxDateTime = DateTime.MinValue;
                 if (!isEmpty)
-                    maxDateTime = databaseLogBuffer[0].timeStamp;
+                    maxDateTime = databaseLogBuffer[0].EventTime;
 
                 // A false result only raises a message, and only when notification is on and a
                 // last error message is set. Processing then goes on with whatever dxResults and
                 // dxDetails hold.
-                if (!database.GetWorkProductPipelineLogs(ref selectedPatientName, databaseLogEnabled, databaseLogAppend, maxDateTime, ref dxResults, ref dxDetails, DBUtils.DbLogStopPoint.None))
+                if (!database.ReverseReadMySqlLogFile(ref selectedPatientName, databaseLogEnabled, databaseLogAppend, maxDateTime, out dxResults, out dxDetails, DBUtils.DbLogStopPoint.None))
                 {
                     if (Globals.bRoutineExceptionNotification)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using MomentumIPC;
+using PelvoNo.Database;
 
 namespace MomentumViewer
 {
@@ -18,11 +19,11 @@ namespace MomentumViewer
         private void PublishDatabaseLogs(List<string> stack, Boolean isTranslationFailure = false)
         {
             List<Tuple<DateTime, IPCEventType, string>> rawLogEvents;
-            LogExtensions.LogEvents(stack, databaseLogEnabled, databaseLogAppend, out rawLogEvents);
+            DBUtils.ParseMySqlLogLines(stack, databaseLogEnabled, databaseLogAppend, out rawLogEvents);
 
             foreach (Tuple<DateTime, IPCEventType, string> logTuple in rawLogEvents)
             {
-                DatabaseLogEvent<IPCCommandResponse> log = new DatabaseLogEvent<IPCCommandResponse>(logTuple.Item1, logTuple.Item2, logTuple.Item3);
+                DatabaseLogEvent<IPCCommandResponse> log = DatabaseLogEvent<IPCCommandResponse>.CreateNewEvent(logTuple.Item1, logTuple.Item2, logTuple.Item3);
 
                 // Only Connected entries move lastDbLogTime forward, so it holds the time of the
                 // latest connection and not of the latest log line.
@@ -55,16 +56,16 @@ namespace MomentumViewer
             switch (eventType)
             {
                 case IPCEventType.ConnectionException:
-                    icon = EventTypeIconFlags.Alert;
+                    icon = EventTypeIconFlags.Warning;
                     break;
                 case IPCEventType.Disconnected:
-                    icon = EventTypeIconFlags.Disconnect;
+                    icon = EventTypeIconFlags.Error;
                     break;
                 case IPCEventType.Connected:
-                    icon = EventTypeIconFlags.Connect;
+                    icon = EventTypeIconFlags.Success;
                     break;
                 default:
-                    icon = EventTypeIconFlags.Information;
+                    icon = EventTypeIconFlags.Info;
                     break;
             }
 
@@ -104,14 +105,14 @@ namespace MomentumViewer
                         // Clears readiness before the channel is replaced, so notifications are
                         // enabled again on the new channel.
                         isReceiverReady = false;
-                        dicomEventReceiver = Program.GetChannel<MomentumIPC.DICOMServiceIPC>("remotingClient.teleradService.address");
+                        dicomEventReceiver = new IPCEventReceiver<DICOMServiceIPCEvent<IPCCommandResponse>>(IPCGlobals.DICOMServiceIPCEventPipeName);
 
                         if (dicomEventReceiver != null)
                         {
                             // Subscription happens before notifications are enabled, so no event
                             // arrives while no handler is attached.
-                            dicomEventReceiver.OnEventReceived += new EventHandler<IPCEventReceivedArgs<DICOMServiceIPCEvent<IPCCommandResponse>>>(OnDicomEventReceived);
-                            dicomEventReceiver.OnConnectionEvent += new EventHandler<System.Tuple<bool, string>>(OnLicenseStatusChanged2);
+                            dicomEventReceiver.OnReceived += new EventHandler<IPCEventReceivedArgs<DICOMServiceIPCEvent<IPCCommandResponse>>>(OnDicomEventReceived);
+                            dicomEventReceiver.OnConnectedChanged += new EventHandler<System.Tuple<bool, string>>(OnLicenseStatusChanged2);
                             dicomEventReceiver.OnException += new EventHandler<IPCEventExceptionArgs>(OnServiceEventException);
                             isDicomReceiverStarted = true;
                         }
@@ -121,7 +122,7 @@ namespace MomentumViewer
                     {
                         // The result is stored, so a false return leaves the flag clear and the
                         // next call tries again.
-                        isReceiverReady = dicomEventReceiver.EnableClientNotifications();
+                        isReceiverReady = dicomEventReceiver.Start();
                     }
                 }
                 catch (Exception e)
@@ -139,12 +140,12 @@ namespace MomentumViewer
                     if (!isMomentumReceiverRunning)
                     {
                         isWorkerBusy = false;
-                        momentumEventReceiver = Program.GetChannel<MomentumIPC.MomentumServiceIPC>("remotingClient.momentumService.address");
+                        momentumEventReceiver = new IPCEventReceiver<MomentumServiceIPCEvent<IPCCommandResponse>>(IPCGlobals.MomentumServiceIPCEventPipeName);
 
                         if (momentumEventReceiver != null)
                         {
-                            momentumEventReceiver.OnEventReceived += new EventHandler<IPCEventReceivedArgs<MomentumServiceIPCEvent<IPCCommandResponse>>>(OnServiceEventReceived);
-                            momentumEventReceiver.OnConnectionEvent += new EventHandler<System.Tuple<bool, string>>(OnViewerLicenseStatusChanged);
+                            momentumEventReceiver.OnReceived += new EventHandler<IPCEventReceivedArgs<MomentumServiceIPCEvent<IPCCommandResponse>>>(OnServiceEventReceived);
+                            momentumEventReceiver.OnConnectedChanged += new EventHandler<System.Tuple<bool, string>>(OnViewerLicenseStatusChanged);
                             momentumEventReceiver.OnException += new EventHandler<IPCEventExceptionArgs>(OnViewerEventException);
                             isMomentumReceiverRunning = true;
                         }
@@ -152,7 +153,7 @@ namespace MomentumViewer
 
                     if (isMomentumReceiverRunning && isWorkerBusy == false)
                     {
-                        isWorkerBusy = momentumEventReceiver.EnableClientNotifications();
+                        isWorkerBusy = momentumEventReceiver.Start();
                     }
                 }
                 catch (Exception e)
@@ -170,12 +171,12 @@ namespace MomentumViewer
                     if (!isHl7ReceiverRunning)
                     {
                         isHl7Connected = false;
-                        hl7EventReceiver = Program.GetChannel<MomentumIPC.Hl7ServiceIPC>("remotingClient.hl7Service.address");
+                        hl7EventReceiver = new IPCEventReceiver<HL7ServiceIPCEvent<IPCCommandResponse>>(IPCGlobals.HL7ServiceIPCEventPipeName);
 
                         if (hl7EventReceiver != null)
                         {
-                            hl7EventReceiver.OnEventReceived += new EventHandler<IPCEventReceivedArgs<HL7ServiceIPCEvent<IPCCommandResponse>>>(OnIpcEventReceived);
-                            hl7EventReceiver.OnConnectionEvent += new EventHandler<System.Tuple<bool, string>>(OnLicenseStatusChanged);
+                            hl7EventReceiver.OnReceived += new EventHandler<IPCEventReceivedArgs<HL7ServiceIPCEvent<IPCCommandResponse>>>(OnIpcEventReceived);
+                            hl7EventReceiver.OnConnectedChanged += new EventHandler<System.Tuple<bool, string>>(OnLicenseStatusChanged);
                             hl7EventReceiver.OnException += new EventHandler<IPCEventExceptionArgs>(OnIpcEventException);
                             isHl7ReceiverRunning = true;
                         }
@@ -183,7 +184,7 @@ namespace MomentumViewer
 
                     if (isHl7ReceiverRunning && isHl7Connected == false)
                     {
-                        isHl7Connected = hl7EventReceiver.EnableClientNotifications();
+                        isHl7Connected = hl7EventReceiver.Start();
                     }
                 }
                 catch (Exception e)
@@ -209,19 +210,19 @@ namespace MomentumViewer
 
             lock (dicomReceiverLock)
             {
-                if (dicomEventReceiver != null) dicomEventReceiver.DisableClientNotifications();
+                if (dicomEventReceiver != null) dicomEventReceiver.Stop();
                 isReceiverReady = false;
             }
 
             lock (momentumReceiverLock)
             {
-                if (momentumEventReceiver != null) momentumEventReceiver.DisableClientNotifications();
+                if (momentumEventReceiver != null) momentumEventReceiver.Stop();
                 isWorkerBusy = false;
             }
 
             lock (hl7ReceiverLock)
             {
-                if (hl7EventReceiver != null) hl7EventReceiver.DisableClientNotifications();
+                if (hl7EventReceiver != null) hl7EventReceiver.Stop();
                 isHl7Connected = false;
             }
         }
@@ -248,11 +249,11 @@ namespace MomentumViewer
                 {
                     dicomServiceRunning = false;
                     dicomServiceStopping = false;
-                    dicomCommandSender = Program.GetChannel<MomentumIPC.DICOMCommandIPC>("");
+                    dicomCommandSender = new IPCEventSender<DICOMServiceIPCCommand>(IPCGlobals.DICOMServiceIPCCommandPipeName);
 
                     if (dicomCommandSender != null)
                     {
-                        dicomCommandSender.OnConnectionEvent += new EventHandler<System.Tuple<bool, string>>(OnSecondaryStatusChanged);
+                        dicomCommandSender.OnClientConnectedChanged += new EventHandler<System.Tuple<bool, string>>(OnSecondaryStatusChanged);
                         dicomCommandSender.OnException += new EventHandler<IPCEventExceptionArgs>(OnServiceException);
                         isDicomCommandPending = true;
                     }
@@ -260,7 +261,7 @@ namespace MomentumViewer
 
                 if (isDicomCommandPending && dicomServiceRunning == false)
                 {
-                    dicomServiceRunning = dicomCommandSender.EnableClientNotifications();
+                    dicomServiceRunning = dicomCommandSender.Start();
                 }
             }
 
@@ -270,11 +271,11 @@ namespace MomentumViewer
                 {
                     isCommandQueued = false;
                     isSending = false;
-                    momentumCommandSender = Program.GetChannel<MomentumIPC.MomentumCommandIPC>("");
+                    momentumCommandSender = new IPCEventSender<MomentumServiceIPCCommand>(IPCGlobals.MomentumServiceIPCCommandPipeName);
 
                     if (momentumCommandSender != null)
                     {
-                        momentumCommandSender.OnConnectionEvent += new EventHandler<System.Tuple<bool, string>>(OnTertiaryStatusChanged);
+                        momentumCommandSender.OnClientConnectedChanged += new EventHandler<System.Tuple<bool, string>>(OnTertiaryStatusChanged);
                         momentumCommandSender.OnException += new EventHandler<IPCEventExceptionArgs>(HandleIpcException);
                         isMomentumSenderRunning = true;
                     }
@@ -282,7 +283,7 @@ namespace MomentumViewer
 
                 if (isMomentumSenderRunning && isCommandQueued == false)
                 {
-                    isCommandQueued = momentumCommandSender.EnableClientNotifications();
+                    isCommandQueued = momentumCommandSender.Start();
                 }
             }
         }

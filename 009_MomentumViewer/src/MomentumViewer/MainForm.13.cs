@@ -7,36 +7,6 @@ namespace MomentumViewer
 {
     public partial class MainForm : Form
     {
-        private bool isConnected2;
-        private bool dicomStarted;
-        private bool isAutoPlaying;
-        private bool isConnected;
-        private bool fallbackHintShown;
-        private bool isBusy;
-        private IPCEventSender<DICOMServiceIPCCommand> dicomCommandSender;
-        private bool dicomServiceRunning;
-        private bool dicomServiceStopping;
-        private readonly object dicomSenderLock = new object();
-        private IPCEventSender<MomentumServiceIPCCommand> momentumCommandSender;
-        private bool isCommandQueued;
-        private bool isSending;
-        private readonly object momentumSenderLock = new object();
-        private bool isDisposing;
-        private ToolStripMenuItem pageFirstMenuItem;
-        private Panel mainPanel2;
-        private RadioButton radioAllViews;
-        private RadioButton gridLayoutRadio;
-        private RadioButton momentumRadio;
-        private RadioButton compareLayoutRadio;
-        private Panel filterPanel;
-        private FastDataListView dicomList;
-        private FastDataListView backgroundLogList;
-        private FastDataListView hl7List;
-        private Label seriesLabel;
-        private FastDataListView databaseLogList;
-        private Button actionButton4;
-        private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-
         private void HandleIpcException(object sender, IPCEventExceptionArgs e)
         {
             // Errors raised while the form is disposing are dropped, with no dialog or log entry.
@@ -84,7 +54,7 @@ namespace MomentumViewer
             {
                 if (dicomCommandSender != null)
                 {
-                    dicomCommandSender.Dispose();
+                    dicomCommandSender.Stop();
                 }
                 dicomServiceRunning = false;
                 dicomServiceStopping = false;
@@ -94,7 +64,7 @@ namespace MomentumViewer
             {
                 if (momentumCommandSender != null)
                 {
-                    momentumCommandSender.Dispose();
+                    momentumCommandSender.Stop();
                 }
                 // Clears the queued and sending flags together with disposing the sender.
                 isCommandQueued = false;

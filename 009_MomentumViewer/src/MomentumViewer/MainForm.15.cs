@@ -2,28 +2,13 @@ using System;
 using System.ServiceModel;
 using System.Web;
 using System.Windows.Forms;
-using DICOMSharp.CommonMessage;
 using MomentumIPC;
-using PelvoNo.Launcher;
 using PelvoNo.Logging;
 using PelvoNo.Model;
 using MomentumViewer;
 using System.Data.Entity;
 
 using PelvoNo;
-using PelvoNo.IncomingWorkflow;
-using PelvoNo.Model.Log;
-using PelvoNo.Global;
-using PelvoNo.Logging.ExtensionMethods;
-using MomentumViewer.IncomingStudies;
-using PelvoNo.Model.Filter;
-using MomentumViewer.SessionManagement;
-using PelvoNo.Auditing;
-using PelvoNo.Auditing.Events;
-using PelvoNo.Services;
-using PelvoNo.Config.ViewerConfigurationClasses;
-using PelvoNo.Config;
-using MomentumViewer.ReviewMate;
 using System.Xml.Serialization;
 
 

@@ -20,7 +20,7 @@ namespace MomentumViewer
                 {
                     // Each queued event is handled once, then the whole cache is cleared, so
                     // events added while this loop runs would break the enumeration.
-                    HandleDicomEvent(entry, EmbeddedData.ReadInt(17072) != 0);
+                    ProcessDicomEvent(entry, EmbeddedData.ReadInt(17072) != 0);
                 }
                 dicomEvents.Clear();
                 // The state is compared with a value from embedded data before being overwritten
@@ -196,17 +196,17 @@ namespace MomentumViewer
         public void MyStandardFloatingHeartBeatHandler(object sender, FloatingHeartBeatEventArgs ea)
         {
             // A zero result is treated as a failed heartbeat; any other result is ignored.
-            if (ea.FloatingHeartBeatResult == 0)
+            if (ea.Result == 0)
             {
                 string text = Resources.ResourceViewer____FloatingLicense_Error15;
-                if (ea.ErrorEntry != null)
+                if (ea.Exception != null)
                 {
-                    text = text + Resources.ResourceMomentumViewerViewerlicensinginfo____Error + ea.ErrorEntry.Message;
+                    text = text + Resources.ResourceMomentumViewerViewerlicensinginfo____Error + ea.Exception.Message;
                     // The inner message is appended only when present, so a null inner exception
                     // never throws here.
-                    if (ea.ErrorEntry.InnerException != null)
+                    if (ea.Exception.InnerException != null)
                     {
-                        text = text + Resources.ResourceViewer__InnerError__ + ea.ErrorEntry.InnerException.Message + StringTable.ReadString(8860);
+                        text = text + Resources.ResourceViewer__InnerError__ + ea.Exception.InnerException.Message + StringTable.ReadString(8860);
                     }
                 }
                 // The message box blocks until dismissed, so the user sees the error before the
@@ -221,15 +221,15 @@ namespace MomentumViewer
             // The direct cast throws InvalidCastException if this handler is attached to an event
             // raising any other argument type.
             PelvoNo.Licensing.CryptoLicenseFloatingHeartBeatEventArgs cryptoLicenseFloatingHeartBeatEventArgs = (PelvoNo.Licensing.CryptoLicenseFloatingHeartBeatEventArgs)ea;
-            if (cryptoLicenseFloatingHeartBeatEventArgs.FloatingHeartBeatResult == 0)
+            if (cryptoLicenseFloatingHeartBeatEventArgs.Result == 0)
             {
                 string text = Resources.ResourceViewer____FloatingLicense_Error15;
-                if (cryptoLicenseFloatingHeartBeatEventArgs.ErrorEntry != null)
+                if (cryptoLicenseFloatingHeartBeatEventArgs.Exception != null)
                 {
-                    text = text + Resources.ResourceMomentumViewerViewerlicensinginfo____Error + cryptoLicenseFloatingHeartBeatEventArgs.ErrorEntry.Message;
-                    if (cryptoLicenseFloatingHeartBeatEventArgs.ErrorEntry.InnerException != null)
+                    text = text + Resources.ResourceMomentumViewerViewerlicensinginfo____Error + cryptoLicenseFloatingHeartBeatEventArgs.Exception.Message;
+                    if (cryptoLicenseFloatingHeartBeatEventArgs.Exception.InnerException != null)
                     {
-                        text = text + Resources.ResourceViewer__InnerError__ + cryptoLicenseFloatingHeartBeatEventArgs.ErrorEntry.InnerException.Message + StringTable.ReadString(8860);
+                        text = text + Resources.ResourceViewer__InnerError__ + cryptoLicenseFloatingHeartBeatEventArgs.Exception.InnerException.Message + StringTable.ReadString(8860);
                     }
                 }
                 // Same failure path as the standard handler: show the message, then close the

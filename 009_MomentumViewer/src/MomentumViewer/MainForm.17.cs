@@ -2,13 +2,12 @@ using System;
 using System.Windows.Forms;
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.MomentumTools;
+using static PelvoNo.MomentumTools;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using MomentumIPC;
-using PelvoNo.DICOM;
 using MomentumViewer.Properties;
 using Newtonsoft.Json;
 using System.IO;
@@ -64,7 +63,7 @@ namespace MomentumViewer
                 this.Invoke(setCallback, new object[] { sender, e });
             }
             else
-                UpdateTimeEstimate(e.Value);
+                UpdateTimeEstimate(e.NewVal);
         }
 
         private void OnProgressSetMax(object sender, ProgressBarMaxArgs e)
@@ -75,7 +74,7 @@ namespace MomentumViewer
                 this.Invoke(maxCallback, new object[] { sender, e });
             }
             else
-                ShowProgress(e.MaxBar);
+                ShowProgress(e.MaxVal);
         }
 
         private void OnProgressFinished(object sender, EventArgs e)
@@ -97,7 +96,7 @@ namespace MomentumViewer
                 this.Invoke(msgCallback, new object[] { sender, e });
             }
             else
-                SetMessage(e.Value);
+                SetMessage(e.MsgVal);
         }
 
         /// <summary>
@@ -126,10 +125,10 @@ namespace MomentumViewer
         /// </summary>
         private void OnThumbListReady(object sender, ThumbListReadyArgs e)
         {
-            if (e.ThumbItems.Any())
+            if (e.ThumbList.Any())
             {
-                Tuple<string, bool, int>[] tupleItems = e.ThumbItems.ToArray();
-                thumbnailController.UpdateThumbDisplay(tupleItems);
+                Tuple<string, bool, int>[] tupleItems = e.ThumbList.ToArray();
+                thumbnailController.AddFileList(tupleItems);
             }
         }
 
@@ -160,7 +159,7 @@ namespace MomentumViewer
             fourthConnectionValue = Settings.Default["ServerUsername"] as string;
             configFilePath = Settings.Default["ServerPassword"] as string;
 
-            bool result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+            bool result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
             if (!result)
             {
                 // Each branch tries the two passwords that differ from the stored one. If either
@@ -170,7 +169,7 @@ namespace MomentumViewer
                 if (configFilePath == "<password-1>")
                 {
                     configFilePath = "<password-2>";
-                    result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                    result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                     if (result)
                     {
                         Settings.Default["ServerPassword"] = "<password-2>";
@@ -178,7 +177,7 @@ namespace MomentumViewer
                     else
                     {
                         configFilePath = "<password-3>";
-                        result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                        result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                         if (result)
                         {
                             Settings.Default["ServerPassword"] = "<password-3>";
@@ -194,7 +193,7 @@ namespace MomentumViewer
                 else if (configFilePath == "<password-2>")
                 {
                     configFilePath = "<password-1>";
-                    result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                    result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                     if (result)
                     {
                         Settings.Default["ServerPassword"] = "<password-1>";
@@ -202,7 +201,7 @@ namespace MomentumViewer
                     else
                     {
                         configFilePath = "<password-3>";
-                        result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                        result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                         if (result)
                         {
                             Settings.Default["ServerPassword"] = "<password-3>";
@@ -218,7 +217,7 @@ namespace MomentumViewer
                 else if (configFilePath == "<password-3>")
                 {
                     configFilePath = "<password-1>";
-                    result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                    result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                     if (result)
                     {
                         Settings.Default["ServerPassword"] = "<password-1>";
@@ -226,7 +225,7 @@ namespace MomentumViewer
                     else
                     {
                         configFilePath = "<password-2>";
-                        result = database.SetDatabaseConnection(firstConnectionValue, databaseName2, lastWarningText, fourthConnectionValue, configFilePath);
+                        result = database.SetConnectInfo(firstConnectionValue, databaseName2, fourthConnectionValue, configFilePath, lastWarningText);
                         if (result)
                         {
                             Settings.Default["ServerPassword"] = "<password-2>";
@@ -245,9 +244,9 @@ namespace MomentumViewer
             // fields keep their earlier values.
             if (result)
             {
-                databaseLogEnabled = database.DatabaseLogEnabled;
-                databaseLogAppend = database.DatabaseLogAppend;
-                m_DatabaseLogFile = database.EnableDatabaseLogging(databaseLogEnabled, databaseLogAppend);
+                databaseLogEnabled = database.IsMySql56OrLater;
+                databaseLogAppend = database.IsMariaDb10pt2OrLater;
+                m_DatabaseLogFile = database.GetDbLogFilename(databaseLogEnabled, databaseLogAppend);
             }
         }
 

@@ -31,9 +31,9 @@ namespace MomentumViewer
                 // throws, no setting is copied and the error is shown instead.
                 config.LoadConfig();
 
-                if (!String.IsNullOrEmpty(config.Config.DB_Address))
+                if (!String.IsNullOrEmpty(config.Config.DBHost))
                 {
-                    settings.DB_Address = config.Config.DB_Address;
+                    settings.DB_Address = config.Config.DBHost;
                 }
 
                 if (!String.IsNullOrEmpty(config.Config.IPServerMachineName))
@@ -78,26 +78,26 @@ namespace MomentumViewer
                     settings.ArchiveId = config.Config.ArchiveId;
                 }
 
-                if (!String.IsNullOrEmpty(config.Config.SMTPServer))
+                if (!String.IsNullOrEmpty(config.Config.SMTPHost))
                 {
-                    settings.SMTPServer = config.Config.SMTPServer;
+                    settings.SMTPServer = config.Config.SMTPHost;
                 }
 
-                if (!String.IsNullOrEmpty(config.Config.EmailAddress))
+                if (!String.IsNullOrEmpty(config.Config.SenderEmail))
                 {
-                    settings.EmailAddress = config.Config.EmailAddress;
+                    settings.EmailAddress = config.Config.SenderEmail;
                 }
 
-                if (!String.IsNullOrEmpty(config.Config.EmailPass))
+                if (!String.IsNullOrEmpty(config.Config.MailPassEncrypted))
                 {
-                    settings.EmailPass = config.Config.EmailPass;
+                    settings.EmailPass = config.Config.MailPassEncrypted;
 
                     // The password travels through a SecureString before reaching momentumTools;
                     // the finally block disposes that intermediate copy even if conversion throws.
-                    SecureString securePwd = SecureStringHelper.ToSecureString(settings.EmailPass);
+                    SecureString securePwd = MomentumTools.ConvertToSecureString(settings.EmailPass);
                     try
                     {
-                        momentumTools.m_Mail_Pass = SecureStringHelper.ToUnsecureString(securePwd);
+                        momentumTools.m_Mail_Pass = MomentumTools.ConvertToUnsecureString(securePwd);
                     }
                     finally
                     {
@@ -114,8 +114,8 @@ namespace MomentumViewer
                 }
 
                 // Port and SSL flag are copied unconditionally, unlike the string settings above.
-                settings.SSLPort = config.Config.SSLPort;
-                settings.EnableSSL = config.Config.EnableSSL;
+                settings.SSLPort = config.Config.SMTPPort;
+                settings.EnableSSL = config.Config.SMTPSSL;
 
                 // A zero port means none was configured, so a default is chosen by the SSL flag,
                 // which must already be copied for this test.

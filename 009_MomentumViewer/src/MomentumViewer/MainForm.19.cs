@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using DICOMSharp.Data;
-using Momentum.Util;
 
 using PelvoNo;
 
@@ -56,7 +55,7 @@ namespace MomentumViewer
 
                 // All bindings are written in a single save; a missing key or bad conversion above
                 // throws, skipping the save, and is only reported in a message box.
-                configManager.Save();
+                configManager.SaveConfig();
             }
             catch (Exception x)
             {
@@ -135,7 +134,7 @@ namespace MomentumViewer
             if (imagePaths.Any())
             {
                 // Clear any Images that may be hanging around
-                viewerPane.Clear();
+                viewerPane.ClearImages();
 
                 string path = imagePaths[0];
 

@@ -2,17 +2,7 @@
 using log4net;
 using log4net.Util;
 using MomentumIPC;
-using MomentumIPC.Shared;
-using MomentumViewer.Forms;
-using MomentumViewer.PACS.DICOM;
 using MomentumViewer.Properties;
-using MomentumViewer.Studylist;
-using MomentumViewer.Studylist.MouseGesture;
-using MomentumViewer.Studylist.StudyListView;
-using MomentumViewer.Thumbnails;
-using MomentumViewer.UploadThread;
-using MomentumViewer.Workflow;
-using MomentumViewer.Workflow.commands;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -28,8 +18,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using MomentumViewer.Macro;
-using MomentumViewer.Metadata;
 using Singletons;
 using Timer = System.Timers.Timer;
 #endregion
@@ -138,7 +126,7 @@ namespace MomentumViewer
             logListener = new DICOMSharp.Logging.SubscribableListener();
             // The MomentumTools instance shares this listener, so DICOMSharp messages from the
             // library also reach OnDicomLogMessage.
-            logListener.LoggedMessage += new DICOMSharp.Logging.SubscribableListener.LoggedMessageHandler(OnDicomLogMessage);
+            logListener.LoggedMessage += new DICOMSharp.Logging.SubscribableListener.LoggedMessageHandler(DicomLog);
 
             // Published before InitializeComponent, so any code that reaches AppServices.MainForm
             // during startup may find a form whose controls do not exist yet.
@@ -230,25 +218,25 @@ namespace MomentumViewer
 
             // Progress, error and thumbnail callbacks must be subscribed before any MomentumTools
             // work starts, or the UI misses the early events.
-            momentumTools.ProgressStepHandler_Invoked +=
+            momentumTools.ProgressStep +=
                 new PelvoNo.MomentumTools.ProgressStepHandler(RefreshViews);
-            momentumTools.ProgressSetHandler_Invoked +=
+            momentumTools.ProgressSet +=
                 new PelvoNo.MomentumTools.ProgressSetHandler(OnProgressSet);
-            momentumTools.ProgressResetHandler_Invoked +=
+            momentumTools.ProgressReset +=
                 new PelvoNo.MomentumTools.ProgressResetHandler(OnProgressReset);
-            momentumTools.ProgressShowHandler_Invoked +=
+            momentumTools.ProgressShow +=
                 new PelvoNo.MomentumTools.ProgressShowHandler(OnProgressShow);
-            momentumTools.ProgressHideHandler_Invoked +=
+            momentumTools.ProgressHide +=
                 new PelvoNo.MomentumTools.ProgressHideHandler(OnProgressHide);
-            momentumTools.ProgressSetMaxHandler_Invoked +=
+            momentumTools.ProgressSetMax +=
                 new PelvoNo.MomentumTools.ProgressSetMaxHandler(OnProgressSetMax);
-            momentumTools.ProgressFinishedHandler_Invoked +=
+            momentumTools.ProgressFinished +=
                 new PelvoNo.MomentumTools.ProgressFinishedHandler(OnProgressFinished);
-            momentumTools.ProgressSetMsgHandler_Invoked +=
+            momentumTools.ProgressSetMsg +=
                 new PelvoNo.MomentumTools.ProgressSetMsgHandler(OnProgressSetMsg);
-            momentumTools.ErrorMsgHandler_Invoked +=
+            momentumTools.ErrorMsg +=
                 new PelvoNo.MomentumTools.ErrorMsgHandler(OnErrorMessage);
-            momentumTools.ThumbListReadyHandler_Invoked +=
+            momentumTools.ThumbListReady +=
                 new PelvoNo.MomentumTools.ThumbListReadyHandler(OnThumbListReady);
 
             // carry the user settings over from a previous version
@@ -296,7 +284,7 @@ namespace MomentumViewer
 
             // Runs whether or not the upgrade succeeded, so it has to cope with settings left at
             // their defaults.
-            InitializeSettings();
+            LoadFormSettings();
             ConfigureHl7Tools();
 
             PrimaryDataSet = new DataSet();
@@ -531,27 +519,27 @@ namespace MomentumViewer
             {
                 // Icons are keyed by the enum name string, so lookups must use the same ToString
                 // form; a missing resource simply leaves that key absent.
-                thumbnailImages.Images.Add(EventTypeIconFlags.ICON_YELLOW.ToString(), Image.FromStream(ICONstrm));
+                thumbnailImages.Images.Add(EventTypeIconFlags.Warning.ToString(), Image.FromStream(ICONstrm));
             }
             ICONstrm = assemblyHandle.GetManifestResourceStream(StringTable.ReadString(81466));
             if (null != ICONstrm)
             {
-                thumbnailImages.Images.Add(EventTypeIconFlags.ICON_RED.ToString(), Image.FromStream(ICONstrm));
+                thumbnailImages.Images.Add(EventTypeIconFlags.Error.ToString(), Image.FromStream(ICONstrm));
             }
             ICONstrm = assemblyHandle.GetManifestResourceStream(StringTable.ReadString(81555));
             if (null != ICONstrm)
             {
-                thumbnailImages.Images.Add(EventTypeIconFlags.ICON_GREEN.ToString(), Image.FromStream(ICONstrm));
+                thumbnailImages.Images.Add(EventTypeIconFlags.Success.ToString(), Image.FromStream(ICONstrm));
             }
             ICONstrm = assemblyHandle.GetManifestResourceStream(StringTable.ReadString(81640));
             if (null != ICONstrm)
             {
-                thumbnailImages.Images.Add(EventTypeIconFlags.ICON_BLUE.ToString(), Image.FromStream(ICONstrm));
+                thumbnailImages.Images.Add(EventTypeIconFlags.Info.ToString(), Image.FromStream(ICONstrm));
             }
 
             // The splash screen closes only after every resource has loaded, so it covers the
             // whole of startup.
-            SplashScreenThreaded.SplashScreen.TerminateSplashScreenThreaded();
+            SplashScreenThreaded.SplashScreen.CloseSplashScreen();
         }
         #endregion
     }

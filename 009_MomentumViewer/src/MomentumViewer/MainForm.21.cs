@@ -1,7 +1,7 @@
 using PelvoNo;
 using PelvoNo.Constants;
 using MySql.Data.MySqlClient;
-using Support;
+using Singletons;
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -32,7 +32,7 @@ namespace MomentumViewer
 
             bool success = true;
 
-            var connection = database.Connect();
+            var connection = database.GetMySqlConnection();
 
             try
             {
@@ -209,7 +209,7 @@ namespace MomentumViewer
                 return;
             }
 
-            if (thumbnailController.IsThumbnailSearch)
+            if (thumbnailController.IsScanning)
                 return;
 
             BuildSeriesQuery(ExportPath, ImageProcessMode.Default);
@@ -237,7 +237,7 @@ namespace MomentumViewer
                 return;
 
             // Nothing opens while a thumbnail search is running.
-            if (thumbnailController.IsThumbnailSearch)
+            if (thumbnailController.IsScanning)
                 return;
 
             if (InvokeRequired)
@@ -276,7 +276,7 @@ namespace MomentumViewer
 
             // Every viewer subscribes to ThumbnailImageChanged here, and nothing in this method
             // unsubscribes it.
-            ThumbnailImageChanged += new ThumbnailImageEventHandler(newImageViewer.ImageSizeChanged);
+            OnImageSizeChanged += new ThumbnailImageEventHandler(newImageViewer.ImageSizeChanged);
 
             newImageViewer.Visible = true;
 

@@ -17,7 +17,7 @@ namespace MomentumViewer
             int i = 0;
             while (i < thumbnailPanel.Controls.Count)
             {
-                ((ImageViewer) thumbnailPanel.Controls[i]).setSelected(false);
+                ((ImageViewer) thumbnailPanel.Controls[i]).IsActive = false;
 
                 i += 1;
             }
@@ -59,9 +59,9 @@ namespace MomentumViewer
                     {
                         var control_i = (ImageViewer) control.Controls[i];
                         if (IncludeMenuItem.Checked)
-                            control_i.index = control.Controls.Count - i;
+                            control_i.ImageIndex = control.Controls.Count - i;
                         else
-                            control_i.index = i;
+                            control_i.ImageIndex = i;
                     }
                     control.AutoScrollPosition = control.PointToClient(new Point(e.X, e.Y));
                     actionButton2.Enabled = true;
@@ -79,7 +79,7 @@ namespace MomentumViewer
             {
                 if (currentViewer != null)
                 {
-                    currentViewer.setSelected(false);
+                    currentViewer.IsActive = false;
                 }
                 pageWidth = 0;
             }
@@ -88,15 +88,15 @@ namespace MomentumViewer
 
             if (dragModeCheckBox.Checked)
             {
-                currentViewer.setSelected(!currentViewer.isSelected());
-                if (currentViewer.isSelected())
+                currentViewer.IsActive = !currentViewer.IsActive;
+                if (currentViewer.IsActive)
                     pageWidth = pageWidth + 1;
                 else
                     pageWidth = pageWidth - 1;
             }
             else
             {
-                currentViewer.setSelected(true);
+                currentViewer.IsActive = true;
                 pageWidth = 1;
             }
 
@@ -109,8 +109,8 @@ namespace MomentumViewer
                     // two must stay in the same order after any reordering.
                     var i_index = ((FlowLayoutPanel) (sender as ImageViewer).Parent).Controls.GetChildIndex(sender as ImageViewer);
                     var s_image_path = imagePaths[i_index];
-                    var s_media_path = GetMediaPath(s_image_path);
-                    var s_alternate_path = GetAlternateMediaPath(s_image_path);
+                    var s_media_path = PelvoNo.Utils.Utils.GetCineMp4FilePath(s_image_path);
+                    var s_alternate_path = PelvoNo.Utils.Utils.GetCineWmvFilePath(s_image_path);
                     // The primary media file is preferred and the alternate path is the fallback.
                     // If neither file exists, nothing plays and the viewer pane stays hidden.
                     if (File.Exists(s_media_path))
@@ -150,7 +150,7 @@ namespace MomentumViewer
                 var j = 0;
                 while (j < thumbnailPanel.Controls.Count)
                 {
-                    if (((ImageViewer) thumbnailPanel.Controls[j]).isSelected() && j != newIndex)
+                    if (((ImageViewer) thumbnailPanel.Controls[j]).IsActive && j != newIndex)
                     {
                         oldIndex = j;
                         break;
@@ -165,10 +165,10 @@ namespace MomentumViewer
                 // and 5. If nothing else is selected, the anchor stays 0.
                 if (oldIndex > newIndex)
                     for (k = newIndex + 1; k < oldIndex; k += 1)
-                        ((ImageViewer) thumbnailPanel.Controls[k]).setSelected(true);
+                        ((ImageViewer) thumbnailPanel.Controls[k]).IsActive = true;
                 else
                     for (k = newIndex - 1; k > oldIndex; k -= 1)
-                        ((ImageViewer) thumbnailPanel.Controls[k]).setSelected(true);
+                        ((ImageViewer) thumbnailPanel.Controls[k]).IsActive = true;
 
                 // The count is rebuilt from scratch because the range fill can select thumbnails
                 // that were already selected.
@@ -176,7 +176,7 @@ namespace MomentumViewer
                 var l = 0;
                 while (l < thumbnailPanel.Controls.Count)
                 {
-                    if (((ImageViewer) thumbnailPanel.Controls[l]).isSelected())
+                    if (((ImageViewer) thumbnailPanel.Controls[l]).IsActive)
                         pageWidth += 1;
                     l += 1;
                 }

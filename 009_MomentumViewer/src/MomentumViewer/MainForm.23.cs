@@ -57,9 +57,9 @@ namespace MomentumViewer
                         ResetLinkLabel();
                     }
                     printCopies = string.Empty;
-                    database.logActivityEvent(DBUtils.ActivityAction.ResultVisited, string.Concat(PatientId, "", PatientName, "", PatientBirthDate));
+                    database.LogActivity(DBUtils.ActivityAction.ViewStudy, string.Concat(PatientId, "", PatientName, "", PatientBirthDate));
                     bool success = true;
-                    using (var conn = database.connectToDb(true))
+                    using (var conn = database.GetMySqlConnection(true))
                     {
                         if (conn != null)
                         {

@@ -35,7 +35,7 @@ namespace MomentumViewer
                 {
                     // A read failure is reported to the user without rethrowing, so tmpMappings
                     // keeps the default names and those still go into a new report below.
-                    DialogResult tmpDialogResult = MessageBox.Show(string.Concat(StringTable.ReadString(50788), tmpPath, StringTable.ReadString(13295), Helpers.FormatExceptionMessage(ep)));
+                    DialogResult tmpDialogResult = MessageBox.Show(string.Concat(StringTable.ReadString(50788), tmpPath, StringTable.ReadString(13295), PelvoNo.StringHelpers.GetExceptionDetailsString(ep)));
                 }
 
                 // Null is possible only if the default names are null; then the default report is
@@ -294,7 +294,7 @@ namespace MomentumViewer
         /// </summary>
         private ProcessDICOMSeriesRet ProcessDicomSeriesSync(string inputPath, ImageProcessMode processMode, string outputPath, ImageFormat imageFormat)
         {
-            Task<ProcessDICOMSeriesRet> task = ProcessSeriesAsync(inputPath, processMode, outputPath, imageFormat);
+            Task<ProcessDICOMSeriesRet> task = ProcessDICOMSeries(inputPath, processMode, outputPath, imageFormat);
             task.Wait();
             return task.Result;
         }

@@ -7,16 +7,7 @@ using System.Windows.Forms;
 using log4net;
 using PelvoNo;
 using PelvoNo.Database;
-using MomentumLoaderSP;
-using static MomentumViewer.FormWithProgressBar;
-using static PelvoNo.Utils.WindowsUtils;
-using PelvoNo.Settings;
-using MomentumLoader;
-using PelvoNo.Query;
-using MultiLanguage;
-using static PelvoNo.IPFile.Request;
 using MySql.Data.MySqlClient;
-using PelvoNo.CollectingData;
 
 namespace MomentumViewer
 {
@@ -89,12 +80,12 @@ namespace MomentumViewer
             #endregion
             bool bSuccess = true;
             System.Data.DataSet dataset = new System.Data.DataSet();
-            MySqlConnection conn = database.OpenNewConnection(false);
+            MySqlConnection conn = database.GetMySqlConnection(false);
             try
             {
                 if (conn is null)
                 {
-                    Log.Logger.LogError(MultiLanguage.Constants.ERRORCONNECTIONNULL);
+                    log.Error(PelvoNo.Constants.Globals.strLastErrorMessage);
                     return UUIDs;
                 }
                 else
@@ -150,12 +141,12 @@ namespace MomentumViewer
                         if (nRows == thumbnailPanel.Controls.Count)
                         {
                             viewer = (ImageViewer)thumbnailPanel.Controls[index];
-                            cellValue = DBUtils.GetString(row[Query.Qry.uri], true);
-                            viewer.ImageURI = cellValue;
-                            viewer.FrameNumber = DBUtils.GetInt(row[Query.Qry.framenumber], 0);
-                            viewer.Position = DBUtils.GetInt(row[Query.Qry.position], index);
-                            viewer.Promptly = DBUtils.GetBool(row[Query.Qry.promptlyFlag], false);
-                            AppServices.Viewers.Update(viewer, viewer.UUID);
+                            cellValue = DBUtils.GetDbString(row[Query.Qry.uri], true);
+                            viewer.ImageLocation = cellValue;
+                            viewer.InstanceNumber = DBUtils.GetDbInt(row[Query.Qry.framenumber], 0);
+                            viewer.ImageIndex = DBUtils.GetDbInt(row[Query.Qry.position], index);
+                            viewer.IsCine = DBUtils.GetDbBool(row[Query.Qry.promptlyFlag], false);
+                            AppServices.Viewers.Update(viewer, viewer.InstanceUID);
                         }
                         else
                             index = nRows;
@@ -166,27 +157,27 @@ namespace MomentumViewer
                         if (IsSeriesMode)
                         {
                             viewer = (ImageViewer)thumbnailPanel.Controls[index];
-                            int position = viewer.Index;
+                            int position = viewer.ImageIndex;
                             updateQuery = string.Concat(Query.Qry.updateTable, qry, Query.Qry.setPosition, position.ToString());
                             if (AppendSuffix)
                             {
-                                int selected = Convert.ToInt32(viewer.IsSelected);
+                                int selected = Convert.ToInt32(viewer.IsActive);
                                 updateQuery = string.Concat(updateQuery, Query.Qry.setSelected, selected.ToString());
                             }
-                            updateQuery = string.Concat(updateQuery, Query.Qry.whereUuid, viewer.UUID, Query.Qry.valueEnd);
+                            updateQuery = string.Concat(updateQuery, Query.Qry.whereUuid, viewer.InstanceUID, Query.Qry.valueEnd);
                         }
                         else
                         {
-                            cellValue = DBUtils.GetString(row[Query.Qry.uri], true);
+                            cellValue = DBUtils.GetDbString(row[Query.Qry.uri], true);
                             updateQuery = string.Concat(Query.Qry.updateTable, qry, Query.Qry.setPosition, index.ToString(), Query.Qry.whereUuid, cellValue, Query.Qry.valueEnd);
                         }
 
-                        MySqlConnection cono = database.OpenNewConnection(false);
+                        MySqlConnection cono = database.GetMySqlConnection(false);
                         try
                         {
                             if (cono is null)
                             {
-                                Log.Logger.LogError(MultiLanguage.Constants.ERRORCONNECTIONNULL);
+                                log.Error(PelvoNo.Constants.Globals.strLastErrorMessage);
                             }
                             else
                             {
@@ -204,9 +195,9 @@ namespace MomentumViewer
 
                         if (IsSeriesMode && viewer != null && AppendSuffix)
                         {
-                            if (viewer.IsSelected)
+                            if (viewer.IsActive)
                             {
-                                cellValue = viewer.UUID;
+                                cellValue = viewer.InstanceUID;
                                 if (!SelectedItems.Contains(cellValue))
                                     SelectedItems.Add(cellValue);
                             }

@@ -1,10 +1,6 @@
-using Launcher;
 using MomentumIPC;
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.Db4oExtensions;
-using MomentumViewer.Controls;
-using MomentumViewer.Exports;
 using MomentumViewer.Properties;
 using Singletons;
 using System;
@@ -48,11 +44,11 @@ namespace MomentumViewer
                 ImageViewer imageViewer = (ImageViewer)thumbnailPanel.Controls[index];
                 // A viewer can have both visible and hidden annotations, so the same index may
                 // land in both lists.
-                if (imageViewer.HasVisibleAnnotations)
+                if (imageViewer.IsActive)
                 {
                     momentumTools.m_SelectedIndexes.Add(index);
                 }
-                if (imageViewer.HasHiddenAnnotations)
+                if (imageViewer.IsHidden)
                 {
                     momentumTools.m_HiddenIndexes.Add(index);
                 }
@@ -89,11 +85,11 @@ namespace MomentumViewer
             {
                 saveDialog.FilterIndex = EmbeddedData.ReadInt(19044);
             }
-            matchCriteria = new PatientStudyData(EmbeddedData.ReadInt(19048));
+            matchCriteria = new PatientStudyData(EmbeddedData.ReadInt(19048) != 0);
             // PrepareExport may replace matchCriteria and matchAllPatients through ref. The
             // default file name is built only when it returns true; otherwise BuildExportFileNames
             // supplies it.
-            if (momentumTools.PrepareExport(ref matchCriteria, StudyIdSource, ref matchAllPatients, AppendResults))
+            if (momentumTools.FillPatientStudyData(ref matchCriteria, StudyIdSource, out matchAllPatients, AppendResults))
             {
                 // Suffixes in this list get a plain name-plus-suffix default unless QuickExport is
                 // on. Every other case, including QuickExport, gets the longer name with the field
@@ -133,7 +129,7 @@ namespace MomentumViewer
                 Settings.Default.LastExportDirectory = Path.GetDirectoryName(saveDialog.FileName);
                 if (actionButton2.Checked)
                 {
-                    LoadDataAsync();
+                    LoadRecords();
                 }
                 // The extension is taken from the name the user actually chose and lower-cased, so
                 // it can differ from the suffix the dialog opened with. Both the branch below and

@@ -4,10 +4,10 @@ using System.IO.Ports;
 using System.Net.Mime;
 using System.Net.Mail;
 using System.Windows.Forms;
+using MomentumViewer.Properties;
 using DICOMSharp;
 using Newtonsoft.Json;
 using GemBox.Spreadsheet;
-using IPAddressControlLib;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -15,34 +15,12 @@ using log4net.Layout;
 using LogicNP.CryptoLicensing;
 using PelvoNo;
 using PelvoNo.Database;
-using PelvoNo.Services;
-using PelvoNo.Services.Amorph;
-using PelvoNo.Structs;
-using PelvoNo.Ops;
 using MomentumIPC;
-using PelvoNo.Files;
-using PelvoNo.Import.DICOM;
-using PelvoNo.Structs.DICOM;
-using PelvoNo.Structs.DICOM.StructuredReport;
-using PelvoNo.Ops.DICOM;
-using PelvoNo.Workers;
-using PelvoNo.Services.Droid;
-using PelvoNo.Services.Worklist;
-using PelvoNo.Ops.EMR;
-using PelvoNo.Services.Scale;
-using PelvoNo.Services.ObmelorMDP;
-using PelvoNo.Services.Email;
-using PelvoNo.Export;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
-using PelvoNo.Services.Search;
 using static System.Windows.Forms.AxHost;
 using System.Security.Cryptography;
-using PelvoNo.Services.SubscriptionService;
 using System.Runtime.CompilerServices;
-using PelvoNo.Structs.DICOM.GeneralPurpose;
-using PelvoNo.Structs.DICOM.StructuredSRReport;
-using PelvoNo.Vellum;
 using PelvoNo.Licensing;
 using Singletons;
 
@@ -69,7 +47,7 @@ namespace MomentumViewer
 
       private void OnLoadDataClicked(object sender, EventArgs e)
       {
-         LoadDataAsync();
+         LoadRecords();
       }
 
       private void OnWorklistMouseDown(object sender, MouseEventArgs e)
@@ -90,7 +68,7 @@ namespace MomentumViewer
 
          if (!m_EmailImagesEnabled)
          {
-            prefsForm.DisableEmailImages();
+            prefsForm.DisableEmail();
          }
 
          if (!m_CineLicensed)
@@ -105,7 +83,7 @@ namespace MomentumViewer
             // cine were left enabled; the window and calibration are reapplied after any OK.
             if (prefsForm.bStructReportsEnabled || prefsForm.bCineEnabled)
             {
-               ClosePaneOps.ClosePane();
+               DisposeViewerPane();
                RefreshPageList("");
             }
          }
@@ -246,7 +224,7 @@ namespace MomentumViewer
          if (viewerPane != null)
          {
             viewerPane.Hide();
-            viewerPane.CloseAllImages();
+            viewerPane.ClearImages();
          }
       }
 
@@ -295,7 +273,7 @@ namespace MomentumViewer
 
             // Only occupied thumbnails are touched; the first occupied one found enables the
             // action button, and AppendSuffix keeps that from repeating.
-            if (viewer.IsNotEmpty)
+            if (viewer.ImageBitmap != null)
             {
                if (!AppendSuffix)
                {
@@ -304,7 +282,7 @@ namespace MomentumViewer
                }
                // Selected thumbnails draw opaque and all others transparent, so the selection
                // stands out after the refresh.
-               if (viewer.IsSelected)
+               if (viewer.IsActive)
                {
                   viewer.Transparent = false;
                }

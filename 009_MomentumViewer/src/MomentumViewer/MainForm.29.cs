@@ -101,7 +101,7 @@ namespace MomentumViewer
                     // Log the activity only after a successful removal, with the header rebuilt
                     // from this row's fields.
                     header = BuildPatientHeader();
-                    database.ActivityUpdate((DBUtils.ActivityAction)DBUtils.ActivityAction.DELETE_PATIENT, header);
+                    database.LogActivity(DBUtils.ActivityAction.DeletePatient, header);
                 }
 
                 // This reload runs whether the loop finished or stopped early, so the grid matches
@@ -168,7 +168,7 @@ namespace MomentumViewer
 
                 // On failure the details are shown and no activity is logged. Either way, the
                 // records are reloaded afterwards.
-                if (!momentumTools.DeleteExam(StudyIdSource, AppendResults))
+                if (!momentumTools.DeleteStudy(StudyIdSource, AppendResults))
                 {
                     var details = new string[EmbeddedData.ReadInt(19448)];
                     details[EmbeddedData.ReadInt(19452)] = StringTable.ReadString(53250);
@@ -184,7 +184,7 @@ namespace MomentumViewer
                 }
                 else
                 {
-                    database.ActivityUpdate(DBUtils.ActivityAction.DELETE_EXAM,
+                    database.LogActivity(DBUtils.ActivityAction.DeleteStudy,
                         string.Concat(StringTable.ReadString(53293), header, StringTable.ReadString(53623), fileName));
                 }
 

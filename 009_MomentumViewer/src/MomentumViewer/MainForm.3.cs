@@ -3,10 +3,6 @@ using log4net.Appender;
 using log4net.Config;
 using PelvoNo;
 using PelvoNo.Constants;
-using PelvoNo.Controls;
-using PelvoNo.EventArgs;
-using PelvoNo.Handler;
-using PelvoNo.Objects;
 using System;
 using System.Drawing;
 using System.IO;
@@ -286,19 +282,19 @@ namespace MomentumViewer
             // calls this.
             try
             {
-                if (level == DICOMSharp.Logging.LogLevel.fatal)
+                if (level == DICOMSharp.Logging.LogLevel.FATAL)
                 {
                     if (MainForm.log == null)
                         return;
                     MainForm.log.Fatal(message);
                 }
-                else if (level == DICOMSharp.Logging.LogLevel.error)
+                else if (level == DICOMSharp.Logging.LogLevel.ERROR)
                 {
                     if (MainForm.log == null)
                         return;
                     MainForm.log.Error(message);
                 }
-                else if (level == DICOMSharp.Logging.LogLevel.debug)
+                else if (level == DICOMSharp.Logging.LogLevel.DEBUG)
                 {
                     ILog logger = MainForm.log;
                     if (logger == null)
@@ -308,7 +304,7 @@ namespace MomentumViewer
                 else
                 {
                     // Messages are dropped while logging is not initialised or has been stopped.
-                    if (level != DICOMSharp.Logging.LogLevel.information || MainForm.log == null)
+                    if (level != DICOMSharp.Logging.LogLevel.INFORMATIONAL || MainForm.log == null)
                         return;
                     MainForm.log.Info(message);
                 }

@@ -7,8 +7,6 @@ namespace MomentumViewer
 {
     public partial class MainForm : Form
     {
-        private ComboBox ExportTypeBox;
-
         private void ExportButtonClick(object sender, EventArgs e)
         {
             // Each of the three data sets needs a first table with at least one row, or the click
@@ -79,7 +77,7 @@ namespace MomentumViewer
                 {
                     // The activity log gets an entry only when ExportRetries returns true, so the
                     // log lists only exports that completed.
-                    database.InsertActivity(PelvoNo.Database.DBUtils.ActivityAction.ExamExport, string.Concat(new string[]{StringTable.ReadString(53293), exportMessage, StringTable.ReadString(53623), exportItems,
+                    database.LogActivity(PelvoNo.Database.DBUtils.ActivityAction.ExportData, string.Concat(new string[]{StringTable.ReadString(53293), exportMessage, StringTable.ReadString(53623), exportItems,
                                                       StringTable.ReadString(54040), afterExportMessage}));
                 }
 
@@ -137,7 +135,7 @@ namespace MomentumViewer
             sent = EmbeddedData.ReadInt(19716) != 0;
             // With a failure code, only the failure text is built; sendAgain and sent keep the
             // values read from embedded data above.
-            if (exportFailCode != ExportFailCode.SUCCESS)
+            if (exportFailCode != ExportFailCode.None)
             {
                 message = StringTable.ReadString(54199) + exportFailCode.ToString();
             }

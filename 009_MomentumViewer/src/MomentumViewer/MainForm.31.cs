@@ -97,7 +97,7 @@ namespace MomentumViewer
     private void LoadRecords(string filter)
     {
       bool hasQueuedItems = false;
-      MySql.Data.MySqlClient.MySqlConnection mySqlConnection = database.CreateTempDatabaseConnection();
+      MySql.Data.MySqlClient.MySqlConnection mySqlConnection = database.GetMySqlConnection();
       try
       {
         if (mySqlConnection == null)
@@ -254,7 +254,7 @@ namespace MomentumViewer
       ServerSettingsForm serverSettingsForm = new ServerSettingsForm();
       serverSettingsForm.bEnforcePasswordPolicy = isEmailSending;
       serverSettingsForm.ShowDialog();
-      ReloadSettings();
+      LoadConnectionSettings();
       // A database change refreshes the list only outside append mode; an archive change refreshes
       // it only in append mode, so there is at most one refresh.
       if (serverSettingsForm.bModifiedDatabase)

@@ -62,7 +62,7 @@ namespace MomentumViewer
                         return;
                     }
 
-                    RefreshStudyList();
+                    RefreshPageList();
                 }
             }
         }

@@ -28,7 +28,7 @@ namespace MomentumViewer
                     var message = String.Concat(StringTable.ReadString(56088), appDataFolderPath, StringTable.ReadString(13295), ExceptionMessageFormatter.GetText(ex));
                     // The error is logged before the modal box is shown, so it is recorded even if
                     // the user never dismisses the box.
-                    Logger.LogHandler(LogLevel.Error, message);
+                    log.Error(message);
                     MessageBox.Show(message);
                     // An empty path tells callers that the folder is unusable.
                     appDataFolderPath = string.Empty;
@@ -57,7 +57,7 @@ namespace MomentumViewer
                     catch (Exception ex)
                     {
                         var message = String.Concat(StringTable.ReadString(56168), cacheFolderPath, StringTable.ReadString(13295), ExceptionMessageFormatter.GetText(ex));
-                        Logger.LogHandler(LogLevel.Error, message);
+                        log.Error(message);
                         MessageBox.Show(message);
                         cacheFolderPath = string.Empty;
                     }
@@ -82,7 +82,7 @@ namespace MomentumViewer
                 catch (Exception ex)
                 {
                     var message = String.Concat(StringTable.ReadString(56227), logFolderPath, StringTable.ReadString(13295), ExceptionMessageFormatter.GetText(ex));
-                    Logger.LogHandler(LogLevel.Error, message);
+                    log.Error(message);
                     MessageBox.Show(message);
                     logFolderPath = string.Empty;
                 }

@@ -58,7 +58,7 @@ namespace MomentumViewer
             for (var i = 0; i < thumbnailPanel.Controls.Count; i++)
             {
                 var viewer = thumbnailPanel.Controls[i] as ImageViewer;
-                if (viewer.IsSelected)
+                if (viewer.IsActive)
                 {
                     momentumTools.m_SelectedIndexes.Add(i);
                     var filename = Path.GetFileName(imagePaths[i]);
@@ -78,11 +78,11 @@ namespace MomentumViewer
                 strPassword = emailAddressBookDialog.Password;
                 if (!string.IsNullOrEmpty(strPassword))
                 {
-                    var securePassword = StringUtils.ConvertToSecureString(strPassword);
+                    var securePassword = MomentumTools.ConvertToSecureString(strPassword);
                     string insecurePassword;
                     try
                     {
-                        insecurePassword = StringUtils.ConvertToString(securePassword);
+                        insecurePassword = MomentumTools.ConvertToUnsecureString(securePassword);
                     }
                     finally
                     {
@@ -163,7 +163,7 @@ namespace MomentumViewer
             var attachmentFileName = string.Concat(databaseUser, StringTable.ReadString(57367));
             if (!Settings.Default.UseCustomLayout)
             {
-                if (!ProcessDicomSeriesSync(ExportPath, ImageProcessMode.Report, reportFileName, ImageFormat.Jpeg).Success)
+                if (!ProcessDicomSeriesSync(ExportPath, ImageProcessMode.StructuredReportExport, reportFileName, ImageFormat.Jpeg).Success)
                 {
                     var res = MessageBox.Show(string.Concat(StringTable.ReadString(57390), PelvoNo.Constants.Globals.strLastErrorMessage));
                     return;
@@ -225,7 +225,7 @@ namespace MomentumViewer
                 databaseUser,
                 StringTable.ReadString(57723)
             };
-            var commandOutput = ProcessUtils.ExecuteCommand(string.Concat(commandParts));
+            var commandOutput = MomentumGuardianLib.ShellCommand.ExecCommand(string.Concat(commandParts));
             if (File.Exists(attachmentFileName))
             {
                 var reportAttachment = new Attachment(attachmentFileName, StringTable.ReadString(57738));
@@ -416,8 +416,8 @@ namespace MomentumViewer
             PelvoNo.Constants.Globals.InvalidCertificatePromptEnabled = true;
             try
             {
-                momentumTools.SendEmail(email);
-                ShowPopup(StringTable.ReadString(61468), StringTable.ReadString(61517), PopupNotificationType.Notice, EmbeddedData.ReadInt(20644));
+                momentumTools.SMTPSendMail(email);
+                ShowPopup(StringTable.ReadString(61468), StringTable.ReadString(61517), PopupNotificationType.EmailSent, EmbeddedData.ReadInt(20644));
                 var dbx = database;
                 var activityDetails = new string[]
                 {
@@ -431,7 +431,7 @@ namespace MomentumViewer
                     StringTable.ReadString(7794),
                     currentStatus
                 };
-                dbx.LogActivity(DBUtils.ActivityAction.Email, string.Concat(activityDetails));
+                dbx.LogActivity(DBUtils.ActivityAction.EmailData, string.Concat(activityDetails));
             }
             catch (Exception ex)
             {

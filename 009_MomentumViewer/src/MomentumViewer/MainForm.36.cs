@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using MomentumViewer.Helpers;
 
 namespace MomentumViewer
 {
@@ -262,7 +261,7 @@ namespace MomentumViewer
             catch (Exception ex)
             {
                 // Errors are only logged, and isLoading is still reset after the catch.
-                Log.Error(Labels.WriteComment + ex.Message);
+                log.Error(PelvoNo.Constants.Labels.WriteComment + ex.Message);
             }
             isLoading = false;
         }
@@ -272,7 +271,7 @@ namespace MomentumViewer
             UltrasoundSettingsForm settingsForm = new UltrasoundSettingsForm();
             string storageRoot = AppServices.StorageRoot;
             string exportRoot = AppServices.ExportRoot;
-            settingsForm.Initialize(storageRoot, exportRoot, archivePath, fileExtension);
+            settingsForm.initValues(storageRoot, exportRoot, archivePath, fileExtension);
             settingsForm.ShowDialog();
         }
 

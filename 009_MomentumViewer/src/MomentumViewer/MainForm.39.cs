@@ -7,6 +7,7 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Tulpep.NotificationWindow;
 
 namespace MomentumViewer
 {
@@ -218,13 +219,13 @@ namespace MomentumViewer
 			int result = 0;
 			// GetLastInputInfo needs the struct size in First before the call. Second is then
 			// filled with the tick count of the last input.
-			this.lastInputInfo.First = Marshal.SizeOf<LastInputInfo>(this.lastInputInfo);
-			this.lastInputInfo.Second = 0;
+			this.lastInputInfo.Size = Marshal.SizeOf<LastInputInfo>(this.lastInputInfo);
+			this.lastInputInfo.LastInputTick = 0;
 			if (MainForm.GetLastInputInfo(ref this.lastInputInfo))
 			{
-				if ((long)Environment.TickCount >= (long)((ulong)this.lastInputInfo.Second))
+				if ((long)Environment.TickCount >= (long)((ulong)this.lastInputInfo.LastInputTick))
 				{
-					result = (int)((long)Environment.TickCount - (long)((ulong)this.lastInputInfo.Second));
+					result = (int)((long)Environment.TickCount - (long)((ulong)this.lastInputInfo.LastInputTick));
 				}
 				else
 				{
@@ -232,7 +233,7 @@ namespace MomentumViewer
 					// 32-bit maximum and then on from there. Example: Second = 4,294,966,000 and
 					// TickCount = 3,000 give 1,295 + 3,000 = 4,295 ms. The checked cast throws
 					// OverflowException if the sum does not fit in an int.
-					result = checked((int)(4294967295L - (long)((ulong)this.lastInputInfo.Second) + checked((long)Environment.TickCount)));
+					result = checked((int)(4294967295L - (long)((ulong)this.lastInputInfo.LastInputTick) + checked((long)Environment.TickCount)));
 					if (result < 0)
 					{
 						result = 0;

@@ -8,17 +8,12 @@ using System.Diagnostics;
 using System.Drawing;
 
 using PelvoNo;
-using MomentumViewer.Tools;
 using PelvoNo.Licensing;
-using PelvoNo.HL7;
-using PelvoNo.Tools;
 using PelvoNo.Database;
 using PelvoNo.Logging;
 using Rectangle = System.Drawing.Rectangle;
-using PelvoNo.Client;
-using PelvoNo.Panes;
 using System.Web;
-using PelvoNo.Settings;
+using MomentumViewer.Properties;
 
 namespace MomentumViewer
 {
@@ -41,12 +36,12 @@ namespace MomentumViewer
                 MainForm.ProgressState ls = (MainForm.ProgressState)logLinkLabel.Tag;
                 switch (ls)
                 {
-                    case ProgressState.EXPORTING:
+                    case ProgressState.Active:
                         if (!mainPanel2.Visible) UpdateMenuState();
                         momentumRadio.Checked = true;
                         ApplyFilterMode(momentumRadio);
                         break;
-                    case ProgressState.DONE_OK:
+                    case ProgressState.Final:
                         OpenPatientStudy();
                         break;
                     default: break;
@@ -78,13 +73,13 @@ namespace MomentumViewer
                     break;
 
                 default:
-                    state = ProgressState.DONE_OK;
+                    state = ProgressState.Final;
                     break;
             }
             // The state is stored before the text is set, so the click handler can act on the
             // outcome once the link is enabled.
             logLinkLabel.Tag = state;
-            if (state == ProgressState.DONE_OK)
+            if (state == ProgressState.Final)
             {
                 dirName = dirName + momentumTools.m_ExportedFilesFieldDelimiter;
             }
@@ -276,19 +271,19 @@ namespace MomentumViewer
         /// </summary>
         public static void VLog(LogLevel lvl, string line)
         {
-            if (lvl == LogLevel.E_WARN)
+            if (lvl == LogLevel.Warning)
             {
                 log.Warn(line);
             }
-            else if (lvl == LogLevel.E_INFO)
+            else if (lvl == LogLevel.Info)
             {
                 log.Info(line);
             }
-            else if (lvl == LogLevel.E_DEBUG)
+            else if (lvl == LogLevel.Debug)
             {
                 log.Debug(line);
             }
-            else if (lvl == LogLevel.E_FATAL)
+            else if (lvl == LogLevel.FATAL)
             {
                 log.Fatal(line);
             }

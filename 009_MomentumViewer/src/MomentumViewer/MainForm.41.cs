@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using PelvoNo.Logging;
-using PelvoNo.Managers;
 using Singletons;
 
 namespace MomentumViewer

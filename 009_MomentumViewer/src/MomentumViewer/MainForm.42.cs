@@ -59,7 +59,7 @@ namespace MomentumViewer
         {
             // Warning and Error each pick their own value. Every other event type, including any
             // added later, falls to the default.
-            switch (((DICOMServiceIPCEvent)row).EventType)
+            switch (((DICOMServiceIPCEvent<IPCCommandResponse>)row).EventType)
             {
                 case IPCEventType.Warning:
                     return EmbeddedData.ReadInt(30584);
@@ -91,7 +91,7 @@ namespace MomentumViewer
 
         private static object GetIpcEventDescription(object row)
         {
-            switch (((MomentumServiceIPCEvent)row).EventType)
+            switch (((MomentumServiceIPCEvent<IPCCommandResponse>)row).EventType)
             {
                 case IPCEventType.Warning:
                     return EmbeddedData.ReadInt(30596);
@@ -119,7 +119,7 @@ namespace MomentumViewer
 
         private static object GetIpcEventLabel(object row)
         {
-            switch (((HL7ServiceIPCEvent)row).EventType)
+            switch (((HL7ServiceIPCEvent<IPCCommandResponse>)row).EventType)
             {
                 case IPCEventType.Warning:
                     return EmbeddedData.ReadInt(30608);
@@ -149,7 +149,7 @@ namespace MomentumViewer
         {
             // Casts to the base IPCEvent, unlike the handlers above, which cast to a specific
             // service event type.
-            switch (((IPCEvent)row).EventType)
+            switch (((MomentumIPCEvent<IPCCommandResponse>)row).EventType)
             {
                 case IPCEventType.Warning:
                     return EmbeddedData.ReadInt(30620);
@@ -186,7 +186,7 @@ namespace MomentumViewer
             }
 
             // Check for an upgrade
-            NewVersionFoundRet newVersion = await UpdateCheck.CheckForUpdatesAsync(cancelSource.Token);
+            NewVersionFoundRet newVersion = await momentumTools.CheckForNewVersion(cancelSource.Token);
 
             if (!newVersion.NewVersionFound)
             {

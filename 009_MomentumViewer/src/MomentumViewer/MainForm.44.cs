@@ -205,7 +205,7 @@ namespace MomentumViewer
                         // argument.
                         if (m_CineLicensed && momentumTools.GetCineFiles(StudyIdSource, ref cineCount, AppendResults) && isCommandQueued)
                         {
-                            ProcessDICOMSeriesRet cineResult = await ProcessSeriesAsync(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(30932), string.Empty, ImageFormat.Jpeg);
+                            ProcessDICOMSeriesRet cineResult = await ProcessDICOMSeries(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(30932), string.Empty, ImageFormat.Jpeg);
                             printCopies = cineResult.StudyPath;
                             // isComplete starts from an embedded flag. Only when that flag is
                             // false does a non-empty file list decide whether the study path is
@@ -216,7 +216,7 @@ namespace MomentumViewer
                             }
                             if (isComplete)
                             {
-                                database.UpdateStudyPath(ExportPath, AppendResults);
+                                database.UpdateDBFileSizes(ExportPath, AppendResults);
                             }
 
                             // The completion and skip flags are overwritten after the cine pass,
@@ -242,16 +242,16 @@ namespace MomentumViewer
 
                         if (!skipProcessing)
                         {
-                            ProcessDICOMSeriesRet result = await ProcessSeriesAsync(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(30964), string.Empty, ImageFormat.Jpeg);
+                            ProcessDICOMSeriesRet result = await ProcessDICOMSeries(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(30964), string.Empty, ImageFormat.Jpeg);
                             if (!result.Success)
                             {
                                 string errorMessage = StringTable.ReadString(96727);
                                 // The last global error and any exception message are added to the
                                 // logged text. A failed result still falls through to set
                                 // printCopies and may save the path.
-                                if (!string.IsNullOrEmpty(Constants.Globals.strLastErrorMessage))
+                                if (!string.IsNullOrEmpty(PelvoNo.Constants.Globals.strLastErrorMessage))
                                 {
-                                    errorMessage = errorMessage + Constants.Globals.strLastErrorMessage;
+                                    errorMessage = errorMessage + PelvoNo.Constants.Globals.strLastErrorMessage;
                                 }
                                 if (result.Ex != null)
                                 {
@@ -266,7 +266,7 @@ namespace MomentumViewer
                             }
                             if (isComplete)
                             {
-                                database.UpdateStudyPath(ExportPath, AppendResults);
+                                database.UpdateDBFileSizes(ExportPath, AppendResults);
                             }
                         }
                     }

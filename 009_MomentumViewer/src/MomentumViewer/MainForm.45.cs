@@ -4,11 +4,9 @@ using System.Timers;
 using System.Security.Cryptography;
 using log4net;
 using MomentumIPC;
-using MomentumViewer.BaseClasses;
 using Newtonsoft.Json;
 using DICOMSharp;
 using PelvoNo;
-using PelvoNo.Lib;
 using System.ServiceModel;
 using Newtonsoft.Json.Serialization;
 using System.Collections.Generic;
@@ -101,7 +99,7 @@ namespace MomentumViewer
             {
                 ImageViewer mbox = (ImageViewer)thumbnailPanel.Controls[i];
 
-                if (mbox.IsSelected)
+                if (mbox.IsActive)
                 {
                     momentumTools.m_SelectedIndexes.Add(i);
                 }
@@ -125,7 +123,7 @@ namespace MomentumViewer
                 dropOutImages = Properties.Settings.Default.DropOutImages;
             }
 
-            PelvoNo.ProcessDICOMSeriesRet result = await PelvoNo.ProcessDICOMSeries.ProcessDICOMSeriesAsync(momentumTools, selectedFolder_AllImagesMode, imageCompressionMode, imageConversionPath, imageExportFormat, AppendResults, false, dropOutImages);
+            PelvoNo.ProcessDICOMSeriesRet result = await momentumTools.ProcessDICOMSeriesAsync(selectedFolder_AllImagesMode, imageCompressionMode, imageConversionPath, imageExportFormat, AppendResults, false, dropOutImages);
 
             // Only Standard mode replaces imagePaths and SelectedItems. Other modes leave the
             // previous file list in place.
@@ -144,7 +142,7 @@ namespace MomentumViewer
         private async void CineExportStage()
         {
             string imagePath = BuildSeriesQuery(ExportPath, ImageProcessMode.Standard);
-            await RunSetupAsync();
+            await ProcessSeries();
         }
     }
 }

@@ -85,9 +85,9 @@ namespace MomentumViewer
                 // stopped; an empty list goes on.
                 if (redactResult.Rects == null)
                 {
-                    if ((int)redactResult.BD != EmbeddedData.ReadInt(31192))
+                    if ((int)redactResult.DicomBlacklist != EmbeddedData.ReadInt(31192))
                     {
-                        MessageBox.Show(StringTable.ReadString(97427) + redactResult.BD.ToString());
+                        MessageBox.Show(StringTable.ReadString(97427) + redactResult.DicomBlacklist.ToString());
                     }
                     else
                     {
@@ -313,7 +313,7 @@ namespace MomentumViewer
 
                 progressBar.Style = (ProgressBarStyle)EmbeddedData.ReadInt(31356);
 
-                ProcessDICOMSeriesRet result = await ProcessSeriesAsync(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(31360), tempFolder, ImageFormat.Jpeg);
+                ProcessDICOMSeriesRet result = await ProcessDICOMSeries(ExportPath, (ImageProcessMode)EmbeddedData.ReadInt(31360), tempFolder, ImageFormat.Jpeg);
 
                 success = result.Success;
                 if (success)

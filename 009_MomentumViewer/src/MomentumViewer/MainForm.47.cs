@@ -3,24 +3,15 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Drawing.Printing;
 using PelvoNo;
-using PelvoNo.Dicom.Rpt;
 using System.ServiceModel;
-using PelvoNo.Dicom;
-using PelvoNo.UI;
-using PelvoNo.Reminder;
 using System.Security.Policy;
-using PelvoNo.Preferences;
-using EntityFramework_Momentum;
 using System.Web.UI.WebControls;
-using PelvoNo.Helper.Ris;
 using Newtonsoft.Json.Linq;
 using static System.Net.Mime.MediaTypeNames;
-using PelvoNo.Rad;
 using Newtonsoft.Json;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using System.Net.Mime;
 using PelvoNo.Cloud;
-using PelvoNo.Report;
 
 namespace MomentumViewer
 {
@@ -64,7 +55,7 @@ namespace MomentumViewer
                 return;
             }
 
-            await RunSetupAsync();
+            await ProcessSeries();
         }
     }
 }

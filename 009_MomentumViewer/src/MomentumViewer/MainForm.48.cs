@@ -8,7 +8,6 @@ namespace MomentumViewer
 	using PelvoNo.Cloud;
 	using PelvoNo.Licensing;
 	using PelvoNo.Logging;
-	using MomentumViewer.UserCtrls;
 	using Singletons;
 
 	partial class MainForm

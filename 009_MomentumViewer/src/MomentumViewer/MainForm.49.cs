@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using WMPLib;
 using AxWMPLib;
 using DICOMSharp;
-using MomentumViewer.Databaseconfig;
 using System.Drawing.Imaging;
 using static MomentumViewer.MainForm;
 using BrightIdeasSoftware;
@@ -29,7 +28,11 @@ namespace MomentumViewer
         {
             Default,
             EmailSent,
-            FileUploaded
+            FileUploaded,
+            Error,
+            Information,
+            Message,
+            WarningOrInfo
         }
 
         private enum LicenseLevel
@@ -43,14 +46,17 @@ namespace MomentumViewer
         {
             Initial,
             Active,
-            Final
+            Final,
+            DONE_FAIL
         }
 
         private enum DisplayMode
         {
             Idle,
             Running,
-            Finished
+            Finished,
+            Menu,
+            Panels
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Linq;
 
 using Newtonsoft.Json;
 
-using PelvoNo.Cloud.Responses;
 
 namespace MomentumViewer {
     public partial class MainForm : Form
@@ -29,34 +28,34 @@ namespace MomentumViewer {
             {
                 // Errors and info messages pass their message type so the splash screen styles
                 // them. Any other message is shown there as plain text.
-                if (m_UseApplicationStyle)
+                if (SplashScreenThreaded.SplashScreen.IsShowing())
                 {
-                    if (GetError(args))
+                    if (args.Lvl == PelvoNo.Logging.LogLevel.Error)
                     {
-                        SplashScreenThreaded.HideSplashScreen(GetText(args), GetTypeOfMessage(args));
+                        SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus(args.Message, SplashScreenThreaded.SplashScreen.GetMessageTypeForLogLevel(args.Lvl));
                     }
-                    else if (GetInfo(args))
+                    else if (args.Lvl == PelvoNo.Logging.LogLevel.Info)
                     {
-                        SplashScreenThreaded.HideSplashScreen(GetText(args), GetTypeOfMessage(args));
+                        SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus(args.Message, SplashScreenThreaded.SplashScreen.GetMessageTypeForLogLevel(args.Lvl));
                     }
                     else
                     {
-                        SplashScreenThreaded.HideSplashScreen(GetText(args));
+                        SplashScreenThreaded.SplashScreen.UpdateStatusText(args.Message);
                     }
                 }
                 else
                 {
                     // Errors need a modal OK box. Every other message is a non-blocking popup with
                     // a 10 second argument.
-                    if (GetError(args))
+                    if (args.Lvl == PelvoNo.Logging.LogLevel.Error)
                     {
-                        DialogResult dlgRes = MessageBox.Show( GetText(args),
-                            GetCaption(args), MessageBoxButtons.OK
+                        DialogResult dlgRes = MessageBox.Show( args.Message,
+                            args.Title, MessageBoxButtons.OK
                             );
                     }
                     else
                     {
-                        ShowPopup(GetCaption(args), GetText(args),
+                        ShowPopup(args.Title, args.Message,
                             PopupNotificationType.Information, 10);
                     }
                 }
@@ -69,26 +68,15 @@ namespace MomentumViewer {
         /// </summary>
         void LoadLicense(bool bDoLicense = false)
         {
-            if (IsHandleCreated)
-            {
-                WindowAnimation.AnimateWindow(this);
-            }
-            SetFormBounds(
-                Properties.GUIsettings.Default.LastFormBounds.Left != 0
-                );
-            WindowState = Properties.GUIsettings.Default.LastFormWindowState;
-            StartPosition = Properties.GUIsettings.Default.LastFormStartPos;
             Text = exportFolderPath;
-
-            LoginForm login = LoginForm.GetInstance();
 
             if (bDoLicense)
             {
                 // A re-licence run shows and then ends the splash first. It also stops the idle
                 // timer so it cannot fire during validation; the timer is turned back on near the
                 // end only when emailRetryCount > 0.
-                SplashScreenThreaded.ShowSplashScreen(true);
-                SplashScreenThreaded.EndSplashScreen();
+                SplashScreenThreaded.SplashScreen.ShowSplashScreen();
+                SplashScreenThreaded.SplashScreen.CloseSplashScreen();
 
                 if (idleTimer != null)
                 {
@@ -99,30 +87,14 @@ namespace MomentumViewer {
                 }
             }
 
-            SplashScreenThreaded.HideSplashScreen("Validating license...");
+            SplashScreenThreaded.SplashScreen.UpdateStatusText("Validating license...");
 
             CryptoLicenseRet cryptoLicenseRet;
             // cryptoLicenseRet is an out argument, so the expiry and trial checks below may read
             // it even when RetValue is false.
-            bool RetValue = DoLicenseProcessing(bDoLicense,
-                out cryptoLicenseRet,
-                Properties.GUIsettings.Default.SuppressTrialExpiredDialog,
-                Properties.GUIsettings.Default.SuppressTrialDaysRemaining,
-                Properties.GUIsettings.Default.SuppressTrialModeDialog
-                );
+            bool RetValue = CryptoLicenseTools.CheckLicense(bDoLicense, out cryptoLicenseRet);
             if (RetValue)
             {
-                LoginForm.bTrialMode = cryptoLicenseRet.TrialMode;
-                LoginForm.strUserData = cryptoLicenseRet.UserData;
-                LoginForm.bStructuredReporting = cryptoLicenseRet.StructuredReporting;
-                LoginForm.bWebExport = cryptoLicenseRet.WebExport;
-                LoginForm.bEmailImages = cryptoLicenseRet.EmailImages;
-                LoginForm.bHL7Licensed = cryptoLicenseRet.HL7Licensed;
-                LoginForm.bCineLicensed = cryptoLicenseRet.CineLicensed;
-                LoginForm.bWorklistLicensed = cryptoLicenseRet.WorklistLicensed;
-                LoginForm.bObmelorMDPLicensed = cryptoLicenseRet.ObmelorMDPLicensed;
-                LoginForm.bFreeEdition = cryptoLicenseRet.FreeEdition;
-
                 m_SubExpirationDate = cryptoLicenseRet.SubExpirationDate;
                 m_SubPaymentFailure = cryptoLicenseRet.PaymentFailure;
                 m_SubPaymentMethodInvalid = cryptoLicenseRet.PaymentMethodInvalid;
@@ -150,17 +122,17 @@ namespace MomentumViewer {
             {
                 if (cryptoLicenseRet.PaymentFailure)
                 {
-                    SplashScreenThreaded.HideSplashScreen("Payment Failure", SplashScreenThreaded.TypeOfMessage.ERROR);
+                    SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus("Payment Failure", SplashScreenThreaded.TypeOfMessage.Error);
                 }
                 else
                 {
                     // The date is written as MM/dd/yyyy.
-                    SplashScreenThreaded.HideSplashScreen(
+                    SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus(
                         String.Concat("Subscription expired on ",
                             cryptoLicenseRet.SubExpirationDate.ToString("MM/dd/yyyy"),
                             "."
                                      ), 
-                        SplashScreenThreaded.TypeOfMessage.ERROR
+                        SplashScreenThreaded.TypeOfMessage.Error
                         );
                 }
 
@@ -171,10 +143,12 @@ namespace MomentumViewer {
             // The free edition is never asked for an access code when its trial has expired.
             if((cryptoLicenseRet.TrialExpired) && (!cryptoLicenseRet.FreeEdition))
             {
-                if (InputBox.Show(Lang.Confirm_Continued_Evaluation, Lang.Please_enter_access_code,
-                    String.Empty, InputBox.Type9x9ComboButton.IDD_LOGIN_PASSCODE_9X9, Comm.COMMAND_TRIAL_MODE_ACCESS_CODE) != DialogResult.OK)
+                // The access code is a licence code: it is saved and the licence is checked again.
+                InputBoxForm accessCodeBox = new InputBoxForm();
+                accessCodeBox.Data("Please enter the access code.", "Confirm continued evaluation", String.Empty);
+                if (accessCodeBox.ShowDialog() != DialogResult.OK || !CryptoLicenseTools.SaveCryptoLicense(accessCodeBox.Value))
                 {
-                    SplashScreenThreaded.HideSplashScreen(Lang.Continued_evaluation_cancelled, SplashScreenThreaded.TypeOfMessage.ERROR);
+                    SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus("Continued evaluation cancelled.", SplashScreenThreaded.TypeOfMessage.Error);
                     ResetSession();
                     return;
                 }
@@ -184,11 +158,11 @@ namespace MomentumViewer {
                     // pass is treated as a full licence. Only RetValue is refreshed; the checks
                     // below still read the first cryptoLicenseRet.
                     m_FreeEdition = false;
-                    LoginForm.bFreeEdition = false;
+                    cryptoLicenseRet.FreeEdition = false;
                     m_TrialMode = false;
-                    LoginForm.bTrialMode = false;
+                    cryptoLicenseRet.TrialMode = false;
 
-                    RetValue = DoLicenseProcessing(false);
+                    RetValue = CryptoLicenseTools.CheckLicense(false, out CryptoLicenseRet _);
                 }
             }
 
@@ -203,13 +177,13 @@ namespace MomentumViewer {
             {
                 // The splash screen must be closed before the menus change and before any dialog
                 // is shown.
-                SplashScreenThreaded.EndSplashScreen();
+                SplashScreenThreaded.SplashScreen.CloseSplashScreen();
                 
                 if (RetValue)
                 {
                     // This value is read back from LoginForm so that the access-code override
                     // above takes effect.
-                    m_FreeEdition = LoginForm.bFreeEdition;
+                    m_FreeEdition = cryptoLicenseRet.FreeEdition;
 
                     if (m_FreeEdition)
                     {
@@ -239,40 +213,40 @@ namespace MomentumViewer {
                     exportFolderPath = Text;
                     // Add-on menus are wired only at BASIC_ENTITLEMENT. Any other access level
                     // ends the session in the else branch.
-                    if (login.GetAccessLevel() == (int)LoginForm.ELevel.BASIC_ENTITLEMENT)
+                    if (PelvoNo.Constants.Globals.LoggedInAccessLevel >= Access_Levels.User)
                     {
-                        if (LoginForm.bTrialMode)
+                        if (cryptoLicenseRet.TrialMode)
                         {
-                            AddAMistakeTrapClick(this);
+                            SetTrialMode();
                         }
 
                         if (m_FreeEdition)
                         {
-                            AddTimeOutClick(this);
+                            DisableStructuredReporting();
                         }
                         else
                         {
                             // The timeout click is added when structured reporting is not
                             // licensed.
-                            if (!LoginForm.bStructuredReporting)
+                            if (!cryptoLicenseRet.StructuredReporting)
                             {
-                                AddTimeOutClick(this);
+                                DisableStructuredReporting();
                             }
-                            if (LoginForm.bWebExport)
+                            if (cryptoLicenseRet.WebExport)
                             {
-                                AddWebBrowserClick(this);
+                                EnableWebExport();
                             }
-                            if (LoginForm.bEmailImages)
+                            if (cryptoLicenseRet.EmailImages)
                             {
-                                AddEmailCfgsClick(this);
+                                EnableEmailImages();
                             }
-                            if (LoginForm.bHL7Licensed)
+                            if (cryptoLicenseRet.HL7Licensed)
                             {
-                                AddHL7LogClick(this);
+                                EnableHL7();
                             }
-                            if (LoginForm.bCineLicensed)
+                            if (cryptoLicenseRet.CineLicensed)
                             {
-                                Add3DImageClick(this);
+                                EnableCine();
                             }
                             else
                             {
@@ -281,32 +255,29 @@ namespace MomentumViewer {
                                 m_CineLicensed = false;
                                 momentumTools.m_CineLicensed = m_CineLicensed;
                             }
-                            if (LoginForm.bWorklistLicensed)
+                            if (cryptoLicenseRet.WorklistLicensed)
                             {
-                                AddAdminWorklistClick(this);
+                                EnableWorklist();
                             }
-                            if (LoginForm.bObmelorMDPLicensed)
+                            if (cryptoLicenseRet.ObmelorMDPLicensed)
                             {
-                                AddMedicalDeviceProviderClick(this);
+                                EnableObmelorMDP();
                             }
                         }
                         RenderTimerAndSetCloseTimerFunctionality();
 
-                        m_LicenseUserData = LoginForm.strUserData;
-
-                        // The login form is disposed only after strUserData has been copied.
-                        login.DisposeLoginForm();
+                        m_LicenseUserData = cryptoLicenseRet.UserData;
 
                         String AccessLevel;
-                        if (PelvoNo.Constants.Globals.LoggedInAccessLevel == (int)LoginForm.ELevel.UNLIMITED_ENTITLEMENT)
+                        if (PelvoNo.Constants.Globals.LoggedInAccessLevel == Access_Levels.Administrator)
                         {
                             AccessLevel = "Full";
                         }
-                        else if (PelvoNo.Constants.Globals.LoggedInAccessLevel == (int)LoginForm.ELevel.FULL_ENTITLEMENT)
+                        else if (PelvoNo.Constants.Globals.LoggedInAccessLevel == Access_Levels.Technician)
                         {
                             AccessLevel = "Advanced";
                         }
-                        else if (PelvoNo.Constants.Globals.LoggedInAccessLevel == (int)LoginForm.ELevel.BASIC_ENTITLEMENT)
+                        else if (PelvoNo.Constants.Globals.LoggedInAccessLevel == Access_Levels.User)
                         {
                             AccessLevel = "Basic";
                         }
@@ -326,9 +297,9 @@ namespace MomentumViewer {
                         });
                         Text = exportFileName;
 
-                        if(DBUtilsValid(database))
+                        if(database.IsConnectedOk())
                         {
-                            ActivityLogIT(database, DBUtils.ActivityAction.SUCCESSFULLY_ACCESSED_VIEWER, string.Empty);
+                            database.LogActivity(DBUtils.ActivityAction.Login, string.Empty);
                         }
 
                         if (emailRetryCount > 0)
@@ -351,14 +322,13 @@ namespace MomentumViewer {
                 }
                 else
                 {
-                    login.DisposeLoginForm();
                     // The no-internet message is skipped only when a request was sent and it also
                     // raised a web exception.
                     if (!cryptoLicenseRet.RequestSent ||
                         !cryptoLicenseRet.WebException
                         )
                     {
-                        DialogResult dlgRes = MessageBox.Show(LNPLicenseInterface.Lang.PC_No_Internet_Connection);
+                        DialogResult dlgRes = MessageBox.Show("The licence could not be checked: there is no internet connection.");
                     }
                     ResetSession();
                 }

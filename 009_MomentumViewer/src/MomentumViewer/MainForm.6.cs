@@ -12,7 +12,7 @@ namespace MomentumViewer
     {
         private void OnFormLoad(object sender, EventArgs e)
         {
-            Form splash = SplashScreenThreaded.getForm();
+            Form splash = SplashScreenThreaded.SplashScreen.GetForm();
             splash.TopMost = true;
             splash.WindowState = FormWindowState.Normal;
             splash.StartPosition = FormStartPosition.CenterScreen;
@@ -31,7 +31,7 @@ namespace MomentumViewer
 
             if (CreateDatabaseSchema())
             {
-                SplashScreenThreaded.showSplashScreen(StringTable.ReadString(38960), SplashScreenThreaded.TypeOfMessage.INFORMATION);
+                SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus(StringTable.ReadString(38960), SplashScreenThreaded.TypeOfMessage.Success);
             }
 
             // Declare variables that will be passed by reference
@@ -43,7 +43,7 @@ namespace MomentumViewer
             // Check db for records that need to be cleaned up/removed
             if (databaseLogAppend)
             {
-                momentumTools.CheckForHistoricalRecords(ref bHasClientBeenTerminated, ref bActivityThresholdReachedRela, ref dtLastActivityRela, ref dtLastActivityDetail);
+                momentumTools.IsMariaDbCorrupt(out bHasClientBeenTerminated, out bActivityThresholdReachedRela, out dtLastActivityRela, out dtLastActivityDetail);
             }
 
             // Check if this client had been terminated: warn user
@@ -71,7 +71,7 @@ namespace MomentumViewer
             // one of these conditions reaches the popups below.
             if (!bActivityThresholdReachedRela && !bHasClientBeenTerminated)
             {
-                bLockedUpdatesFound = momentumTools.CheckForLockedUpdates(ref dtLastActivityDetail);
+                bLockedUpdatesFound = momentumTools.IsMariaDbUncleanShutdown(out dtLastActivityDetail);
             }
 
             // Display Popup Notifiers if necessary
@@ -89,7 +89,7 @@ namespace MomentumViewer
             }
 
             // Check if we need to merge/move any files back into the db
-            if (!DBUtils.IsMergeNeeded(database)) { DBUtils.CloseVCAttachmentConnections(); }
+            if (!DBUtils.IsMergeNeeded(database)) { DBUtils.CloseAllDBConnections(); }
 
             // Restore the saved window placement when it is valid
             if (Properties.Settings.Default.MainFormLeft > EmbeddedData.ReadInt(14768))
@@ -132,7 +132,7 @@ namespace MomentumViewer
             SkinFormManager.SetFormSkin(this); //Main Form is skinned & being displayed now
             // The splash screen is closed only after skinning, so the user never sees the
             // unskinned form.
-            SplashScreenThreaded.closeSplashScreen();
+            SplashScreenThreaded.SplashScreen.CloseSplashScreen();
             this.Activate();
         }
         
@@ -168,7 +168,7 @@ namespace MomentumViewer
         {
             // The close activity is written before every connection is closed, because it needs an
             // open database.
-            database.WriteActivityToDB(DBUtils.ActivityAction.CloseMomViewer, string.Empty);
+            database.LogActivity(DBUtils.ActivityAction.Logout, string.Empty);
             DBUtils.CloseAllDBConnections();
         }
 
@@ -188,7 +188,7 @@ namespace MomentumViewer
             // queryFailed is shared by every install and running check below and is never reset to
             // false, so once one query fails, later "not installed" or "not running" results are
             // also treated as OK.
-            serviceOk = ServiceHelper.IsServiceInstalled(StringTable.ReadString(26633), ref queryFailed);
+            serviceOk = MomentumTools.IsServiceInstalled(StringTable.ReadString(26633), out queryFailed);
             // A failed query counts as installed, so an unreadable service state never raises the
             // alert by itself; only a query that works and says "missing" does.
             if (!serviceOk && queryFailed)
@@ -198,7 +198,7 @@ namespace MomentumViewer
             if (serviceOk)
             {
                 wasRunning = dicomStarted;
-                running = ServiceHelper.IsServiceRunning(StringTable.ReadString(26633), ref queryFailed);
+                running = MomentumTools.IsServiceRunning(StringTable.ReadString(26633), out queryFailed);
                 // A failed query counts as running, so this service is not flagged for a lookup
                 // that did not return.
                 if (!running && queryFailed)
@@ -230,7 +230,7 @@ namespace MomentumViewer
                 needsAttention = true;
             }
 
-            serviceOk = ServiceHelper.IsServiceInstalled(StringTable.ReadString(36932), ref queryFailed);
+            serviceOk = MomentumTools.IsServiceInstalled(StringTable.ReadString(36932), out queryFailed);
             if (!serviceOk && queryFailed)
             {
                 serviceOk = true;
@@ -238,7 +238,7 @@ namespace MomentumViewer
             if (serviceOk)
             {
                 wasRunning = isAutoPlaying;
-                running = ServiceHelper.IsServiceRunning(StringTable.ReadString(36932), ref queryFailed);
+                running = MomentumTools.IsServiceRunning(StringTable.ReadString(36932), out queryFailed);
                 if (!running && queryFailed)
                 {
                     running = true;
@@ -266,7 +266,7 @@ namespace MomentumViewer
                 needsAttention = true;
             }
 
-            serviceOk = ServiceHelper.IsServiceInstalled(StringTable.ReadString(36587), ref queryFailed);
+            serviceOk = MomentumTools.IsServiceInstalled(StringTable.ReadString(36587), out queryFailed);
             if (!serviceOk && queryFailed)
             {
                 serviceOk = true;
@@ -274,7 +274,7 @@ namespace MomentumViewer
             if (serviceOk)
             {
                 wasRunning = isConnected;
-                running = ServiceHelper.IsServiceRunning(StringTable.ReadString(36587), ref queryFailed);
+                running = MomentumTools.IsServiceRunning(StringTable.ReadString(36587), out queryFailed);
                 if (!running && queryFailed)
                 {
                     running = true;
@@ -302,7 +302,7 @@ namespace MomentumViewer
                 needsAttention = true;
             }
 
-            serviceOk = ServiceHelper.IsServiceInstalled(configKey, ref queryFailed);
+            serviceOk = MomentumTools.IsServiceInstalled(configKey, out queryFailed);
             if (!serviceOk && queryFailed)
             {
                 serviceOk = true;
@@ -337,7 +337,7 @@ namespace MomentumViewer
 
             if (!isConnected2)
             {
-                FlushLogBuffers(SvcLogType.Service);
+                FlushLogBuffers(SvcLogType.BackgroundService);
             }
 
             // The alert panel is only shown here and never hidden, so it stays visible once any

@@ -190,13 +190,13 @@ namespace MomentumViewer
             // This function type flushes the log buffers and stops, so the message is never added
             // to momentumEventBuffer. On replay the check is skipped and the message goes through
             // normal handling.
-            if ( ( int )message.FuncType == EmbeddedData.ReadInt( 15208 ) && !replay )
+            if ( ( int )message.ServiceEventType == EmbeddedData.ReadInt( 15208 ) && !replay )
             {
                 FlushLogBuffers( ( SvcLogType )EmbeddedData.ReadInt( 15212 ) );
                 return;
             }
 
-            if ( ( int )message.Status == EmbeddedData.ReadInt( 15216 ) )
+            if ( ( int )message.EventType == EmbeddedData.ReadInt( 15216 ) )
             {
                 isDirty = EmbeddedData.ReadInt( 15220 ) != 0;
                 if ( !isDisposing )
@@ -209,7 +209,7 @@ namespace MomentumViewer
                         SetSecondaryState( EmbeddedData.ReadInt( 15228 ) != 0 );
                 }
             }
-            else if ( ( int )message.Status == EmbeddedData.ReadInt( 15232 ) )
+            else if ( ( int )message.EventType == EmbeddedData.ReadInt( 15232 ) )
             {
                 isDirty = EmbeddedData.ReadInt( 15236 ) != 0;
                 if ( !isDisposing )
@@ -232,11 +232,11 @@ namespace MomentumViewer
 
             // Messages of either function type go to the back buffer, but only the first type
             // refreshes lastServiceTime.
-            if ( ( int )message.FuncType == EmbeddedData.ReadInt( 15248 ) || ( int )message.FuncType == EmbeddedData.ReadInt( 15252 ) )
+            if ( ( int )message.ServiceEventType == EmbeddedData.ReadInt( 15248 ) || ( int )message.ServiceEventType == EmbeddedData.ReadInt( 15252 ) )
             {
-                if ( ( int )message.FuncType == EmbeddedData.ReadInt( 15256 ) )
+                if ( ( int )message.ServiceEventType == EmbeddedData.ReadInt( 15256 ) )
                 {
-                    lastServiceTime = message.TimeStamp;
+                    lastServiceTime = message.EventTime;
                     if ( replay )
                         momentumState = ( LicenseLevel )EmbeddedData.ReadInt( 15260 );
                     else
@@ -267,9 +267,9 @@ namespace MomentumViewer
                 }
             }
 
-            if ( ( int )message.FuncType == EmbeddedData.ReadInt( 15284 ) && message.Response != null )
+            if ( ( int )message.ServiceEventType == EmbeddedData.ReadInt( 15284 ) && message.CommandResponse != null )
             {
-                IPCCommandResponse response = message.Response;
+                IPCCommandResponse response = message.CommandResponse;
                 // m_CineLicensed gates loading of series responses. Without it the response is
                 // ignored and the progress panel stays visible.
                 if ( response != null && m_CineLicensed )

@@ -4,12 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using log4net;
-using MomentumDatabase;
-using MomentumDatabase.EntityTypes;
-using MomentumDatabase.ValueTypes;
 using MomentumIPC;
-using PelvoNo.EntityType;
-using PelvoNo.Exceptions;
 using PelvoNo.Logging;
 using Singletons;
 
@@ -144,14 +139,14 @@ namespace MomentumViewer
             // A live MessageReceived event only flushes the log buffers and returns before it is
             // added to eventBuffer; a replayed one falls through and is buffered like any other
             // event.
-            if (hl7Event.EventType == HL7EventType.MessageReceived && !isReplay)
+            if (hl7Event.HL7EventType == HL7ServiceEventType.MessageReceived && !isReplay)
             {
 
                 FlushLogBuffers((SvcLogType)EmbeddedData.ReadInt(15372));
                 return;
             }
             /// common code for connected and disconnection.
-            if (hl7Event.EventType == HL7EventType.Connected)
+            if (hl7Event.HL7EventType == HL7ServiceEventType.Connected)
             {
                 isClosing = EmbeddedData.ReadInt(15380) != 0;
                 if (!isDisposing)
@@ -168,7 +163,7 @@ namespace MomentumViewer
                 }
 
             }
-            else if(hl7Event.EventType == HL7EventType.Disconnected)
+            else if(hl7Event.HL7EventType == HL7ServiceEventType.Disconnected)
             {
                 isClosing = EmbeddedData.ReadInt(15396) != 0;
                 if (!isDisposing)
@@ -196,15 +191,15 @@ namespace MomentumViewer
             // Every event that gets past the early return is added here, including Connected and
             // Disconnected, before the request/response split below.
             var r = eventBuffer.Add(hl7Event);
-            if (hl7Event.EventType == HL7EventType.RequestReceived
-                || hl7Event.EventType == HL7EventType.ResponseSent)
+            if (hl7Event.HL7EventType == HL7ServiceEventType.RequestReceived
+                || hl7Event.HL7EventType == HL7ServiceEventType.ResponseSent)
             {
                
                 // Only RequestReceived moves lastLogTime, so the elapsed-time check in the else
                 // branch measures time since the last request, not since the last response.
-                if (hl7Event.EventType == HL7EventType.RequestReceived)
+                if (hl7Event.HL7EventType == HL7ServiceEventType.RequestReceived)
                 {
-                    lastLogTime = hl7Event.TimeStamp;
+                    lastLogTime = hl7Event.EventTime;
                     if (isReplay)
                     {
                         hl7State = (LicenseLevel)EmbeddedData.ReadInt(15420);
@@ -259,7 +254,7 @@ namespace MomentumViewer
         {
             // ClearLogs resets the worklist icon and menu and returns before the elapsed-time and
             // panel checks.
-            if (logEvent.EventType == DatabaseLogger.LogEventType.ClearLogs)
+            if (logEvent.EventType == IPCEventType.LogInitialized)
             {
                 SetWorklistIcon(EmbeddedData.ReadInt(15448) != 0);
                 UpdateMenuState();

@@ -1,7 +1,6 @@
 using GemBox.Spreadsheet;
 using PelvoNo;
 using DICOMSharp;
-using IPAddressControlLib;
 using log4net;
 using log4net.Appender;
 using log4net.Filter;
@@ -23,7 +22,6 @@ using LogicNP.CryptoLicensing;
 using System.Media;
 using System.ComponentModel.Design;
 using System.CodeDom;
-using static PelvoNo.PractitionerService;
 using static BrightIdeasSoftware.ObjectListView;
 
 namespace MomentumViewer

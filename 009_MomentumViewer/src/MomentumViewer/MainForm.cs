@@ -570,7 +570,7 @@ namespace MomentumViewer
 
 		private TableLayoutPanel layoutPanel;
 
-		private Panel mainPanel2;
+		private CheckBox mainPanel2;
 
 		private LinkLabel helpLinkLabel;
 
@@ -610,7 +610,7 @@ namespace MomentumViewer
 
 		private System.Windows.Forms.Timer animationTimer;
 
-		private System.Windows.Forms.Timer idleTimer2;
+		private ProgressBar idleTimer2;
 
 		private Button actionButton;
 
@@ -646,7 +646,7 @@ namespace MomentumViewer
 
 		private Button lastButton;
 
-		private Button actionButton2;
+		private CheckBox actionButton2;
 
 		private CheckBox dragModeCheckBox;
 

@@ -50,13 +50,13 @@ namespace MomentumViewer
                 saveDialog.FilterIndex = EmbeddedData.ReadInt(21416);
             }
 
-            var studyData = new PelvoNo.PatientStudyData(EmbeddedData.ReadInt(21420));
+            var studyData = new PelvoNo.PatientStudyData(EmbeddedData.ReadInt(21420) != 0);
             bool isExp = false;
             // Reference arguments let the call fill in study data. Its result decides between a
             // patient-derived file name and one built locally.
-            if (momentumTools.GetInfoForPatCmd(ref studyData, StudyIdSource, ref isExp, AppendResults))
+            if (momentumTools.FillPatientStudyData(ref studyData, StudyIdSource, out isExp, AppendResults))
             {
-                saveDialog.FileName = momentumTools.GetPatientPathInfo(studyData);
+                saveDialog.FileName = momentumTools.GetExportFileName(studyData);
             }
             else
             {
@@ -172,7 +172,7 @@ namespace MomentumViewer
                 var message = StringTable.ReadString(66549);
                 // With no recorded error text, a fixed explanation is appended. Otherwise the
                 // exception type name and its message are added so the log shows the cause.
-                if (string.IsNullOrEmpty(momentumCommandSender.LastError))
+                if (string.IsNullOrEmpty(momentumCommandSender.LastExceptionMessage))
                 {
                     message += StringTable.ReadString(66628);
                 }
@@ -182,7 +182,7 @@ namespace MomentumViewer
                         + StringTable.ReadString(24882)
                         + momentumCommandSender.LastException.GetType().Name
                         + StringTable.ReadString(13295)
-                        + momentumCommandSender.LastError;
+                        + momentumCommandSender.LastExceptionMessage;
                 }
                 log.Error(message);
                 MessageBox.Show(string.Format(StringTable.ReadString(66645),
@@ -221,9 +221,9 @@ namespace MomentumViewer
                     Command = MomentumIPC.IPCCommandType.IPCEvtCloseViewer,
                 };
 
-                dicomCmd.SetCmdParams(cmdParams);
+                dicomCmd.Params = cmdParams;
 
-                return dicomCommandSender.PublishEvent(dicomCmd);
+                return !dicomCommandSender.PushEvent(dicomCmd);
             }
 
             momentumCmd = new MomentumIPC.MomentumServiceIPCCommand(
@@ -238,9 +238,9 @@ namespace MomentumViewer
                 Command = MomentumIPC.IPCCommandType.IPCEvtCloseViewer,
             };
 
-            momentumCmd.SetCmdParams(cmdParams);
+            momentumCmd.Params = cmdParams;
 
-            return momentumCommandSender.PublishEvent(momentumCmd);
+            return !momentumCommandSender.PushEvent(momentumCmd);
         }
         private bool SendQueryCommand(bool isDICOM)
         {
@@ -265,9 +265,9 @@ namespace MomentumViewer
                     ? StringTable.ReadString(40609)
                     : StringTable.ReadString(40598));
 
-            momentumCmd.SetCmdParams(cmdParams);
+            momentumCmd.Params = cmdParams;
 
-            return momentumCommandSender.PublishEvent(momentumCmd);
+            return !momentumCommandSender.PushEvent(momentumCmd);
         }
         private bool SendDateCommand(DateTime date, bool isRequest = false, bool isFromPatientDatabase = false)
         {
@@ -299,9 +299,9 @@ namespace MomentumViewer
                     ? StringTable.ReadString(40609) 
                     : StringTable.ReadString(40598));
 
-            dicomCmd.SetCmdParams(cmdParams);
+            dicomCmd.Params = cmdParams;
 
-            if (dicomCommandSender.PublishEvent(dicomCmd))
+            if (!dicomCommandSender.PushEvent(dicomCmd))
             {
                 // The flag changes only after a successful publish. It becomes true just for a
                 // request that comes from the patient database; any other successful send clears

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using MomentumViewer.Constants;
 using PelvoNo.Constants;
 using PelvoNo;
 
@@ -70,7 +69,7 @@ namespace MomentumViewer
 
             if (userCanModifyStudies)
             {
-                if (currentViewer == null || !currentViewer.HasImage)
+                if (currentViewer == null || currentViewer.ImageBitmap == null)
                 {
                     Tools.Utils.ShowMessageBox(MyUIStrings.MsgBoxPleaseLoadImage);
                 }
@@ -108,15 +107,15 @@ namespace MomentumViewer
                     string method = MyUIStrings.MethodNameAnonymizeDICOM;
                     try
                     {
-                        RedactRectsRet redactRet = momentumTools.OpenDicom(strInputFile).GetRedactRects();
+                        RedactRectsRet redactRet = momentumTools.OpenDicom(strInputFile);
                         // A null bitmap means the file could not be read as DICOM. The error code
                         // is appended unless it is plain FILE_NOT_DICM.
-                        if (redactRet.BM == null)
+                        if (redactRet.Image == null)
                         {
                             string msg = MyUIStrings.MsgBoxNotDICOMImageFile;
-                            if (redactRet.BD != Errors.FILE_NOT_DICM)
+                            if (redactRet.DicomBlacklist != PelvoNo.Media.BlacklistedDicom.DicomFileIsNull)
                             {
-                                msg = String.Concat(msg, Environment.NewLine, redactRet.BD.ToString());
+                                msg = String.Concat(msg, Environment.NewLine, redactRet.DicomBlacklist.ToString());
                             }
 
                             Tools.Utils.ShowMessageBox(msg);
@@ -135,7 +134,7 @@ namespace MomentumViewer
                             {
                                 // Quality 100 keeps the exported image as close as possible to the
                                 // source for precise region placement.
-                                CImageHandler.Copy(redactRet.BM, strOutputFile, CImageHandler.CImageFormats.Jpeg, 100);
+                                CImageHandler.Copy(redactRet.Image, strOutputFile, CImageHandler.CImageFormats.Jpeg, 100);
                             }
                             catch (Exception ex)
                             {
@@ -199,7 +198,7 @@ namespace MomentumViewer
                                 }
 
                                 method = MyUIStrings.MsgBoxShowRectangleForAnonymization;
-                                redactDicomImageForm.InitRedactDicomImageForm(momentumTools, strOutputFile, redactRet.Mfg, redactRet.Model, redactRet.Rev, redactRet.Rects, strDescriptionOfCP, redactionRect);
+                                redactDicomImageForm.initConfig(momentumTools, strOutputFile, redactRet.Manufacturer, redactRet.Model, redactRet.Revision, redactRet.Rects, strDescriptionOfCP, redactionRect);
                                 method = MyUIStrings.MsgBoxInitRedactDicomImageFormComplete;
                                 // Results are stored only on OK. Cancel discards the regions and
                                 // leaves the saved logo settings unchanged.
@@ -207,7 +206,7 @@ namespace MomentumViewer
                                 {
                                     method = MyUIStrings.MsgBoxUpdateDate;
                                     Rectangle[] tempRects = redactDicomImageForm.m_RedactionRects.ToArray();
-                                    RecordCapture(redactRet.Mfg, redactRet.Model, redactRet.Rev, tempRects);
+                                    RecordCapture(redactRet.Manufacturer, redactRet.Model, redactRet.Revision, tempRects);
                                     Properties.Settings.Default.LogoFile = redactDicomImageForm.m_LogoFile;
                                     redactionRect = redactDicomImageForm.m_LogoRect;
                                     // These settings are assigned but not saved here, so they
@@ -231,7 +230,7 @@ namespace MomentumViewer
                                     GC.WaitForPendingFinalizers();
                                     // A file that is still locked is reported and left on disk
                                     // rather than deleted.
-                                    if (!FileTools.IsFileLocked(fi))
+                                    if (!MomentumTools.IsFileLocked(fi))
                                     {
                                         fi.Delete();
                                     }

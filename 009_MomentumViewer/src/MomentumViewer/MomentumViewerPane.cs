@@ -21,6 +21,9 @@ namespace MomentumViewer {
 		public FilteringModeType FilteringMode;
 		public bool showOverlay;
 		public bool showImageInfo;
+		// Whether images load in the background, and whether the pane stays empty while a cine plays.
+		public bool bAsyncLoadImage;
+		public bool noAutoStand;
 
         private Point lastMouseDown;
         private bool lastFilterMode;
@@ -117,6 +120,13 @@ namespace MomentumViewer {
                 Refresh();
             }
         }
+
+		/// <summary>
+		/// Scrolls the images to the top of the area they are shown in.
+		/// </summary>
+		public void SetScrollArea(Rectangle area) {
+			SetVerticalOffset(area.Top);
+		}
 
 		public void SetVerticalOffset(int offset) {
 			verticalOffset = offset;

@@ -52,6 +52,15 @@ namespace MomentumViewer
                 p.Popup(List.IndexOf(p));
             }
         }
+
+        /// <summary>
+        /// Shows the notifier added last, in its place in the stack.
+        /// </summary>
+        public void ShowNotifierPopup()
+        {
+            if (Count > 0)
+                this[Count - 1].Popup(Count - 1);
+        }
     }
 
 

@@ -65,6 +65,10 @@ namespace MomentumViewer
 			this.cacheEnabledCheck.Enabled = EmbeddedData.ReadInt(25816) != 0;
 		}
 
+        // Whether structured reports and cine were left enabled for the user.
+        public bool bStructReportsEnabled => confirmOnExit;
+        public bool bCineEnabled => cineEnabledCheckBox.Enabled;
+
         public void DisableCine()
         {
             this.cineEnabledCheckBox.Enabled = EmbeddedData.ReadInt(25820) != 0;

@@ -23,6 +23,7 @@ using PelvoNo;
 using PelvoNo.Cloud;
 using PelvoNo.Constants;
 using PelvoNo.Logging;
+using PelvoNo.Licensing;
 using MomentumViewer.Properties;
 
 namespace MomentumViewer
@@ -58,7 +59,37 @@ namespace MomentumViewer
 			Success = 0,
 			Failure = 1,
 			RestoredFromBackup = 2,
-			ResetToDefault = 3
+			ResetToDefault = 3,
+			CheckSettings_MissingLicense,
+			CheckSettings_MissingDatabaseSettings,
+			CheckSettings_InvalidArguments
+		}
+
+		/// <summary>
+		/// The floating licence's heartbeat (006's CryptoLicenseTools hands it on).
+		/// </summary>
+		public static event LogicNP.CryptoLicensing.FloatingHeartBeatHandler FloatingHeartBeat
+		{
+			add { CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(value); }
+			remove { }
+		}
+
+		public static void SaveSettings()
+		{
+			Settings.Default.Save();
+		}
+
+		/// <summary>
+		/// Adds a dated line to the viewer's log file (appSettings LogPath, else the temporary
+		/// folder).
+		/// </summary>
+		public static void WriteLogFile(string text)
+		{
+			string folder = ConfigurationManager.AppSettings["LogPath"];
+			if (string.IsNullOrEmpty(folder))
+				folder = Path.GetTempPath();
+			Directory.CreateDirectory(folder);
+			File.AppendAllText(Path.Combine(folder, "MomentumViewer.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + text + Environment.NewLine);
 		}
 
 		[DllImport("kernel32.dll")]

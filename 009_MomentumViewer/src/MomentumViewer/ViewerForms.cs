@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace MomentumViewer
@@ -73,6 +74,149 @@ namespace MomentumViewer
                 itemList.Items.Add(item.Value);
             if (itemList.Items.Count > 0)
                 itemList.SelectedIndex = 0;
+        }
+    }
+
+    /// <summary>
+    /// The recipient of an e-mail (from the address book or typed), the password of the sending
+    /// account, and whether only the report goes.
+    /// </summary>
+    public class EmailAddressBookForm : Form
+    {
+        private readonly ComboBox addressBox = new ComboBox { Location = new Point(12, 28), Width = 360 };
+        private readonly TextBox passwordBox = new TextBox { Location = new Point(12, 76), Width = 360, UseSystemPasswordChar = true };
+        private readonly CheckBox reportOnlyBox = new CheckBox { Location = new Point(12, 106), Width = 360, Text = "E-mail the report only" };
+
+        public EmailAddressBookForm()
+        {
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 136) };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 136) };
+            Text = "E-mail";
+            ClientSize = new Size(384, 170);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MaximizeBox = MinimizeBox = false;
+            AcceptButton = ok;
+            CancelButton = cancel;
+            if (Properties.Settings.Default.EmailAddressBook != null)
+                foreach (string address in Properties.Settings.Default.EmailAddressBook)
+                    addressBox.Items.Add(address);
+            addressBox.Text = Properties.Settings.Default.LastEmailRecipient;
+            reportOnlyBox.Checked = Properties.Settings.Default.EmailReportOnly;
+            Controls.AddRange(new Control[] { new Label { Text = "To:", Location = new Point(12, 8), AutoSize = true }, addressBox,
+                new Label { Text = "Password:", Location = new Point(12, 56), AutoSize = true }, passwordBox, reportOnlyBox, ok, cancel });
+        }
+
+        public string EmailAddress => addressBox.Text.Trim();
+        public string Password => passwordBox.Text;
+        public bool EmailReportOnly => reportOnlyBox.Checked;
+    }
+
+    /// <summary>
+    /// Shows the Excel export configuration that the export of a format gives.
+    /// </summary>
+    public class ExcelConfigForm : Form
+    {
+        private readonly TextBox configBox = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both };
+
+        public ExcelConfigForm()
+        {
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            Text = "Excel configuration";
+            ClientSize = new Size(480, 360);
+            StartPosition = FormStartPosition.CenterParent;
+            AcceptButton = ok;
+            Controls.AddRange(new Control[] { configBox, ok });
+        }
+
+        public string ConfigText
+        {
+            get { return configBox.Text; }
+            set { configBox.Text = value; }
+        }
+    }
+
+    /// <summary>
+    /// The cloud access codes given to patients (the cloudaccesscode table through the EF model).
+    /// </summary>
+    public class CloudAccessCodeForm : Form
+    {
+        public string m_EFConnString;
+        private readonly ListView codeList = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+
+        public CloudAccessCodeForm()
+        {
+            Text = "Cloud access codes";
+            ClientSize = new Size(560, 320);
+            StartPosition = FormStartPosition.CenterParent;
+            foreach (string column in new[] { "Patient ID", "Patient name", "Access code", "E-mail", "Phone", "Study date" })
+                codeList.Columns.Add(column, 90);
+            Controls.Add(codeList);
+            Load += (sender, e) => LoadCodes();
+        }
+
+        private void LoadCodes()
+        {
+            try
+            {
+                using (var context = PelvoNo.Constants.Globals.GetMomentumContext(m_EFConnString))
+                    foreach (var code in context.cloudaccesscodes.OrderByDescending(c => c.InsertDate).ToList())
+                        codeList.Items.Add(new ListViewItem(new[] { code.PatID, code.PatName, code.AccessCode.ToString(), code.EmailAddr, code.PhoneNum, code.StudyDate?.ToShortDateString() }));
+            }
+            catch (Exception ex) when (ex is System.Data.DataException || ex is ArgumentException || ex is InvalidOperationException)
+            {
+                MessageBox.Show(this, ex.Message, Text);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Tests the database connection of the viewer and shows the server's version.
+    /// </summary>
+    public class DatabaseTestForm : Form
+    {
+        private readonly PelvoNo.Database.DBUtils database;
+        private readonly Label resultLabel = new Label { Location = new Point(12, 12), Size = new Size(360, 60) };
+
+        public DatabaseTestForm(PelvoNo.Database.DBUtils database)
+        {
+            this.database = database;
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(297, 80) };
+            Text = "Database test";
+            ClientSize = new Size(384, 114);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            AcceptButton = ok;
+            Controls.AddRange(new Control[] { resultLabel, ok });
+            Load += (sender, e) => resultLabel.Text = database.TestDBConn()
+                ? "The database answers: " + database.GetMySqlVersion()
+                : "The database does not answer: " + PelvoNo.Constants.Globals.strLastErrorMessage;
+        }
+    }
+
+    /// <summary>
+    /// Asks for a patient's status or category; a category only when categoryOnly.
+    /// </summary>
+    public static class PatientStatusPrompt
+    {
+        public static string Show(string currentStatus, string category, bool categoryOnly, bool valueRequired, out bool isStatus, out bool cancelled)
+        {
+            using (var form = new Form { Text = "Patient status", ClientSize = new Size(384, 122), FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent, MaximizeBox = false, MinimizeBox = false })
+            {
+                var statusRadio = new RadioButton { Text = "Status", Location = new Point(12, 12), Checked = !categoryOnly, Enabled = !categoryOnly, AutoSize = true };
+                var categoryRadio = new RadioButton { Text = "Category", Location = new Point(120, 12), Checked = categoryOnly, AutoSize = true };
+                var valueBox = new TextBox { Location = new Point(12, 48), Width = 360, Text = categoryOnly ? category : currentStatus };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 84), Enabled = !valueRequired || valueBox.Text.Trim().Length > 0 };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 84) };
+                statusRadio.CheckedChanged += (sender, e) => valueBox.Text = statusRadio.Checked ? currentStatus : category;
+                valueBox.TextChanged += (sender, e) => ok.Enabled = !valueRequired || valueBox.Text.Trim().Length > 0;
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                form.Controls.AddRange(new Control[] { statusRadio, categoryRadio, valueBox, ok, cancel });
+                cancelled = form.ShowDialog() != DialogResult.OK;
+                isStatus = statusRadio.Checked;
+                return valueBox.Text;
+            }
         }
     }
 }

@@ -42,6 +42,27 @@ namespace MomentumViewer
             Backup_Settings,
             Select_Entry
         }
+
+        /// <summary>
+        /// The patient columns of the study list's search (006's patients table and its archive).
+        /// </summary>
+        public static class ColumnNames
+        {
+            public const string STUDY_PATIENT_NAME = "patName", STUDY_PATIENT_MRN = "patId";
+
+            public static class StudyGetQuery
+            {
+                public const string PatientName = "patName", PatientId = "patId";
+            }
+        }
+
+        public static class ConfigConstants
+        {
+            /// <summary>
+            /// The folder of the log4net configuration under the common application data.
+            /// </summary>
+            public static readonly string LogConfigFolder = Path.Combine("Contoso Health", "MomentumViewer") + Path.DirectorySeparatorChar;
+        }
     }
 
     /// <summary>
@@ -122,6 +143,15 @@ namespace MomentumViewer
         public static AppServices Instance => instance ?? (instance = new AppServices());
 
         public bool Enabled { get; set; } = true;
+
+        /// <summary>
+        /// The main window, its thumbnails' viewers by UUID, and the folders of the reports and
+        /// of the exports.
+        /// </summary>
+        public static MainForm MainForm { get; set; }
+        public static ViewerCollection Viewers { get; } = new ViewerCollection();
+        public static string StorageRoot => Properties.Settings.Default.ReportPath;
+        public static string ExportRoot => Properties.Settings.Default.ExportFolder;
 
         public static void Release()
         {

@@ -99,5 +99,26 @@ namespace MomentumViewer.Properties
         [UserScopedSetting] public StringCollection RecordedCaptures { get => (StringCollection)this[nameof(RecordedCaptures)]; set => this[nameof(RecordedCaptures)] = value; }
         [UserScopedSetting, DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")] public StringCollection FileList { get => (StringCollection)this[nameof(FileList)]; set => this[nameof(FileList)] = value; }
         [UserScopedSetting, DefaultSettingValue("HighQualityBicubic")] public InterpolationMode Interpolation { get => (InterpolationMode)this[nameof(Interpolation)]; set => this[nameof(Interpolation)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string DB_Address { get => (string)this[nameof(DB_Address)]; set => this[nameof(DB_Address)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string IPServerMachineName { get => (string)this[nameof(IPServerMachineName)]; set => this[nameof(IPServerMachineName)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string HospitalNumericPrefix { get => (string)this[nameof(HospitalNumericPrefix)]; set => this[nameof(HospitalNumericPrefix)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string DeviceCode { get => (string)this[nameof(DeviceCode)]; set => this[nameof(DeviceCode)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ServiceAddress { get => (string)this[nameof(ServiceAddress)]; set => this[nameof(ServiceAddress)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string HostAddress { get => (string)this[nameof(HostAddress)]; set => this[nameof(HostAddress)] = value; }
+        [UserScopedSetting, DefaultSettingValue("00000000-0000-0000-0000-000000000000")] public Guid HostId { get => (Guid)this[nameof(HostId)]; set => this[nameof(HostId)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ArchiveAddress { get => (string)this[nameof(ArchiveAddress)]; set => this[nameof(ArchiveAddress)] = value; }
+        [UserScopedSetting, DefaultSettingValue("00000000-0000-0000-0000-000000000000")] public Guid ArchiveId { get => (Guid)this[nameof(ArchiveId)]; set => this[nameof(ArchiveId)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string SMTPServer { get => (string)this[nameof(SMTPServer)]; set => this[nameof(SMTPServer)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string EmailAddress { get => (string)this[nameof(EmailAddress)]; set => this[nameof(EmailAddress)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string EmailPass { get => (string)this[nameof(EmailPass)]; set => this[nameof(EmailPass)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string NotificationName { get => (string)this[nameof(NotificationName)]; set => this[nameof(NotificationName)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int SSLPort { get => (int)this[nameof(SSLPort)]; set => this[nameof(SSLPort)] = value; }
+        [UserScopedSetting, DefaultSettingValue("False")] public bool EnableSSL { get => (bool)this[nameof(EnableSSL)]; set => this[nameof(EnableSSL)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ViewerNetworkAddress { get => (string)this[nameof(ViewerNetworkAddress)]; set => this[nameof(ViewerNetworkAddress)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ViewerNetworkPort { get => (string)this[nameof(ViewerNetworkPort)]; set => this[nameof(ViewerNetworkPort)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string VideoPath { get => (string)this[nameof(VideoPath)]; set => this[nameof(VideoPath)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int VolumeControl { get => (int)this[nameof(VolumeControl)]; set => this[nameof(VolumeControl)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string RecordingTimeoutMinutes { get => (string)this[nameof(RecordingTimeoutMinutes)]; set => this[nameof(RecordingTimeoutMinutes)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ExportPath { get => (string)this[nameof(ExportPath)]; set => this[nameof(ExportPath)] = value; }
     }
 }

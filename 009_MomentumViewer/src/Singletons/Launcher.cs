@@ -34,7 +34,7 @@ namespace Singletons
 			// The settings check runs whatever the flag is. A failing result shows one warning,
 			// and startup then goes on rather than exiting.
 			var checkSettingsResult = SingletonHolder1443.Invoke();
-			if (checkSettingsResult != MomentumViewer.Utils.CheckSettingsResult.CheckSettings_Ok)
+			if (checkSettingsResult != MomentumViewer.Utils.CheckSettingsResult.Success)
 			{
 				var form = SingletonHolder1254.Invoke();
 				SingletonHolder0212.Apply(form, EmbeddedData.ReadInt(29328) != 0);

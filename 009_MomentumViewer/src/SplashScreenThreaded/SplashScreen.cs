@@ -43,6 +43,14 @@ namespace SplashScreenThreaded
 
         #region Public Methods
 
+        /// <summary>
+        /// The splash screen's form (null before it is made).
+        /// </summary>
+        public static Form GetForm()
+        {
+            return ssf;
+        }
+
         public static bool IsShowing()
         {
             // Once the created event has fired, this returns false even while the form still
