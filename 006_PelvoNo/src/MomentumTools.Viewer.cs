@@ -86,7 +86,7 @@ namespace PelvoNo
             string strPatNum = m_DBUtils.GetPatNumForStuNum(m_DBUtils.GetStuNumForSerNum(strSerNum, bViewingArchive), bViewingArchive);
             if (string.IsNullOrEmpty(strPatNum))
                 return false;
-            string strTable = bViewingArchive ? Tables.ArchiveDBTableInfos.strTableName : Tables.PatientDBTableInfos.strTableName;
+            string strTable = Database.DBUtils.PatientTable(bViewingArchive);
             MySqlCommand cmd = new MySqlCommand("UPDATE " + strTable + " SET Exported = 0, ExportFailCode = 0 WHERE patNum = @patNum");
             cmd.Parameters.AddWithValue("@patNum", strPatNum);
             return m_DBUtils.ExecuteSql(cmd);

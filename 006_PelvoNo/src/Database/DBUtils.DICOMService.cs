@@ -16,7 +16,7 @@ namespace PelvoNo.Database
             if (string.IsNullOrEmpty(strPatientID) || string.IsNullOrEmpty(strEncounterID))
                 return false;
             string strStuDate = DateTime.TryParse(strApptDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dtAppt) ? dtAppt.ToString("yyyyMMdd") : string.Empty;
-            string strPatients = bViewingArchive ? Tables.ArchiveDBTableInfos.strTableName : Tables.PatientDBTableInfos.strTableName;
+            string strPatients = PatientTable(bViewingArchive);
             string strStudies = bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName;
             using (MySqlConnection conn = GetMySqlConnection())
             {

@@ -53,7 +53,7 @@ namespace PelvoNo.Database
             return ExecuteSql(cmd);
         }
 
-        private static string PatientTable(bool bViewingArchive)
+        internal static string PatientTable(bool bViewingArchive)
         {
             return bViewingArchive ? Tables.ArchiveDBTableInfos.strTableName : Tables.PatientDBTableInfos.strTableName;
         }

@@ -28,7 +28,7 @@ namespace MomentumViewer
                     {
                         return EmbeddedData.ReadInt(21856) != 0;
                     }
-                    LogManager.GetInstance().Log((LogLevel)EmbeddedData.ReadInt(21816),
+                    LogUtils.Instance.Write((LogLevel)EmbeddedData.ReadInt(21816),
                                                  InstanceHolder18.Invoke(header, StringTable.ReadString(68370), entryPath));
                     return EmbeddedData.ReadInt(21820) != 0;
                 }
@@ -42,7 +42,7 @@ namespace MomentumViewer
             parts[EmbeddedData.ReadInt(21840)] = SingletonHolder1252.Invoke();
             parts[EmbeddedData.ReadInt(21844)] = StringTable.ReadString(68480);
             parts[EmbeddedData.ReadInt(21848)] = entryName;
-            LogManager.GetInstance().Log((LogLevel)level, SingletonHolder1072.Invoke(parts));
+            LogUtils.Instance.Write((LogLevel)level, SingletonHolder1072.Invoke(parts));
 
             return EmbeddedData.ReadInt(21852) != 0;
         }

@@ -144,9 +144,8 @@ namespace MomentumViewer {
             if((cryptoLicenseRet.TrialExpired) && (!cryptoLicenseRet.FreeEdition))
             {
                 // The access code is a licence code: it is saved and the licence is checked again.
-                InputBoxForm accessCodeBox = new InputBoxForm();
-                accessCodeBox.Data("Please enter the access code.", "Confirm continued evaluation", String.Empty);
-                if (accessCodeBox.ShowDialog() != DialogResult.OK || !CryptoLicenseTools.SaveCryptoLicense(accessCodeBox.Value))
+                string accessCode = Singletons.InstanceHolder051.Invoke("Confirm continued evaluation", "Please enter the access code.", String.Empty, out bool accessCodeCancelled, false);
+                if (accessCodeCancelled || !CryptoLicenseTools.SaveCryptoLicense(accessCode))
                 {
                     SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus("Continued evaluation cancelled.", SplashScreenThreaded.TypeOfMessage.Error);
                     ResetSession();

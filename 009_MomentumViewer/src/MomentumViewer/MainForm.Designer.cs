@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using static MomentumViewer.FormLayout;
 using BrightIdeasSoftware;
 using MySql.Data.MySqlClient;
 
@@ -331,16 +332,6 @@ namespace MomentumViewer
 
             this.ResumeLayout(false);
             this.PerformLayout();
-        }
-
-        /// <summary>
-        /// Adds the controls to the parent in a flowing panel.
-        /// </summary>
-        private static void Place(Control parent, params Control[] controls)
-        {
-            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
-            panel.Controls.AddRange(controls);
-            parent.Controls.Add(panel);
         }
     }
 }

@@ -190,16 +190,12 @@ namespace MomentumViewer
         public enum CImageFormats { Jpeg }
 
         /// <summary>
-        /// Saves an image as a JPEG of the given quality (0-100).
+        /// Saves an image as a JPEG of the given quality (0-100), by 006's JPEG encoding.
         /// </summary>
-        public static void Copy(Image image, string path, CImageFormats format, long quality)
+        public static void Copy(Image image, string path, CImageFormats format, int quality)
         {
-            ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-            using (EncoderParameters parameters = new EncoderParameters(1))
-            {
-                parameters.Param[0] = new EncoderParameter(Encoder.Quality, quality);
-                image.Save(path, codec, parameters);
-            }
+            using (MemoryStream jpeg = PelvoNo.Image_Utilities.ResizeImage(image, image.Size, quality))
+                File.WriteAllBytes(path, jpeg.ToArray());
         }
     }
 
@@ -373,21 +369,6 @@ namespace MomentumViewer
     public sealed class ViewerCollection : Dictionary<string, ImageViewer>
     {
         public void Update(ImageViewer viewer, string uuid) => this[uuid] = viewer;
-    }
-}
-
-namespace Singletons
-{
-    /// <summary>
-    /// The viewer's log of its own (a level and a text).
-    /// </summary>
-    public sealed class LogManager
-    {
-        static readonly LogManager instance = new LogManager();
-
-        public static LogManager GetInstance() => instance;
-
-        public void Log(PelvoNo.Logging.LogLevel level, string text) => PelvoNo.Logging.Log.Error(level, text, text);
     }
 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using static MomentumViewer.FormLayout;
 
 namespace MomentumViewer
 {
@@ -157,16 +158,6 @@ namespace MomentumViewer
             this.heightTextBox.TextChanged += new EventHandler(this.OnUserChanged);
             this.passwordTextBox.TextChanged += new EventHandler(this.OnPasswordChanged);
             this.KeyDown += new KeyEventHandler(this.HandleKeyDown);
-        }
-
-        /// <summary>
-        /// Puts the controls on the page or group box, flowing, in their order.
-        /// </summary>
-        private static void Place(Control parent, params Control[] controls)
-        {
-            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
-            panel.Controls.AddRange(controls);
-            parent.Controls.Add(panel);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using static MomentumViewer.FormLayout;
 
 namespace MomentumViewer
 {
@@ -179,16 +180,6 @@ namespace MomentumViewer
             this.Load += new EventHandler(this.HandleFormLoad);
             this.Load += new EventHandler(this.HandleFormLoad2);
             this.FormClosing += new FormClosingEventHandler(this.HandleFormClosing);
-        }
-
-        /// <summary>
-        /// Puts the controls on the page or group box, flowing, in their order.
-        /// </summary>
-        private static void Place(Control parent, params Control[] controls)
-        {
-            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
-            panel.Controls.AddRange(controls);
-            parent.Controls.Add(panel);
         }
 
         /// <summary>

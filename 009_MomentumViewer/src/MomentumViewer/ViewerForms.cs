@@ -78,6 +78,19 @@ namespace MomentumViewer
     }
 
     /// <summary>
+    /// The plain layout of the designers: the controls put on their parent, flowing, in their order.
+    /// </summary>
+    internal static class FormLayout
+    {
+        internal static void Place(Control parent, params Control[] controls)
+        {
+            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+            panel.Controls.AddRange(controls);
+            parent.Controls.Add(panel);
+        }
+    }
+
+    /// <summary>
     /// The recipient of an e-mail (from the address book or typed), the password of the sending
     /// account, and whether only the report goes.
     /// </summary>

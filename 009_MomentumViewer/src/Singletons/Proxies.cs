@@ -459,7 +459,7 @@ namespace Singletons
     internal static class Holder153 { internal static Task<ObmelorMDPAgentRet> Invoke(ObmelorMDPAgentConnection api, CancellationToken cancel) => ObmelorTools.GetObmelorMDPOrders(api, cancel); }
     internal static class OrderTaskFactory { internal static Task<ObmelorMDPAgentRet> Invoke(ObmelorMDPAgentConnection api, CancellationToken cancel) => ObmelorTools.GetObmelorMDPAppointments(api, cancel); }
     internal static class TokenRefresher { internal static bool Call(MomentumTools tools, ObmelorMDPAgentConnection api, ref LogLevel level, ref string message) => tools.ProcessServerReturn(api, ref level, ref message); }
-    internal static class Holder0053 { internal static void Invoke(LogLevel level, string message) => PelvoNo.Logging.Log.Error(level, message, message); }
+    internal static class Holder0053 { internal static void Invoke(LogLevel level, string message) => LogUtils.Instance.Write(level, message); }
     internal static class Holder0533 { internal static JObject Invoke(string json) => JObject.Parse(json); }
     internal static class SentinelHolder136 { internal static bool Call(JObject json, string name) => json.ContainsKey(name); }
     internal static class JsonPropertyReader { internal static JToken Call(JObject json, string name) => json[name]; }
