@@ -440,7 +440,7 @@ namespace MomentumDICOMService
                         }
                     }
 
-                    if (!client.IsConnected())
+                    if (!Utility.isConnected(client))
                     {
                         break;
                     }

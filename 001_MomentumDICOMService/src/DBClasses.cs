@@ -40,5 +40,23 @@ namespace MomentumDICOMService
             this.lastIP = Crypto.Decrypt((string)reader["IPAddress"]);
             this.lastAction = reader["LastActivity"] != DBNull.Value ? (DateTime)reader["LastActivity"] : DateTime.MinValue;
         }
+
+        /// <summary>
+        /// A user row as UserInsert and UserUpdate write it: the login, the password's hash, the
+        /// roles (the user's name), the access level, and the last address and action, which stay
+        /// empty until the user's first update.
+        /// </summary>
+        public static DBUserInfo CreateFromData(DbDataReader reader)
+        {
+            return new DBUserInfo
+            {
+                username = Convert.ToString(reader["login"]),
+                password = Convert.ToString(reader["password"]),
+                realname = Convert.ToString(reader["roles"]),
+                access = Convert.ToInt32(reader["access"]),
+                lastIP = reader["last_ip"] as string,
+                lastAction = reader["last_action"] != DBNull.Value ? Convert.ToDateTime(reader["last_action"]) : DateTime.MinValue
+            };
+        }
     }
 }

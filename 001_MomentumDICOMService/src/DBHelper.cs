@@ -17,7 +17,8 @@ namespace MomentumDICOMService
         {
             MySQL = 1,
             MSSQL = 2,
-            SQLITE = 3,
+            // The administration protocol's byte 0.
+            SQLITE = 0,
         }
 
         private DBType _dbType;

@@ -250,7 +250,7 @@ namespace MomentumDICOMService
                         reader = dbHelper.CreateCommand( "SELECT * FROM " + DBUserInfo.kDBTableName + " WHERE `login`='" +
                                                          dbHelper.EscapeString( login ) + "'" ).ExecuteReader();
                         if( reader.Read() )
-                            rval = new DBUserInfo( reader );
+                            rval = DBUserInfo.CreateFromData( reader );
                     }
                     catch( Exception x )
                     {
@@ -306,7 +306,7 @@ namespace MomentumDICOMService
                     {
                         reader = dbHelper.CreateCommand( "select * from " + DBUserInfo.kDBTableName ).ExecuteReader();
                         while( reader.Read() )
-                            rval.Add( new DBUserInfo( reader ) );
+                            rval.Add( DBUserInfo.CreateFromData( reader ) );
                     }
                     catch( Exception x )
                     {

@@ -124,7 +124,7 @@ namespace MomentumDICOMService
 
 		private ApplicationEntity FindApplicationEntity(string defaultAETitle)
 		{
-			return Database.GetEntity(defaultAETitle).Item1;
+			return Database.GetEntity(defaultAETitle)?.Item1;
 		}
 
 		/// <summary>
@@ -234,8 +234,8 @@ namespace MomentumDICOMService
 		}
 
 		/// <summary>
-		/// Monitoring is stopped but the handlers and the initialized flag stay in place, so
-		/// ConnectEventSender reuses the same sender without attaching its handlers again.
+		/// Monitoring is stopped and the initialized flag cleared: a stopped sender does not
+		/// start again, so ConnectEventSender makes a new one.
 		/// </summary>
 		private void DisconnectEventSender()
 		{
@@ -245,12 +245,14 @@ namespace MomentumDICOMService
 				{
 					eventSender.Stop();
 				}
+				eventSenderInitialized = false;
 				eventSenderConnected = false;
 			}
 		}
 
 		/// <summary>
-		/// Receiving is stopped but commandReceiverInitialized is left set.
+		/// Receiving is stopped and commandReceiverInitialized cleared, so that ConnectIpc makes
+		/// a new receiver.
 		/// </summary>
 		private void DisconnectCommandReceiver()
 		{
@@ -260,6 +262,7 @@ namespace MomentumDICOMService
 				{
 					commandReceiver.Stop();
 				}
+				commandReceiverInitialized = false;
 				commandReceiverConnected = false;
 			}
 		}

@@ -53,12 +53,15 @@ namespace MomentumDICOMService
             Database = new DICOMDB(logListener, dbBack);
             Database.InitMomentumTools(false);
             LoadOptions();
+            Database.DBImagesPath = m_ImageStoragePath;
             DGlobals.Settings.loaded = true;
 
             CryptoLicenseTools.InitTools();
             CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(MyStandardFloatingHeartBeatHandler);
             CheckLicense();
             ReflectSettings();
+            // The service's database is attached now: 006's tools connect to it.
+            Database.InitMomentumTools();
             InitializeServices();
 
             administrationService = new AdministrationService(logListener, Database, this);
@@ -66,7 +69,9 @@ namespace MomentumDICOMService
             commandReceiverConnected = ConnectIpc();
 
             backgroundWorker.WorkerSupportsCancellation = true;
+            backgroundWorker.DoWork -= DoWork;
             backgroundWorker.DoWork += DoWork;
+            backgroundWorker.RunWorkerCompleted -= OnImportCompleted;
             backgroundWorker.RunWorkerCompleted += OnImportCompleted;
 
             // The trigger files of the poll loop are written where the licence tools keep their
@@ -223,12 +228,16 @@ namespace MomentumDICOMService
         }
 
         /// <summary>
-        /// Stops the service's work and starts it again with the settings just written.
+        /// Stops the service's work and starts it again with the settings just written, on a
+        /// thread of its own: OnStop stops the administration client that asks for it.
         /// </summary>
         public void RestartService()
         {
-            OnStop();
-            OnStart(new string[0]);
+            new Thread(() =>
+            {
+                OnStop();
+                OnStart(new string[0]);
+            }).Start();
         }
 
         public void WriteAllConfigFormats()

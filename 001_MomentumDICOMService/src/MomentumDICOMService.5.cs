@@ -81,6 +81,11 @@ namespace MomentumDICOMService
             MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "AcceptBlankPatientNameAndId", ref acceptBlankPatientNameAndId, false);
             Database.AcceptBlankPatientNameAndId = acceptBlankPatientNameAndId;
             MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "ParallelImport", ref Database.ParallelImport, false);
+            MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "VerifyConnectionIncoming", ref Database.VerifyConnectionIncoming, false);
+            MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "LOG_VERBOSE_TO_DB", ref DICOMDB.LOG_VERBOSE_TO_DB, false);
+            string partitionSize = "0";
+            MomentumTools.Util.ReadStringValueFromConfig(section, configFilename, "MaxDBPartitionSizeBytes", ref partitionSize, "0", true);
+            long.TryParse(partitionSize, out Database.maxDBPartitionSizeBytes);
 
 
             // When LogDir is empty, the built-in default is written back so the next load and
@@ -120,6 +125,8 @@ namespace MomentumDICOMService
 
 
             MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "UseDicomUuids", ref Database.momentumTools.m_UseDicomUuids, false);
+            MomentumTools.Util.ReadBooleanValueFromConfig(section, configFilename, "EnableNotification", ref enableNotification, false);
+            MomentumTools.Util.ReadStringValueFromConfig(section, configFilename, "ObmelorAgentBaseUrl", ref obmelorAgentBaseUrl, "", true);
         }
 
         /// <summary>

@@ -20,14 +20,18 @@ namespace DICOMSharp.Logging
 		void Log(string message);
 	}
 
+	/// <summary>
+	/// The levels of a message; INFORMATIONAL and EXCEPTION are INFO and ERROR under the names
+	/// that the service's log writer reads.
+	/// </summary>
 	public enum LogLevel
 	{
 		VERBOSE,
 		INFO,
 		WARNING,
 		ERROR,
-		INFORMATIONAL,
-		EXCEPTION,
+		INFORMATIONAL = INFO,
+		EXCEPTION = ERROR,
 		DEBUG,
 		FATAL
 	}

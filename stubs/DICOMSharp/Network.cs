@@ -184,10 +184,7 @@ namespace DICOMSharp.Network.QueryRetrieve
 {
 	public enum QRLevelType
 	{
-		Patient,
-		Study,
-		Series,
-		Image
+		Patient
 	}
 
 	public enum QRModelType

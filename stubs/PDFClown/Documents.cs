@@ -91,11 +91,9 @@ namespace org.pdfclown.documents
 	{
 		public Page(Document document, SizeF size)
 		{
-			Document = document;
 			Size = size;
 		}
 
-		public Document Document { get; }
 		public SizeF Size { get; }
 
 		/// <summary>

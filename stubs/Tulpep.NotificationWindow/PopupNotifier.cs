@@ -20,11 +20,6 @@ namespace Tulpep.NotificationWindow
 		public int Delay { get; set; } = 3000;
 		public event EventHandler Click;
 
-		public void Popup()
-		{
-			Popup(0);
-		}
-
 		/// <summary>
 		/// Shows the window; position counts windows already shown, each one above the last.
 		/// </summary>

@@ -345,11 +345,6 @@ namespace Dicom
 			using (var stream = File.Create(fileName))
 				DicomWriter.WriteFile(stream, this);
 		}
-
-		public Task SaveAsync(string fileName)
-		{
-			return Task.Run(() => Save(fileName));
-		}
 	}
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MomentumDICOMService;
 using MySql.Data.MySqlClient;
 using PelvoNo;
 using Xunit;
@@ -45,7 +46,7 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
-		public void TheServiceTablesLoadOnMariaDB()
+		public void TheServiceTablesLoadOnMariaDBAndAUserRowReadsAsTheServiceWritesIt()
 		{
 			string script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_MomentumDICOMService/MomentumDICOMService.sql"));
 			using (var conn = new MySqlConnection("server=127.0.0.1;port=3307;uid=momentum;pwd=momentum"))
@@ -56,6 +57,22 @@ namespace Momentum.Tests
 				new MySqlCommand("INSERT INTO dicom_targets (title, address, port, target) VALUES ('US1', '127.0.0.1', 104, 'Ultrasound')", conn).ExecuteNonQuery();
 				new MySqlCommand("INSERT INTO dicom_users (login, password, roles, access) VALUES ('service_account', 'x', 'Service', 2)", conn).ExecuteNonQuery();
 				Assert.Equal(1L, new MySqlCommand("SELECT COUNT(*) FROM dicom_targets WHERE address = '127.0.0.1'", conn).ExecuteScalar());
+
+				// A user as the admin service's UserInsert writes it, read back as its GetUser reads it;
+				// then with the last address and action that UserUpdate writes.
+				using (var reader = new MySqlCommand("SELECT * FROM dicom_users WHERE `login`='service_account'", conn).ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					DBUserInfo user = DBUserInfo.CreateFromData(reader);
+					Assert.Equal(("service_account", "x", "Service", 2, (string)null, DateTime.MinValue), (user.username, user.password, user.realname, user.access, user.lastIP, user.lastAction));
+				}
+				new MySqlCommand("UPDATE dicom_users SET last_ip = '127.0.0.1', last_action = '2026-12-14 08:30:00' WHERE login = 'service_account'", conn).ExecuteNonQuery();
+				using (var reader = new MySqlCommand("SELECT * FROM dicom_users", conn).ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					DBUserInfo user = DBUserInfo.CreateFromData(reader);
+					Assert.Equal(("127.0.0.1", new DateTime(2026, 12, 14, 8, 30, 0)), (user.lastIP, user.lastAction));
+				}
 				new MySqlCommand("DROP DATABASE dicom_test", conn).ExecuteNonQuery();
 			}
 		}

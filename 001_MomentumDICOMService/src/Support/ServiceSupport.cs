@@ -146,25 +146,6 @@ namespace MomentumDICOMService
             socket.Close();
         }
     }
-
-    internal static class SocketExtensions
-    {
-        /// <summary>
-        /// Whether the remote end is still there: a socket that reads as readable with nothing to
-        /// read has been closed by it.
-        /// </summary>
-        public static bool IsConnected(this Socket socket)
-        {
-            try
-            {
-                return !(socket.Poll(1000, SelectMode.SelectRead) && socket.Available == 0);
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
-            {
-                return false;
-            }
-        }
-    }
 }
 
 namespace Momentum
