@@ -5,14 +5,15 @@ namespace MomentumControlPanel
     public partial class ControlPanelMainForm : Form
     {
         /// <summary>
-        /// The default folders computed in the constructor, shown in their text boxes.
+        /// The default export folder computed in the constructor, shown in the box that the export
+        /// folder's browse button (SyncExportPath) fills. The archive, PDF report and activity log
+        /// defaults have no box of their own on this form: the boxes of those names hold the HL7
+        /// header values (ApplyMessageOptions), and the activity log's folder is the advanced
+        /// dialog's, with its own default.
         /// </summary>
         private void InitializeDefaultPaths()
         {
-            exportPathTextBox2.Text = m_DefaultExportPath;
-            archivePathTextBox.Text = m_DefaultArchivePath;
-            pdfReportPathTextBox.Text = m_DefaultPDFReportPath;
-            activityLogPathTextBox.Text = m_DefaultActivityLogPath;
+            exportPathTextBox.Text = m_DefaultExportPath;
         }
 
         /// <summary>

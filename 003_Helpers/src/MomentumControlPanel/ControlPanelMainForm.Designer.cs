@@ -165,6 +165,23 @@ namespace MomentumControlPanel
 
             this.exportExtensionComboBox.Items.AddRange(new object[] { ResourceStrings.ReadString(3426), ResourceStrings.ReadString(3466), ResourceStrings.ReadString(3502), ResourceStrings.ReadString(3560), ResourceStrings.ReadString(3598), ResourceStrings.ReadString(3642), ResourceStrings.ReadString(3668), ResourceStrings.ReadString(3700) });
             this.sftpPortUpDown.Maximum = 65535;
+            // The combos that the save reads, with their items and first selection: the export type
+            // at its default index; the TIFF compression stores its item's number, the encoder
+            // values that MediaUtils.CreateMultiPageTiff takes; the JPEG compression stores its
+            // index, the levels of MediaUtils.GetEncoderQuality up to the default; the HL7
+            // application title its index, among the default titles; the paper size and the images
+            // per page their text, the default's number.
+            this.exportExtensionComboBox.SelectedIndex = m_DefaultExportExtensionIndex;
+            this.tiffCompressionComboBox.Items.AddRange(new object[] { System.Drawing.Imaging.EncoderValue.CompressionLZW, System.Drawing.Imaging.EncoderValue.CompressionCCITT4, System.Drawing.Imaging.EncoderValue.CompressionNone });
+            this.tiffCompressionComboBox.SelectedIndex = m_DefaultTiffCompression;
+            this.jpegCompressionComboBox.Items.AddRange(new object[] { 0, 1, 2 });
+            this.jpegCompressionComboBox.SelectedIndex = m_DefaultJPEGCompression;
+            this.hl7AppTitleComboBox.Items.AddRange(new object[] { m_DefaultHL7AppTitle, m_DefaultHL7AppTitleObmelor });
+            this.hl7AppTitleComboBox.SelectedIndex = 0;
+            this.pdfPaperSizeComboBox.Items.Add(m_DefaultPDFPaperSize.ToString());
+            this.pdfPaperSizeComboBox.SelectedIndex = 0;
+            this.imagesPerPageComboBox.Items.Add(m_DefaultPDFImagesPerPage.ToString());
+            this.imagesPerPageComboBox.SelectedIndex = 0;
 
             Place(this.exportOptionsGroup, this.exportPathLabel, this.exportPathTextBox2, this.archivePathLabel, this.archivePathTextBox, this.pdfReportPathLabel, this.pdfReportPathTextBox, this.activityLogPathLabel, this.activityLogPathTextBox, this.hl7MessagePathLabel, this.configPathTextBox, this.browseHl7MessageButton, this.sftpHostLabel, this.exportPathTextBox, this.sftpUserLabel, this.sftpUserTextBox, this.sftpPasswordLabel, this.sftpPasswordTextBox, this.sftpPortLabel, this.sftpPortTextBox, this.sftpPortUpDown, this.sftpDestinationLabel, this.sftpDestinationTextBox, this.sftpIntermediateLabel, this.testSftpButton, this.exportEmbeddedCheckBox2, this.enableRecordCheckBox, this.sftpUseUploadSettingsCheckBox, this.hl7ExtensionLabel, this.hl7ExtensionTextBox);
             Place(this.generalTabPage, this.hl7EnabledCheckBox, this.emrSystemLabel, this.emrSystemComboBox, this.exportExtensionLabel, this.exportExtensionComboBox, this.exportOptionsGroup, this.browseSftpKeyButton, this.hl7SftpGlobalCheckBox, this.saveSettingsButton);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using PelvoNo;
 using PelvoNo.Cloud;
@@ -15,33 +14,33 @@ namespace MomentumUtilities
     /// </summary>
     public static class MomentumUtilities
     {
+        /// <summary>
+        /// The folder and the name joined as 006 joins its program paths (Constants.INSTALL_UTIL_PATH):
+        /// the name brings its own separator.
+        /// </summary>
         public static string CreatePath(string folder, string name)
         {
-            return Path.Combine(folder, name);
+            return folder + name;
         }
 
         /// <summary>
-        /// True when the value exists under the Guardian's key (HKLM); the value, as a flag, in
-        /// value.
+        /// True when the Guardian's key (HKLM) holds the value, which its callers then read as the
+        /// Guardian's folder: read as text, as RegGetStringValue reads it; value says the same.
         /// </summary>
         public static bool RegGetDWORDValue(string name, out bool value)
         {
-            object stored = GetGuardianValue(name);
-            value = stored != null && Convert.ToInt32(stored) != 0;
-            return stored != null;
+            value = !string.IsNullOrEmpty(RegGetStringValue(name));
+            return value;
         }
 
+        /// <summary>
+        /// The value under the Guardian's key, through the Guardian, or read here when it can't be
+        /// reached (006's MomentumTools.GetRegStringValue).
+        /// </summary>
         public static string RegGetStringValue(string name)
         {
-            return Convert.ToString(GetGuardianValue(name)) ?? string.Empty;
-        }
-
-        private static object GetGuardianValue(string name)
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PelvoNo.Constants.Globals.conGuardianServiceRegKey))
-            {
-                return key?.GetValue(name);
-            }
+            MomentumTools.GetRegStringValue("HKEY_LOCAL_MACHINE", PelvoNo.Constants.Globals.conGuardianServiceRegKey, name, out string value);
+            return value;
         }
     }
 }

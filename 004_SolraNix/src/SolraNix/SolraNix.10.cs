@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.ServiceProcess;
 using MomentumIPC;
 
@@ -19,17 +18,6 @@ namespace SolraNix
         {
             public const string ERR_CONNECTION_STRING_EX = "Unable to open the database connection: {0}";
             public const string ERR_DB_COMMAND_EX = "Database command failed: {0}, {1}";
-        }
-    }
-
-    public static class ConfigPaths
-    {
-        /// <summary>
-        /// The folder of the type's assembly, ending in a separator, so file names can be appended.
-        /// </summary>
-        public static string GetBasePath(Type type)
-        {
-            return Path.GetDirectoryName(type.Assembly.Location) + Path.DirectorySeparatorChar;
         }
     }
 

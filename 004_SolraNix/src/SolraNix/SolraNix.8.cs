@@ -380,7 +380,7 @@ namespace SolraNix
                         // A failed audit write makes the service rebuild its connection setup with
                         // the current pause, override and masking flags, so later calls can
                         // succeed.
-                        DumpErrorLog(isPaused, dbLogOverride, maskPhi);
+                        DumpErrorLog(isPaused, false, maskPhi);
                     }
                 }
 

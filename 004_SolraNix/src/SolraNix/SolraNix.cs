@@ -102,7 +102,7 @@ namespace SolraNix
 
 		private void RunStartup(string[] args)
 		{
-			basePath = ConfigPaths.GetBasePath(GetType());
+			basePath = AppSettings.GetBaseDirectory();
 			installPath = ResolveOutputFolder();
 			InitLog4Net();
 			momentumTools = new MomentumTools();
