@@ -62,7 +62,7 @@ namespace PelvoNo
         public bool BuildPatInfoFromTests(ref PatientStudyData PS, string strAccessionNum, out bool bMergedPatInfoFound, bool bViewingArchive = false)
         {
             bMergedPatInfoFound = false;
-            string strStuNum = m_DBUtils.QueryField("SELECT stuNum FROM " + (bViewingArchive ? "rev_studies" : "studies") + " WHERE accessionNum = @p0", strAccessionNum);
+            string strStuNum = m_DBUtils.QueryField("SELECT stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE accessionNum = @p0", strAccessionNum);
             return !string.IsNullOrEmpty(strStuNum) && FillPatientStudyData(ref PS, strStuNum, out _, bViewingArchive);
         }
 
@@ -120,8 +120,8 @@ namespace PelvoNo
                 var sb = new StringBuilder();
                 sb.Append("MSH|^~\\&|").Append(m_HL7AppTitle).Append('|').Append(m_HL7SendingFacility).Append('|').Append(m_HL7ReceivingAppTitle).Append('|')
                   .Append(m_HL7ReceivingFacility).Append('|').Append(strNow).Append("||").Append(strType).Append('|').Append(strNow).Append(strOrderID).Append("|P|2.3\r");
-                sb.Append("ORC|RE|").Append(strOrderID).Append("||||").Append(strStatus).Append('\r');
-                sb.Append("OBR|1|").Append(strOrderID).Append("||||").Append(strNow).Append("||||||||||||||||||").Append(strStatus).Append('\r');
+                sb.Append("ORC|RE|").Append(strOrderID).Append("|||").Append(strStatus).Append('\r');
+                sb.Append("OBR|1|").Append(strOrderID).Append("|||||").Append(strNow).Append("||||||||||||||||||").Append(strStatus).Append('\r');
                 sb.Append("OBX|1|").Append(m_HL7Embedded ? "ED" : "RP").Append('|').Append(Path.GetFileName(strFile)).Append("||").Append(strValue).Append("||||||").Append(strStatus).Append('\r');
                 File.WriteAllText(strTarget, sb.ToString());
                 ret.Success = true;

@@ -22,6 +22,9 @@ using System.Runtime.InteropServices;
 // log4net reads its configuration (the log file) from MomentumService.exe.config.
 [assembly: log4net.Config.XmlConfigurator]
 
+// The tests reach the service's own SQL helpers (Defines).
+[assembly: InternalsVisibleTo("Momentum.Tests")]
+
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("7fbcf70a-5349-468f-a386-01ac1893cfc6")]
 

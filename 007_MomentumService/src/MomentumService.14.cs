@@ -370,6 +370,9 @@ namespace MomentumService
                         momentumTools.m_ObmelorMDPPracticeId = ConnectionStatus;
                         ReadText(14438, ref LastCommand, 6552);
                         momentumTools.m_ObmelorMDPDepartmentId = LastCommand;
+                        // Whether the practice and department above override the ones the agent
+                        // returns (off: the agent's are taken).
+                        BoolConfigAccessor.Invoke(configFile, section, "ObmelorMDPOverrideIDs", ref IsCommandPending, false);
                         ReadBool(14463, ref momentumTools.m_ObmelorMDPAllowOrderMatchingByPatientIDAlone, 6556);
                         ReadBool(14532, ref momentumTools.m_ObmelorMDPAllowBlankImageTypeID, 6560);
                         ReadInt(14575, ref CommandTimeoutSeconds, Number(6564));
@@ -604,6 +607,8 @@ namespace MomentumService
                         ReadText(17901, ref ReportPath, 6972);
                         ReadText(17958, ref ConfigPath, 6976);
                         ReadText(18009, ref StatePath, 6980);
+                        // The least time between two SFTP downloads, in seconds (0: every tick).
+                        IntConfigAccessor.Invoke(configFile, section, "SFTPDownloadIntervalSeconds", ref PendingCount, 0);
                     }
                 }
 

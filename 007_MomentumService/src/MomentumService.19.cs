@@ -71,7 +71,7 @@ namespace MomentumService
 						// keeps the identifier that matched.
 						if (!string.IsNullOrEmpty(strPID))
 						{
-							strFacilityUID = momentumTools.m_DBUtils.GetFacilityIDFromPID(strPID, EmbeddedBlob.ReadInt32(7960) != 0);
+							strFacilityUID = momentumTools.m_DBUtils.GetPatNumForPatId(strPID, EmbeddedBlob.ReadInt32(7960) != 0);
                             if (!string.IsNullOrEmpty(strFacilityUID))
                             {
 								strFacility = strPID;
@@ -82,7 +82,7 @@ namespace MomentumService
 						{
 							if (!string.IsNullOrEmpty(strPID2))
 							{
-								strFacilityUID = momentumTools.m_DBUtils.GetFacilityIDFromPID(strPID2, EmbeddedBlob.ReadInt32(7964) != 0);
+								strFacilityUID = momentumTools.m_DBUtils.GetPatNumForPatId(strPID2, EmbeddedBlob.ReadInt32(7964) != 0);
 								if (!string.IsNullOrEmpty(strFacilityUID))
 								{
 									strFacility = strPID2;
@@ -93,7 +93,7 @@ namespace MomentumService
 							{
 								if (!string.IsNullOrEmpty(strPID3))
 								{
-									strFacilityUID = momentumTools.m_DBUtils.GetFacilityIDFromPID(strPID3, EmbeddedBlob.ReadInt32(7968) != 0);
+									strFacilityUID = momentumTools.m_DBUtils.GetPatNumForPatId(strPID3, EmbeddedBlob.ReadInt32(7968) != 0);
 									if (!string.IsNullOrEmpty(strFacilityUID))
 									{
 										strFacility = strPID3;
@@ -109,7 +109,7 @@ namespace MomentumService
 							{
 								// When the match came from the name, the PID is looked up from the
 								// facility ID so the study match below still has a facility key.
-								strFacility = momentumTools.m_DBUtils.GetPIDFromFacilityID(strFacilityUID, EmbeddedBlob.ReadInt32(7976) != 0);
+								strFacility = momentumTools.m_DBUtils.GetPatIdForPatNum(strFacilityUID, EmbeddedBlob.ReadInt32(7976) != 0);
 							}
 						}
 

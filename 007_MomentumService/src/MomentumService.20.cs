@@ -37,8 +37,9 @@ namespace MomentumService
                 {
                     step = Holders.EmbeddedStrings.ReadInternedString(22769);
                     var row = new sftpuploadlog();
-                    row.SERVICE_ID = serviceId;
-                    row.PWSESSION_ID = sessionId;
+                    // The callers pass the patient's and the study's ids, which the upload reads.
+                    row.IntPatID = serviceId;
+                    row.IntStuID = sessionId;
                     row.HL7File = fileName;
                     row.Uploaded = Holders.EmbeddedBlob.ReadInt32(8108) != 0;
                     // The transfer time is stored in UTC, not local server time.

@@ -16,7 +16,7 @@ namespace MomentumService
 	public partial class MomentumService : ServiceBase
 	{
 		/// <summary>
-		/// Deletes every upload-log row whose Uploaded flag is false and saves once. Returns false
+		/// Deletes every upload-log row whose Uploaded flag is true (sent) and saves once. Returns false
 		/// on a missing connection string or an unexpected failure; a validation failure is only
 		/// logged and still returns true.
 		/// </summary>
@@ -35,12 +35,12 @@ namespace MomentumService
 				{
 					intentStr = "Checking the upload status of the log.";
 					DbSet<sftpuploadlog> x = ctx.sftpuploadlogs;
-					IQueryable<sftpuploadlog> notuploaded = x.Where(u => u.Uploaded == false);
+					IQueryable<sftpuploadlog> notuploaded = x.Where(u => u.Uploaded == true);
 					// Where never yields null, so this branch always runs; an empty query leaves
 					// SaveChanges with nothing to write.
 					if (notuploaded != null)
 					{
-						intentStr = "Deleting rows with false upload status in the upload log";
+						intentStr = "Deleting rows with true upload status in the upload log";
 						// Removing while enumerating the query is allowed because Remove only
 						// marks the entity as deleted; nothing is written until SaveChanges.
 						foreach (sftpuploadlog element in notuploaded)

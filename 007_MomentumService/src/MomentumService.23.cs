@@ -143,7 +143,7 @@ namespace MomentumService
 			{
 				if (IsBackupDue())
 				{
-					if (dbUtils.IsConnectedOk())
+					if (dbUtils.TestDBConn())
 					{
 						StartOperation(BackupOperation.DoBackup);
 					}

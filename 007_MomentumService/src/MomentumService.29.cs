@@ -58,6 +58,9 @@ namespace MomentumService
 
                     //This is your first response. Let the other end know you received it.
                     ThreadPool.QueueUserWorkItem(state => eventSender.PushEvent(MomentumServiceIPCEvent<IPCCommandResponse>.CreateNewEvent(null, IPCEventType.CommandResponse, MomentumServiceEventType.MomentumIPCCommand, cmdResp: new IPCCommandResponse { CommandType = IPCCommandType.SendAlert, PatNum = command.Params.PatNum, StuNum = command.Params.StuNum, SerNum = command.Params.SerNum, ViewingArchive = command.Params.ViewingArchive, Success = true })));
+                    // The series of the alert is processed in the background; ProcessSeries clears
+                    // CurrentIpcCommand when it ends, so the next alert is taken.
+                    ThreadPool.QueueUserWorkItem(state => ProcessSeries(copy.Params.PatNum, copy.Params.StuNum, copy.Params.SerNum, copy.Params.ViewingArchive, false));
                     // Returning here keeps the acknowledged alert from also being logged as
                     // unknown.
                     return;

@@ -956,6 +956,11 @@ namespace MomentumService
                 // follow are left for the next run.
                 sMsg = string.Concat(apiKey, studyData.StudyID, " Exception: ", allError.Message);
                 WriteLog(LogLevel.Error, sMsg, sMsg, "LoopAsync", MomentumServiceEventType.Error, true, allError);
+                // A database, folder or queue failure clears the check that passed at the start of
+                // the pass, so that the next pass checks again.
+                HandleConnectionException(allError);
+                HandleSenderError(allError);
+                HandleReceiverError(allError);
             }
         }
     }

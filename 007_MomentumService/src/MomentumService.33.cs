@@ -163,21 +163,27 @@ namespace MomentumService
         }
 
         /// <summary>
-        /// The cine job: every series with a cine clip not yet converted (its duration still 0)
-        /// has its clips converted to video.
+        /// The cine job: every study with a cine clip not yet converted (006's
+        /// MomentumTools.StudyHasUnconvertedCine) has the clips of its series converted to video.
         /// </summary>
         private void HandlePausedUploads()
         {
             DataSet ds;
-            if (dbUtils.GetQueryResults("SELECT DISTINCT serNum FROM images WHERE imgType IN ('CINE_CT', 'MPEG') AND duration = 0", out ds) == 0)
+            if (dbUtils.GetQueryResults("SELECT DISTINCT stuNum FROM series", out ds) == 0)
                 return;
             foreach (DataRow row in ds.Tables[0].Rows)
             {
-                ProcessDICOMSeriesRet ret = momentumTools.ProcessDICOMSeries(row[0].ToString(), ImageProcessMode.ConvertCine, string.Empty, null);
-                if (!ret.Success && !string.IsNullOrEmpty(ret.RetStr))
+                string strStuNum = row[0].ToString();
+                if (!momentumTools.StudyHasUnconvertedCine(strStuNum, out _))
+                    continue;
+                foreach (string strSerNum in PelvoNo.Utils.Utils.GetCoreFilePaths(dbUtils, strStuNum, false).Split(PelvoNo.Constants.Constants.DELIM))
                 {
-                    string strLog = string.Concat("HandlePausedUploads: series ", row[0].ToString(), ": ", ret.RetStr);
-                    WriteLog(LogLevel.Warning, strLog, strLog, "Cine", MomentumServiceEventType.Warning, false, null);
+                    ProcessDICOMSeriesRet ret = momentumTools.ProcessDICOMSeries(strSerNum, ImageProcessMode.ConvertCine, string.Empty, null);
+                    if (!ret.Success && !string.IsNullOrEmpty(ret.RetStr))
+                    {
+                        string strLog = string.Concat("HandlePausedUploads: series ", strSerNum, ": ", ret.RetStr);
+                        WriteLog(LogLevel.Warning, strLog, strLog, "Cine", MomentumServiceEventType.Warning, false, null);
+                    }
                 }
             }
         }

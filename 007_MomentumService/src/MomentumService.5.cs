@@ -26,6 +26,10 @@ namespace MomentumService
             // The startup path is captured first because every folder and file path below is built
             // by appending to it.
             momentumTools.m_StartupPath = SecondaryHost;
+            // The log is configured again from the startup folder, so that its file's path
+            // (PrimaryHost) is known to the database log buffer.
+            StopLog4Net();
+            InitLog4Net();
 
             LocalPath = EnsureBackupDirectory();
             RemotePath = EnsureImageDirectory();
@@ -192,6 +196,7 @@ namespace MomentumService
                 if (dbUtils.IsJobDatabaseLocked() == false)
                 {
                     //-- execute pre-upgrade
+                    dbUtils.AddMissingColumns();
                     DumpErrorLog(EmbeddedBlob.ReadInt32(iFlagIndex) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 4) != 0, EmbeddedBlob.ReadInt32(iFlagIndex + 8) != 0, LogHolder.Log);
                 }
             }

@@ -58,6 +58,7 @@ namespace MomentumService
                         // configuration load and file import never run against a schema that
                         // failed the version check.
                         DumpErrorLog((EmbeddedBlob.ReadInt32(412) != 0), (EmbeddedBlob.ReadInt32(416) != 0), (EmbeddedBlob.ReadInt32(420) != 0), LogHolder.Log);
+                        Stop();
                         return;
                     }
 
@@ -66,6 +67,7 @@ namespace MomentumService
                         strMsg = EmbeddedStrings.ReadInternedString(1628);
                         WriteLog((LogLevel)EmbeddedBlob.ReadInt32(428), strMsg, strMsg, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(432), (EmbeddedBlob.ReadInt32(436) != 0), ErrorHolder.LastError);
                         DumpErrorLog((EmbeddedBlob.ReadInt32(440) != 0), (EmbeddedBlob.ReadInt32(444) != 0), (EmbeddedBlob.ReadInt32(448) != 0), LogHolder.Log);
+                        Stop();
                         return;
                     }
 
@@ -91,6 +93,7 @@ namespace MomentumService
                         WriteLog((LogLevel)EmbeddedBlob.ReadInt32(464), strMsg, strMsg, EmbeddedStrings.ReadInternedString(1599), (MomentumServiceEventType)EmbeddedBlob.ReadInt32(468), (EmbeddedBlob.ReadInt32(472) != 0), ErrorHolder.LastError);
                         // No return is needed here because the import is only in the else branch.
                         DumpErrorLog((EmbeddedBlob.ReadInt32(476) != 0), (EmbeddedBlob.ReadInt32(480) != 0), (EmbeddedBlob.ReadInt32(484) != 0), LogHolder.Log);
+                        Stop();
                     }
                     else if (IsMailSent && IsArchiveQueued)
                     {

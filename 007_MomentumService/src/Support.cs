@@ -13,8 +13,9 @@ namespace MomentumService
     /// </summary>
     internal enum IPCServiceEventType
     {
-        Ping,
-        Pong
+        // Outside IPCCommandType's values, so that no command is taken for them.
+        Ping = -2,
+        Pong = -1
     }
 
     /// <summary>
@@ -28,11 +29,13 @@ namespace MomentumService
 
         /// <summary>
         /// The command that sets a setting's value in a settings table (the table is one of the
-        /// names above; the setting and value go as parameters).
+        /// names above; the setting and value go as parameters), adding its row when the table
+        /// has none yet.
         /// </summary>
         internal static MySqlCommand UpdateData(string strTable, string strSetting, long value)
         {
-            var cmd = new MySqlCommand("UPDATE `" + strTable + "` SET SettingValue = @value WHERE SettingName = @name");
+            var cmd = new MySqlCommand("UPDATE `" + strTable + "` SET SettingValue = @value WHERE SettingName = @name; " +
+                "INSERT INTO `" + strTable + "` (SettingName, SettingValue) SELECT @name, @value FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `" + strTable + "` WHERE SettingName = @name)");
             cmd.Parameters.AddWithValue("@value", value.ToString());
             cmd.Parameters.AddWithValue("@name", strSetting);
             return cmd;

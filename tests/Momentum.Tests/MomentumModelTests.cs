@@ -19,6 +19,8 @@ namespace Momentum.Tests
 		const string Name = "model_test";
 		static readonly string Provider = "server=127.0.0.1;port=3307;database=" + Name + ";uid=momentum;pwd=momentum";
 
+		readonly DBUtils db = new DBUtils(Path.GetTempPath(), Path.GetTempPath());
+
 		public MomentumModelTests()
 		{
 			using (var conn = new MySqlConnection("server=127.0.0.1;port=3307;uid=momentum;pwd=momentum"))
@@ -26,7 +28,6 @@ namespace Momentum.Tests
 				conn.Open();
 				new MySqlCommand("DROP DATABASE IF EXISTS " + Name, conn).ExecuteNonQuery();
 			}
-			var db = new DBUtils(Path.GetTempPath(), Path.GetTempPath());
 			db.SetConnectInfo("127.0.0.1", Name, "momentum", "momentum", "3307");
 			Assert.True(db.EnsureDatabaseExists(Name));
 			Assert.True(db.ConnectDBHelper());
@@ -62,6 +63,16 @@ namespace Momentum.Tests
 				var log = db.sftpuploadlogs.Single(l => l.Uploaded == false);
 				Assert.Equal(("/tmp/a.hl7", 7), (log.HL7File, log.StudyWatchID));
 			}
+		}
+
+		[Fact]
+		public void AServiceSettingRowIsWrittenOnceAndThenUpdated()
+		{
+			Assert.True(db.ExecuteSql(MomentumService.Defines.UpdateData(MomentumService.Defines.STR_MOMENTUM_CONFIG, MomentumService.Defines.STR_LAST_BACKUP, 100)));
+			Assert.True(db.ExecuteSql(MomentumService.Defines.UpdateData(MomentumService.Defines.STR_MOMENTUM_CONFIG, MomentumService.Defines.STR_LAST_BACKUP, 200)));
+			Assert.True(db.ExecuteSql(MomentumService.Defines.UpdateData(MomentumService.Defines.STR_MOMENTUM_CONFIG, MomentumService.Defines.STR_LAST_RESTORE, 300)));
+			db.GetSelectTableFromDB("SELECT SettingName, SettingValue FROM wlmanagerconfig ORDER BY SettingName", out var settings);
+			Assert.Equal(new[] { "LastBackup=200", "LastRestore=300" }, settings.Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "=" + r[1]));
 		}
 	}
 }

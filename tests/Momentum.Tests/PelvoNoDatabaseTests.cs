@@ -110,15 +110,15 @@ namespace Momentum.Tests
 			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE'), (2, 'P2', 'ROE, RICHARD')");
 			Sql("INSERT INTO studies (stuNum, patNum, stuInstId, stuDate, accessionNum) VALUES (1, 1, '1.2.3', '20240115', 'A1'), (2, 1, '1.2.4', '20240220', 'A2')");
 			Sql("INSERT INTO images (ImgNum, serNum, ImgPath) VALUES (2, 5, '/img/b.dcm'), (1, 5, '/img/a.dcm'), (3, 6, '/img/c.dcm')");
-			Assert.Equal("1", db.GetFacilityIDFromPID("P1"));
+			Assert.Equal("1", db.GetPatNumForPatId("P1"));
 			Assert.Equal("1", db.GetFacilityIDFromFullName("DOE", "JANE"));
 			Assert.Equal("2", db.GetFacilityIDFromFullName("ROE", "RICHARD"));
-			Assert.Equal("P2", db.GetPIDFromFacilityID("2"));
+			Assert.Equal("P2", db.GetPatIdForPatNum("2"));
 			Assert.Equal("1", db.GetStudyWatchIDFromMatchKey("20240115", "P1"));
 			Assert.Equal("2", db.GetStudyWatchIDFromPID2("1"));
 			Assert.Equal("A2", db.GetOrderNumber("2"));
 			Assert.Equal(new[] { "/img/a.dcm", "/img/b.dcm" }, db.GetSeriesFiles("5"));
-			Assert.Equal(("", "", "", ""), (db.GetFacilityIDFromPID("P9"), db.GetStudyWatchIDFromMatchKey("20240116", "P1"), db.GetOrderNumber("9"), db.GetPIDFromFacilityID("x' OR '1'='1")));
+			Assert.Equal(("", "", "", ""), (db.GetPatNumForPatId("P9"), db.GetStudyWatchIDFromMatchKey("20240116", "P1"), db.GetOrderNumber("9"), db.GetPatIdForPatNum("x' OR '1'='1")));
 			Assert.Empty(db.GetSeriesFiles("9"));
 			Assert.True(db.IsDatabaseInitialized());
 			Assert.False(db.IsJobDatabaseLocked());

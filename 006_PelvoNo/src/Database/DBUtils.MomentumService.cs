@@ -35,11 +35,6 @@ namespace PelvoNo.Database
             return dbHelper.IsConnected;
         }
 
-        public bool IsConnectedOk()
-        {
-            return TestDBConn();
-        }
-
         /// <summary>
         /// True when the configured database holds the imaging tables.
         /// </summary>
@@ -127,22 +122,12 @@ namespace PelvoNo.Database
             return files;
         }
 
-        public string GetFacilityIDFromPID(string strPatId, bool bViewingArchive = false)
-        {
-            return QueryField("SELECT patNum FROM " + PatientsTable(bViewingArchive) + " WHERE patId = @p0", strPatId);
-        }
-
         /// <summary>
         /// The patient whose name reads "last^first" (DICOM) or "last, first".
         /// </summary>
         public string GetFacilityIDFromFullName(string strLastName, string strFirstName, bool bViewingArchive = false)
         {
-            return QueryField("SELECT patNum FROM " + PatientsTable(bViewingArchive) + " WHERE patName = @p0 OR patName = @p1", strLastName + "^" + strFirstName, strLastName + ", " + strFirstName);
-        }
-
-        public string GetPIDFromFacilityID(string strPatNum, bool bViewingArchive = false)
-        {
-            return QueryField("SELECT patId FROM " + PatientsTable(bViewingArchive) + " WHERE patNum = @p0", strPatNum);
+            return QueryField("SELECT patNum FROM " + PatientTable(bViewingArchive) + " WHERE patName = @p0 OR patName = @p1", strLastName + "^" + strFirstName, strLastName + ", " + strFirstName);
         }
 
         /// <summary>
@@ -150,7 +135,7 @@ namespace PelvoNo.Database
         /// </summary>
         public string GetStudyWatchIDFromMatchKey(string strMatchKey, string strPatId, bool bViewingArchive = false)
         {
-            return QueryField("SELECT s.stuNum FROM " + StudiesTable(bViewingArchive) + " s JOIN " + PatientsTable(bViewingArchive) + " p ON p.patNum = s.patNum WHERE s.stuDate = @p0 AND p.patId = @p1 ORDER BY s.stuNum DESC", strMatchKey, strPatId);
+            return QueryField("SELECT s.stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " s JOIN " + PatientTable(bViewingArchive) + " p ON p.patNum = s.patNum WHERE s.stuDate = @p0 AND p.patId = @p1 ORDER BY s.stuNum DESC", strMatchKey, strPatId);
         }
 
         /// <summary>
@@ -158,17 +143,13 @@ namespace PelvoNo.Database
         /// </summary>
         public string GetStudyWatchIDFromPID2(string strPatNum, bool bViewingArchive = false)
         {
-            return QueryField("SELECT stuNum FROM " + StudiesTable(bViewingArchive) + " WHERE patNum = @p0 ORDER BY stuNum DESC", strPatNum);
+            return QueryField("SELECT stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE patNum = @p0 ORDER BY stuNum DESC", strPatNum);
         }
 
         public string GetOrderNumber(string strStuNum, bool bViewingArchive = false)
         {
-            return QueryField("SELECT accessionNum FROM " + StudiesTable(bViewingArchive) + " WHERE stuNum = @p0", strStuNum);
+            return QueryField("SELECT accessionNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE stuNum = @p0", strStuNum);
         }
-
-        private static string PatientsTable(bool bViewingArchive) => bViewingArchive ? "rev_patients" : "patients";
-
-        private static string StudiesTable(bool bViewingArchive) => bViewingArchive ? "rev_studies" : "studies";
 
         /// <summary>
         /// The first column of the query's first row as text; empty when there is none.

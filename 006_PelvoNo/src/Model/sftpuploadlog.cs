@@ -95,12 +95,9 @@ namespace PelvoNo.Model
         }
 
         /// <summary>
-        /// The study-watch record of the study (HL7 import), whether the upload went to IIS, and
-        /// the service and session of a recorded transfer.
+        /// The study-watch record of the study (HL7 import), and whether the upload went to IIS.
         /// </summary>
         public int StudyWatchID { get; set; }
         public bool IsIIS { get; set; }
-        public int SERVICE_ID { get; set; }
-        public int PWSESSION_ID { get; set; }
     }
 }

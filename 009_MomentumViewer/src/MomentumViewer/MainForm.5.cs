@@ -296,7 +296,7 @@ namespace MomentumViewer {
                         });
                         Text = exportFileName;
 
-                        if(database.IsConnectedOk())
+                        if(database.TestDBConn())
                         {
                             database.LogActivity(DBUtils.ActivityAction.Login, string.Empty);
                         }
