@@ -61,7 +61,18 @@ namespace MomentumIPC
             /// CMD_REQUEST_USER_LIST).
             /// </summary>
             REQUEST_AES = 16,
-            REQUEST_USERS = 48
+            REQUEST_USERS = 48,
+            /// <summary>
+            /// The viewer's server settings commands that the codes above do not name: a path
+            /// added to the archive, the database or archive deleted, the database state and the
+            /// backup settings saved, an entry selected.
+            /// </summary>
+            Add_Archive = 8,
+            Delete_Database = 64,
+            Delete_Archive,
+            Save_Database,
+            Backup_Settings,
+            Select_Entry
         }
 
         /// <summary>

@@ -205,8 +205,9 @@ namespace Momentum.Tests
 		public void APatientsStatusAndCategoryAreKeptAndAnUnknownPatientKeepsTheCallersValues()
 		{
 			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE')");
-			Assert.True(db.UpdatePatientStatus("P1", "Reviewed"));
-			Assert.True(db.UpdatePatientCategory("P1", "Follow-up"));
+			// Set by the patient's number, as the viewer passes it; read by its ID.
+			Assert.True(db.UpdatePatientStatus("1", "Reviewed"));
+			Assert.True(db.UpdatePatientCategory("1", "Follow-up"));
 			string status = null, category = null;
 			db.GetPatientStatusCategory("P1", ref status, ref category);
 			Assert.Equal(("Reviewed", "Follow-up"), (status, category));

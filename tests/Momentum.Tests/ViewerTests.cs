@@ -93,6 +93,17 @@ namespace Momentum.Tests
 			Assert.True(SplashScreenThreaded.SplashScreen.IsShowing());
 			SplashScreenThreaded.SplashScreen.CloseSplashScreen();
 			Assert.False(SplashScreenThreaded.SplashScreen.IsShowing());
+
+			// On its own thread, as the viewer shows it, it takes text and closes from another.
+			var splashThread = new System.Threading.Thread(SplashScreenThreaded.SplashScreen.ShowSplashScreenThreaded);
+			splashThread.Start();
+			for (int i = 0; i < 100 && !SplashScreenThreaded.SplashScreen.IsShowing(); i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.True(SplashScreenThreaded.SplashScreen.IsShowing());
+			SplashScreenThreaded.SplashScreen.UpdateStatusText("Loading");
+			Assert.True(System.Threading.Tasks.Task.Run(() => SplashScreenThreaded.SplashScreen.CloseSplashScreen()).Wait(10000));
+			Assert.True(splashThread.Join(10000));
+			Assert.Null(SplashScreenThreaded.SplashScreen.GetForm());
 		}
 	}
 }

@@ -35,21 +35,25 @@ namespace PelvoNo.Database
             }
         }
 
-        public bool UpdatePatientStatus(string strPatId, string strStatus, bool bViewingArchive = false)
+        /// <summary>
+        /// Sets the status, or the category, of a patient by its number (patNum), as the viewer
+        /// knows the selected patient.
+        /// </summary>
+        public bool UpdatePatientStatus(string strPatNum, string strStatus, bool bViewingArchive = false)
         {
-            return UpdatePatientField("PatStatus", strPatId, strStatus, bViewingArchive);
+            return UpdatePatientField("PatStatus", strPatNum, strStatus, bViewingArchive);
         }
 
-        public bool UpdatePatientCategory(string strPatId, string strCategory, bool bViewingArchive = false)
+        public bool UpdatePatientCategory(string strPatNum, string strCategory, bool bViewingArchive = false)
         {
-            return UpdatePatientField("PatCategory", strPatId, strCategory, bViewingArchive);
+            return UpdatePatientField("PatCategory", strPatNum, strCategory, bViewingArchive);
         }
 
-        private bool UpdatePatientField(string strColumn, string strPatId, string strValue, bool bViewingArchive)
+        private bool UpdatePatientField(string strColumn, string strPatNum, string strValue, bool bViewingArchive)
         {
-            MySqlCommand cmd = new MySqlCommand("UPDATE " + PatientTable(bViewingArchive) + " SET " + strColumn + " = @value WHERE patId = @patId");
+            MySqlCommand cmd = new MySqlCommand("UPDATE " + PatientTable(bViewingArchive) + " SET " + strColumn + " = @value WHERE patNum = @patNum");
             cmd.Parameters.AddWithValue("@value", strValue);
-            cmd.Parameters.AddWithValue("@patId", strPatId);
+            cmd.Parameters.AddWithValue("@patNum", strPatNum);
             return ExecuteSql(cmd);
         }
 

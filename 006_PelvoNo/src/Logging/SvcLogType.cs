@@ -15,15 +15,19 @@ public enum SvcLogType
     SvcMon = 4,
     Svc = 5,
     Teleplugins = 6,
-    Info,
-    Warning,
-    Error,
-    Debug,
-    Trace,
-    Fatal,
-    All,
-    ACTIVE_REFRESH_TARGET,
-    ACTIVE_REFRESH_OPTIONAL,
-    ACTIVE_REFRESH_WORKLIST_TARGET,
-    ACTIVE_REFRESH_WORKLIST_OPTIONAL
+    /// <summary>
+    /// The names under which the viewer flushes the log buffers and processes the events of the
+    /// four sources above (one list each: DICOM, background service, HL7, database).
+    /// </summary>
+    Info = DICOMServer,
+    Warning = BackgroundService,
+    Error = HL7Service,
+    Debug = DICOMServer,
+    Trace = BackgroundService,
+    Fatal = HL7Service,
+    All = DatabaseServer,
+    ACTIVE_REFRESH_TARGET = DICOMServer,
+    ACTIVE_REFRESH_OPTIONAL = BackgroundService,
+    ACTIVE_REFRESH_WORKLIST_TARGET = HL7Service,
+    ACTIVE_REFRESH_WORKLIST_OPTIONAL = DatabaseServer
 }

@@ -537,9 +537,8 @@ namespace MomentumViewer
                 thumbnailImages.Images.Add(EventTypeIconFlags.Info.ToString(), Image.FromStream(ICONstrm));
             }
 
-            // The splash screen closes only after every resource has loaded, so it covers the
-            // whole of startup.
-            SplashScreenThreaded.SplashScreen.CloseSplashScreen();
+            // The splash screen stays until every resource has loaded: the form's Load, which
+            // still shows its messages on it, closes it at its end.
         }
         #endregion
     }

@@ -77,6 +77,11 @@ namespace MomentumViewer
          }
          if (prefsForm.ShowDialog() == DialogResult.OK)
          {
+            // New database settings (saved by the dialog once they connected) take effect now.
+            if (prefsForm.DBPrefsChanged)
+            {
+               LoadConnectionSettings();
+            }
             ConfigureWindow();
             LoadCalibrationSettingsToViewerPane();
             // The open pane is closed and the page list rebuilt only when structured reports or

@@ -16,8 +16,8 @@ namespace MomentumViewer
             if (PelvoNo.Constants.Globals.LoggedInAccessLevel < Singletons.EmbeddedData.ReadInt(19892))
             {
                 int intAccessLevel = 0;
-                string strMessage = Singletons.InstanceHolder051.Invoke(
-                    Singletons.StringTable.ReadString(54761), Singletons.StringTable.ReadString(54792), string.Empty, out bool bReenableAutoLogoffOnBadPassword,
+                string strMessage = Utils.InputBox(
+                    Singletons.StringTable.ReadString(54792), Singletons.StringTable.ReadString(54761), string.Empty, out bool bReenableAutoLogoffOnBadPassword,
                     Singletons.EmbeddedData.ReadInt(19896) != 0);
                 // The out flag from the prompt skips the access check entirely, so the search then
                 // proceeds only if the starting value allows it.

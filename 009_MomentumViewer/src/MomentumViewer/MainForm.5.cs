@@ -144,7 +144,7 @@ namespace MomentumViewer {
             if((cryptoLicenseRet.TrialExpired) && (!cryptoLicenseRet.FreeEdition))
             {
                 // The access code is a licence code: it is saved and the licence is checked again.
-                string accessCode = Singletons.InstanceHolder051.Invoke("Confirm continued evaluation", "Please enter the access code.", String.Empty, out bool accessCodeCancelled, false);
+                string accessCode = Utils.InputBox("Please enter the access code.", "Confirm continued evaluation", String.Empty, out bool accessCodeCancelled, false);
                 if (accessCodeCancelled || !CryptoLicenseTools.SaveCryptoLicense(accessCode))
                 {
                     SplashScreenThreaded.SplashScreen.UpdateStatusTextWithStatus("Continued evaluation cancelled.", SplashScreenThreaded.TypeOfMessage.Error);

@@ -188,14 +188,15 @@ namespace MomentumViewer
             this.toolsMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.cineMenuItem2, this.annotationMenuItem, this.measureMenuItem, this.presetMenuItem, this.searchMenuItem, this.windowMenuItem, this.adminMenuItem });
             this.cineMenuItem2.DropDownItems.AddRange(new ToolStripItem[] { this.cineStartMenuItem, this.cineMenuSeparator, this.cineStopMenuItem, this.cineStopMenuSeparator, this.cineRateMenuItem, this.cineRateSeparator, this.cineFrameMenuItem, this.cineLoopMenuItem });
             this.searchMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.searchClearMenuItem, this.searchNextMenuItem, this.searchPrevMenuItem, this.searchOptionsMenuItem });
-            this.helpMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.helpMenuItem2, this.supportMenuItem, this.supportMenuSeparator, this.updateMenuItem, this.updateMenuSeparator, this.licenseMenuItem, this.aboutMenuItem });
-            this.imageContextMenu.Items.AddRange(new ToolStripItem[] { this.ExcludeMenuItem, this.IncludeMenuItem, this.contextCopyMenuItem, this.contextSaveMenuItem, this.contextPrintMenuItem, this.contextDeleteMenuItem, this.cineMenuItem, this.contextMenuSeparator, this.contextSendMenuItem, this.contextPropertiesMenuItem, this.contextFooterSeparator, this.contextFooterMenuItem });
+            this.helpMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.helpMenuItem2, this.supportMenuItem, this.supportMenuSeparator, this.updateMenuItem, this.updateMenuSeparator, this.licenseMenuItem, this.contextPropertiesMenuItem });
+            this.imageContextMenu.Items.AddRange(new ToolStripItem[] { this.ExcludeMenuItem, this.IncludeMenuItem, this.contextCopyMenuItem, this.contextSaveMenuItem, this.contextPrintMenuItem, this.contextDeleteMenuItem, this.cineMenuItem, this.contextMenuSeparator, this.contextSendMenuItem, this.aboutMenuItem, this.contextFooterSeparator, this.contextFooterMenuItem });
             this.studyContextMenu.Items.AddRange(new ToolStripItem[] { this.studyOpenMenuItem, this.studyExportMenuItem, this.studyEmailMenuItem, this.studyPrintMenuItem, this.studyDeleteMenuItem, this.studyMenuSeparatorA, this.studyRefreshMenuItem, this.studySortMenuItem, this.studyFilterMenuItem });
             this.ExcludeMenuItem.CheckOnClick = true;
             this.IncludeMenuItem.CheckOnClick = true;
             this.contextSendMenuItem.CheckOnClick = true;
-            this.pageFirstMenuItem.CheckOnClick = true;
-            this.toggleMenuItem.CheckOnClick = true;
+            // The two twins of the windows-mode layout (View menu and the images' menu).
+            this.rightPaneMenuItem.CheckOnClick = true;
+            this.aboutMenuItem.CheckOnClick = true;
 
             // the window: menu, split containers, panels
             this.splitContainer.Dock = DockStyle.Fill;
@@ -288,7 +289,7 @@ namespace MomentumViewer
             this.thumbnailMenuItem.Click += new EventHandler(this.LoadThumbnailImages);
             this.pageFirstMenuItem.Click += new EventHandler(this.RefreshViewMenu);
             this.toggleMenuItem.Click += new EventHandler(this.OnToggleMenuClick);
-            this.rightPaneMenuItem.Click += new EventHandler(this.OnLayoutMenuItemClick);
+            this.rightPaneMenuItem.CheckedChanged += new EventHandler(this.OnLayoutMenuItemClick);
             this.viewFitMenuItem.Click += new EventHandler(this.OnPlaceholderClick);
             this.cineStartMenuItem.Click += new EventHandler(this.OnTimestampCheckRequested);
             this.cineLoopMenuItem.Click += new EventHandler(this.OnIdleWatchToggled);
@@ -306,8 +307,8 @@ namespace MomentumViewer
             this.updateMenuItem.Click += new EventHandler(this.OnCheckForUpdates);
             this.licenseMenuItem.Click += new EventHandler(this.OnCertificatePromptSetup);
             this.licenseMenuItem.DropDownOpening += new EventHandler(this.CheckLicenseStatus);
-            this.aboutMenuItem.Click += new EventHandler(this.ShowLicenseDialog);
-            this.contextPropertiesMenuItem.Click += new EventHandler(this.OnAboutClick);
+            this.aboutMenuItem.CheckedChanged += new EventHandler(this.OnLayoutMenuItemClick);
+            this.contextPropertiesMenuItem.Click += new EventHandler(this.ShowLicenseDialog);
             this.contextSendMenuItem.CheckedChanged += new EventHandler(this.OnViewerSettingsChanged);
             this.contextPrintMenuItem.Click += new EventHandler(this.SubmitRequest);
             this.contextDeleteMenuItem.Click += new EventHandler(this.HandleSyncClick);
@@ -326,6 +327,13 @@ namespace MomentumViewer
             this.animationTimer.Tick += new EventHandler(this.AnimateThirdPanel);
             this.statusTimer.Tick += new EventHandler(this.AnimateMainPanel);
             this.heartbeatTimer.Tick += new EventHandler(this.OnHeartbeatTick);
+            // The service check every 30 seconds, the services' heartbeat (the DICOM service's
+            // HeartbeatIntervalMs); the refresh, the status animation and the path filter's delay
+            // at the one-second step of the idle check (OnIdleTimerTick).
+            this.heartbeatTimer.Interval = 30000;
+            this.refreshTimer.Interval = 1000;
+            this.statusTimer.Interval = 1000;
+            this.autoPlayTimer.Interval = 1000;
             this.idleTimer.Tick += new EventHandler(this.OnIdleTimerTick);
             this.refreshTimer.Tick += new EventHandler(this.OnRefreshTick);
             this.autoPlayTimer.Tick += new EventHandler(this.OnPathTextChanged);

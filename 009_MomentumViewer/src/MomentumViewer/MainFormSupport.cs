@@ -288,7 +288,7 @@ namespace MomentumViewer
         {
             try
             {
-                return Count() == 0;
+                return Count() <= 0;
             }
             catch (MySqlException)
             {
@@ -296,12 +296,18 @@ namespace MomentumViewer
             }
         }
 
+        /// <summary>
+        /// The orders of the worklist (002's database), through 006's connection of the viewer's
+        /// database settings; -1 when the server can't be reached.
+        /// </summary>
         internal static long Count()
         {
-            string connection = string.Format("server={0};port={1};uid={2};pwd={3}", Settings.Default.ServerIP, Settings.Default.ServerPort, Settings.Default.ServerUsername, Settings.Default.ServerPassword);
-            using (MySqlConnection conn = new MySqlConnection(connection))
+            var database = new PelvoNo.Database.DBUtils();
+            database.SetConnectInfo(Settings.Default.ServerIP, Settings.Default.DatabaseName, Settings.Default.ServerUsername, Settings.Default.ServerPassword, Settings.Default.ServerPort);
+            using (MySqlConnection conn = database.GetMySqlConnection())
             {
-                conn.Open();
+                if (conn == null)
+                    return -1;
                 return Convert.ToInt64(new MySqlCommand("SELECT COUNT(*) FROM worklist.worklist", conn).ExecuteScalar());
             }
         }
@@ -313,8 +319,7 @@ namespace MomentumViewer
         {
             try
             {
-                WorklistCounter.Count();
-                return true;
+                return WorklistCounter.Count() >= 0;
             }
             catch (MySqlException)
             {

@@ -141,6 +141,14 @@ namespace MomentumViewer
             this.Controls.Add(buttons);
             this.ClientSize = new System.Drawing.Size(640, 480);
             this.KeyPreview = true;
+            // The dialog's OK (browseButton) and Cancel (resetButton), which the viewer's
+            // preferences menu tests.
+            this.browseButton.Text = "OK";
+            this.browseButton.DialogResult = DialogResult.OK;
+            this.resetButton.Text = "Cancel";
+            this.resetButton.DialogResult = DialogResult.Cancel;
+            this.AcceptButton = this.browseButton;
+            this.CancelButton = this.resetButton;
 
             this.emailTimeoutUpDown.ValueChanged += new EventHandler(this.ClampInterval);
             this.autoUpdateCheckBox.CheckedChanged += new EventHandler(this.ClampInterval);
@@ -151,7 +159,8 @@ namespace MomentumViewer
             this.primaryTextBox.TextChanged += new EventHandler(this.OnSecondaryTextChanged);
             this.clearCacheButton.Click += new EventHandler(this.OnFolderSelected);
             this.groupEnableCheckBox.CheckedChanged += new EventHandler(this.UpdateOptionsEnabled);
-            this.resetButton.Click += new EventHandler(this.OnApplyClicked);
+            this.Load += new EventHandler(this.OnApplyClicked);
+            this.browseButton.Click += new EventHandler(this.OnOKClicked);
             this.masterCheckBox.CheckedChanged += new EventHandler(this.UpdateControlStates);
             this.offsetYTextBox.TextChanged += new EventHandler(this.OnServerChanged);
             this.databaseTextBox.TextChanged += new EventHandler(this.OnDatabaseChanged);
@@ -174,6 +183,28 @@ namespace MomentumViewer
             formattedValue = Properties.Settings.Default.ServerPort;
             delayNumeric.Value = int.TryParse(formattedValue, out int port) ? port : 3306;
             isLoaded = false;
+        }
+
+        /// <summary>
+        /// Changed database settings are kept only when they connect; otherwise the dialog stays
+        /// open.
+        /// </summary>
+        private void OnOKClicked(object sender, EventArgs e)
+        {
+            if (!DBPrefsChanged)
+                return;
+            if (!TestConnection())
+            {
+                MessageBox.Show(this, "The database does not answer with these settings.", Text);
+                DialogResult = DialogResult.None;
+                return;
+            }
+            Properties.Settings.Default.ServerIP = cachePath;
+            Properties.Settings.Default.DatabaseName = databaseName;
+            Properties.Settings.Default.ServerUsername = languageCode;
+            Properties.Settings.Default.ServerPassword = exportFormat;
+            Properties.Settings.Default.ServerPort = formattedValue;
+            Properties.Settings.Default.Save();
         }
     }
 }

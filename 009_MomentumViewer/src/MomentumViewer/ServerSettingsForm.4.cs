@@ -1,6 +1,7 @@
 using PelvoNo;
 using Singletons;
 using System;
+using MomentumIPC;
 using System.IO;
 using System.Windows.Forms;
 
@@ -18,7 +19,7 @@ namespace MomentumViewer
             // This write is made under a lock on the writer.
             lock (writer)
             {
-                writer.Write((byte)Constants.CommandType.Save_Settings);
+                writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_SET_INSTANCE_CONFIGURATION);
             }
         }
 
@@ -71,7 +72,7 @@ namespace MomentumViewer
         {
             try
             {
-                writer.Write((byte)Constants.CommandType.Save_Database);
+                writer.Write((byte)IPCUtil.CommandCode.Save_Database);
                 dbCreated = true;
                 bModifiedDatabase = true;
             }
@@ -110,7 +111,7 @@ namespace MomentumViewer
         {
             try
             {
-                writer.Write((byte)Constants.CommandType.Delete_Database);
+                writer.Write((byte)IPCUtil.CommandCode.Delete_Database);
                 dbCreated = true;
                 bModifiedDatabase = true;
                 idleTimer.Start();
@@ -146,7 +147,7 @@ namespace MomentumViewer
         private void DeleteArchive()
         {
             // This write has no surrounding handler, unlike DeleteDatabase.
-            writer.Write((byte)Constants.CommandType.Delete_Archive);
+            writer.Write((byte)IPCUtil.CommandCode.Delete_Archive);
             dbCreated = true;
             bModifiedArchive = true;
             idleTimer.Start();
@@ -197,9 +198,9 @@ namespace MomentumViewer
             // The command byte must come before the path string so the receiver knows which list
             // it belongs to.
             if (bArchive)
-                writer.Write((byte)Constants.CommandType.Add_Archive);
+                writer.Write((byte)IPCUtil.CommandCode.Add_Archive);
             else
-                writer.Write((byte)Constants.CommandType.Add_Database);
+                writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_CREATE_DATABASE);
             writer.Write(strFilename);
             tabControl.SelectedIndex = 0;
             if (bArchive)
@@ -273,7 +274,7 @@ namespace MomentumViewer
         /// </summary>
         private void WriteSettingsPayload()
         {
-            writer.Write((byte)Constants.CommandType.Backup_Settings);
+            writer.Write((byte)IPCUtil.CommandCode.Backup_Settings);
             writer.Write(backupNameTextBox.Text);
             writer.Write(backupSizeTextBox.Text);
             // The combo index is cast to a byte, so an index of -1 (nothing selected) is sent as
@@ -322,7 +323,7 @@ namespace MomentumViewer
 
         private void WriteSettingsEntry(string strEntry)
         {
-            writer.Write((byte)Constants.CommandType.Select_Entry);
+            writer.Write((byte)IPCUtil.CommandCode.Select_Entry);
             writer.Write(strEntry);
         }
     }

@@ -96,7 +96,7 @@ namespace MomentumViewer
             // restart with raised rights instead of starting the service here.
             if (!isPasswordValid)
             {
-                if (MomentumTools.IsElevationRequired())
+                if (!WindowsAccountUtils.IsAdministrator())
                 {
                     if (MessageBox.Show(null, StringTable.ReadString(17266), StringTable.ReadString(17448), (MessageBoxButtons)EmbeddedData.ReadInt(10976), (MessageBoxIcon)EmbeddedData.ReadInt(10980), (MessageBoxDefaultButton)EmbeddedData.ReadInt(10984)) != (DialogResult)EmbeddedData.ReadInt(10988))
                         return;
@@ -107,7 +107,8 @@ namespace MomentumViewer
                     AppServices.Release();
                     // If the elevated restart fails, this instance keeps running and the service
                     // is not started.
-                    if (!MomentumTools.RestartElevated(Application.ExecutablePath))
+                    // TryRestartElevated is true when the elevated start failed.
+                    if (Utils.TryRestartElevated())
                         return;
 
                     Application.Exit();
@@ -142,13 +143,13 @@ namespace MomentumViewer
 
             // When elevation is needed and the user declines or the restart fails, nothing further
             // happens and the service is left as it was.
-            if (!isPasswordValid && MomentumTools.IsElevationRequired())
+            if (!isPasswordValid && !WindowsAccountUtils.IsAdministrator())
             {
                 if (MessageBox.Show(null, StringTable.ReadString(17266), StringTable.ReadString(17448), (MessageBoxButtons)EmbeddedData.ReadInt(11016), (MessageBoxIcon)EmbeddedData.ReadInt(11020), (MessageBoxDefaultButton)EmbeddedData.ReadInt(11024)) == (DialogResult)EmbeddedData.ReadInt(11028))
                 {
                     AppServices.Instance.Enabled = EmbeddedData.ReadInt(11032) != 0;
                     AppServices.Release();
-                    if (MomentumTools.RestartElevated(Application.ExecutablePath))
+                    if (!Utils.TryRestartElevated())
                     {
                         Application.Exit();
                         return;

@@ -176,6 +176,12 @@ namespace MomentumViewer
             this.refreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimerElapsed);
             this.idleTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnRefreshTick);
             this.heartbeatTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnRetryTick);
+            // The settings are saved to the server on the services' heartbeat (30 seconds, the
+            // DICOM service's HeartbeatIntervalMs), the idle and refresh steps take one second
+            // (the viewer's idle check).
+            this.heartbeatTimer.Interval = 30000;
+            this.idleTimer.Interval = 1000;
+            this.refreshTimer.Interval = 1000;
             this.KeyDown += new KeyEventHandler(this.HandleKeyDown);
             this.Load += new EventHandler(this.HandleFormLoad);
             this.Load += new EventHandler(this.HandleFormLoad2);

@@ -28,22 +28,6 @@ namespace MomentumViewer
             REQUEST_CLINIC_ID_CLINIC_DOES_NOT_EXIST_3 = ") no longer exists in the cloud.";
 
         /// <summary>
-        /// The settings commands of the server settings dialog to the DICOM service's
-        /// administration port (values of its protocol where it names them).
-        /// </summary>
-        public enum CommandType : byte
-        {
-            Save_Settings = 2,
-            Add_Database = 6,
-            Add_Archive = 8,
-            Delete_Database = 64,
-            Delete_Archive,
-            Save_Database,
-            Backup_Settings,
-            Select_Entry
-        }
-
-        /// <summary>
         /// The patient columns of the study list's search (006's patients table and its archive).
         /// </summary>
         public static class ColumnNames
@@ -272,7 +256,7 @@ namespace MomentumViewer
     {
         public static bool validateUserPassword(string password)
         {
-            return !string.IsNullOrEmpty(password) && password.Length >= 8 && password.Any(char.IsLetter) && password.Any(char.IsDigit);
+            return Utils.IsPasswordStrong(password);
         }
     }
 

@@ -261,9 +261,9 @@ namespace Singletons
     internal static class SingletonHolder146 { internal static string Invoke(string hive, string key, string valueName) { MomentumTools.GetRegStringValue(hive, key, valueName, out string value); return value; } }
     internal static class SingletonHolder0382 { internal static int Invoke(string hive, string key, string subKey, string valueName, string value) { MomentumTools.SetRegStringValue(hive, key + "\\" + subKey, valueName, value); return 0; } }
     internal static class IntegerConverter { internal static int Apply(string value) => Convert.ToInt32(value); internal static int Invoke(string value) => Convert.ToInt32(value); }
-    internal static class PermissionChecker { internal static bool Invoke(bool restartElevated, bool waitForExit, string[] args) => !MomentumTools.IsElevationRequired() || restartElevated && MomentumTools.RestartElevated(Application.ExecutablePath); }
+    internal static class PermissionChecker { internal static bool Invoke(bool restartElevated, bool waitForExit, string[] args) => WindowsAccountUtils.IsAdministrator() || restartElevated && !Utils.TryRestartElevated(args); }
     internal static class NameListHolder104 { internal static string[] Names; }
-    internal static class Holder037 { internal static System.ComponentModel.BindingList<string> Names; }
+    internal static class Holder037 { internal static System.ComponentModel.BindingList<string> Names = new System.ComponentModel.BindingList<string>(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<string>(MomentumViewer.Properties.Settings.Default.FileList))); }
     internal static class ReportHolder066 { internal static PelvoNo.Utils.DICOMSR Report; }
     internal static class Holder0822 { internal static void Invoke(string text) => SplashScreenThreaded.SplashScreen.UpdateStatusText(text); }
     internal static class SingletonHolder035 { internal static void Invoke(string text, SplashScreenThreaded.TypeOfMessage type) => SplashScreenThreaded.SplashScreen.ShowModalSplashMessage(text, type); }
@@ -403,7 +403,6 @@ namespace Singletons
     internal static class AdminUserChecker { internal static bool Call(DBUtils database, string name, ref bool adminNotFound, bool create) { adminNotFound = !database.CreateRootUserIfNeeded(); return !adminNotFound; } }
     internal static class SentinelHolder019 { internal static bool Call(DBUtils database) => database.AddMissingColumns(); }
     internal static class SharedInstanceHolder33 { internal static bool Call(DBUtils database, string login, string password, ref int accessLevel) => database.CheckLogin(login, password, out accessLevel); }
-    internal static class InstanceHolder051 { internal static string Invoke(string title, string prompt, string value, out bool cancelled, bool password) { using (InputBoxForm form = new InputBoxForm()) { form.Data(prompt, title, value, password); cancelled = form.ShowDialog() != DialogResult.OK; return form.Value; } } }
     internal static class ValidationHolder { internal static string Invoke(string path) => File.ReadAllText(path); }
     internal static class SingletonHolder1272 { internal static bool Invoke() => NetworkInterface.GetIsNetworkAvailable(); }
     internal static class Holder095 { internal static void Invoke(int milliseconds) => Thread.Sleep(milliseconds); }

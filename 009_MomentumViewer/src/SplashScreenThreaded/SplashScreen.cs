@@ -102,7 +102,9 @@ namespace SplashScreenThreaded
                 ssf.YesSelectedChanged += ProcessYesSelected;
                 ssf.NoSelectedChanged += ProcessNoSelected;
 
-                ssf.Show();
+                // The form runs its message loop on this thread, which the calls from other
+                // threads (Invoke) and its closing need.
+                Application.Run(ssf);
             }
         }
 
@@ -134,7 +136,7 @@ namespace SplashScreenThreaded
         {
             if (ssf != null)
             {
-                ssf.Close();
+                ssf.CloseSplashScreen();
 
                 if (ssf.bThreaded)
                 {
