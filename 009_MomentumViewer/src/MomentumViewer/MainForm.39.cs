@@ -142,11 +142,12 @@ namespace MomentumViewer
 		{
 		}
 
-		private void OnCheckForUpdates(object sender, EventArgs e)
+		private async void OnCheckForUpdates(object sender, EventArgs e)
 		{
 			if (NetworkInterface.GetIsNetworkAvailable())
 			{
 				this.TryWriteLogEntry("Checking for updates.");
+				await this.CheckForUpdate(true);
 				bool written = this.TryWriteLogEntry("Update check finished.");
 			}
 		}

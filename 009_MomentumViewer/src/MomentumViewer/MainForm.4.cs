@@ -725,6 +725,8 @@ namespace MomentumViewer
 			try
 			{
 				SingletonHolder130.Invoke();
+				// The licence now exists: the heartbeat's handler reaches it.
+				Utils.AttachFloatingHeartBeat();
 			}
 			catch (Exception ex)
 			{

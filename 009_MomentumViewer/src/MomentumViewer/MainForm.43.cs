@@ -8,7 +8,7 @@ namespace MomentumViewer
         private async Task ProcessSeries()
         {
             // SelectedIndex is -1 when no export type is selected.
-            SetProgressValue(ExportTypeBox.SelectedIndex);
+            await ProcessSelectedSeriesAsync(ExportTypeBox.SelectedIndex);
         }
     }
 }

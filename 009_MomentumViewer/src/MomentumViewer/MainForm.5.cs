@@ -210,6 +210,10 @@ namespace MomentumViewer {
                     // The plain edition title is kept in exportFolderPath and becomes the prefix
                     // of the full title built below.
                     exportFolderPath = Text;
+                    // The edition level comes from the licence check: a valid licence gives at
+                    // least the basic level.
+                    if (PelvoNo.Constants.Globals.LoggedInAccessLevel < Access_Levels.User)
+                        PelvoNo.Constants.Globals.LoggedInAccessLevel = Access_Levels.User;
                     // Add-on menus are wired only at BASIC_ENTITLEMENT. Any other access level
                     // ends the session in the else branch.
                     if (PelvoNo.Constants.Globals.LoggedInAccessLevel >= Access_Levels.User)

@@ -269,12 +269,22 @@ namespace MomentumViewer
             this.logLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLogLinkClicked);
             this.websiteLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.HandleSubscriptionLinkClicked);
             this.mainButton.Click += new EventHandler(this.CheckUsageLimit);
-            this.actionButton.Click += new EventHandler(this.ExportButtonClick);
+            this.actionButton.Click += new EventHandler(this.HandleFormLoad);
             this.actionButton3.Click += new EventHandler(this.OnStartClick);
             this.actionButton4.Click += new EventHandler(this.OnCloudAccessClick);
             this.boldButton.Click += new EventHandler(this.ToggleBoldFont);
-            this.nextButton.Click += new EventHandler(this.OnNoOpClick);
-            this.lastButton.Click += new EventHandler(this.HandleEmptyAction);
+            this.nextButton.Click += new EventHandler(this.ExportButtonClick);
+            this.lastButton.Click += new EventHandler(this.RedactButtonClick);
+            // The four radios choose the service event list that shows (HandleServiceStateChanged
+            // on the change, HandleBusyStateChanged on the click that follows it).
+            foreach (RadioButton radio in new[] { this.radioAllViews, this.gridLayoutRadio, this.momentumRadio, this.compareLayoutRadio })
+            {
+                radio.CheckedChanged += new EventHandler(this.HandleServiceStateChanged);
+                radio.Click += new EventHandler(this.HandleBusyStateChanged);
+            }
+            // A chosen series goes to its thumbnails, image and cine; the cine item exports it.
+            this.ExportTypeBox.SelectedIndexChanged += (sender, e) => this.LoadForm();
+            this.cineMenuItem.Click += (sender, e) => this.CineExportStage();
             this.resetButton.Click += new EventHandler(this.OnCheckAndConfirmClick);
 
             // the menus' events

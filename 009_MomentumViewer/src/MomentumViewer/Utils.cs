@@ -65,13 +65,21 @@ namespace MomentumViewer
 			CheckSettings_InvalidArguments
 		}
 
+		static LogicNP.CryptoLicensing.FloatingHeartBeatHandler floatingHeartBeat;
+
 		/// <summary>
-		/// The floating licence's heartbeat (006's CryptoLicenseTools hands it on).
+		/// The floating licence's heartbeat: its handlers are kept, and 006's CryptoLicenseTools
+		/// hands them to the licence once InitTools has made it (AttachFloatingHeartBeat).
 		/// </summary>
 		public static event LogicNP.CryptoLicensing.FloatingHeartBeatHandler FloatingHeartBeat
 		{
-			add { CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(value); }
-			remove { }
+			add { floatingHeartBeat += value; CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(floatingHeartBeat); }
+			remove { floatingHeartBeat -= value; }
+		}
+
+		public static void AttachFloatingHeartBeat()
+		{
+			CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(floatingHeartBeat);
 		}
 
 		public static void SaveSettings()
