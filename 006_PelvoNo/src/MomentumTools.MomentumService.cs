@@ -62,7 +62,7 @@ namespace PelvoNo
         public bool BuildPatInfoFromTests(ref PatientStudyData PS, string strAccessionNum, out bool bMergedPatInfoFound, bool bViewingArchive = false)
         {
             bMergedPatInfoFound = false;
-            string strStuNum = m_DBUtils.QueryField("SELECT stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE accessionNum = @p0", strAccessionNum);
+            string strStuNum = m_DBUtils.QueryField("SELECT stuNum FROM " + Database.DBUtils.StudyTable(bViewingArchive) + " WHERE accessionNum = @p0", strAccessionNum);
             return !string.IsNullOrEmpty(strStuNum) && FillPatientStudyData(ref PS, strStuNum, out _, bViewingArchive);
         }
 

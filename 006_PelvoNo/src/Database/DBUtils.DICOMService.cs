@@ -17,7 +17,7 @@ namespace PelvoNo.Database
                 return false;
             string strStuDate = DateTime.TryParse(strApptDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dtAppt) ? dtAppt.ToString("yyyyMMdd") : string.Empty;
             string strPatients = PatientTable(bViewingArchive);
-            string strStudies = bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName;
+            string strStudies = StudyTable(bViewingArchive);
             using (MySqlConnection conn = GetMySqlConnection())
             {
                 if (conn == null)
@@ -42,7 +42,7 @@ namespace PelvoNo.Database
         /// </summary>
         public DateTime deleteFilesOlderThanDate(bool bViewingArchive = false)
         {
-            string strStudies = bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName;
+            string strStudies = StudyTable(bViewingArchive);
             using (MySqlConnection conn = GetMySqlConnection())
             {
                 if (conn == null)

@@ -135,7 +135,7 @@ namespace PelvoNo.Database
         /// </summary>
         public string GetStudyWatchIDFromMatchKey(string strMatchKey, string strPatId, bool bViewingArchive = false)
         {
-            return QueryField("SELECT s.stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " s JOIN " + PatientTable(bViewingArchive) + " p ON p.patNum = s.patNum WHERE s.stuDate = @p0 AND p.patId = @p1 ORDER BY s.stuNum DESC", strMatchKey, strPatId);
+            return QueryField("SELECT s.stuNum FROM " + StudyTable(bViewingArchive) + " s JOIN " + PatientTable(bViewingArchive) + " p ON p.patNum = s.patNum WHERE s.stuDate = @p0 AND p.patId = @p1 ORDER BY s.stuNum DESC", strMatchKey, strPatId);
         }
 
         /// <summary>
@@ -143,12 +143,12 @@ namespace PelvoNo.Database
         /// </summary>
         public string GetStudyWatchIDFromPID2(string strPatNum, bool bViewingArchive = false)
         {
-            return QueryField("SELECT stuNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE patNum = @p0 ORDER BY stuNum DESC", strPatNum);
+            return QueryField("SELECT stuNum FROM " + StudyTable(bViewingArchive) + " WHERE patNum = @p0 ORDER BY stuNum DESC", strPatNum);
         }
 
         public string GetOrderNumber(string strStuNum, bool bViewingArchive = false)
         {
-            return QueryField("SELECT accessionNum FROM " + (bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName) + " WHERE stuNum = @p0", strStuNum);
+            return QueryField("SELECT accessionNum FROM " + StudyTable(bViewingArchive) + " WHERE stuNum = @p0", strStuNum);
         }
 
         /// <summary>

@@ -62,6 +62,11 @@ namespace PelvoNo.Database
             return bViewingArchive ? Tables.ArchiveDBTableInfos.strTableName : Tables.PatientDBTableInfos.strTableName;
         }
 
+        internal static string StudyTable(bool bViewingArchive)
+        {
+            return bViewingArchive ? Tables.ArchiveStudyDBTableInfos.strTableName : Tables.StudyDBTableInfos.strTableName;
+        }
+
         /// <summary>
         /// The database server's clock, local (NOW()) or UTC; DateTime.MinValue when it cannot be
         /// read.

@@ -312,7 +312,7 @@ namespace MomentumViewer
                 // This service's health comes from WorklistHelper.IsWorklistAvailable rather than
                 // a running check, so queryFailed from earlier checks does not affect it.
                 wasRunning = fallbackHintShown;
-                fallbackHintShown = WorklistHelper.IsWorklistAvailable();
+                fallbackHintShown = WorklistHelper.IsWorklistAvailable(database);
                 if (fallbackHintShown)
                 {
                     if (forceRefresh || !wasRunning)

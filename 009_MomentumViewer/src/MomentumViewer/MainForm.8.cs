@@ -234,7 +234,7 @@ namespace MomentumViewer
                 // worklist count is not zero.
                 if (!isReplay && FirstUseGreen && SecondUseGreen && ThirdUseGreen && archiveReady)
                 {
-                    var isCountZero = WorklistCounter.IsCountZero();
+                    var isCountZero = WorklistCounter.IsCountZero(database);
                     if(!isCountZero)
                     { 
                         ShowMainPanels();
@@ -269,7 +269,7 @@ namespace MomentumViewer
             if (FirstUseGreen && SecondUseGreen
                 && ThirdUseGreen && archiveReady)
             {
-                if (!WorklistCounter.IsCountZero())
+                if (!WorklistCounter.IsCountZero(database))
                 {
                     ShowMainPanels();
                 }

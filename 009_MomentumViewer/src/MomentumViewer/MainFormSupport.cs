@@ -284,11 +284,11 @@ namespace MomentumViewer
     /// </summary>
     public static class WorklistCounter
     {
-        public static bool IsCountZero()
+        public static bool IsCountZero(PelvoNo.Database.DBUtils database)
         {
             try
             {
-                return Count() <= 0;
+                return Count(database) <= 0;
             }
             catch (MySqlException)
             {
@@ -297,13 +297,11 @@ namespace MomentumViewer
         }
 
         /// <summary>
-        /// The orders of the worklist (002's database), through 006's connection of the viewer's
-        /// database settings; -1 when the server can't be reached.
+        /// The orders of the worklist (002's database), through the viewer's database connection;
+        /// -1 when the server can't be reached.
         /// </summary>
-        internal static long Count()
+        internal static long Count(PelvoNo.Database.DBUtils database)
         {
-            var database = new PelvoNo.Database.DBUtils();
-            database.SetConnectInfo(Settings.Default.ServerIP, Settings.Default.DatabaseName, Settings.Default.ServerUsername, Settings.Default.ServerPassword, Settings.Default.ServerPort);
             using (MySqlConnection conn = database.GetMySqlConnection())
             {
                 if (conn == null)
@@ -315,11 +313,11 @@ namespace MomentumViewer
 
     public static class WorklistHelper
     {
-        public static bool IsWorklistAvailable()
+        public static bool IsWorklistAvailable(PelvoNo.Database.DBUtils database)
         {
             try
             {
-                return WorklistCounter.Count() >= 0;
+                return WorklistCounter.Count(database) >= 0;
             }
             catch (MySqlException)
             {
