@@ -190,7 +190,7 @@ namespace MomentumDICOMService
                                     if (db.IsConnected)
                                     {
                                         string logname = MomentumMain.ReadStringFromStream(reader);
-                                        db.deleteLog(logname);
+                                        db.UserDelete(logname);
                                     }
                                     break;
                                 }
@@ -317,7 +317,7 @@ namespace MomentumDICOMService
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_CREATE_LOG:
                                 {
                                     string logname = MomentumMain.ReadStringFromStream(reader);
-                                    service.changeCurrentLog(logname, DateTime.MinValue, true, false);
+                                    service.AddImagesFromDirBW(logname, DateTime.MinValue, true, false);
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_CREATE_DATABASE:
@@ -354,7 +354,7 @@ namespace MomentumDICOMService
                                         {
                                             service._DICOMListener.Disconnect();
                                         }
-                                        db.repairDatabase(service.dbName);
+                                        db.RecreateArchiveDB(service.dbName);
                                         service.RestartService();
                                     }
                                     break;
@@ -362,7 +362,7 @@ namespace MomentumDICOMService
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_SET_CURRENT_LOG:
                                 {
                                     string logname = MomentumMain.ReadStringFromStream(reader);
-                                    service.changeCurrentLog(logname, DateTime.MinValue, false, false);
+                                    service.AddImagesFromDirBW(logname, DateTime.MinValue, false, false);
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LIST_OF_ASSOCIATIONS:

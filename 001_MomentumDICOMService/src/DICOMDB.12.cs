@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using DICOMSharp.Data;
@@ -98,37 +97,6 @@ namespace MomentumDICOMService
                 using (DbDataReader reader = dbHelper.CreateCommand(DB_PARAMS.GTE_ENTITIES + " WHERE `address` = @p0", ipAddress).ExecuteReader())
                 {
                     return reader.Read() ? new Tuple<ApplicationEntity, string>(new ApplicationEntity(PelvoNo.Database.DBUtils.GetDbString(reader[DB_PARAMS.C_ENTITY], true), PelvoNo.Database.DBUtils.GetDbString(reader[DB_PARAMS.C_HOST], true), (ushort)PelvoNo.Database.DBUtils.GetDbInt(reader[DB_PARAMS.C_PORT], 0)), PelvoNo.Database.DBUtils.GetDbString(reader[DB_PARAMS.C_NOTE], true)) : null;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Deletes the access log of a user.
-        /// </summary>
-        public void deleteLog(string login)
-        {
-            lock (dbHelper)
-            {
-                dbHelper.CreateCommand("DELETE FROM `dicom_log` WHERE `login` = @p0", login).ExecuteNonQuery();
-            }
-        }
-
-        /// <summary>
-        /// Repairs each table of the database (MariaDB's REPAIR TABLE).
-        /// </summary>
-        public void repairDatabase(string name)
-        {
-            lock (dbHelper)
-            {
-                var tables = new List<string>();
-                using (DbDataReader reader = dbHelper.CreateCommand("SELECT table_name FROM information_schema.TABLES WHERE table_schema = @p0 AND table_type = 'BASE TABLE'", name).ExecuteReader())
-                {
-                    while (reader.Read())
-                        tables.Add(reader.GetString(0));
-                }
-                foreach (string table in tables)
-                {
-                    dbHelper.CreateCommand("REPAIR TABLE `" + name.Replace("`", "``") + "`.`" + table.Replace("`", "``") + "`").ExecuteNonQuery();
                 }
             }
         }

@@ -5,8 +5,6 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
 using DICOMSharp.Network.Connections;
-using log4net;
-using log4net.Appender;
 using MomentumIPC;
 using PelvoNo.Licensing;
 using PelvoNo.Logging;
@@ -243,25 +241,6 @@ namespace MomentumDICOMService
         public void WriteAllConfigFormats()
         {
             SaveOptions();
-        }
-
-        /// <summary>
-        /// The service's log goes on in the named file beside the current one, started afresh when
-        /// create is set.
-        /// </summary>
-        public void changeCurrentLog(string logName, DateTime startTime, bool create, bool append)
-        {
-            foreach (IAppender appender in LogManager.GetRepository().GetAppenders())
-            {
-                if (appender is RollingFileAppender fileAppender)
-                {
-                    fileAppender.File = Path.Combine(Path.GetDirectoryName(fileAppender.File), logName);
-                    fileAppender.AppendToFile = append || !create;
-                    fileAppender.ActivateOptions();
-                    logFileName = fileAppender.File;
-                    break;
-                }
-            }
         }
     }
 }

@@ -52,8 +52,8 @@ namespace MomentumIPC
             MODIFY_USER = 51,
             RESET_PASS = 52,
             DICOM_SERVER_GET_LOG_FILE = 53,
-            DICOM_SERVER_CREATE_LOG = 54,
-            DICOM_SERVER_SET_CURRENT_LOG = 55,
+            DICOM_SERVER_CREATE_LOG = 9,
+            DICOM_SERVER_SET_CURRENT_LOG = 5,
             SHOW_GUI_MESSAGE_DIALOG = 128,
             DISCONNECT = 255,
             /// <summary>
@@ -63,11 +63,10 @@ namespace MomentumIPC
             REQUEST_AES = 16,
             REQUEST_USERS = 48,
             /// <summary>
-            /// The viewer's server settings commands that the codes above do not name: a path
-            /// added to the archive, the database or archive deleted, the database state and the
-            /// backup settings saved, an entry selected.
+            /// The viewer's server settings commands that the codes above do not name: the
+            /// database or archive deleted, the database state and the backup settings saved, an
+            /// entry selected.
             /// </summary>
-            Add_Archive = 8,
             Delete_Database = 64,
             Delete_Archive,
             Save_Database,

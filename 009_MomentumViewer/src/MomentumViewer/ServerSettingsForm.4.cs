@@ -198,9 +198,9 @@ namespace MomentumViewer
             // The command byte must come before the path string so the receiver knows which list
             // it belongs to.
             if (bArchive)
-                writer.Write((byte)IPCUtil.CommandCode.Add_Archive);
+                writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_CREATE_LOG);
             else
-                writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_CREATE_DATABASE);
+                writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_SET_CURRENT_LOG);
             writer.Write(strFilename);
             tabControl.SelectedIndex = 0;
             if (bArchive)
