@@ -85,6 +85,10 @@ namespace Momentum.Tests
 			Assert.True(db.SetEmailAddrAndPhoneForPatientByID("P1", "jane@example.org", "555"));
 			db.GetEmailAddrAndPhoneForPatient("P1", out string email, out string phone);
 			Assert.Equal(("jane@example.org", "555"), (email, phone));
+			// The cloud upload sets them by the patient's number and reads them by its ID.
+			Assert.True(db.UpdateEmailAddrForPatient("1", "doe@example.org") && db.UpdatePhoneNumForPatient("1", "556"));
+			db.GetEmailAddrAndPhoneForPatient("P1", out email, out phone);
+			Assert.Equal(("doe@example.org", "556"), (email, phone));
 			Assert.Equal(string.Empty, db.GetStudyUIDForStudyNum("9"));
 			Assert.Equal(string.Empty, db.GetPatNumForPatId("P9"));
 		}
@@ -199,21 +203,6 @@ namespace Momentum.Tests
 			db.GetSelectTableFromDB("SELECT ImgPath FROM vault_val_images ORDER BY ImgPath", out var links);
 			Assert.Equal(new[] { "/archive/a.dcm", "/archive/b.dcm" }, links.Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
 			Assert.Equal(1, db.GetTableRowCount("vault_labels"));
-		}
-	
-		[Fact]
-		public void APatientsStatusAndCategoryAreKeptAndAnUnknownPatientKeepsTheCallersValues()
-		{
-			Sql("INSERT INTO patients (patNum, patId, patName) VALUES (1, 'P1', 'DOE^JANE')");
-			// Set by the patient's number, as the viewer passes it; read by its ID.
-			Assert.True(db.UpdatePatientStatus("1", "Reviewed"));
-			Assert.True(db.UpdatePatientCategory("1", "Follow-up"));
-			string status = null, category = null;
-			db.GetPatientStatusCategory("P1", ref status, ref category);
-			Assert.Equal(("Reviewed", "Follow-up"), (status, category));
-			string unknownStatus = "kept", unknownCategory = "kept";
-			db.GetPatientStatusCategory("P2", ref unknownStatus, ref unknownCategory);
-			Assert.Equal(("kept", "kept"), (unknownStatus, unknownCategory));
 		}
 	}
 }

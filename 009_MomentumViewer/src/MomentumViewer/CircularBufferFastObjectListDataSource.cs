@@ -58,8 +58,6 @@ namespace MomentumViewer
 
         public int Count => ((ICollection)this).Count;
 
-        public void Clear() => ((IList)this).Clear();
-
         // Common helper method for raising the ListChanged event.
         private void RaiseResetEvent(ListChangedType listChangedType, int newIndex)
         {

@@ -22,7 +22,7 @@ namespace MomentumViewer
                     // events added while this loop runs would break the enumeration.
                     ProcessDicomEvent(entry, EmbeddedData.ReadInt(17072) != 0);
                 }
-                dicomEvents.Clear();
+                dicomEvents.ClearBuffer();
                 // The state is compared with a value from embedded data before being overwritten
                 // below, so the blink call sees the state from the previous pass.
                 if ((int)dicomState == EmbeddedData.ReadInt(17076))
@@ -42,7 +42,7 @@ namespace MomentumViewer
                 {
                     ProcessServiceEvent(entry, EmbeddedData.ReadInt(17096) != 0);
                 }
-                momentumEventCache.Clear();
+                momentumEventCache.ClearBuffer();
                 if ((int)momentumState == EmbeddedData.ReadInt(17100))
                 {
                     SetSecondaryState(EmbeddedData.ReadInt(17104) != 0);
@@ -59,7 +59,7 @@ namespace MomentumViewer
                 {
                     HandleHl7Event(entry, EmbeddedData.ReadInt(17120) != 0);
                 }
-                hl7EventCache.Clear();
+                hl7EventCache.ClearBuffer();
                 if ((int)hl7State == EmbeddedData.ReadInt(17124))
                 {
                     UpdateStatusIcon(EmbeddedData.ReadInt(17128) != 0);

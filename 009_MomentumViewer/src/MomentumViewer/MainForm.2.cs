@@ -122,6 +122,9 @@ namespace MomentumViewer
             // Create the dictionary at application startup
             DICOMTagDictionary.CreateDictionary();
 
+            // The viewer's log, and the services' log file paths, before anything writes to it.
+            InitLog4Net();
+
             //Connect with the DICOMSharp logger, so that it can send its textual reports
             logListener = new DICOMSharp.Logging.SubscribableListener();
             // The MomentumTools instance shares this listener, so DICOMSharp messages from the

@@ -154,7 +154,7 @@ namespace MomentumViewer
 
 		private void OnTestDatabaseClick(object sender, EventArgs e)
 		{
-			DialogResult dialogResult = new DatabaseTestForm(this.database).ShowDialog();
+			DialogResult dialogResult = new WorklistManagerForm(this.database).ShowDialog();
 		}
 
 		private void OnOpenHelpLink(object sender, EventArgs e)

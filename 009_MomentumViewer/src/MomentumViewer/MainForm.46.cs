@@ -132,7 +132,7 @@ namespace MomentumViewer
                     string storedStatus = null;
                     string storedCategory = null;
 
-                    database.GetPatientStatusCategory(PatientId, ref storedStatus, ref storedCategory, EmbeddedData.ReadInt(31204) != 0);
+                    database.GetEmailAddrAndPhoneForPatient(PatientId, out storedStatus, out storedCategory, EmbeddedData.ReadInt(31204) != 0);
 
                     if (!string.IsNullOrEmpty(storedStatus))
                         currentStatus = storedStatus;
@@ -155,7 +155,7 @@ namespace MomentumViewer
 
             // flag reports whether the trimmed text is a status or a category, so only one of
             // selectedStatus and selectedCategory is ever filled.
-            selection = PatientStatusPrompt.Show(currentStatus, category, categoryOnly, EmbeddedData.ReadInt(31216) != 0, out flag, out cancelled).Trim();
+            selection = InputEmailOrPhone(currentStatus, category, categoryOnly, EmbeddedData.ReadInt(31216) != 0, out flag, out cancelled).Trim();
 
             if (flag)
                 selectedStatus = selection;
@@ -173,7 +173,7 @@ namespace MomentumViewer
                 {
                     // A failed status update only shows a message; the local status still changes
                     // and the upload goes on.
-                    if (!database.UpdatePatientStatus(PatientIdSource, selectedStatus, AppendResults))
+                    if (!database.UpdateEmailAddrForPatient(PatientIdSource, selectedStatus, AppendResults))
                         MessageBox.Show(StringTable.ReadString(97770) + Globals.strLastErrorMessage);
 
                     currentStatus = selectedStatus;
@@ -183,7 +183,7 @@ namespace MomentumViewer
             {
                 // A category is saved only when no status was picked, it is not empty, and it
                 // differs from the current one; a failed update does not stop the upload.
-                if (!database.UpdatePatientCategory(PatientIdSource, selectedCategory, AppendResults))
+                if (!database.UpdatePhoneNumForPatient(PatientIdSource, selectedCategory, AppendResults))
                     MessageBox.Show(StringTable.ReadString(97833) + Globals.strLastErrorMessage);
 
                 category = selectedCategory;

@@ -38,7 +38,7 @@ namespace MomentumViewer
 
             // The controls stay locked when the check passes; only a failed check restores them
             // here.
-            if (await VerifyLicenseAsync() == false)
+            if (await UploadToCloudAsync() == false)
             {
                 isLogExportRunning = false;
                 actionButton3.Enabled = true;

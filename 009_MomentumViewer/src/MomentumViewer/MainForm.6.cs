@@ -170,6 +170,7 @@ namespace MomentumViewer
             // open database.
             database.LogActivity(DBUtils.ActivityAction.Logout, string.Empty);
             DBUtils.CloseAllDBConnections();
+            StopLog4Net();
         }
 
         /// <summary>

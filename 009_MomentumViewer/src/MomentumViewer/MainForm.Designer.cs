@@ -285,6 +285,8 @@ namespace MomentumViewer
             // A chosen series goes to its thumbnails, image and cine; the cine item exports it.
             this.ExportTypeBox.SelectedIndexChanged += (sender, e) => this.LoadForm();
             this.cineMenuItem.Click += (sender, e) => this.CineExportStage();
+            // The cloud upload of the chosen image (ApplySettings), which locks this item while it runs.
+            this.rotateMenuItem.Click += (sender, e) => this.ApplySettings();
             this.resetButton.Click += new EventHandler(this.OnCheckAndConfirmClick);
 
             // the menus' events
@@ -322,7 +324,7 @@ namespace MomentumViewer
             this.contextSendMenuItem.CheckedChanged += new EventHandler(this.OnViewerSettingsChanged);
             this.contextPrintMenuItem.Click += new EventHandler(this.SubmitRequest);
             this.contextDeleteMenuItem.Click += new EventHandler(this.HandleSyncClick);
-            this.contextFooterMenuItem.Click += new EventHandler(this.OnTestDatabaseClick);
+            this.contextSaveMenuItem.Click += new EventHandler(this.OnTestDatabaseClick);
             this.studyOpenMenuItem.Click += new EventHandler(this.OnLoadDataClicked);
             this.studyExportMenuItem.Click += new EventHandler(this.ExportSelectedStudies);
             this.studyEmailMenuItem.Click += new EventHandler(this.HandleSettingsRequest);

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using MomentumIPC;
 using PelvoNo.Constants;
-using PelvoNo.Licensing;
 using MomentumViewer.Properties;
 
 namespace MomentumViewer
@@ -56,14 +55,6 @@ namespace MomentumViewer
                 ConnectServiceEvents();
                 ConnectSecondaryServices();
             });
-        }
-
-        /// <summary>
-        /// Checks the licence again, off the window's thread.
-        /// </summary>
-        private Task<bool> VerifyLicenseAsync()
-        {
-            return Task.Run(() => CryptoLicenseTools.CheckLicense(true, out CryptoLicenseRet _));
         }
 
         /// <summary>
@@ -135,14 +126,14 @@ namespace MomentumViewer
         }
 
         /// <summary>
-        /// Keeps a patient's cloud access (the cloudaccesscode table); status and category stay
-        /// with the patient.
+        /// Keeps a patient's cloud access (the cloudaccesscode table) with the e-mail address and
+        /// phone number it was sent to.
         /// </summary>
-        private void SaveCloudAccess(string patientId, string patientName, DateTime birthDate, string status, string category, int accessCode, int pinCode, DateTime studyDate)
+        private void SaveCloudAccess(string patientId, string patientName, DateTime birthDate, string emailAddr, string phoneNum, int accessCode, int pinCode, DateTime studyDate)
         {
             using (PelvoNo.Model.dicomimagesEntities context = Globals.GetMomentumContext(LoadConnectionString()))
             {
-                context.cloudaccesscodes.Add(new PelvoNo.Model.cloudaccesscode { PatID = patientId, PatName = patientName, PatBirthDate = birthDate, AccessCode = accessCode, PinCode = pinCode, InsertDate = DateTime.Now, StudyDate = studyDate });
+                context.cloudaccesscodes.Add(new PelvoNo.Model.cloudaccesscode { PatID = patientId, PatName = patientName, PatBirthDate = birthDate, AccessCode = accessCode, PinCode = pinCode, EmailAddr = emailAddr, PhoneNum = phoneNum, InsertDate = DateTime.Now, StudyDate = studyDate });
                 context.SaveChanges();
             }
         }

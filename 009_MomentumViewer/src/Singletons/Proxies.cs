@@ -394,7 +394,7 @@ namespace Singletons
 
     // The database (006's DBUtils) and the background poll.
     internal static class Holder0562 { internal static MySqlConnection Invoke(DBUtils database, bool existingDatabase) => database.GetMySqlConnection(existingDatabase); internal static MySqlConnection Call(DBUtils database, bool existingDatabase) => database.GetMySqlConnection(existingDatabase); }
-    internal static class SingletonHolder041 { internal static void Invoke() => MessageBox.Show(PelvoNo.Constants.Globals.strLastErrorMessage); }
+    internal static class SingletonHolder041 { internal static void Invoke() => Utils.ShowPelvoNoError(); }
     internal static class InstanceHolder008 { internal static int Call(DBUtils database, string sql, ref DataSet ds) => database.GetQueryResults(sql, out ds); }
     internal static class SingletonHolder0414 { internal static bool Call(DBUtils database, string sql) => database.ExecuteSql(sql); }
     internal static class Holder1023 { internal static void Invoke(DBUtils database, string serNum, bool viewingArchive) => database.UpdateDBFileSizes(serNum, viewingArchive); }
@@ -458,12 +458,12 @@ namespace Singletons
     internal static class Holder153 { internal static Task<ObmelorMDPAgentRet> Invoke(ObmelorMDPAgentConnection api, CancellationToken cancel) => ObmelorTools.GetObmelorMDPOrders(api, cancel); }
     internal static class OrderTaskFactory { internal static Task<ObmelorMDPAgentRet> Invoke(ObmelorMDPAgentConnection api, CancellationToken cancel) => ObmelorTools.GetObmelorMDPAppointments(api, cancel); }
     internal static class TokenRefresher { internal static bool Call(MomentumTools tools, ObmelorMDPAgentConnection api, ref LogLevel level, ref string message) => tools.ProcessServerReturn(api, ref level, ref message); }
-    internal static class Holder0053 { internal static void Invoke(LogLevel level, string message) => LogUtils.Instance.Write(level, message); }
+    internal static class Holder0053 { internal static void Invoke(LogLevel level, string message) => MainForm.VLog(level, message); }
     internal static class Holder0533 { internal static JObject Invoke(string json) => JObject.Parse(json); }
     internal static class SentinelHolder136 { internal static bool Call(JObject json, string name) => json.ContainsKey(name); }
     internal static class JsonPropertyReader { internal static JToken Call(JObject json, string name) => json[name]; }
     internal static class Holder1333 { internal static TimeSpan Invoke(string value) => TimeSpan.Parse(value); }
-    internal static class SentinelHolder116 { internal static bool Call(Form form) => form.Validate(); }
+    internal static class SentinelHolder116 { internal static bool Call(ObmelorDevToolsForm form) => form.InitForm(); }
     internal static class SingletonHolder0163 { internal static bool Call(string text, string part) => text.Contains(part); }
     internal static class Holder1212 { internal static string Invoke() => CryptoLicenseTools.GetSoftwareRev(); }
     internal static class SingletonHolder0452 { internal static string Invoke() => CryptoLicenseTools.GetLicenseStatus(); }
