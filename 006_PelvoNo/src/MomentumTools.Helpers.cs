@@ -337,12 +337,12 @@ namespace PelvoNo
         }
 
         /// <summary>
-        /// A database value as text: empty for null or DBNull, trimmed when bTrim.
+        /// A database value as text (StringHelpers.GetStringFromDbField): empty for null or DBNull,
+        /// trimmed when bTrim.
         /// </summary>
         public static string ToSafeString(object value, bool bTrim)
         {
-            string text = value == null || value is DBNull ? string.Empty : value.ToString();
-            return bTrim ? text.Trim() : text;
+            return StringHelpers.GetStringFromDbField(value, bTrim) ?? string.Empty;
         }
 
         public static class StringUtilities

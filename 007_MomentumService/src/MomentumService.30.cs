@@ -60,11 +60,11 @@ namespace MomentumService
         }
         private Task StartCloudSync()
         {
-            return StartAsync();
+            return LoopAsync(null);
         }
         private Task StartMaintenance()
         {
-            return RunAsync();
+            return LoopAsync(null);
         }
         #endregion
     }

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Entity.Core.EntityClient;
 using System.Linq;
 using System.ServiceProcess;
-using System.Threading.Tasks;
 using MomentumIPC;
 using MySql.Data.MySqlClient;
 using PelvoNo;
@@ -186,16 +185,6 @@ namespace MomentumService
                     }
                 }
             }
-        }
-
-        private Task StartAsync()
-        {
-            return LoopAsync(null);
-        }
-
-        private Task RunAsync()
-        {
-            return LoopAsync(null);
         }
     }
 }

@@ -144,7 +144,7 @@ namespace MomentumService
     {
         internal const string ScriptAdapterWriterName = "MomentumService IPC";
 
-        internal static string GetExceptionString(Exception ex) => ex == null ? string.Empty : ex.GetType().Name + ": " + ex.Message;
+        internal static string GetExceptionString(Exception ex) => ex == null ? string.Empty : PelvoNo.Constants.Globals.ErrorMsgStrFromEx(ex);
     }
 
     /// <summary>

@@ -55,8 +55,9 @@ namespace DICOMSharp.Imaging
 			var values = Enumerable.Range(0, pixels.Width * pixels.Height * pixels.SamplesPerPixel)
 				.Select(p => (wide ? (signed ? BitConverter.ToInt16(data, p * 2) : BitConverter.ToUInt16(data, p * 2)) : (signed ? (sbyte)data[p] : data[p])) * slope + intercept)
 				.ToList();
-			Window = Math.Max(1, values.Max() - values.Min());
-			Level = (values.Max() + values.Min()) / 2;
+			double min = values.Min(), max = values.Max();
+			Window = Math.Max(1, max - min);
+			Level = (max + min) / 2;
 		}
 
 		public void ResetParameters()

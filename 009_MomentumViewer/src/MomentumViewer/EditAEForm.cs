@@ -31,12 +31,7 @@ namespace MomentumViewer
             buttons.Controls.AddRange(new Control[] { cancel, ok });
             Controls.Add(layout);
             Controls.Add(buttons);
-            ClientSize = new Size(380, 180);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = MinimizeBox = false;
-            AcceptButton = ok;
-            CancelButton = cancel;
+            FormLayout.Dialog(this, new Size(380, 180), ok, cancel);
         }
 
         public void SetInformation(string name, string host, int port, string description)

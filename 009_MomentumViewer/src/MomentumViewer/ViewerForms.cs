@@ -18,12 +18,7 @@ namespace MomentumViewer
         {
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 88) };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 88) };
-            ClientSize = new Size(384, 122);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = MinimizeBox = false;
-            AcceptButton = ok;
-            CancelButton = cancel;
+            FormLayout.Dialog(this, new Size(384, 122), ok, cancel);
             Controls.AddRange(new Control[] { questionLabel, valueBox, ok, cancel });
         }
 
@@ -50,12 +45,7 @@ namespace MomentumViewer
         {
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 226) };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 226) };
-            ClientSize = new Size(384, 260);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = MinimizeBox = false;
-            AcceptButton = ok;
-            CancelButton = cancel;
+            FormLayout.Dialog(this, new Size(384, 260), ok, cancel);
             Controls.AddRange(new Control[] { promptLabel, itemList, ok, cancel });
         }
 
@@ -88,6 +78,19 @@ namespace MomentumViewer
             panel.Controls.AddRange(controls);
             parent.Controls.Add(panel);
         }
+
+        /// <summary>
+        /// The frame of a fixed OK/Cancel dialog of that size, centred on its owner.
+        /// </summary>
+        internal static void Dialog(Form form, Size clientSize, Button ok, Button cancel)
+        {
+            form.ClientSize = clientSize;
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.MaximizeBox = form.MinimizeBox = false;
+            form.AcceptButton = ok;
+            form.CancelButton = cancel;
+        }
     }
 
     /// <summary>
@@ -105,12 +108,7 @@ namespace MomentumViewer
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 136) };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 136) };
             Text = "E-mail";
-            ClientSize = new Size(384, 170);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = MinimizeBox = false;
-            AcceptButton = ok;
-            CancelButton = cancel;
+            FormLayout.Dialog(this, new Size(384, 170), ok, cancel);
             if (Properties.Settings.Default.EmailAddressBook != null)
                 foreach (string address in Properties.Settings.Default.EmailAddressBook)
                     addressBox.Items.Add(address);
