@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -21,10 +20,10 @@ namespace MomentumViewer
     /// </summary>
     public static class Program
     {
-        public static bool getBoolConfig(string key) => bool.TryParse(ConfigurationManager.AppSettings[key], out bool value) && value;
-        public static int getIntConfig(string key) => int.TryParse(ConfigurationManager.AppSettings[key], out int value) ? value : 0;
-        public static string getStringConfig(string key) => ConfigurationManager.AppSettings[key] ?? string.Empty;
-        public static Color getColorConfig(string key) => int.TryParse(ConfigurationManager.AppSettings[key], out int argb) ? Color.FromArgb(argb) : Color.FromName(getStringConfig(key));
+        public static bool getBoolConfig(string key) => Factory.Settings.GetBooleanSetting(key, false);
+        public static int getIntConfig(string key) => int.TryParse(APPSettings.Get(key), out int value) ? value : 0;
+        public static string getStringConfig(string key) => APPSettings.Get(key) ?? string.Empty;
+        public static Color getColorConfig(string key) => int.TryParse(APPSettings.Get(key), out int argb) ? Color.FromArgb(argb) : Color.FromName(getStringConfig(key));
         public static Form getDisplayForm() => AppServices.MainForm;
         public static string getLicenseServerURL() => getStringConfig("LicenseServerURL");
     }
@@ -243,7 +242,7 @@ namespace MomentumViewer
         /// </summary>
         public static string GetPrivilegeValue(string section, string key, string defaultValue, out bool lookupFailed, bool trim)
         {
-            string value = ConfigurationManager.AppSettings[section + "." + key];
+            string value = APPSettings.Get(section + "." + key);
             lookupFailed = value == null;
             return value == null ? defaultValue : trim ? value.Trim() : value;
         }

@@ -93,7 +93,7 @@ namespace MomentumViewer
 		/// </summary>
 		public static void WriteLogFile(string text)
 		{
-			string folder = ConfigurationManager.AppSettings["LogPath"];
+			string folder = APPSettings.Get("LogPath");
 			if (string.IsNullOrEmpty(folder))
 				folder = Path.GetTempPath();
 			Directory.CreateDirectory(folder);

@@ -238,7 +238,7 @@ namespace MomentumViewer
         {
             public static bool GetBooleanSetting(string name, bool defaultValue)
             {
-                return bool.TryParse(System.Configuration.ConfigurationManager.AppSettings[name], out bool value) ? value : defaultValue;
+                return bool.TryParse(APPSettings.Get(name), out bool value) ? value : defaultValue;
             }
         }
 

@@ -82,7 +82,7 @@ namespace Singletons
     internal static class SingletonHolder0794 { internal static StreamReader Invoke(string path) => new StreamReader(path); internal static StreamReader Call(string path) => new StreamReader(path); }
     internal static class ReaderToEnd { internal static string Call(StreamReader reader) => reader.ReadToEnd(); }
     internal static class SingletonHolder0413 { internal static void Call(StreamReader reader) => reader.Close(); }
-    internal static class SharedInstanceHolder54 { internal static string Invoke(string key) => ConfigurationManager.AppSettings[key]; }
+    internal static class SharedInstanceHolder54 { internal static string Invoke(string key) => APPSettings.Get(key); }
     internal static class DefaultHolder069 { internal static CRC32 Invoke() => new CRC32(); }
     internal static class Holder0662 { internal static int Call(CRC32 crc, Stream stream) => crc.GetCrc32(stream); }
 
@@ -257,7 +257,7 @@ namespace Singletons
     internal static class SingletonHolder45 { internal static string Invoke(string service) => MomentumTools.UninstallService(service); }
     internal static class Holder028 { internal static string Invoke(string serviceExe, bool uninstall) => MomentumTools.InstallDotNet40Service(serviceExe, uninstall); }
     internal static class SingletonHolder0644 { internal static string Invoke(string serviceExe, bool uninstall) => MomentumTools.InstallDotNet40Service(serviceExe, uninstall); }
-    internal static class InstanceHolder032 { internal static string Invoke() => ConfigurationManager.AppSettings["ServiceName"]; }
+    internal static class InstanceHolder032 { internal static string Invoke() => APPSettings.Get("ServiceName"); }
     internal static class SingletonHolder146 { internal static string Invoke(string hive, string key, string valueName) { MomentumTools.GetRegStringValue(hive, key, valueName, out string value); return value; } }
     internal static class SingletonHolder0382 { internal static int Invoke(string hive, string key, string subKey, string valueName, string value) { MomentumTools.SetRegStringValue(hive, key + "\\" + subKey, valueName, value); return 0; } }
     internal static class IntegerConverter { internal static int Apply(string value) => Convert.ToInt32(value); internal static int Invoke(string value) => Convert.ToInt32(value); }
