@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading.Tasks;
 using Dicom;
 using MySql.Data.MySqlClient;
 
@@ -27,15 +26,6 @@ namespace PelvoNo
             rret.Image = (Bitmap)bmp;
             Media.MediaUtilsFoDICOM.GetMakeModelVersion(dicomFile, out rret.Manufacturer, out rret.Model, out rret.Revision);
             return rret;
-        }
-
-        /// <summary>
-        /// The redaction of an image file as GetRedactRectsBmpForFile finds it; a missing file
-        /// gives no rectangles and DicomFileIsNull.
-        /// </summary>
-        public async Task<RedactRectsRet> GetRedactRectsAsync(string strDICOMImage)
-        {
-            return await GetRedactRectsBmpForFile(strDICOMImage) ?? new RedactRectsRet { DicomBlacklist = Media.BlacklistedDicom.DicomFileIsNull };
         }
 
         /// <summary>

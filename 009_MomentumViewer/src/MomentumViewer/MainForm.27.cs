@@ -143,15 +143,15 @@ namespace MomentumViewer
                 // Any unlisted extension falls to the last branch.
                 if (string.Equals(exportSuffix, StringTable.ReadString(51852)) || string.Equals(exportSuffix, StringTable.ReadString(51859)) || string.Equals(exportSuffix, StringTable.ReadString(51875)) || string.Equals(exportSuffix, StringTable.ReadString(51882)) || string.Equals(exportSuffix, StringTable.ReadString(51891)))
                 {
-                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, imageProcessMode, saveDialog.FileName, GetImageFormat(exportSuffix));
+                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, imageProcessMode, saveDialog.FileName, PelvoNo.Media.MediaUtils.GetImageFormatForFileExt(exportSuffix));
                 }
                 else if (string.Equals(exportSuffix, StringTable.ReadString(51898)))
                 {
-                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, (ImageProcessMode)EmbeddedData.ReadInt(19088), saveDialog.FileName, GetImageFormat(exportSuffix));
+                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, (ImageProcessMode)EmbeddedData.ReadInt(19088), saveDialog.FileName, PelvoNo.Media.MediaUtils.GetImageFormatForFileExt(exportSuffix));
                 }
                 else
                 {
-                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, (ImageProcessMode)EmbeddedData.ReadInt(19092), saveDialog.FileName, GetImageFormat(exportSuffix));
+                    processDICOMSeriesRet = ProcessDicomSeriesSync(message, (ImageProcessMode)EmbeddedData.ReadInt(19092), saveDialog.FileName, PelvoNo.Media.MediaUtils.GetImageFormatForFileExt(exportSuffix));
                 }
                 if (processDICOMSeriesRet.Success)
                 {

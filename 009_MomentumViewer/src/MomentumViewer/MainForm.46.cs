@@ -79,7 +79,7 @@ namespace MomentumViewer
 
             try
             {
-                RedactRectsRet redactResult = await momentumTools.GetRedactRectsAsync(imagePath);
+                RedactRectsRet redactResult = await momentumTools.RedactRects(imagePath);
 
                 // A null Rects list means redaction could not be worked out and the upload is
                 // stopped; an empty list goes on.

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Drawing.Imaging;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using MomentumIPC;
@@ -55,22 +54,6 @@ namespace MomentumViewer
                 ConnectServiceEvents();
                 ConnectSecondaryServices();
             });
-        }
-
-        /// <summary>
-        /// The image format of an export's file ending; JPEG for any other.
-        /// </summary>
-        private static ImageFormat GetImageFormat(string extension)
-        {
-            switch (extension)
-            {
-                case ".png": return ImageFormat.Png;
-                case ".bmp": return ImageFormat.Bmp;
-                case ".gif": return ImageFormat.Gif;
-                case ".tif":
-                case ".tiff": return ImageFormat.Tiff;
-                default: return ImageFormat.Jpeg;
-            }
         }
 
         /// <summary>
