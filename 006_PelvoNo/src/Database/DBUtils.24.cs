@@ -267,7 +267,7 @@ namespace PelvoNo.Database
                 // The 10.2+ version supports a Sql Db VARIABLE call!
                 string varMsg = "'log_error'";
                 // The variable name is passed with its single quotes included.
-                sqlCmd = StringHelpers.GetStringFromDbField(GetSelectFieldFromDB("SHOW GLOBAL VARIABLES WHERE Variable_name = " + varMsg, 1), false);
+                sqlCmd = StringHelpers.GetStringFromDbField(ExecuteQuerySingleResult("SHOW GLOBAL VARIABLES WHERE Variable_name = " + varMsg, 1), false);
                 sqlLog = sqlCmd?.Trim();
                 if (!string.IsNullOrEmpty(sqlLog))
                 {

@@ -51,15 +51,6 @@ namespace PelvoNo.Database
         }
 
         /// <summary>
-        /// The column at that index of the query's first row; null when there is no row.
-        /// </summary>
-        public object GetSelectFieldFromDB(string strSql, int iColumn)
-        {
-            DataSet ds;
-            return GetSelectTableFromDB(strSql, out ds) > 0 ? ds.Tables[0].Rows[0][iColumn] : null;
-        }
-
-        /// <summary>
         /// Opens a connection (to the server alone when strDBName is empty) and closes it again:
         /// 1 when it opened, 0 when it did not.
         /// </summary>
@@ -172,7 +163,7 @@ namespace PelvoNo.Database
         /// </summary>
         public int GetTableRowCount(string strTable)
         {
-            object count = GetSelectFieldFromDB("SELECT COUNT(*) FROM `" + strTable.Replace("`", "``") + "`", 0);
+            object count = ExecuteQuerySingleResult("SELECT COUNT(*) FROM `" + strTable.Replace("`", "``") + "`", 0);
             return count == null ? Globals.intQuery_UNSUCCESSFUL : Convert.ToInt32(count);
         }
 

@@ -25,7 +25,7 @@ namespace PelvoNo.Database
         /// </summary>
         public DateTime getDatabaseTime(bool bLocalTime)
         {
-            object objTime = GetSelectFieldFromDB(bLocalTime ? "SELECT NOW()" : "SELECT UTC_TIMESTAMP()", 0);
+            object objTime = ExecuteQuerySingleResult(bLocalTime ? "SELECT NOW()" : "SELECT UTC_TIMESTAMP()", 0);
             return objTime is DateTime dtTime ? dtTime : DateTime.MinValue;
         }
 

@@ -392,7 +392,7 @@ namespace PelvoNo.Database
                 string strBaseDirSql = "SHOW VARIABLES WHERE Variable_name = '" + Constants.MariaDBStrings.COL_BASEDIR + "';";
                 // SHOW VARIABLES returns Variable_name and Value columns, so index 1 reads the
                 // value.
-                object objBaseDir = GetSelectFieldFromDB(strBaseDirSql, 1);
+                object objBaseDir = ExecuteQuerySingleResult(strBaseDirSql, 1);
                 MariaDbBaseDir = StringHelpers.GetStringFromDbField(objBaseDir, true) ?? string.Empty;
                 return;
             }
@@ -404,7 +404,7 @@ namespace PelvoNo.Database
             if (IsMariaDb10pt2OrLater)
             {
                 string strDataDirSql = "SHOW VARIABLES WHERE Variable_name = '" + Constants.MariaDBStrings.COL_DATADIR + "';";
-                object objDataDir = GetSelectFieldFromDB(strDataDirSql, 1);
+                object objDataDir = ExecuteQuerySingleResult(strDataDirSql, 1);
                 MariaDbDataDir = StringHelpers.GetStringFromDbField(objDataDir, true) ?? string.Empty;
                 return;
             }

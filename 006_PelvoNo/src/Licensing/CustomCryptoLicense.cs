@@ -55,7 +55,7 @@ namespace PelvoNo.Licensing
             // default machine code is used.
             try
             {
-                array2 = ConvertLong( HardwareIdTools.GetCPUId(), HardwareIdTools.GetDiskDriveSerialNumber(), array );
+                array2 = ConvertLong( HardwareIdTools.GetCPUId(), HardwareIdTools.GetMoboSerial(), array );
             }
             catch
             {

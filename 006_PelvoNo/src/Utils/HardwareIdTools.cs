@@ -217,27 +217,6 @@ namespace PelvoNo.Utils
             return new byte[4];
         }
         // Looking for aMotherboard SerialNum 
-        public static byte[] GetDiskDriveSerialNumber()
-        {
-            try
-            {
-                using (ManagementObjectCollection.ManagementObjectEnumerator disks =
-                    new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_DiskDrive").Get().GetEnumerator())
-                {
-                    while (disks.MoveNext())
-                    {
-                        string serialnum = disks.Current["SerialNumber"]?.ToString();
-                        if (!serialnum.IsEmptyOrBlank())
-                            return Encoding.ASCII.GetBytes(serialnum.Trim());
-                    }
-                }
-            }
-            catch
-            {
-            }
-            return new byte[4];
-        }
-
         public static byte[] GetMoboSerial()
         {
             try
