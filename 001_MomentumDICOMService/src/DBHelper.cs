@@ -168,11 +168,9 @@ namespace MomentumDICOMService
             bool isAlive = false;
             try
             {
-                // The result is discarded; only whether the statement runs matters. A fresh
-                // session from CreateCommand means the check also exercises reopening. The
-                // @@wait_timeout variable exists on MySQL, so on SQL Server this check may fail
-                // even with a working link.
-                int timeLimit = CreateCommand("SELECT @@wait_timeout").ExecuteNonQuery();
+                // The result is discarded; only whether the statement runs matters. CreateCommand
+                // reopens a closed connection, so the check also exercises reopening.
+                int timeLimit = CreateCommand("SELECT 1").ExecuteNonQuery();
                 isAlive = true;
             }
             catch (Exception ex)
@@ -333,16 +331,13 @@ namespace MomentumDICOMService
         {
             if (_dbType == DBType.MSSQL)
             {
-                // Single quotes are doubled for use inside a quoted literal, then Regex.Escape
-                // adds backslashes before regex metacharacters and whitespace, so the result is
-                // only fit where that extra escaping is expected. A null input throws.
-                return Regex.Escape(str.Replace("'", "''"));
+                // Single quotes are doubled for use inside a quoted literal. A null input throws.
+                return str.Replace("'", "''");
             }
             else if (_dbType == DBType.MySQL)
             {
-                // Percent and underscore are wrapped in brackets before quotes are doubled, so
-                // "50%_a'b" becomes "50[%][_]a''b" before Regex.Escape runs.
-                return Regex.Escape(str.Replace("%", "[%]").Replace("_", "[_]").Replace("'", "''"));
+                // Quotes are doubled, so "50%_a'b" becomes "50%_a''b" before Regex.Escape runs.
+                return Regex.Escape(str.Replace("'", "''"));
             }
             else
             {
@@ -356,20 +351,29 @@ namespace MomentumDICOMService
             object result = Convert.ToInt64(0);
             if (_dbType == DBType.MySQL)
             {
-                // CreateCommand reopens the connection first, so this reads the last id of the new
-                // session, not of an earlier insert on a previous session.
-                result = CreateCommand("SELECT LAST_INSERT_ID()").ExecuteScalar();
+                // Built on the open connection, not through CreateCommand, which would reopen it,
+                // so this reads the last id of the session of an earlier insert.
+                result = CreateSessionCommand("SELECT LAST_INSERT_ID()").ExecuteScalar();
             }
             else if (_dbType == DBType.MSSQL)
             {
-                // Because CreateCommand reopens the connection, this reads the last identity of
-                // the new session.
-                result = CreateCommand("SELECT @@IDENTITY").ExecuteScalar();
+                // The same holds for the last identity of the current session.
+                result = CreateSessionCommand("SELECT @@IDENTITY").ExecuteScalar();
             }
 
             // A DBNull result, as when no identity value exists in this session, makes this
             // conversion throw.
             return Convert.ToInt64(result);
+        }
+
+        /// <summary>
+        /// Builds a command on the current connection without reopening it, so session state is kept.
+        /// </summary>
+        private DbCommand CreateSessionCommand(string query)
+        {
+            var dbCommand = dbConn.CreateCommand();
+            dbCommand.CommandText = query;
+            return dbCommand;
         }
 
         private string QuoteDatabaseName(string name)
