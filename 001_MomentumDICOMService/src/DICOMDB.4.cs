@@ -73,7 +73,7 @@ namespace MomentumDICOMService
                     if (oldLogin != upd.username)
                     {
                         dbHelper.CreateCommand("UPDATE `dicom_rx` SET `rxer` = " + dbHelper.EncodeString(upd.username) +
-                            " WHERE `login` = " + dbHelper.EncodeString(oldLogin) + ";").ExecuteNonQuery();
+                            " WHERE `rxer` = " + dbHelper.EncodeString(oldLogin) + ";").ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
