@@ -152,9 +152,10 @@ namespace MomentumDICOMService
 		private bool DeleteImageFiles(int id, string directoryPath)
 		{
 			bool flag = ResourceData.ReadInt32(3316) != 0;
+			DbDataReader dbDataReader = null;
 			try
 			{
-				DbDataReader dbDataReader = SingletonHolder028.Invoke(InstanceHolder134.Invoke(dbHelper, SingletonHolder080.Call(StringResources.ReadString(14250), DefaultHolder085.Call(ref id))));
+				dbDataReader = SingletonHolder028.Invoke(InstanceHolder134.Invoke(dbHelper, SingletonHolder080.Call(StringResources.ReadString(14250), DefaultHolder085.Call(ref id))));
 				while (InstanceHolder040.Invoke(dbDataReader))
 				{
 					string text = StringCast.ToStringValue(DefaultHolder118.Invoke(dbDataReader, ResourceData.ReadInt32(3320)));
@@ -190,6 +191,7 @@ namespace MomentumDICOMService
 					InstanceHolder33.Call(this, InstanceHolder106.Call(this) - (int)DefaultHolder118.Invoke(dbDataReader, ResourceData.ReadInt32(3324)));
 				}
 				InstanceHolder222.Invoke(dbDataReader);
+				dbDataReader = null;
 				if (InstanceHolder22.Call(directoryPath))
 				{
 					string[] array = InstanceHolder36.Call(directoryPath, StringResources.ReadString(14398));
@@ -219,6 +221,10 @@ namespace MomentumDICOMService
 			}
 			catch (Exception ex)
 			{
+				if (dbDataReader != null)
+				{
+					InstanceHolder222.Invoke(dbDataReader);
+				}
 				flag = (ResourceData.ReadInt32(3340) != 0);
 				string text6 = SingletonHolder044.Invoke(ex);
 				if (InstanceHolder312.Invoke(ex) != null)
