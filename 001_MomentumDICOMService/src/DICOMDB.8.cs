@@ -117,14 +117,14 @@ namespace MomentumDICOMService
                     element.Data = string.Empty;
                     return;
                 // For number VRs, a value that does not parse or that overflows is ignored, and
-                // the element keeps its earlier data. Convert.ToInt64("3.5") throws
-                // FormatException, so a DS value with a fraction is not stored.
+                // the element keeps its earlier data. A DS value is read as a double, so a
+                // value with a fraction is stored.
                 case "DS":
                     if (!string.IsNullOrEmpty(valueString))
                     {
                         try
                         {
-                            element.Data = (object)Convert.ToInt64(valueString);
+                            element.Data = (object)Convert.ToDouble(valueString);
                         }
                         catch {; }
                     }
