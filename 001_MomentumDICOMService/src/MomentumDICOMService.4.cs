@@ -71,7 +71,7 @@ namespace MomentumDICOMService
             // didn't, every later tick would return early for good.
             try
             {
-                if (eventSenderConnected)
+                if (!eventSenderConnected)
                 {
                     eMsg = StringResources.ReadString(23348);
                     if (!ConnectEventSender())
