@@ -140,19 +140,19 @@ namespace MomentumDICOMService
             if (!string.IsNullOrEmpty(shortMsg) && this.Database != null && Database.momentumTools != null && Database.momentumTools.m_DBUtils != null)
             {
                 // by default we will only log warnings (ipc) or warnings lower (db)
-                bool logToIPC = true;
+                bool logToIPC = false;
                 if (!ipcDisabled)
                 {
                     if ((int)logLvl == (int)LogLevel.VERBOSE)
                     {
                         if (DICOMDB.LOG_VERBOSE_TO_DB)
                         {
-                            logToIPC = false;
+                            logToIPC = true;
                         }
                     }
                     else
                     {
-                        logToIPC = false;
+                        logToIPC = true;
                     }
                 }
 
@@ -290,9 +290,9 @@ namespace MomentumDICOMService
             bool lockTaken = false;
             try
             {
-                // TryEnter with no timeout returns at once instead of waiting; the finally block
+                // Enter waits until the lock is free; the finally block
                 // releases the lock only if it was taken.
-                Monitor.TryEnter(locker, ref lockTaken);
+                Monitor.Enter(locker, ref lockTaken);
 
                 // No event sender means no IPC client, so the event is dropped and false is
                 // returned.
