@@ -161,6 +161,10 @@ namespace MomentumDICOMService
 
             Directory.GetFiles(baseDir, "*.dcm", SearchOption.AllDirectories).AsParallel().ForAll(fileName =>
              {
+                 if (startDT != DateTime.MinValue && File.GetCreationTime(fileName) < startDT)
+                 {
+                     return;
+                 }
                  DICOMData data = new DICOMData();
                  if (FileUtil.ParseDICOMFile(data, fileName, false, logListener))
                  {
