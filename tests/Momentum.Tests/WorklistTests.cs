@@ -180,13 +180,13 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
-		public void AnEmptyWorklistOrSearchGivesOnlyTheNullRow()
+		public void AnEmptyWorklistOrSearchGivesNoRows()
 		{
 			var list = (PagedList.PagedList<worklist>)new worklistsController().Index(null, null, null, null, null, null).Model;
-			Assert.Null(list.Single());
+			Assert.Empty(list);
 			Save(Order("A1", "Anna Adams", new DateTime(1980, 1, 1)));
 			list = (PagedList.PagedList<worklist>)new worklistsController().Index("Search", null, "nobody", null, null, null).Model;
-			Assert.Null(list.Single());
+			Assert.Empty(list);
 		}
 
 		[Fact]

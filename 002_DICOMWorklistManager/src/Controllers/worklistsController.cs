@@ -129,20 +129,20 @@ namespace DICOMWorklistManager.Controllers
                 {
                     workorders = (from w in db.worklists
                                  where (w.PATIENT_BIRTH_DATE == dtSearchParam)
-                                 select w).DefaultIfEmpty();
+                                 select w);
                 }
                 else
                 {
                     workorders = (from w in db.worklists
                                  where (w.PATIENT_ID.Contains(Search_Data) || w.PATIENT_NAME.Contains(Search_Data))
-                                 select w).DefaultIfEmpty();
+                                 select w);
                 }
 
             }
             else
             {
                 workorders = (from w in db.worklists
-                             select w).DefaultIfEmpty();
+                             select w);
             }
 
             SortWorkorders(ref workorders, Sorting_Order);
@@ -355,6 +355,7 @@ namespace DICOMWorklistManager.Controllers
                 }
             }
 
+            LoadDropDownsForWorkOrder(ref worklist);
             return View(worklist);
         }
 
