@@ -4,7 +4,8 @@ namespace DICOMWorklistManager
     public static class Utils
     {
         /// <summary>
-        /// The result has the form root + "10" + "yyyyMMdd.hhmmssfff" + "." + N. The date digits
+        /// The result has the form root + "10" + "yyyyMMdd.HHmmssfff" + "." + N, with leading zeros
+        /// of the 24-hour time part dropped. The date digits
         /// follow "10" directly.
         /// </summary>
         public static string CreateDICOMUID()
@@ -15,7 +16,8 @@ namespace DICOMWorklistManager
             // Next has an exclusive upper bound, so N is between 1 and 98.
             int rInt = r.Next(1, 99);
             string rString = rInt.ToString();
-            UID = "1.2.826.0.1.3680043.2.321.10" + Today.ToString("yyyyMMdd.hhmmssfff") + "." + rString.ToString();
+            int timePart = Today.Hour * 10000000 + Today.Minute * 100000 + Today.Second * 1000 + Today.Millisecond;
+            UID = "1.2.826.0.1.3680043.2.321.10" + Today.ToString("yyyyMMdd") + "." + timePart.ToString() + "." + rString.ToString();
             return UID;
         }
     }
