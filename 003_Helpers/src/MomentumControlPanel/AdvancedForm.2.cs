@@ -125,9 +125,9 @@ namespace MomentumControlPanel
 
 		private void OnFormKeyDown(object sender, KeyEventArgs e)
 		{
-			// Enter closes with OK without going through LoadSettings2, so neither the delimiter
-			// check nor the copy to the fields runs on this path.
-			if (e.KeyCode == Keys.Enter)
+			// Enter closes with OK only after LoadSettings2 has run the delimiter check and
+			// copied the controls to the fields.
+			if (e.KeyCode == Keys.Enter && this.LoadSettings2())
 			{
 				this.DialogResult = DialogResult.OK;
 			}
