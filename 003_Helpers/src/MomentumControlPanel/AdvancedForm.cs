@@ -263,9 +263,9 @@ namespace MomentumControlPanel
 			{
 				m_ExportedFilesFieldDelimiter = m_DefaultExportedFilesFieldDelimiter;
 			}
-			else if (string.IsNullOrEmpty(m_ExportedFilesPersonNameDelimiter))
+			if (string.IsNullOrEmpty(m_ExportedFilesPersonNameDelimiter))
 			{
-				m_ExportedFilesPersonNameDelimiter = m_DefaultExportedFilesFieldDelimiter;
+				m_ExportedFilesPersonNameDelimiter = m_DefaultExportedFilesPersonNameDelimiter;
 			}
 			// handle cheeky clever settings
 			if (m_ExportedFilesFieldDelimiter.Equals(conBannedExportedFilesDelimiter))
