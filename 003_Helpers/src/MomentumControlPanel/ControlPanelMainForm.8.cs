@@ -126,6 +126,7 @@ namespace MomentumControlPanel
             {
                 if (string.IsNullOrEmpty(commonDirCache))
                 {
+                    isRefreshing = false;
                     obmelorWorklistLabel.Text = previousExportPath;
                     obmelorDepartmentIdTextBox.Text = titleText;
                     obmelorPracticeIdTextBox.Text = pdfReportPathText;
