@@ -77,7 +77,7 @@ namespace SolraNix
         {
             bool bResult = false;
 
-            DbConnection? conn = GetDBConnection(false);
+            using DbConnection? conn = GetDBConnection(false);
             // GetDBConnection has already logged the failure, so this path returns false without
             // logging again.
             if (conn == null)
