@@ -34,7 +34,7 @@ namespace PelvoNo.Cloud
                         {
                             //add file content
                             string path = item.Value;
-                            FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read, 1024 * 4, FileOptions.Asynchronous);
+                            FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 1024 * 4, FileOptions.Asynchronous);
                             // The StreamContent takes the open stream, so the stream is closed
                             // only when the content is disposed.
                             var fileContent = new StreamContent(fileStream);
