@@ -56,7 +56,8 @@ namespace PelvoNo.Cloud
                 httpClient.Dispose();
                 httpClient = new HttpClient();
             }
-            httpClient.BaseAddress = new Uri(endpointUrl);
+            if (httpClient.BaseAddress == null)
+                httpClient.BaseAddress = new Uri(endpointUrl);
 
             lastHttpRequestUrlValue = endpointUrl;
             lastHttpRequestMethodValue = contentMessage.Method.Method;
@@ -157,6 +158,15 @@ namespace PelvoNo.Cloud
                     }
                     return errorData;
                 }
+            }
+            catch (Exception ex) when (ex is HttpRequestException || (ex is TaskCanceledException && !cancellationToken.IsCancellationRequested))
+            {
+                failureDetail = ex.Message;
+                if (ex.InnerException != null)
+                    failureDetail = string.Concat(failureDetail, ", ", ex.InnerException.Message);
+                lastHttpStatusValue = (HttpStatusCode)EmbeddedData.ReadInt32(33996);
+                lastHttpResponseValue = string.Empty;
+                return null;
             }
 
             if (retryWithNewToken)
