@@ -419,6 +419,26 @@ namespace PelvoNo.Cloud
             return string.Join(MomentumCommon.ParamDelimiter, parameters.Select(e => e.UrlEncodePair()).ToList());
         }
 
+        //Helper method copies a request so it can be sent again
+        private static async Task<HttpRequestMessage> CloneRequestAsync(HttpRequestMessage request)
+        {
+            var clone = new HttpRequestMessage(request.Method, request.RequestUri) { Version = request.Version };
+            foreach (var header in request.Headers)
+            {
+                clone.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            if (request.Content != null)
+            {
+                var clonedContent = new ByteArrayContent(await request.Content.ReadAsByteArrayAsync());
+                foreach (var header in request.Content.Headers)
+                {
+                    clonedContent.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                clone.Content = clonedContent;
+            }
+            return clone;
+        }
+
         //Helper method joins only the parts that were filled
         private static string JoinNonEmpty(params string[] queryParams)
         {
@@ -462,6 +482,7 @@ namespace PelvoNo.Cloud
                 response = await new HttpClient().SendAsync(request, cancellationToken: cancelTokenTimeout);
                 // LastHttpStatus is set only here, so it keeps its last value across token calls.
                 lastHttpStatusValue = response.StatusCode;
+                lastHttpResponseValue = response.Content.ReadAsStringAsync().Result;
                 if (!response.IsSuccessStatusCode)
                 {
                     switch (response.StatusCode)
@@ -505,7 +526,7 @@ namespace PelvoNo.Cloud
                                 {
                                     Thread.Sleep(1000);
                                 }
-                                response = await new HttpClient().SendAsync(request, cancellationToken: cancelTokenTimeout);
+                                response = await new HttpClient().SendAsync(await CloneRequestAsync(request), cancellationToken: cancelTokenTimeout);
                                 retries--;
                             }
                             break;
