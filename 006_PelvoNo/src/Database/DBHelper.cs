@@ -165,7 +165,7 @@ namespace PelvoNo.Database
 			bool alive = false;
 			try { 
 				// running query with no errors will determine that we are still connected
-				Database.ExecuteQuery(CreateCommand("DO 0"));
+				Database.ExecuteQuery(CreateCommand(DatabaseType == DBType.MSSQL ? "SELECT 1" : "DO 0"));
 				alive = true;
 			} catch (Exception e) {
 				// cannot run query will determine that we are no longer connected.
@@ -308,9 +308,9 @@ namespace PelvoNo.Database
 		public string Escape(string str)
 		{
 			if (DatabaseType == DBType.MySQL) {
-				return MySqlHelper.EscapeString(str.Replace("'", "''"));
+				return MySqlHelper.EscapeString(str);
 			} else if (DatabaseType == DBType.MSSQL) {
-				return MySqlHelper.EscapeString(str.Replace(@"\", @"\\").Replace(@"""", @"\""").Replace("'", "''"));
+				return str.Replace(@"\", @"\\").Replace(@"""", @"\""").Replace("'", "''");
 			}
 			return MySqlHelper.EscapeString(str);
 		}
@@ -325,13 +325,23 @@ namespace PelvoNo.Database
 			object identity = -1L;
 
 			if (DatabaseType == DBType.MySQL) {
-				identity = Database.ExecuteScalar(CreateCommand("SELECT LAST_INSERT_ID()"));
+				identity = Database.ExecuteScalar(CreateSessionCommand("SELECT LAST_INSERT_ID()"));
 
 			} else if (DatabaseType == DBType.MSSQL) {
-				identity = Database.ExecuteScalar(CreateCommand("SELECT SCOPE_IDENTITY()"));
+				identity = Database.ExecuteScalar(CreateSessionCommand("SELECT @@IDENTITY"));
 			}
 
 			return Convert.ToInt64(identity);
+		}
+
+		/// <summary>
+		/// Builds a command on the current connection without reopening it, so session state is kept.
+		/// </summary>
+		private DbCommand CreateSessionCommand(String query)
+		{
+			DbCommand command = Database.CreateCommand(connection);
+			Database.AddCommandParameter(command, query);
+			return command;
 		}
 
 		/// <summary>
