@@ -41,6 +41,8 @@ namespace PelvoNo.Database
                         return false;
                     }
 
+                    result = true;
+
                     if (procExistsReleaseHL7LogBuffer)
                     {
                         bNeededInit = true;
