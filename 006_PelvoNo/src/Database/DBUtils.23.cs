@@ -59,11 +59,11 @@ namespace PelvoNo.Database
                 string scanEntry = logEntries[forwardScan];
                 // The timestamp is cut from fixed positions, and its separators are swapped for
                 // the current culture's so that DateTime.TryParse, which reads with that culture,
-                // can parse it. Every entry must be at least as long as this field, or Substring
-                // throws.
-                string dateFirstChars = scanEntry.Substring(EmbeddedData.ReadInt32(17628), EmbeddedData.ReadInt32(17632))
+                // can parse it. An entry shorter than this field yields a partial field that does
+                // not parse.
+                string dateFirstChars = MomentumTools.SafeSubstring(scanEntry, EmbeddedData.ReadInt32(17628), EmbeddedData.ReadInt32(17632))
                                                  .Replace(StringResources.ReadString(680), CultureInfo.CurrentCulture.DateTimeFormat.DateSeparator);
-                string dateSecondChars = scanEntry.Substring(EmbeddedData.ReadInt32(17636), EmbeddedData.ReadInt32(17640))
+                string dateSecondChars = MomentumTools.SafeSubstring(scanEntry, EmbeddedData.ReadInt32(17636), EmbeddedData.ReadInt32(17640))
                                                   .Replace(StringResources.ReadString(677), CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator);
                 DateTime entryDate = DateTime.MinValue;
                 if (DateTime.TryParse(string.Concat(dateFirstChars, StringResources.ReadString(688), dateSecondChars), out entryDate))
@@ -86,9 +86,9 @@ namespace PelvoNo.Database
                     string evtDesc = string.Empty;
                     string evtMessage = string.Empty;
                     string evtDesc2 = string.Empty;
-                    string dtFirst = logEntry.Substring(EmbeddedData.ReadInt32(17660), EmbeddedData.ReadInt32(17664))
+                    string dtFirst = MomentumTools.SafeSubstring(logEntry, EmbeddedData.ReadInt32(17660), EmbeddedData.ReadInt32(17664))
                                              .Replace(StringResources.ReadString(680), CultureInfo.CurrentCulture.DateTimeFormat.DateSeparator);
-                    string dtSecond = logEntry.Substring(EmbeddedData.ReadInt32(17668), EmbeddedData.ReadInt32(17672))
+                    string dtSecond = MomentumTools.SafeSubstring(logEntry, EmbeddedData.ReadInt32(17668), EmbeddedData.ReadInt32(17672))
                                               .Replace(StringResources.ReadString(677), CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator);
 
                     // The first match wins. The first two tests ignore case, while the third is
