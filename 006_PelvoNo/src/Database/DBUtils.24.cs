@@ -166,6 +166,7 @@ namespace PelvoNo.Database
                     }
 
 
+                    bRet = true;
                 }
                 finally
                 {
