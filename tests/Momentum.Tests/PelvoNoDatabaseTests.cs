@@ -182,6 +182,9 @@ namespace Momentum.Tests
 			DBUtils.ParseMySqlLogLines(lines, true, true, out var parsed);
 			Assert.Equal(new[] { IPCEventType.DBEvent, IPCEventType.Error, IPCEventType.Warning }, parsed.Select(p => p.Item2).ToArray());
 			Assert.Equal(new DateTime(2024, 1, 15, 10, 23, 45), parsed[1].Item1);
+			// A short continuation line joins the entry before it.
+			DBUtils.ParseMySqlLogLines(new List<string> { lines[1], "  at page 7" }, true, true, out var continued);
+			Assert.Equal(parsed[1].Item3 + "\r\n  at page 7", Assert.Single(continued).Item3);
 			string logFile = Path.Combine(Path.GetTempPath(), "momentum_test.err");
 			File.WriteAllLines(logFile, lines);
 			// Read from the newest line back to the newest one already buffered (10:23:40).

@@ -95,7 +95,7 @@ namespace PelvoNo.Database
 
                         // FirstMatch ends the scan at the first empty or undated entry and leaves
                         // an empty marker as the last item.
-                        if (stopPoint == DBUtils.DbLogStopPoint.FirstMatch)
+                        if (stopPoint == DBUtils.DbLogStopPoint.FirstMatch && enumMysqlLog.Current != null)
                         {
                             if (String.IsNullOrEmpty(strThisLogLine))
                             {
@@ -198,9 +198,9 @@ namespace PelvoNo.Database
                             myEventType = IPCEventType.DBEvent;
                         }
 
-                        // With nothing parsed yet, the index is -1, so the insert throws and the
+                        // With nothing parsed yet, the index is -1, so the assignment throws and the
                         // line is dropped.
-                        parsedLines.Insert(parsedLines.Count - 1, new Tuple<DateTime, IPCEventType, string>(prevLineTime, myEventType, prevLineCompileData));
+                        parsedLines[parsedLines.Count - 1] = new Tuple<DateTime, IPCEventType, string>(prevLineTime, myEventType, prevLineCompileData);
                         continue;
                     }
 
