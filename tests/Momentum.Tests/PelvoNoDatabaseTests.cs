@@ -59,6 +59,8 @@ namespace Momentum.Tests
 			Assert.Equal(2, DBUtils.GetNumAppTables(db));
 			Assert.Equal(8, DBUtils.GetNumAppTables(db, 8));
 			Assert.Equal(1, DBUtils.GetNumAppTables(db, 1));
+			Assert.Equal(1, db.HasColumn("user_accounts", "PASSWORD"));
+			Assert.Equal(0, db.HasColumn("user_accounts", "NO_SUCH_COLUMN"));
 			Assert.True(db.CreateRootUserIfNeeded());
 			db.CreateRootUserIfNeeded();
 			db.GetSelectTableFromDB("SELECT LOGIN_NAME, USER_LEVEL FROM user_accounts", out var accounts);

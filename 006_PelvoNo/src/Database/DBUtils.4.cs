@@ -28,12 +28,12 @@ namespace PelvoNo.Database
                 if (conn == null) return blnIsNullable;
 
                 // Null names become empty strings and are escaped so a quote inside them cannot
-                // end the literal. The first argument is matched against TABLE_SCHEMA and the
-                // second against TABLE_NAME.
+                // end the literal. The first argument is matched against TABLE_NAME and the
+                // second against COLUMN_NAME.
                 string[] strSQLVals =
                 {
-                        "SELECT IS_NULLABLE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA=", "'", MySqlHelper.EscapeString(strTable ?? String.Empty),
-                        "'", " AND TABLE_NAME='", MySqlHelper.EscapeString(strColumn ?? String.Empty), "'"
+                        "SELECT IS_NULLABLE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME=", "'", MySqlHelper.EscapeString(strTable ?? String.Empty),
+                        "'", " AND COLUMN_NAME='", MySqlHelper.EscapeString(strColumn ?? String.Empty), "'"
                     };
                 string strQuery = String.Concat(strSQLVals);
 
@@ -87,8 +87,8 @@ namespace PelvoNo.Database
         {
             string[] strSQLVals =
             {
-                "SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA=", "'", MySqlHelper.EscapeString(strTable ?? String.Empty),
-                "'", " AND TABLE_NAME='", MySqlHelper.EscapeString(strColumn ?? String.Empty), "'"
+                "SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME=", "'", MySqlHelper.EscapeString(strTable ?? String.Empty),
+                "'", " AND COLUMN_NAME='", MySqlHelper.EscapeString(strColumn ?? String.Empty), "'"
             };
             string strQuery = string.Concat(strSQLVals);
 
