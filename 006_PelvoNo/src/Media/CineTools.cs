@@ -97,7 +97,7 @@ namespace PelvoNo.Media
 
         public ConvertCineRet ConvertDICOMFileToH264(string strDICOMFile, string strOutputMP4, bool bAnonymous, bool bFlipRotate, bool bCrop)
         {
-            Task<ConvertCineRet> taskCon = this.ConvertDICOMFileToH264Async(strDICOMFile, strOutputMP4, bAnonymous, bFlipRotate, bCrop);
+            Task<ConvertCineRet> taskCon = Task.Run(() => this.ConvertDICOMFileToH264Async(strDICOMFile, strOutputMP4, bAnonymous, bFlipRotate, bCrop));
             // Blocks until conversion finishes; exceptions surface wrapped in an
             // AggregateException.
             taskCon.Wait();
@@ -108,7 +108,9 @@ namespace PelvoNo.Media
         {
             // GetTempFileName creates a zero-byte .tmp file, and a different path is derived from
             // it, e.g. "C:\Temp\tmp3F2A.tmp" becomes "C:\Temp\tmp3F2A.avi".
-            string strTempAVI = (Path.GetTempFileName() + ".avi").Replace(".tmp", "");
+            string strTempFile = Path.GetTempFileName();
+            string strTempAVI = (strTempFile + ".avi").Replace(".tmp", "");
+            File.Delete(strTempFile);
             ConvertCineRet ret = this.CreateAVIFromDicomFile(strDICOMFile, strTempAVI, bAnonymous, bFlipRotate, bCrop);
             if (!ret.Success)
             {
