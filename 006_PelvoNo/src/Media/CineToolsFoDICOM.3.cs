@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -129,7 +130,7 @@ namespace PelvoNo.Media
                         if (!string.IsNullOrEmpty(strFrameRate))
                         {
                             // If the frame time string could not be read as a number.
-                            if (!decimal.TryParse(strFrameRate, out dbFrameRate))
+                            if (!decimal.TryParse(strFrameRate, NumberStyles.Number, CultureInfo.InvariantCulture, out dbFrameRate))
                             {
                                 // Reset the frame time.
                                 dbFrameRate = decimal.Zero;
@@ -495,18 +496,23 @@ namespace PelvoNo.Media
                         // Set whether or not the image is cropped.
                         avi.IsValid = bCrop;
 
-                        // Create the thread that decodes the outer batch.
-                        Thread threadOuter = new Thread(new ParameterizedThreadStart(ProcessFramesParallel));
-                        // Whether this is a background thread comes from the table. A background
-                        // thread does not keep the process alive if the process ends while the
-                        // batch is still decoding.
-                        threadOuter.IsBackground = Support.EmbeddedData.ReadInt32(22820) != 0;
-                        // The outer decode thread is stored in the decodeThread member rather than
-                        // in a local. The join and the reset to null below go through this member.
-                        decodeThread = threadOuter;
+                        // A later pass without the outer loop flag joins the outer thread that the
+                        // previous pass started, and an empty outer batch gets no thread.
+                        if ((bOutLoop && iOuterBatch > 0) || iNextFrame == 0)
+                        {
+                            // Create the thread that decodes the outer batch.
+                            Thread threadOuter = new Thread(new ParameterizedThreadStart(ProcessFramesParallel));
+                            // Whether this is a background thread comes from the table. A background
+                            // thread does not keep the process alive if the process ends while the
+                            // batch is still decoding.
+                            threadOuter.IsBackground = Support.EmbeddedData.ReadInt32(22820) != 0;
+                            // The outer decode thread is stored in the decodeThread member rather than
+                            // in a local. The join and the reset to null below go through this member.
+                            decodeThread = threadOuter;
 
-                        // Start the thread and pass in the batch information.
-                        decodeThread.Start(avi);
+                            // Start the thread and pass in the batch information.
+                            decodeThread.Start(avi);
+                        }
 
                         // If the outer loop flag is not true.
                         if (!bOutLoop)
@@ -589,8 +595,8 @@ namespace PelvoNo.Media
                             threadSmall.IsBackground = Support.EmbeddedData.ReadInt32(22832) != 0;
                             // The read-ahead thread is kept in convertThread so the next pass can
                             // join it when bOutLoop is set. It is started only when bBreak is
-                            // still false. Once bBreak is set, the loop exits before bOutLoop is
-                            // updated.
+                            // still false. Once bBreak is set, the loop exits after the pass that
+                            // writes the last frame.
                             convertThread = threadSmall;
 
                             // Start the thread and pass in the batch information.
@@ -935,8 +941,8 @@ namespace PelvoNo.Media
                         // Collect the garbage.
                         GC.Collect(Support.EmbeddedData.ReadInt32(23040), (GCCollectionMode)Support.EmbeddedData.ReadInt32(23044));
 
-                        // If the batch break flag is true.
-                        if (bBreak)
+                        // If the last batch was reached and its frames were written.
+                        if (bBreak && iLoopLim >= iNumberOfFrames)
                         {
                             // Break out of the loop.
                             break;
