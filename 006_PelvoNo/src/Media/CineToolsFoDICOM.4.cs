@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Drawing;
+using System.Globalization;
 using Dicom;
 using Dicom.Imaging;
 using System.Linq;
@@ -72,7 +73,7 @@ namespace PelvoNo.Media
                     // If we found a value but were unable to process it then default to 30fps.
                     if (!string.IsNullOrEmpty(strDICOM_FrameTime))
                     {
-                        if (!decimal.TryParse(strDICOM_FrameTime, out nMillisecondsFromFrameRate))
+                        if (!decimal.TryParse(strDICOM_FrameTime, NumberStyles.Float, CultureInfo.InvariantCulture, out nMillisecondsFromFrameRate))
                         {
                             nMillisecondsFromFrameRate = 0;
                         }
@@ -314,14 +315,13 @@ namespace PelvoNo.Media
                             IsValid = bCrop
                         };
 
-                        decodeThread = new Thread(new ParameterizedThreadStart(ProcessFramesParallel));
-                        decodeThread.IsBackground = true;
-                        decodeThread.Start(pParms);
-
                         if (!bSwap)
                         {
                             // On this pass the batch is decoded in the foreground, so its frames
                             // are ready before the write loop below.
+                            decodeThread = new Thread(new ParameterizedThreadStart(ProcessFramesParallel));
+                            decodeThread.IsBackground = true;
+                            decodeThread.Start(pParms);
                             decodeThread.Join(); decodeThread = null;
                             nStartingFrame = nEndFrame;
                         }
@@ -416,7 +416,7 @@ namespace PelvoNo.Media
                         GC.Collect(0, GCCollectionMode.Optimized);
                         // The final batch has been written, so the loop ends here rather than
                         // waiting on nFramesDone.
-                        if (bLast)
+                        if (nImgEnd >= nFrames)
                         {
                             break;
                         }
