@@ -98,7 +98,7 @@ namespace PelvoNo.Media
         public async Task<ConvertCineRet> ConvertDICOMFileToVideoAccordAsyncThreaded(string strDICOMFile, string strOutputVideo, bool bAnonymous, bool bFlipRotate, bool bCrop, Accord.Video.FFMPEG.VideoCodec VCodec = Accord.Video.FFMPEG.VideoCodec.Raw, string strMegabitTarget = "3M")
         {
             return await Task.Run(() => EncodeFFMpegFromDicomFile(strDICOMFile, strOutputVideo, bAnonymous,
-                bFlipRotate, false, VCodec, strMegabitTarget));
+                bFlipRotate, bCrop, VCodec, strMegabitTarget));
         }
 
         public string ConvertAVItoWebM(string strInputAVI, string strOutputWebM, string strMegabitTarget = "3M")
