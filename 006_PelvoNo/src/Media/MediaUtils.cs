@@ -163,7 +163,7 @@ namespace PelvoNo.Media
             {
                 // Convert.ToInt64 rounds to the nearest whole number rather than truncating, and
                 // halves go to the even neighbor.
-                retVal = Convert.ToInt64(((double)100.0) * dFinalQuality);
+                retVal = Convert.ToInt64(dFinalQuality);
             }
             return retVal;
         }
@@ -540,7 +540,7 @@ namespace PelvoNo.Media
                 }
                 else
                 {
-                    g.DrawImage(image, new Rectangle(iDestOffsetXAmount, iDestOffsetYAmount, iWidth, iHeight), new Rectangle(iOffsetAmountX, iOffsetAmountY, iWidth, iHeight), GraphicsUnit.Pixel);
+                    g.DrawImage(image, new Rectangle(iDestOffsetXAmount, iDestOffsetYAmount, iWidth, iHeight), new Rectangle(iOffsetAmountX, iOffsetAmountY, iOriginalWidth, iOriginalHeight), GraphicsUnit.Pixel);
                 }
             }
 
