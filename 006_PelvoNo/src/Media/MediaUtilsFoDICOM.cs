@@ -62,6 +62,8 @@ namespace PelvoNo.Media
                         strMfg = strMfg.Replace((char)0, (char)0x20);
                     }
                 }
+
+                strMfg = strMfg ?? String.Empty;
             }
 
             strModel = String.Empty;
@@ -74,6 +76,8 @@ namespace PelvoNo.Media
                         strModel = strModel.Replace((char)0, (char)0x20);
                     }
                 }
+
+                strModel = strModel ?? String.Empty;
             }
 
             strVersion = string.Empty;
