@@ -135,7 +135,7 @@ namespace PelvoNo
             }
             try
             {
-                FileStream fileStream = File.OpenWrite(outputFile);
+                FileStream fileStream = File.Create(outputFile);
                 RijndaelManaged rijndaelManaged = new RijndaelManaged();
                 rijndaelManaged.KeySize = 256;
                 rijndaelManaged.BlockSize = 128;
@@ -187,7 +187,7 @@ namespace PelvoNo
 				{
 					File.Delete(outputFile);
 				}
-				FileStream fileStream1 = File.OpenWrite(outputFile);
+				FileStream fileStream1 = File.Create(outputFile);
 				CryptoStream cryptoStream = new CryptoStream(fileStream1, rijndaelManaged1.CreateDecryptor(), CryptoStreamMode.Write);
 				try
 				{
