@@ -69,7 +69,7 @@ namespace PelvoNo
             bool bResult = true;
             try
             {
-                FileStream outputStream = File.Open(strFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+                FileStream outputStream = File.Open(strFile, FileMode.Create, FileAccess.Write, FileShare.None);
                 // Rewinds so the whole stream is copied from its start, whatever its current
                 // position. A stream that cannot seek throws here, and the method returns false.
                 s.Seek(0, SeekOrigin.Begin);

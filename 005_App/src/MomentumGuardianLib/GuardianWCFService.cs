@@ -338,7 +338,7 @@ namespace MomentumGuardianLib
         {
             try
             {
-                using (FileStream outputStream = File.Open(streamData.FileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                using (FileStream outputStream = File.Open(streamData.FileName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     streamData.DataStream.Seek(0, SeekOrigin.Begin);
                     streamData.DataStream.CopyTo(outputStream);
