@@ -143,6 +143,8 @@ namespace PelvoNo
                currIncIdx = PelvoNoConstants.INCREMENTAL_START_DEF;
                if (currBackIdx < maxBackups)
                   currBackIdx += PelvoNoConstants.INCREMENTAL_START_IDX;
+               myCurrBackupDir = backupRootPath + bkPrefix + currBackIdx.ToString(DirectoryFolderName.NAME_PADDING_0);
+               incIdcDir = myCurrBackupDir + PelvoNoConstants.INCREMENTAL_IDX_PREFIX;
             }
             else // in progress
             {
@@ -243,10 +245,10 @@ namespace PelvoNo
 
             // A non-zero exit code fails the run. The log line says whether it was the full backup
             // or which incremental.
-            if (proc.ExitCode != 0)
+            if (proc == null || proc.ExitCode != 0)
             {
                // log on process exit code
-               string logMsg = creatingMsg + " Process exit code: " + proc.ExitCode.ToString();
+               string logMsg = creatingMsg + " Process exit code: " + (proc == null ? "none" : proc.ExitCode.ToString());
 
                Logging.Common.Log(PelvoNoConstants.ERROR_TAG, logMsg);
 
