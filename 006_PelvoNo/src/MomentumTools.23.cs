@@ -89,9 +89,8 @@ namespace PelvoNo
                                 IniParser.Model.KeyDataCollection oParams;
                                 // The extracted text has no [MySqld] header, so its keys parse
                                 // into Global. A section literally named log_bin is the fallback.
-                                // A collection is chosen only where a log_bin key already exists.
-                                // Otherwise oParams stays null and the "[MySqld] section missing"
-                                // message is logged.
+                                // Where no log_bin key exists yet, Global is used so the keys
+                                // can be added there.
                                 if (PelvoNo.MomentumTools.HasKey(oIniData.Global, "log_bin"))
                                 {
                                     oParams = oIniData.Global;
@@ -102,8 +101,8 @@ namespace PelvoNo
                                 }
                                 else
                                 {
-                                    // somethnig isn't right
-                                    oParams = null;
+                                    // No log_bin key yet, so use the section's own keys
+                                    oParams = oIniData.Global;
                                 }
 
                                 if (oParams != null)
