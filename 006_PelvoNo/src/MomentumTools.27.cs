@@ -71,7 +71,7 @@ namespace PelvoNo
                 Logging.Log.Error(Logging.LogLevel.Error, fileName + ": " + "Unable to read dicom file location of frame data: " + FilePath, fileName);
                 return result;
             }
-            string cinePath = Path.GetExtension(OutputDirectory).ToLower();
+            string cinePath = Path.GetExtension(OutputDirectory).TrimStart('.').ToLower();
             if ("mpg".Equals(cinePath))
             {
                 // The encoder's result replaces the one built above, so its fields are what the
