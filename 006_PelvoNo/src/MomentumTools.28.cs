@@ -118,11 +118,10 @@ namespace PelvoNo
                     string PatientAccountID = String.Empty;
                     string responseText = String.Empty;
                     Dictionary<string, object> Appt = null;
-                    // Each non-null appointment overwrites the result fields, including
-                    // PSD.PatientID. The loop stops only when an appointment's patient ID equals
-                    // the queried one. If none matches, the result keeps the last appointment's
-                    // patient, department and date, and FoundAppointmentData stays false. Later
-                    // order matching then uses that patient ID, not the queried one.
+                    // Appointments for other patients are skipped. The first appointment whose
+                    // patient ID equals the queried one overwrites the result fields and ends the
+                    // loop. If none matches, the result keeps the stored patient data, and
+                    // FoundAppointmentData stays false.
                     foreach (var appt in m_ObmelorAppointments)
                     {
                         if (appt != null)
@@ -131,6 +130,10 @@ namespace PelvoNo
                             Appt = appt.ToObject<Dictionary<string, object>>();
                             // A missing "patientid" throws KeyNotFoundException, and studyId tells
                             // the outer handler which loop failed.
+                            if (!String.Equals(patient.PatientID, Appt["patientid"].ToString()))
+                            {
+                                continue;
+                            }
                             PatientAccountID = Appt["patientid"].ToString();
                             worklistResult.PatientStudy.PatientID = Appt["patientid"].ToString();
 
@@ -288,7 +291,6 @@ namespace PelvoNo
                             worklistResult.PatientStudy.StudyDate = apptDTObj.Date;
                             worklistResult.PatientStudy.StudyDateTime = apptDTObj;
                             // The loop stops at the first appointment for the queried patient.
-                            // Otherwise the next appointment overwrites these fields.
                             if (worklistResult.FoundAppointmentData)
                             {
                                 break;
@@ -298,7 +300,7 @@ namespace PelvoNo
                     // An empty department ID means the cache gave no usable appointment, so
                     // appointments are requested from the service. If the cache yielded no patient
                     // ID, the search is limited to the stored study date. Otherwise both bounds
-                    // stay DateTime.MinValue and the last appointment's patient ID is passed as
+                    // stay DateTime.MinValue and the matched appointment's patient ID is passed as
                     // the account ID.
                     if (String.IsNullOrEmpty(responseText))
                     {
