@@ -116,7 +116,7 @@ namespace PelvoNo
                             fmDOT_FormatA = obmelorProviderObj.Value<JToken>("firstinitiallastname").ToString().Clean();
                         }
 
-                        string key = obmelorProviderObj.Value<JToken>("firstinitiallastname").ToString().Clean();
+                        string key = fmDOT_FormatA;
                         if (!String.IsNullOrWhiteSpace(fmDOT_FormatA))
                         {
                             char firstChar = fmDOT_FormatA.CheckIfNumericFirstCharOffset(0);
