@@ -157,6 +157,7 @@ namespace PelvoNo
 					ResetProgressBar();
 					SetProgressBarMax(strInputFiles.Count());
 					zip.Save(strOutputZIPFile);
+					bResult = true;
 				}//end using
 
 			}
