@@ -218,7 +218,7 @@ namespace PelvoNo
                 {
                     if (CharSearch.IndexOfAny(functionReturnValue, deSanitizeChars, i, EmbeddedData.ReadInt32(1876)) >= EmbeddedData.ReadInt32(1880))
                     {
-                        string newName = SingletonHolder0062.Remove(functionReturnValue, i, EmbeddedData.ReadInt32(1884));
+                        functionReturnValue = SingletonHolder0062.Remove(functionReturnValue, i, EmbeddedData.ReadInt32(1884));
                         strLen -= EmbeddedData.ReadInt32(1888);
                         i -= EmbeddedData.ReadInt32(1892);
                     }
