@@ -103,20 +103,28 @@ namespace PelvoNo
                 // iteration, so each lambda keeps its own pattern.
                 Thread myThread = new(() =>
                 {
-                    foreach (string file in Directory.GetFiles(directory, extension, searchOption))
+                    try
                     {
-                        if (needDateComparison && File.GetCreationTime(file) < newerThanDate)
+                        // Files found before an unreadable or vanished folder is reached are kept.
+                        foreach (string file in Directory.EnumerateFiles(directory, extension, searchOption))
                         {
-                            continue;
-                        }
+                            if (needDateComparison && File.GetCreationTime(file) < newerThanDate)
+                            {
+                                continue;
+                            }
 
-                        // The regex is only consulted when at least one "!" entry was given.
-                        if (hasIgnoredFilters && ignoredFilter.IsMatch(Path.GetFileName(file)))
-                        {
-                            continue;
-                        }
+                            // The regex is only consulted when at least one "!" entry was given.
+                            if (hasIgnoredFilters && ignoredFilter.IsMatch(Path.GetFileName(file)))
+                            {
+                                continue;
+                            }
 
-                        bagOut.Add(file);
+                            bagOut.Add(file);
+                        }
+                    }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                    {
+                        // The scan for this pattern stops at a folder that cannot be read.
                     }
                 });
                 myThreads.Add(myThread);
