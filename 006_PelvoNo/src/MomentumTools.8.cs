@@ -80,7 +80,7 @@ namespace PelvoNo
                                         if (SegmentId == MODALITY_CTMIS_CODE)
                                         {
                                             string[] fs = lr.Split('|');
-                                            if (fs.Count() >= HL7_MSH_ID_DATE_ID)
+                                            if (fs.Count() > HL7_MSH_ID_DATE_ID)
                                             {
                                                 StudyDate = fs[HL7_MSH_ID_DATE_ID];
                                                 StudyDateParsed = true;
@@ -104,6 +104,8 @@ namespace PelvoNo
                                 }
                             }
                         }
+
+                        Result = StudyDateParsed && PatientInfoParsed;
                     }
                 }
                 catch
