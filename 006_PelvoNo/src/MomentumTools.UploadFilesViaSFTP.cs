@@ -381,7 +381,22 @@ namespace PelvoNo
 								finally
 								{
 									// Waiting for completed upload.
-									sftp.EndUploadFile(result);
+									if (result != null)
+									{
+										try
+										{
+											sftp.EndUploadFile(result);
+										}
+										catch (Exception exEnd)
+										{
+											bContinue = false;
+											if (string.IsNullOrEmpty(strErrorMessage))
+											{
+												strErrorMessage = strGeneralError;
+											}
+											strErrorMessage = string.Concat(strErrorMessage, StringResources.ReadString(11117), MomentumTools.GetAllExceptionMessages(exEnd), PF.vbCrLf());
+										}
+									}
 								}
 
 								// Flush and close the local file.
@@ -408,6 +423,7 @@ namespace PelvoNo
 								// Determine if there were any errors.
 								if (!bContinue)
 								{
+									iFailCount++;
 									// Write any logged error messages to the output.
 									foreach (MomLogLine line in Globals.ErrorLog.Lines)
 									{
@@ -442,7 +458,7 @@ namespace PelvoNo
 										{
 											sftp.DeleteFile(strWriteAwayPath);
 										}
-										break;
+										continue;
 									}
 									catch (Exception ex)
 									{
@@ -458,7 +474,7 @@ namespace PelvoNo
 										{
 											strErrorMessage = string.Concat(new string[] { strErrorMessage, StringResources.ReadString(11378), strWriteAwayPath, StringResources.ReadString(821), MomentumTools.GetAllExceptionMessages(ex), PF.vbCrLf() });
 										}
-										break;
+										continue;
 									}
 								}
 
@@ -502,6 +518,23 @@ namespace PelvoNo
 										}
 										strErrorMessage = string.Concat(new string[] { strErrorMessage, "File already exists on SFTP server, skipping '", strMoveToPath, "'.", PF.vbCrLf() });
 									}
+									else if (bExists)
+									{
+										// Delete the existing target to allow for over-writing.
+										try
+										{
+											sftp.DeleteFile(strMoveToPath);
+										}
+										catch (Exception ex)
+										{
+											bContinue = false;
+											if (string.IsNullOrEmpty(strErrorMessage))
+											{
+												strErrorMessage = strGeneralError;
+											}
+											strErrorMessage = string.Concat(new string[] { strErrorMessage, "Error deleting file '", strMoveToPath, StringResources.ReadString(821), MomentumTools.GetAllExceptionMessages(ex), PF.vbCrLf() });
+										}
+									}
 
 									if (bContinue)
 									{
@@ -541,11 +574,16 @@ namespace PelvoNo
 								file1 = null;
 							}
 						}
+						if (!bContinue)
+						{
+							iFailCount++;
+						}
 					}
 				}
 				catch (Exception ex3)
 				{
 					// Files after the one that raised here get no suffix.
+					iFailCount++;
 					if (string.IsNullOrEmpty(strErrorMessage))
 					{
 						strErrorMessage = strGeneralError;
