@@ -178,7 +178,7 @@ namespace PelvoNo.Utils
         }
 
         /// <summary>
-        /// True for the six VRs listed below. The match is exact, and null returns false.
+        /// True for the five VRs listed below. The match is exact, and null returns false.
         /// </summary>
         public static bool IsIntVR(string VR)
         {
@@ -186,7 +186,6 @@ namespace PelvoNo.Utils
             {
                 IntVRs = new List<string>();
 
-                IntVRs.Add(VR_FL);
                 IntVRs.Add(VR_SL);
                 IntVRs.Add(VR_UL);
                 IntVRs.Add(VR_UN);
@@ -208,7 +207,7 @@ namespace PelvoNo.Utils
 
                 FloatVRs.Add(VR_FD);
                 FloatVRs.Add(VR_OD);
-                FloatVRs.Add(VR_OW);
+                FloatVRs.Add(VR_FL);
                 FloatVRs.Add(VR_DS);
             }
 
