@@ -55,7 +55,7 @@ namespace PelvoNo.Utils
 
         public override bool CanRead => true;
 
-        public override bool CanSeek => true;
+        public override bool CanSeek => false;
 
         public override bool CanWrite => true;
 
