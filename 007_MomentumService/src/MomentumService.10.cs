@@ -202,7 +202,7 @@ namespace MomentumService
                         // all series of the study must have been quiet long enough
                         if (!skipStudy)
                         {
-                            string seriesQuery = string.Concat(EmbeddedStrings.ReadInternedString(7222), studyUid, EmbeddedStrings.ReadInternedString(7362));
+                            string seriesQuery = string.Concat(EmbeddedStrings.ReadInternedString(7222), MySqlHelper.EscapeString(studyUid), EmbeddedStrings.ReadInternedString(7362));
                             seriesSet.Clear();
                             try
                             {
@@ -396,7 +396,7 @@ namespace MomentumService
                                         WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                                             MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(2140) != 0, ErrorHolder.LastError);
                                     }
-                                    query = EmbeddedStrings.ReadInternedString(8119) + studyUid;
+                                    query = EmbeddedStrings.ReadInternedString(8119) + MySqlHelper.EscapeString(studyUid);
                                     using (MySqlCommand command = new MySqlCommand(query, dbConn))
                                     {
                                         command.ExecuteNonQuery();
