@@ -97,14 +97,13 @@ namespace MomentumService
 
                     ReadText(11126, ref FtpHost, 6088);
                     ReadText(11173, ref FtpUser, 6092);
-                    // An empty delimiter is replaced by a default. The else means that when both
-                    // are empty only the host is filled in, and the user stays empty until the
-                    // equality check below.
+                    // An empty delimiter is replaced by a default. When both are empty, both are
+                    // filled in, and the equality check below then resolves them.
                     if (InstanceHolder26.Invoke(FtpHost))
                     {
                         FtpHost = Text(7033);
                     }
-                    else if (InstanceHolder26.Invoke(FtpUser))
+                    if (InstanceHolder26.Invoke(FtpUser))
                     {
                         FtpUser = Text(7033);
                     }
