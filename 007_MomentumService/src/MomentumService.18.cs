@@ -50,6 +50,7 @@ namespace MomentumService
                     MomentumTools.UploadFilesViaSFTP(_ThreadData.Params, saHL7Files, out strLogMessage, out _ThreadData.iFailCount, _ThreadData.DestPath, _ThreadData.IntermediaryPath, _ThreadData.bHL7, _ThreadData.bOverwrite, e);
                     foreach (string strFilename in saHL7Files)
                     {
+                        bPatSuccess = false;
                         // The success marker is checked first and on its own, so that the patient
                         // info is built before the UPLOADED branch below reads the study label.
                         int iIndexOfMessage = strFilename.IndexOf(MomentumTools.SFTP_UPLOADED_MESSAGE);
