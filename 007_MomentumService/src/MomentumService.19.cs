@@ -119,11 +119,12 @@ namespace MomentumService
 							// stays 0 when no facility matched.
 							nStudyID = strFacilityUID.StringToInt();
 
-							// Substring throws if strStudyDateTime is shorter than the start plus
-							// the length read from the blob. That exception ends the whole batch
-							// in the general catch.
-							string strMatchKey = strStudyDateTime.Substring(EmbeddedBlob.ReadInt32(7980), EmbeddedBlob.ReadInt32(7984));
-							strStudyWatchID = momentumTools.m_DBUtils.GetStudyWatchIDFromMatchKey(strMatchKey, strFacility, EmbeddedBlob.ReadInt32(7988) != 0);
+							// If strStudyDateTime is shorter than the start plus the length read
+							// from the blob, no match key is built and the fallback below is used.
+							int nKeyStart = EmbeddedBlob.ReadInt32(7980);
+							int nKeyLength = EmbeddedBlob.ReadInt32(7984);
+							string strMatchKey = (strStudyDateTime != null && strStudyDateTime.Length >= nKeyStart + nKeyLength) ? strStudyDateTime.Substring(nKeyStart, nKeyLength) : string.Empty;
+							strStudyWatchID = string.IsNullOrEmpty(strMatchKey) ? string.Empty : momentumTools.m_DBUtils.GetStudyWatchIDFromMatchKey(strMatchKey, strFacility, EmbeddedBlob.ReadInt32(7988) != 0);
 							if (!string.IsNullOrEmpty(strStudyWatchID))
 							{
 								nStudyWatchID = strStudyWatchID.StringToInt();
