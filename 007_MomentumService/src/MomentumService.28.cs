@@ -90,12 +90,12 @@ namespace MomentumService
                     }
 
                     // Non-short-circuit AND; both operands are plain bools, so the result is the
-                    // same as with &&. When image processing is requested and every delete
-                    // succeeded, the result counts as a success without running the series
+                    // same as with &&. When image processing is requested and a delete
+                    // failed, the result counts as a failure without running the series
                     // processing.
-                    if (bDoImageProcess & bPostProcessArchiveSucceeded)
+                    if (bDoImageProcess & !bPostProcessArchiveSucceeded)
                     {
-                        ret.Success = true;
+                        ret.Success = false;
                     }
                     else
                     {
