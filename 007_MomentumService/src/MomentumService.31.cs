@@ -231,14 +231,16 @@ namespace MomentumService
                     }
                     string sPatientKey;
                     string sNamePart = string.Empty;
-                    // A leading "PDF" part moves every field one place to the right. This reads
-                    // sParts[2], so a name such as "PDF_123.pdf", which has only two parts, throws
-                    // an exception. That exception is caught by the outer handler and ends the
-                    // whole pass.
+                    // A leading "PDF" part moves every field one place to the right. The name is
+                    // read from sParts[2] only when that part exists, so a name such as
+                    // "PDF_123.pdf", which has only two parts, gets an empty name.
                     if (sParts[0].ToUpper() == "PDF")
                     {
                         sPatientKey = sParts[1];
-                        sNamePart = sParts[2];
+                        if (nParts > 2)
+                        {
+                            sNamePart = sParts[2];
+                        }
                     }
                     else
                     {
