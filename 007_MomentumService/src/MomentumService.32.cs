@@ -242,7 +242,7 @@ namespace MomentumService
                                 // exactly the resolved method even if a subclass overrides it.
                                 il.Emit((field.IsFamilyOrAssembly ? OpCodes.Callvirt : OpCodes.Call), method);
                                 il.Emit(OpCodes.Ret);
-                                target = dynamicMethod.CreateDelegate(holderType);
+                                target = dynamicMethod.CreateDelegate(field.FieldType);
                             }
                             // The fields are static, so the target object is null.
                             field.SetValue(null, target);
