@@ -118,9 +118,8 @@ namespace MomentumViewer
         public T AddNew()
         {
             // Goes through the explicit interface method, which already enqueues the item and
-            // raises ItemAdded, so this wrapper raises a second ItemAdded for the same item.
+            // raises ItemAdded.
             T newObject = (T) ((IBindingList) this).AddNew();
-            RaiseResetEvent(ListChangedType.ItemAdded, _circularBuffer.Count - 1);
             return newObject;
         }
 
@@ -423,11 +422,10 @@ namespace MomentumViewer
         // Implement IList, no need for object cast.
         int IList.Add(object o)
         {
-            var oldestValue = Add((T) o);
+            _circularBuffer.Enqueue((T) o);
 
-            // The returned index is the position of the value that Add returned, not of the newly
-            // added object, and Add has already raised its own ItemAdded before this second one.
-            int index = _circularBuffer.IndexOf(oldestValue);
+            // The newly added object sits last, at Count - 1.
+            int index = _circularBuffer.Count - 1;
 
             RaiseResetEvent(ListChangedType.ItemAdded, index);
 
