@@ -62,9 +62,9 @@ namespace MomentumViewer
 
             tbPatientMRN.Text = patStudy.PatID;
             tbPatientName.Text = patStudy.PatName;
-            // DateTime.MinValue marks a record with no date; the picker then shows its own
-            // MinDate, 1800-01-01 from the designer.
-            if (patStudy.PatBirthDate != DateTime.MinValue)
+            // DateTime.MinValue or DateTimePicker.MinimumDateTime marks a record with no date; the
+            // picker then shows its own MinDate, 1800-01-01 from the designer.
+            if (patStudy.PatBirthDate != DateTime.MinValue && patStudy.PatBirthDate != DateTimePicker.MinimumDateTime)
             {
                 dateTimePatientDOB.Value = patStudy.PatBirthDate;
             }
@@ -89,12 +89,12 @@ namespace MomentumViewer
         public PatientStudyShort GetValues()
         {
             DateTime serviceDate;
-            // A null picker value and DateTimePicker.MinimumDateTime both come back as
-            // MinimumDateTime, so callers see one "no date" value.
+            // A null picker value, the picker's MinDate placeholder and DateTimePicker.MinimumDateTime
+            // all come back as MinimumDateTime, so callers see one "no date" value.
             if (dateTimePatientDOB.Value != null)
             {
                 DateTime enteredDate = (DateTime)dateTimePatientDOB.Value;
-                if (enteredDate != DateTimePicker.MinimumDateTime)
+                if (enteredDate != DateTimePicker.MinimumDateTime && enteredDate.Date != dateTimePatientDOB.MinDate.Date)
                 {
                     serviceDate = enteredDate;
                 }
@@ -211,8 +211,7 @@ namespace MomentumViewer
 
         /// <summary>
         /// Shared handler for every text box's TextChanged and the date picker's Leave. When IsNew
-        /// is false, any edit hides OK, which starts out hidden, leaving only Cancel or Escape to
-        /// close the dialog.
+        /// is false, any edit hides OK, leaving only Cancel or Escape to close the dialog.
         /// </summary>
         private void tbPatientMRN_TextChanged(object sender, EventArgs e)
         {
@@ -262,7 +261,7 @@ namespace MomentumViewer
             this.btnOK.TabIndex = 21;
             this.btnOK.Text = "OK";
             this.btnOK.UseVisualStyleBackColor = true;
-            this.btnOK.Visible = false;
+            this.btnOK.Visible = true;
             // 
             // btnCancel
             // 
