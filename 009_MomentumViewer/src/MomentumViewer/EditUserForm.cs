@@ -146,6 +146,16 @@ namespace MomentumViewer
                         return;
                     }
                 }
+
+                if (bEnforcePasswordPolicy && tbPassword.Text.Length > 0)
+                {
+                    if (!Unify.validateUserPassword(tbPassword.Text))
+                    {
+                        MessageBox.Show("The password does not meet the password policy requirements.");
+                        e.Cancel = true;
+                        return;
+                    }
+                }
             }
             else
             {
