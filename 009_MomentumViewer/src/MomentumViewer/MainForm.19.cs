@@ -173,6 +173,14 @@ namespace MomentumViewer
                             return;
                         }
                     }
+                    else
+                    {
+                        extractedPath = Path.Combine(Path.GetDirectoryName(path), "MomentumStore", Path.GetFileName(path), "tmp_file");
+                        if (File.Exists(extractedPath))
+                        {
+                            path = extractedPath;
+                        }
+                    }
                 }
 
                 DICOMData data = new DICOMData();
