@@ -79,11 +79,12 @@ namespace MomentumViewer
                                     int i = dAdapter.Fill(SecondaryDataSet);
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
                                 // A failed query leaves success false, so the selector, views and
                                 // export links are left as they were.
                                 success = false;
+                                MessageBox.Show(this, "Related studies could not be loaded: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                         }
                         else
