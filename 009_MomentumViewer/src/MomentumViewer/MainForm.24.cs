@@ -113,7 +113,7 @@ namespace MomentumViewer
                     else
                     {
                         string layoutId = Holder0353.Invoke(printLayoutName);
-                        layoutText = StringTable.ReadString(50480)
+                        layoutText = string.IsNullOrEmpty(layoutId) ? string.Empty : StringTable.ReadString(50480)
                             + IntegerConverter.Invoke(Holder027.Invoke(layoutId, EmbeddedData.ReadInt(18612)))
                             + StringTable.ReadString(8860);
                     }
