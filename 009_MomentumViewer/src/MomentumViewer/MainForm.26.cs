@@ -31,7 +31,7 @@ namespace MomentumViewer
                 int count = paths.Count();
                 string path = paths[0];
                 SqlQuery = string.Concat(Query.Qry.getListStudies, qry, Query.Qry.uriInListStart, path);
-                for (int i = 1; i < count; i += 2)
+                for (int i = 1; i < count; i += 1)
                 {
                     path = paths[i];
                     SqlQuery = string.Concat(SqlQuery, Query.Qry.getListStudiesWithNextInOr, path);
