@@ -80,7 +80,7 @@ namespace MomentumViewer
       {
         try
         {
-          e.Value = Convert.ToDateTime(e.Value).ToShortDateString();
+          e.Value = Convert.ToDateTime(e.Value).ToShortTimeString();
           e.FormattingApplied = true;
         }
         catch (FormatException)
