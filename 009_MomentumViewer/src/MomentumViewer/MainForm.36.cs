@@ -51,6 +51,12 @@ namespace MomentumViewer
                                     path2 = path2 + ":";
                                 }
                             }
+                            string newKey = path + ":" + title + ":" + description;
+                            if (line.StartsWith(newKey + ":", StringComparison.Ordinal))
+                            {
+                                path1 = newKey;
+                                path2 = line.Substring(newKey.Length + 1);
+                            }
 
                             // When two stored lines share a key, the first one is kept and later
                             // ones are dropped.
