@@ -146,7 +146,8 @@ namespace MomentumViewer
                 {
                     if (SingletonHolder0414.Call(database, strUnshare))
                     {
-                        if (!SingletonHolder0414.Call(database, strViewPHI))
+                        bRet = SingletonHolder0414.Call(database, strViewPHI);
+                        if (!bRet)
                         {
                             var fffffff = MessageBox.Show(StringTable.ReadString(64098) + PelvoNo.Constants.Globals.strLastErrorMessage);
                         }
