@@ -190,9 +190,9 @@ namespace MomentumViewer
 				// tick rate goes to one second and the licence reloads.
 				if (num - exportCount > 1)
 				{
-					if (idleTimer.Interval != 50000)
+					if (idleTimer.Interval != 1000)
 					{
-						idleTimer.Interval = 50000;
+						idleTimer.Interval = 1000;
 					}
 					MainForm mainForm = this;
 					string title = exportFileName;
