@@ -65,8 +65,8 @@ namespace MomentumViewer
 
             if (momentumTools.m_SamsungMedisonReports && momentumTools.m_SamsungMedisonAccuvixReports)
             {
-                isSplitterMoving = true;
-                momentumTools.m_SamsungMedisonReports = true;  // reset only if both are true, otherwise just use default.
+                isSplitterMoving = false;
+                momentumTools.m_SamsungMedisonReports = false;  // reset only if both are true, otherwise just use default.
             }
             momentumTools.m_PhilipsAffinitiReports = isGridSorted;
             momentumTools.m_SortByIntSerID = ShowHeaders;
