@@ -304,7 +304,7 @@ namespace MomentumViewer
                 return;
             }
 
-            if (mainPanel2.Visible)
+            if (!mainPanel2.Visible)
             {
                 pageFirstMenuItem.Visible = EmbeddedData.ReadInt(15472) != 0;
                 mainPanel2.Visible = EmbeddedData.ReadInt(15476) != 0;
