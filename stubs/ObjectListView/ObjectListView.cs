@@ -76,6 +76,14 @@ namespace BrightIdeasSoftware
 			BuildList();
 		}
 
+		/// <summary>
+		/// Shows the columns of AllColumns whose IsVisible is set.
+		/// </summary>
+		public void RebuildColumns()
+		{
+			BuildList();
+		}
+
 		public new void AutoResizeColumns()
 		{
 			AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);

@@ -57,6 +57,7 @@ namespace MomentumViewer
 					// Sizing runs after the visibility pass so newly shown columns get a width
 					// from their content; the floors below then only ever widen a column, never
 					// narrow one sized wider.
+					olvWorklist.RebuildColumns ();
 					dicomList.AutoResizeColumns ();
 
 					foreach (OLVColumn col in olvWorklist.AllColumns)
@@ -117,6 +118,7 @@ namespace MomentumViewer
 							col.IsVisible = true;
 					}
 
+					olvWorklist.RebuildColumns ();
 					backgroundLogList.AutoResizeColumns ();
 
 					foreach (OLVColumn col in olvWorklist.AllColumns)
@@ -176,6 +178,7 @@ namespace MomentumViewer
 							col.IsVisible = true;
 					}
 
+					olvWorklist.RebuildColumns ();
 					hl7List.AutoResizeColumns ();
 
 					foreach (OLVColumn col in olvWorklist.AllColumns)
@@ -233,6 +236,7 @@ namespace MomentumViewer
 							col.IsVisible = true;
 					}
 
+					olvWorklist.RebuildColumns ();
 					databaseLogList.AutoResizeColumns ();
 
 					// Type and Location get no width floor here, so they keep whatever width
