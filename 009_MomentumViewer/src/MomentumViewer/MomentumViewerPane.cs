@@ -45,11 +45,11 @@ namespace MomentumViewer {
             info = string.Empty;
             InitializeComponent();
             MouseWheel += onMouseWheel;
-            // These styles are turned off after InitializeComponent has already set
+            // These styles are turned on after InitializeComponent has already set
             // DoubleBuffered.
-            SetStyle(ControlStyles.AllPaintingInWmPaint, false);
-            SetStyle(ControlStyles.OptimizedDoubleBuffer, false);
-            SetStyle(ControlStyles.UserPaint, false);
+            SetStyle(ControlStyles.AllPaintingInWmPaint, true);
+            SetStyle(ControlStyles.OptimizedDoubleBuffer, true);
+            SetStyle(ControlStyles.UserPaint, true);
             try {
                 dicomData = new List<DICOMData>();
                 ra = new RenderAssistant();
@@ -159,6 +159,9 @@ namespace MomentumViewer {
         }
 
         private void IndexChanged() {
+            if (ra == null) {
+                return;
+            }
             if (dicomData.Count > 0) {
                 if (frame >= 0 && frame < dicomData.Count) {
                     info = GetDICOMElementValue(dicomData[frame], DICOMTags.TransferSyntaxUID, string.Empty);
