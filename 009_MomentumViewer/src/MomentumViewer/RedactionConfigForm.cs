@@ -559,7 +559,9 @@ namespace MomentumViewer
                 }
             }
 
+            Image oldImage = pbPreview.Image;
             pbPreview.Image = bmp;
+            oldImage?.Dispose();
             autoSizePictureBox();
         }
 
@@ -634,7 +636,8 @@ namespace MomentumViewer
 
         private void lstRegions_SelectedIndexChanged(object sender, EventArgs e)
         {
-            LoadSelectedRedaction();
+            if (!chkEditLogo.Checked)
+                LoadSelectedRedaction();
         }
 
         private void nud_ValueChanged(object sender, EventArgs e)
