@@ -20,6 +20,7 @@ namespace MomentumViewer
 				if (MessageBox.Show(Resources.ExitSaveChanges, Resources.Confirm, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.No)
 				{
 					e.Cancel = true;
+					this.closeRequested = false;
 					return;
 				}
 			}
@@ -54,6 +55,10 @@ namespace MomentumViewer
 			if (!e.Cancel)
 			{
 				this.ResetConnection();
+			}
+			else
+			{
+				this.closeRequested = false;
 			}
 		}
 
@@ -222,6 +227,9 @@ namespace MomentumViewer
 				}
 				MessageBox.Show(this, Resources.CouldNotConnectToAccreditationServer + text);
 				this.statusLabel.Text = Resources.CouldNotConnectToAccreditationServer;
+				this.connectButton.Enabled = true;
+				this.connectButton.Text = Resources.ErrorConnectingToServer;
+				return false;
 			}
 			this.connectionGroup.Visible = false;
 			this.tabControl.Visible = true;
