@@ -244,6 +244,13 @@ namespace MomentumViewer
             if (clientSocket == null)
                 return;
 
+            // Ensure we're connected to the server.
+            if (!Utility.isConnected(clientSocket))
+            {
+                ResetConnection();
+                return;
+            }
+
             // Ensure something is selected for editing...
             if (rolesListView.SelectedItems.Count < 1 || String.IsNullOrEmpty(rolesListView.SelectedItems[0].SubItems[empuser].Text))
                 return;
