@@ -137,11 +137,12 @@ namespace MomentumViewer
 			{
 				//run a new elevated process of this exe
 				Process proc = Process.Start(info);
+				bResult = true;
 			}
 			//can be thrown if User Account Control is disabled or if user declines elevation to run as administrator
 			catch (System.ComponentModel.Win32Exception exWin32)
 			{
-				bResult = true;
+				bResult = false;
 
 				if (!exWin32.Message.ToLower().Contains("the operation was canceled by the user"))
 				{
@@ -193,7 +194,7 @@ namespace MomentumViewer
 			}
 			else
 			{
-				bool bRestart = false;
+				bool bRestart = true;
 				// Check if we need to prompt before attempting to restart elevated 
 				if (bPrompt)
 				{
@@ -254,7 +255,7 @@ namespace MomentumViewer
 				{
 					try
 					{
-						File.Copy(AppPath(), prefsFile);
+						File.Copy(prefsFile, Path.Combine(AppPath(), Path.GetFileName(prefsFile)), true);
 					}
 					catch
 					{
