@@ -57,6 +57,13 @@ namespace MomentumViewer
             }
         }
 
+        private static string GetModulePath(Process p)
+        {
+            try { return p.MainModule.FileName; }
+            catch (System.ComponentModel.Win32Exception) { return null; }
+            catch (InvalidOperationException) { return null; }
+        }
+
         public static void SwitchToCurrent()
         {
             var process = Process.GetCurrentProcess();
@@ -69,8 +76,8 @@ namespace MomentumViewer
                 if (processNew.Id != process.Id)
                 {
                     // MainModule can throw for a process that has exited or belongs to another
-                    // user or bitness, which ends the whole loop.
-                    if (processNew.MainModule.FileName == process.MainModule.FileName)
+                    // user or bitness, and such a process is skipped.
+                    if (GetModulePath(processNew) == process.MainModule.FileName)
                     {
                         if (processNew.MainWindowHandle != IntPtr.Zero)
                         {
