@@ -285,7 +285,7 @@ namespace SplashScreenThreaded
                     ssf.Hide();
 
                     DialogResult dr = ssf.ShowDialog();
-                    ssf.Close();
+                    ssf.Hide();
                 }
 
                 // Both modes end with the splash hidden but not closed, so RevealSplashScreen can
