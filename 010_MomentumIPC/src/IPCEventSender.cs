@@ -108,18 +108,20 @@ namespace MomentumIPC
         public bool Start()
         {
 
-            if (this.NamedPipeServer != null) { return true; }
+            if (this.NamedPipeServer != null && this.IsRunning) { return true; }
 
             try
             {
                 this.IsRunning = false;
-                // The Everyone/FullControl ACL exists on Windows only; Mono on Linux refuses pipe ACLs.
+                // The pipe ACL (read and write for everyone, full control for the service's own
+                // account) exists on Windows only; Mono on Linux refuses pipe ACLs.
                 PipeSecurity PipeSecurity = null;
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     PipeSecurity = new PipeSecurity();
                     SecurityIdentifier SecurityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                    PipeSecurity.SetAccessRule(new PipeAccessRule(SecurityIdentifier, PipeAccessRights.Synchronize | PipeAccessRights.FullControl, AccessControlType.Allow));
+                    PipeSecurity.SetAccessRule(new PipeAccessRule(SecurityIdentifier, PipeAccessRights.Synchronize | PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                    PipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
                 }
                 this.NamedPipeServer = new NamedPipeServer<TEvent>(this.PipeName, PipeSecurity);
                 this.NamedPipeServer.ClientConnected += OnPipeServerClientConnected;
