@@ -1,4 +1,4 @@
--- The HL7 export rows that SolraNix's ExportHl7Messages reads (SolraNix.7.cs), in the service's
+-- The HL7 export rows that SolraNix's ExportHl7Messages reads (SolraNix.Export.cs), in the service's
 -- database: GetPatTrackAndUpdateStopRow(n) returns up to n rows not yet exported, oldest first;
 -- UpdateExportedHL7Messages(n) marks the same rows exported.
 CREATE TABLE IF NOT EXISTS pattrack (
