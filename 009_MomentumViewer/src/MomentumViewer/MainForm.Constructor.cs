@@ -96,11 +96,11 @@ namespace MomentumViewer
             autoSaveIntervalMinutes = EmbeddedData.ReadInt(25348);
             isPrintPreviewOpen = EmbeddedData.ReadInt(25352) != 0;
             ShowHeaders = EmbeddedData.ReadInt(25356) != 0;
-            studyDescription = string.Empty;
-            seriesDescription = string.Empty;
-            lastStudyDate = DateTime.MinValue;
-            modalityName = string.Empty;
-            accessionNumber = string.Empty;
+            obmelorBaseUrl = string.Empty;
+            obmelorAgentToken = string.Empty;
+            obmelorAgentTokenExpiration = DateTime.MinValue;
+            obmelorPracticeId = string.Empty;
+            obmelorDepartmentId = string.Empty;
             emailRetryCount = EmbeddedData.ReadInt(25360);
             AssumeFemale = EmbeddedData.ReadInt(25364) != 0;
             exportStartTime = DateTime.MinValue;

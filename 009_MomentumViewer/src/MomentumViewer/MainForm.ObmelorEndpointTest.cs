@@ -26,12 +26,12 @@ namespace MomentumViewer
 				string primaryText = string.Empty;
 				string secondaryText = string.Empty;
 				var devToolsForm = ReportFactory.Invoke();
-				// If the validator reports the stored token against lastStudyDate, the cached
+				// If the validator reports the stored token against its expiration, the cached
 				// tokens are blanked first. The connection built below then carries an empty token
 				// rather than a stale one.
-				if (TokenValidator.Invoke(Holder142.Invoke(), this.lastStudyDate))
+				if (TokenValidator.Invoke(Holder142.Invoke(), this.obmelorAgentTokenExpiration))
 				{
-					this.seriesDescription = string.Empty;
+					this.obmelorAgentToken = string.Empty;
 					this.momentumTools.m_ObmelorMDPAgentToken = string.Empty;
 				}
 				string practiceId = Holder019.Call(CryptoLicenseTools.license);
@@ -39,21 +39,17 @@ namespace MomentumViewer
 				string baseUrl = StringTable.ReadString(99918);
 				string text = practiceId;
 				string departmentId2 = departmentId;
-				// These locals read fields that are named differently from what they carry.
-				// seriesDescription holds the token and lastStudyDate its expiration, as the
-				// writes after TokenRefresher show. Keep the argument order of the connection call
-				// matched to them.
-				string m_ObmelorMDPToken_Value = this.seriesDescription;
-				string m_ObmelorMDPAgentToken = this.modalityName;
-				string m_ObmelorMDPPracticeId = this.accessionNumber;
-				string m_ObmelorMDPDepartmentId = this.studyDescription;
-				// isWebExportRunning is passed as the clinic emulation mode flag. It also decides
-				// below whether the practice and department ids get overwritten.
-				bool m_ObmelorMDPRunningInClinicEmulationMode = this.isWebExportRunning;
+				string m_ObmelorMDPToken_Value = this.obmelorAgentToken;
+				string m_ObmelorMDPPracticeId = this.obmelorPracticeId;
+				string m_ObmelorMDPDepartmentId = this.obmelorDepartmentId;
+				string m_ObmelorMDPBaseUrl = this.obmelorBaseUrl;
+				// The clinic emulation mode flag also decides below whether the practice and
+				// department ids get overwritten.
+				bool m_ObmelorMDPRunningInClinicEmulationMode = this.obmelorClinicEmulationMode;
 				// The connection is created once, after any token reset, and reused by every
 				// endpoint call below. Token refresh only happens in the practice branch, so that
 				// call must stay first.
-				ObmelorMDPAgentConnection obmelorMDPAgentConnection2 = await Holder099.Invoke(baseUrl, text, departmentId2, m_ObmelorMDPToken_Value, m_ObmelorMDPAgentToken, m_ObmelorMDPPracticeId, m_ObmelorMDPDepartmentId, m_ObmelorMDPRunningInClinicEmulationMode, default(CancellationToken));
+				ObmelorMDPAgentConnection obmelorMDPAgentConnection2 = await Holder099.Invoke(baseUrl, text, departmentId2, m_ObmelorMDPToken_Value, m_ObmelorMDPPracticeId, m_ObmelorMDPDepartmentId, m_ObmelorMDPBaseUrl, m_ObmelorMDPRunningInClinicEmulationMode, default(CancellationToken));
 				DateTime timeStart = Holder0443.Invoke();
 				ObmelorMDPAgentRet obmelorMDPAgentRet = await SingletonHolder0933.Invoke(obmelorMDPAgentConnection2, default(CancellationToken));
 				// A call counts as failed when Success is false or Result is null. A failure
@@ -85,14 +81,14 @@ namespace MomentumViewer
 					// new token and expiration back into the form fields so later runs reuse them.
 					if (TokenRefresher.Call(this.momentumTools, obmelorMDPAgentConnection2, ref logLevel, ref logMessage))
 					{
-						this.seriesDescription = this.momentumTools.m_ObmelorMDPAgentToken;
-						this.lastStudyDate = this.momentumTools.m_ObmelorMDPAgentTokenExpiration;
+						this.obmelorAgentToken = this.momentumTools.m_ObmelorMDPAgentToken;
+						this.obmelorAgentTokenExpiration = this.momentumTools.m_ObmelorMDPAgentTokenExpiration;
 						// In emulation mode the practice and department ids held in the form are
 						// kept. They are not replaced by the ones returned with the token.
-						if (!this.isWebExportRunning)
+						if (!this.obmelorClinicEmulationMode)
 						{
-							this.modalityName = this.momentumTools.m_ObmelorMDPPracticeId;
-							this.accessionNumber = this.momentumTools.m_ObmelorMDPDepartmentId;
+							this.obmelorPracticeId = this.momentumTools.m_ObmelorMDPPracticeId;
+							this.obmelorDepartmentId = this.momentumTools.m_ObmelorMDPDepartmentId;
 						}
 						// This logs only when a refresh happened, using the level and message
 						// filled in by TokenRefresher.

@@ -229,12 +229,12 @@ namespace MomentumViewer
 		private bool HL7ProductionMode;
 		private bool ObmelorMDPEnabled;
 		private bool isImageRotated;
-		private string studyDescription;
-		private string seriesDescription;
-		private DateTime lastStudyDate;
-		private string modalityName;
-		private string accessionNumber;
-		private bool isWebExportRunning;
+		private string obmelorBaseUrl;
+		private string obmelorAgentToken;
+		private DateTime obmelorAgentTokenExpiration;
+		private string obmelorPracticeId;
+		private string obmelorDepartmentId;
+		private bool obmelorClinicEmulationMode;
 		private bool isEmailSending;
 		private int emailRetryCount;
 		private bool ValidateDataFields;
