@@ -67,27 +67,27 @@ namespace PelvoNo.Database
                     return false;
                 }
 
-                string strSearchCritJSON = DSIMGDataSetUUIDForValJSON(strSerNum, true);
-                if (string.IsNullOrEmpty(strSearchCritJSON))
+                string strDSImgDataInstID = DSImgDataInstIDForSerNum(strSerNum, true);
+                if (string.IsNullOrEmpty(strDSImgDataInstID))
                 {
                     Globals.strLastErrorTitle = strErrTitle;
                     Globals.strLastErrorMessage = string.Concat(strErrTitle, " Could not find a DSImg Data Set UUID for ", strSerNum);
                     return false;
                 }
 
-                string strJobJSON = JobRequestJSONForSearchCritJSON(strSearchCritJSON, true);
+                string strJobJSON = JobRequestJSONForDSImgDataInstID(strDSImgDataInstID, true);
                 if (string.IsNullOrEmpty(strJobJSON))
                 {
                     Globals.strLastErrorTitle = strErrTitle;
-                    Globals.strLastErrorMessage = string.Concat(strErrTitle, " Could not find a job JSON for ", strSearchCritJSON);
+                    Globals.strLastErrorMessage = string.Concat(strErrTitle, " Could not find a job JSON for ", strDSImgDataInstID);
                     return false;
                 }
 
-                string strLabel = LabelForDSImgDataInstID(strSearchCritJSON, true);
+                string strLabel = LabelForDSImgDataInstID(strDSImgDataInstID, true);
                 if (string.IsNullOrEmpty(strLabel))
                 {
                     Globals.strLastErrorTitle = strErrTitle;
-                    Globals.strLastErrorMessage = string.Concat(strErrTitle, " Could not find a label for ", strSearchCritJSON);
+                    Globals.strLastErrorMessage = string.Concat(strErrTitle, " Could not find a label for ", strDSImgDataInstID);
                     return false;
                 }
 
@@ -196,7 +196,7 @@ namespace PelvoNo.Database
                     sbSQL.Clear();
                     sbSQL.Append(SQL_INSERT_JOB);
                     sbSQL.Append(SQL_INSERT_JOB_COLUMNS);
-                    sbSQL.Append(string.Concat(SQL_JOB_SEPARATOR, strSearchCritJSON));
+                    sbSQL.Append(string.Concat(SQL_JOB_SEPARATOR, strDSImgDataInstID));
                     bRC = ExecuteSql(sbSQL.ToString());
                     if (bRC)
                     {
@@ -259,7 +259,7 @@ namespace PelvoNo.Database
                     bRC = ExecuteSql(sbSQL.ToString());
                     if (bRC)
                     {
-                        strValID = SearchCritJSONForValJSON(strValJSON, true);
+                        strValID = ValIDForValJSON(strValJSON, true);
                         strSQL = string.Concat(SQL_INSERT_JOBVAL, strJobID, SQL_VAL_SEPARATOR, strValID);
                         bRC = ExecuteSql(strSQL);
                     }

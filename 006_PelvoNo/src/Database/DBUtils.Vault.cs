@@ -36,12 +36,12 @@ namespace PelvoNo.Database
             return VaultLookup("SELECT valJson FROM dsimg_datasets WHERE serNum = @value", strSerNum, bKeepError);
         }
 
-        private string DSIMGDataSetUUIDForValJSON(string strSerNum, bool bKeepError)
+        private string DSImgDataInstIDForSerNum(string strSerNum, bool bKeepError)
         {
             return VaultLookup("SELECT dsImgDataInstId FROM dsimg_datasets WHERE serNum = @value", strSerNum, bKeepError);
         }
 
-        private string JobRequestJSONForSearchCritJSON(string strDSImgDataInstID, bool bKeepError)
+        private string JobRequestJSONForDSImgDataInstID(string strDSImgDataInstID, bool bKeepError)
         {
             return VaultLookup("SELECT jobJson FROM dsimg_datasets WHERE dsImgDataInstId = @value", strDSImgDataInstID, bKeepError);
         }
@@ -66,7 +66,7 @@ namespace PelvoNo.Database
             return VaultLookup("SELECT j.jobId FROM vault_jobs j JOIN dsimg_datasets d ON d.dsImgDataInstId = j.dsImgDataInstId WHERE d.jobJson = @value", strJobJSON, bKeepError);
         }
 
-        private string SearchCritJSONForValJSON(string strValJSON, bool bKeepError)
+        private string ValIDForValJSON(string strValJSON, bool bKeepError)
         {
             return VaultLookup("SELECT v.valId FROM vault_vals v JOIN dsimg_datasets d ON d.serNum = v.serNum WHERE d.valJson = @value", strValJSON, bKeepError);
         }
