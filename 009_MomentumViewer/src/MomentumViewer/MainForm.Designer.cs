@@ -348,7 +348,7 @@ namespace MomentumViewer
             this.autoPlayTimer.Interval = 1000;
             this.idleTimer.Tick += new EventHandler(this.OnIdleTimerTick);
             this.refreshTimer.Tick += new EventHandler(this.OnRefreshTick);
-            this.autoPlayTimer.Tick += new EventHandler(this.OnPathTextChanged);
+            this.autoPlayTimer.Tick += new EventHandler(this.OnAutoPlayTimerTick);
 
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -227,7 +227,7 @@ namespace MomentumViewer
             }
         }
 
-        private void OnPathTextChanged(object sender, EventArgs e)
+        private void OnAutoPlayTimerTick(object sender, EventArgs e)
         {
             autoPlayTimer.Enabled = false;
             ApplyPathFilter(modalityComboBox.Text);
