@@ -95,42 +95,42 @@ namespace MomentumService
                         SessionToken = Text(11119);
                     }
 
-                    ReadText(11126, ref FtpHost, 6088);
-                    ReadText(11173, ref FtpUser, 6092);
+                    ReadText(11126, ref ExportedFilesFieldDelimiter, 6088);
+                    ReadText(11173, ref ExportedFilesPersonNameDelimiter, 6092);
                     // An empty delimiter is replaced by a default. When both are empty, both are
                     // filled in, and the equality check below then resolves them.
-                    if (InstanceHolder26.Invoke(FtpHost))
+                    if (InstanceHolder26.Invoke(ExportedFilesFieldDelimiter))
                     {
-                        FtpHost = Text(7033);
+                        ExportedFilesFieldDelimiter = Text(7033);
                     }
-                    if (InstanceHolder26.Invoke(FtpUser))
+                    if (InstanceHolder26.Invoke(ExportedFilesPersonNameDelimiter))
                     {
-                        FtpUser = Text(7033);
+                        ExportedFilesPersonNameDelimiter = Text(7033);
                     }
 
-                    if (InstanceHolder69.Invoke(FtpHost, Text(11238)))
+                    if (InstanceHolder69.Invoke(ExportedFilesFieldDelimiter, Text(11238)))
                     {
-                        FtpHost = Text(11241);
+                        ExportedFilesFieldDelimiter = Text(11241);
                     }
-                    else if (InstanceHolder69.Invoke(FtpUser, Text(11238)))
+                    else if (InstanceHolder69.Invoke(ExportedFilesPersonNameDelimiter, Text(11238)))
                     {
-                        FtpUser = Text(4781);
+                        ExportedFilesPersonNameDelimiter = Text(4781);
                     }
 
                     // The field delimiter and the person name delimiter must differ, or exported
                     // fields could not be split apart. When they match, both fall back to the
                     // fixed pair, which also covers the case where both were filled with the same
                     // default above.
-                    if (ValuesEqualChecker.Invoke(FtpHost, FtpUser))
+                    if (ValuesEqualChecker.Invoke(ExportedFilesFieldDelimiter, ExportedFilesPersonNameDelimiter))
                     {
-                        FtpHost = Text(11241);
-                        FtpUser = Text(4781);
+                        ExportedFilesFieldDelimiter = Text(11241);
+                        ExportedFilesPersonNameDelimiter = Text(4781);
                     }
                     // These values are copied into momentumTools here, after validation. Later
-                    // changes to FtpHost or FtpUser do not reach the export tool unless they are
+                    // changes to ExportedFilesFieldDelimiter or ExportedFilesPersonNameDelimiter do not reach the export tool unless they are
                     // copied again.
-                    momentumTools.m_ExportedFilesFieldDelimiter = FtpHost;
-                    momentumTools.m_ExportedFilesPersonNameDelimiter = FtpUser;
+                    momentumTools.m_ExportedFilesFieldDelimiter = ExportedFilesFieldDelimiter;
+                    momentumTools.m_ExportedFilesPersonNameDelimiter = ExportedFilesPersonNameDelimiter;
 
                     ReadText(11244, ref FtpPassword, 6096);
                     momentumTools.m_ExportDateFormat = FtpPassword;
@@ -138,7 +138,7 @@ namespace MomentumService
                     momentumTools.m_ExportTimeFormat = SftpHost;
                     ReadText(11310, ref SftpUser, 6104);
                     momentumTools.m_ExportDescFields = SftpUser;
-                    ReadText(11343, ref SftpPassword, 6108);
+                    ReadText(11343, ref PathToArchive, 6108);
                     ReadText(11366, ref DbServer, 6112);
                     ReadBool(11399, ref IsRecursiveScan, 6116);
 
@@ -403,11 +403,11 @@ namespace MomentumService
                     {
                         ReadText(14825, ref LastMessage, 6576);
                         // If the configured folder is empty or missing, the default under
-                        // SecondaryHost is used. Creation is attempted and any error is swallowed,
+                        // StartupPath is used. Creation is attempted and any error is swallowed,
                         // so the path is kept even when it could not be created.
                         if (SingletonHolder107.Invoke(LastMessage) || !DirectoryExists.Invoke(LastMessage))
                         {
-                            LastMessage = Concat.Invoke(SecondaryHost, Text(14846));
+                            LastMessage = Concat.Invoke(StartupPath, Text(14846));
                             if (!DirectoryExists.Invoke(LastMessage))
                             {
                                 try
@@ -444,9 +444,9 @@ namespace MomentumService
                     }
 
                     // These paths are set even when the section above is absent, because they
-                    // depend only on SecondaryHost.
-                    momentumTools.m_HL7QueueDir = Concat.Invoke(SecondaryHost, Text(15302));
-                    momentumTools.m_ProviderMapFile = Concat.Invoke(SecondaryHost, Text(15321));
+                    // depend only on StartupPath.
+                    momentumTools.m_HL7QueueDir = Concat.Invoke(StartupPath, Text(15302));
+                    momentumTools.m_ProviderMapFile = Concat.Invoke(StartupPath, Text(15321));
 
                     section = Text(15366);
                     if (ConfigSectionChecker.Invoke(configFile, section))

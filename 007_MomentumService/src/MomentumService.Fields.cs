@@ -29,9 +29,9 @@ namespace MomentumService
         /// Static fields are shared by every instance of the service class in the process; instance
         /// fields below are per instance.
         /// </summary>
-        private static string PrimaryHost;
+        private static string LogFilePath;
 
-        private static string SecondaryHost;
+        private static string StartupPath;
 
         private string LocalPath;
 
@@ -67,9 +67,9 @@ namespace MomentumService
 
         private const string RecordSeparator = "^";
 
-        private string FtpHost;
+        private string ExportedFilesFieldDelimiter;
 
-        private string FtpUser;
+        private string ExportedFilesPersonNameDelimiter;
 
         private string FtpPassword;
 
@@ -77,7 +77,7 @@ namespace MomentumService
 
         private string SftpUser;
 
-        private string SftpPassword;
+        private string PathToArchive;
 
         private string DbServer;
 

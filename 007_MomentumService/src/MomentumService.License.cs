@@ -114,7 +114,7 @@ namespace MomentumService
 			{
 				return;
 			}
-			XmlConfigurator.Configure(new FileInfo(string.Concat(SecondaryHost, EmbeddedStrings.ReadInternedString(767), Assembly.GetExecutingAssembly().Location, EmbeddedStrings.ReadInternedString(770))));
+			XmlConfigurator.Configure(new FileInfo(string.Concat(StartupPath, EmbeddedStrings.ReadInternedString(767), Assembly.GetExecutingAssembly().Location, EmbeddedStrings.ReadInternedString(770))));
 			log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 			try
 			{
@@ -124,7 +124,7 @@ namespace MomentumService
 					// Only the first rolling file appender is taken as the log file in use.
 					if (appenders[i] is RollingFileAppender rollingFileAppender)
 					{
-						PrimaryHost = rollingFileAppender.File;
+						LogFilePath = rollingFileAppender.File;
 						break;
 					}
 				}

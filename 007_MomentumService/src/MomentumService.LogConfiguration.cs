@@ -15,7 +15,7 @@ namespace MomentumService
         /// </summary>
         private void LogConfiguration()
         {
-            string strMsg = Concat.Invoke(Text(18617), SecondaryHost);
+            string strMsg = Concat.Invoke(Text(18617), StartupPath);
             LogSetting(7140, strMsg);
             strMsg = Concat.Invoke(Text(18671), LocalPath);
             LogSetting(7152, strMsg);
@@ -43,7 +43,7 @@ namespace MomentumService
 
             if (IsOverwriteAllowed)
             {
-                strMsg = Concat.Invoke(Text(18929), SftpPassword);
+                strMsg = Concat.Invoke(Text(18929), PathToArchive);
                 LogSetting(7216, strMsg);
             }
 

@@ -482,7 +482,7 @@ namespace MomentumService
                     string sDateTime;
                     bool bStudyLocked = false;
                     // The study-data load is done again for matched files. On success, the target
-                    // is named from the study date and the patient folder name, with FtpHost used
+                    // is named from the study date and the patient folder name, with ExportedFilesFieldDelimiter used
                     // as the separator.
                     if (momentumTools.FillPatientStudyData(ref studyData, sStudyId, out bStudyLocked, false))
                     {
@@ -499,7 +499,7 @@ namespace MomentumService
                         string[] sFileParts = new string[5];
                         sFileParts[0] = sTargetFile;
                         sFileParts[1] = MomentumTools.GetNextGenGEExportPatientFolderName(studyData);
-                        sFileParts[2] = FtpHost;
+                        sFileParts[2] = ExportedFilesFieldDelimiter;
                         sFileParts[3] = sDocSuffix;
                         sFileParts[4] = Path.GetExtension(sFileName);
                         sTargetFile = string.Concat(sFileParts);
@@ -537,9 +537,9 @@ namespace MomentumService
                             string[] sFileParts = new string[7];
                             sFileParts[0] = sTargetFile;
                             sFileParts[1] = Path.GetFileNameWithoutExtension(sFileName);
-                            sFileParts[2] = FtpHost;
+                            sFileParts[2] = ExportedFilesFieldDelimiter;
                             sFileParts[3] = sDatePart;
-                            sFileParts[4] = FtpHost;
+                            sFileParts[4] = ExportedFilesFieldDelimiter;
                             sFileParts[5] = sDateTime;
                             sFileParts[6] = Path.GetExtension(sFileName);
                             sTargetFile = string.Concat(sFileParts);

@@ -172,7 +172,7 @@ namespace MomentumService
                             // and the event send as a unit that the host should not abort
                             // piecemeal. If either call throws, EndCriticalRegion is skipped.
                             Thread.BeginCriticalRegion();
-                            IsEventSenderReady = dbUtils.InitServiceLogBuffer(PrimaryHost, out isNewConnection);
+                            IsEventSenderReady = dbUtils.InitServiceLogBuffer(LogFilePath, out isNewConnection);
                             // The event is sent only on a fresh connection, not on every tick
                             // where the connection is already up.
                             if (isNewConnection && IsEventSenderReady)

@@ -63,15 +63,15 @@ namespace MomentumService
                 // make sure the working folder exists
                 try
                 {
-                    if (!Directory.Exists(SftpPassword))
+                    if (!Directory.Exists(PathToArchive))
                     {
-                        Directory.CreateDirectory(SftpPassword);
+                        Directory.CreateDirectory(PathToArchive);
                     }
                 }
                 catch (Exception ex)
                 {
                     ok = false;
-                    logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(6859), SftpPassword,
+                    logMessage = string.Concat(logPrefix, EmbeddedStrings.ReadInternedString(6859), PathToArchive,
                         EmbeddedStrings.ReadInternedString(270), ex.Message);
                     WriteLog(LogLevel.Error, logMessage, logMessage, EmbeddedStrings.ReadInternedString(3945),
                         MomentumServiceEventType.GeneralError, EmbeddedBlob.ReadInt32(1296) != 0, ex);
@@ -342,7 +342,7 @@ namespace MomentumService
                         {
                             try
                             {
-                                seriesResult = momentumTools.ProcessDICOMSeries(studyUid, ImageProcessMode.Archive, SftpPassword,
+                                seriesResult = momentumTools.ProcessDICOMSeries(studyUid, ImageProcessMode.Archive, PathToArchive,
                                     SingletonHolder079.Get(), EmbeddedBlob.ReadInt32(1996) != 0, EmbeddedBlob.ReadInt32(2000) != 0,
                                     EmbeddedBlob.ReadInt32(2004));
                             }
@@ -358,7 +358,7 @@ namespace MomentumService
                             {
                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7796), studyUid,
                                     EmbeddedStrings.ReadInternedString(7845), seriesResult.StudyPath,
-                                    EmbeddedStrings.ReadInternedString(7870), SftpPassword,
+                                    EmbeddedStrings.ReadInternedString(7870), PathToArchive,
                                     EmbeddedStrings.ReadInternedString(270), Globals.strLastErrorTitle,
                                     EmbeddedStrings.ReadInternedString(270));
                                 if (string.IsNullOrEmpty(Globals.strLastErrorMessage))
@@ -383,7 +383,7 @@ namespace MomentumService
                             {
                                 logMessage = string.Concat(logPrefix, study.ToString(), EmbeddedStrings.ReadInternedString(7922), studyUid,
                                     EmbeddedStrings.ReadInternedString(7955), seriesResult.StudyPath,
-                                    EmbeddedStrings.ReadInternedString(7984), SftpPassword);
+                                    EmbeddedStrings.ReadInternedString(7984), PathToArchive);
                                 WriteLog(LogLevel.Info, logMessage, logMessage, EmbeddedStrings.ReadInternedString(8005),
                                     MomentumServiceEventType.FunctionCalled, EmbeddedBlob.ReadInt32(2128) != 0, ErrorHolder.LastError);
 

@@ -22,12 +22,12 @@ namespace MomentumService
         private void InitializeComponents(string[] args)
         {
             // Capture startup folder
-            SecondaryHost = PathUtils.Invoke(SingletonHolder035.Invoke(this));
+            StartupPath = PathUtils.Invoke(SingletonHolder035.Invoke(this));
             // The startup path is captured first because every folder and file path below is built
             // by appending to it.
-            momentumTools.m_StartupPath = SecondaryHost;
+            momentumTools.m_StartupPath = StartupPath;
             // The log is configured again from the startup folder, so that its file's path
-            // (PrimaryHost) is known to the database log buffer.
+            // (LogFilePath) is known to the database log buffer.
             StopLog4Net();
             InitLog4Net();
 
@@ -36,10 +36,10 @@ namespace MomentumService
             StartupStepOne.Invoke();
             StartupStepTwo.Invoke();
 
-            LocalUser = SecondaryHost + EmbeddedStrings.ReadInternedString(818);
-            ConnectionString = SecondaryHost + EmbeddedStrings.ReadInternedString(833);
-            SftpPassword = SecondaryHost + EmbeddedStrings.ReadInternedString(848);
-            BasePath = SecondaryHost + EmbeddedStrings.ReadInternedString(865);
+            LocalUser = StartupPath + EmbeddedStrings.ReadInternedString(818);
+            ConnectionString = StartupPath + EmbeddedStrings.ReadInternedString(833);
+            PathToArchive = StartupPath + EmbeddedStrings.ReadInternedString(848);
+            BasePath = StartupPath + EmbeddedStrings.ReadInternedString(865);
             ApplyExportConfiguration();
 
             // The tools and DB utilities get the same paths so they agree on where images and
@@ -48,7 +48,7 @@ namespace MomentumService
             dbUtils.PathToImages = LocalUser;
             momentumTools.m_DBUtils.PathToImages = LocalUser;
             momentumTools.m_PathToImages = LocalUser;
-            momentumTools.m_PathToArchive = SftpPassword;
+            momentumTools.m_PathToArchive = PathToArchive;
 
             string sLogMsg;
             bool bConnected = Connect();
