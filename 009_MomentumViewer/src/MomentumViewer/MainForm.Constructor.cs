@@ -83,8 +83,8 @@ namespace MomentumViewer
             // new folder unless the settings upgrade below carries values over.
             appDataFolder = Application.UserAppDataPath + StringTable.ReadString(78369);
             defaultCustomerName = string.Empty;
-            isLoginLocked = EmbeddedData.ReadInt(25336) != 0;
-            isPasswordExpired = EmbeddedData.ReadInt(25340) != 0;
+            cropClinicalCine = EmbeddedData.ReadInt(25336) != 0;
+            useFoDicom = EmbeddedData.ReadInt(25340) != 0;
             isSessionActive = EmbeddedData.ReadInt(25344) != 0;
             customerName = string.Empty;
             serverPort = string.Empty;

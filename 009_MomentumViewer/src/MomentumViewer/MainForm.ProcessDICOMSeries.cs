@@ -52,28 +52,28 @@ namespace MomentumViewer
             momentumTools.m_ImagesPerPage = maxRetryCount;
             momentumTools.m_CineImageExports = Properties.Settings.Default.CineImageExports;
             momentumTools.m_ReportWorksheetsOnSinglePage = Properties.Settings.Default.ReportWorksheetsOnSinglePage;
-            momentumTools.m_PaperSize = connectTimeoutSeconds;
-            momentumTools.m_CompressionLevel = instanceCount;
+            momentumTools.m_PaperSize = paperSize;
+            momentumTools.m_CompressionLevel = compressionLevel;
             momentumTools.m_ThumbWidth = Properties.Settings.Default.ThumbWidth;
             momentumTools.m_ThumbHeight = Properties.Settings.Default.ThumbHeight;
             momentumTools.m_MultiSelect = dragModeCheckBox.Checked;
             momentumTools.m_TiffCompression = Properties.Settings.Default.TiffCompression;
             momentumTools.m_SecondaryCaptureFirst = Properties.Settings.Default.SecondaryCaptureFirst;
             momentumTools.m_AlwaysIncludeReportImages = Properties.Settings.Default.AlwaysIncludeReportImages;
-            momentumTools.m_SamsungMedisonReports = isSplitterMoving;
-            momentumTools.m_SamsungMedisonAccuvixReports = isPanelCollapsed;
+            momentumTools.m_SamsungMedisonReports = samsungMedisonReports;
+            momentumTools.m_SamsungMedisonAccuvixReports = samsungMedisonAccuvixReports;
 
             if (momentumTools.m_SamsungMedisonReports && momentumTools.m_SamsungMedisonAccuvixReports)
             {
-                isSplitterMoving = false;
+                samsungMedisonReports = false;
                 momentumTools.m_SamsungMedisonReports = false;  // reset only if both are true, otherwise just use default.
             }
-            momentumTools.m_PhilipsAffinitiReports = isGridSorted;
+            momentumTools.m_PhilipsAffinitiReports = philipsAffinitiReports;
             momentumTools.m_SortByIntSerID = ShowHeaders;
-            momentumTools.m_BGRFlip = isUserAuthorized;
-            momentumTools.m_CineFrameBatchSize = loginAttempts;
-            momentumTools.m_UseFoDicom = isPasswordExpired;
-            momentumTools.m_CropClinicalCine = isLoginLocked;
+            momentumTools.m_BGRFlip = bgrFlip;
+            momentumTools.m_CineFrameBatchSize = cineFrameBatchSize;
+            momentumTools.m_UseFoDicom = useFoDicom;
+            momentumTools.m_CropClinicalCine = cropClinicalCine;
             momentumTools.m_CropAnonymousCine = Properties.Settings.Default.CropAnonymousCine;
             momentumTools.m_DebugMode = Properties.Settings.Default.DebugMode;
 

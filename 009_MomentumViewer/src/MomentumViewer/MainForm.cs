@@ -206,10 +206,10 @@ namespace MomentumViewer
 		private bool forceMaximize;
 		private readonly string appDataFolder;
 		private string defaultCustomerName;
-		private bool isUserAuthorized;
-		private int loginAttempts;
-		private bool isLoginLocked;
-		private bool isPasswordExpired;
+		private bool bgrFlip;
+		private int cineFrameBatchSize;
+		private bool cropClinicalCine;
+		private bool useFoDicom;
 		private bool isSessionActive;
 		private string customerName;
 		private string serverPort;
@@ -221,9 +221,9 @@ namespace MomentumViewer
 		private bool isAutoSaveEnabled;
 		private int autoSaveIntervalMinutes;
 		private bool isPrintPreviewOpen;
-		private bool isSplitterMoving;
-		private bool isPanelCollapsed;
-		private bool isGridSorted;
+		private bool samsungMedisonReports;
+		private bool samsungMedisonAccuvixReports;
+		private bool philipsAffinitiReports;
 		private bool ShowHeaders;
 		private bool HL7Enabled;
 		private bool HL7ProductionMode;
@@ -330,11 +330,11 @@ namespace MomentumViewer
 		private readonly CommonConfigManager configManager;
 		private string exportSuffix;
 		private int maxRetryCount;
-		private int connectTimeoutSeconds;
+		private int paperSize;
 		/// <summary>
 		/// Static, so it is shared by every MainForm in the process rather than kept per window.
 		/// </summary>
-		private static int instanceCount;
+		private static int compressionLevel;
 		private bool allowWrapSelect;
 		private DateTime lastActivityTime;
 		private ThumbnailImageEventHandler imageSizeChanged;
