@@ -103,8 +103,7 @@ namespace MomentumViewer
             }
             if (ValidateCredentials())
             {
-                var xxx = StringTable.ReadString(63315) + InstanceHolder036.Invoke() + InstanceHolder036.Invoke() + BuildPatientHeader() + InstanceHolder036.Invoke() + BuildFileName();
-                var res = MessageBox.Show(xxx);
+                var res = MessageBox.Show(StringTable.ReadString(63315) + InstanceHolder036.Invoke() + InstanceHolder036.Invoke() + BuildPatientHeader() + InstanceHolder036.Invoke() + BuildFileName());
             }
         }
         private bool ValidateCredentials()
@@ -149,22 +148,22 @@ namespace MomentumViewer
                         bRet = SingletonHolder0414.Call(database, strViewPHI);
                         if (!bRet)
                         {
-                            var fffffff = MessageBox.Show(StringTable.ReadString(64098) + PelvoNo.Constants.Globals.strLastErrorMessage);
+                            MessageBox.Show(StringTable.ReadString(64098) + PelvoNo.Constants.Globals.strLastErrorMessage);
                         }
                     }
                     else
                     {
-                        var fffffff = MessageBox.Show(StringTable.ReadString(64177) + PelvoNo.Constants.Globals.strLastErrorMessage);
+                        MessageBox.Show(StringTable.ReadString(64177) + PelvoNo.Constants.Globals.strLastErrorMessage);
                     }
                 }
                 else
                 {
-                    var fffffff = MessageBox.Show(StringTable.ReadString(64252) + PelvoNo.Constants.Globals.strLastErrorMessage);
+                    MessageBox.Show(StringTable.ReadString(64252) + PelvoNo.Constants.Globals.strLastErrorMessage);
                 }
             }
             else
             {
-                var fffffff = MessageBox.Show(StringTable.ReadString(64329) + PelvoNo.Constants.Globals.strLastErrorMessage);
+                MessageBox.Show(StringTable.ReadString(64329) + PelvoNo.Constants.Globals.strLastErrorMessage);
             }
 
             return bRet;
