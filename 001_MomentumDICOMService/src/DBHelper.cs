@@ -322,9 +322,7 @@ namespace MomentumDICOMService
             // A command is always returned: if reopening or the USE step fails, the error is only
             // logged and the command is built on whatever connection state remains. With a null
             // connection this line throws to the caller.
-            var dbCommand = dbConn.CreateCommand();
-            dbCommand.CommandText = query;
-            return dbCommand;
+            return CreateSessionCommand(query);
         }
 
         public string Escape(string str)

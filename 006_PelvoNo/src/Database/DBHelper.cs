@@ -295,10 +295,7 @@ namespace PelvoNo.Database
 				PelvoNo.Logging.Log.Error(PelvoNo.Logging.LogLevel.Error, msg, msg, e);
 			}
 
-			DbCommand command = Database.CreateCommand(connection);
-			Database.AddCommandParameter(command, query);
-
-			return command;
+			return CreateSessionCommand(query);
 		}
 
 		/// <summary>
