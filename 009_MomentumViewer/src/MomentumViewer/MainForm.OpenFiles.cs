@@ -148,11 +148,10 @@ namespace MomentumViewer
 
                 if (!File.Exists(path))
                 {
-                    string extractedPath;
+                    string extractedPath = Path.Combine(Path.GetDirectoryName(path), "MomentumStore", Path.GetFileName(path), "tmp_file");
                     string archivePath = Path.Combine(Path.GetDirectoryName(path), "MomentumStore", Path.GetFileName(path), "tmp_archive");
                     if (File.Exists(archivePath))
                     {
-                        extractedPath = Path.Combine(Path.GetDirectoryName(path), "MomentumStore", Path.GetFileName(path), "tmp_file");
                         if (GZipManipulator.Decompress(archivePath, extractedPath))
                         {
                             path = extractedPath;
@@ -173,13 +172,9 @@ namespace MomentumViewer
                             return;
                         }
                     }
-                    else
+                    else if (File.Exists(extractedPath))
                     {
-                        extractedPath = Path.Combine(Path.GetDirectoryName(path), "MomentumStore", Path.GetFileName(path), "tmp_file");
-                        if (File.Exists(extractedPath))
-                        {
-                            path = extractedPath;
-                        }
+                        path = extractedPath;
                     }
                 }
 

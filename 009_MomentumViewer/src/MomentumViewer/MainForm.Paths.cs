@@ -17,6 +17,7 @@ namespace MomentumViewer
         {
             Dictionary<string, string> foldersToAdd = new Dictionary<string, string>();
             List<string> foldersFailedToScan = new List<string>();
+            string key = path + ":" + title + ":" + description;
 
             if (Properties.Settings.Default.RecordedCaptures != null)
             {
@@ -51,11 +52,10 @@ namespace MomentumViewer
                                     path2 = path2 + ":";
                                 }
                             }
-                            string newKey = path + ":" + title + ":" + description;
-                            if (line.StartsWith(newKey + ":", StringComparison.Ordinal))
+                            if (line.StartsWith(key + ":", StringComparison.Ordinal))
                             {
-                                path1 = newKey;
-                                path2 = line.Substring(newKey.Length + 1);
+                                path1 = key;
+                                path2 = line.Substring(key.Length + 1);
                             }
 
                             // When two stored lines share a key, the first one is kept and later
@@ -71,7 +71,6 @@ namespace MomentumViewer
 
             // A new capture overwrites the rectangles of an existing entry with the same path,
             // title and description.
-            string key = path + ":" + title + ":" + description;
             string val = ExportHelper.RecToString(rectangles);
 
             if (foldersToAdd.Count == 0)
