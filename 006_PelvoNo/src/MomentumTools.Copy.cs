@@ -211,8 +211,8 @@ namespace PelvoNo
 
                 // The organisation id is always the last component on this path, whether or not a
                 // MAC address was found.
-                int xxx = StudyCheck.ExtractOrganisationIdFromORgId(GlobalCacheValue.OrganisationIdString);
-                instanceUid = instanceUid + "." + xxx.ToString();
+                int organisationId = StudyCheck.ExtractOrganisationIdFromORgId(GlobalCacheValue.OrganisationIdString);
+                instanceUid = instanceUid + "." + organisationId.ToString();
 
                 // Only UIDs built on the organisation-id path are logged.
                 System.Diagnostics.Trace.WriteLine(Constants.Constants.MTH_CREATE_DICOM_INSTANCE_UID + " '" + instanceUid + Constants.Constants.T_QUOTE);
