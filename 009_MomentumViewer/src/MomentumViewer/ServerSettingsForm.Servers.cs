@@ -107,8 +107,7 @@ namespace MomentumViewer
                     AppServices.Release();
                     // If the elevated restart fails, this instance keeps running and the service
                     // is not started.
-                    // TryRestartElevated is true when the elevated start failed.
-                    if (Utils.TryRestartElevated())
+                    if (!Utils.TryRestartElevated())
                         return;
 
                     Application.Exit();
@@ -149,7 +148,7 @@ namespace MomentumViewer
                 {
                     AppServices.Instance.Enabled = EmbeddedData.ReadInt(11032) != 0;
                     AppServices.Release();
-                    if (!Utils.TryRestartElevated())
+                    if (Utils.TryRestartElevated())
                     {
                         Application.Exit();
                         return;

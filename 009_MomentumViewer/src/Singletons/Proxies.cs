@@ -261,7 +261,7 @@ namespace Singletons
     internal static class SingletonHolder146 { internal static string Invoke(string hive, string key, string valueName) { MomentumTools.GetRegStringValue(hive, key, valueName, out string value); return value; } }
     internal static class SingletonHolder0382 { internal static int Invoke(string hive, string key, string subKey, string valueName, string value) { MomentumTools.SetRegStringValue(hive, key + "\\" + subKey, valueName, value); return 0; } }
     internal static class IntegerConverter { internal static int Apply(string value) => Convert.ToInt32(value); internal static int Invoke(string value) => Convert.ToInt32(value); }
-    internal static class PermissionChecker { internal static bool Invoke(bool restartElevated, bool waitForExit, string[] args) => WindowsAccountUtils.IsAdministrator() || restartElevated && !Utils.TryRestartElevated(args); }
+    internal static class PermissionChecker { internal static bool Invoke(bool restartElevated, bool waitForExit, string[] args) => WindowsAccountUtils.IsAdministrator() || restartElevated && Utils.TryRestartElevated(args); }
     internal static class NameListHolder104 { internal static string[] Names; }
     internal static class Holder037 { internal static System.ComponentModel.BindingList<string> Names = new System.ComponentModel.BindingList<string>(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<string>(MomentumViewer.Properties.Settings.Default.FileList))); }
     internal static class ReportHolder066 { internal static PelvoNo.Utils.DICOMSR Report; }
