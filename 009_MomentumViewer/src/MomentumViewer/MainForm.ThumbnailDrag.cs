@@ -53,13 +53,8 @@ namespace MomentumViewer
                 {
                     control.Controls.SetChildIndex(dragged, newIndex);
                     var movedPath = imagePaths[oldIndex];
-                    if (oldIndex < newIndex)
-                        for (var p = oldIndex; p < newIndex; p++)
-                            imagePaths[p] = imagePaths[p + 1];
-                    else
-                        for (var p = oldIndex; p > newIndex; p--)
-                            imagePaths[p] = imagePaths[p - 1];
-                    imagePaths[newIndex] = movedPath;
+                    imagePaths.RemoveAt(oldIndex);
+                    imagePaths.Insert(newIndex, movedPath);
                     // Every thumbnail is renumbered after the move. With IncludeMenuItem checked
                     // the numbering is reversed: with 5 thumbnails, position 0 gets 5 and position
                     // 4 gets 1.

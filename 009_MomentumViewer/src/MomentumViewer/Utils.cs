@@ -73,7 +73,7 @@ namespace MomentumViewer
 		/// </summary>
 		public static event LogicNP.CryptoLicensing.FloatingHeartBeatHandler FloatingHeartBeat
 		{
-			add { floatingHeartBeat += value; CryptoLicenseTools.SetStandardFloatingHeartBeatHandler(floatingHeartBeat); }
+			add { floatingHeartBeat += value; AttachFloatingHeartBeat(); }
 			remove { floatingHeartBeat -= value; }
 		}
 
