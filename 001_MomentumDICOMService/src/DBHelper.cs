@@ -169,7 +169,7 @@ namespace MomentumDICOMService
             try
             {
                 // The result is discarded; only whether the statement runs matters. CreateCommand
-                // reopens a closed connection, so the check also exercises reopening.
+                // reopens the connection, so the check also exercises reopening.
                 int timeLimit = CreateCommand("SELECT 1").ExecuteNonQuery();
                 isAlive = true;
             }

@@ -377,9 +377,8 @@ namespace SolraNix
                         dbMessage, dbMessageNoPHI, exceptionToString);
                     if (!dbLogResult)
                     {
-                        // A failed audit write makes the service rebuild its connection setup with
-                        // the current pause, override and masking flags, so later calls can
-                        // succeed.
+                        // A failed audit write dumps the collected error log, but not to the
+                        // database whose write just failed.
                         DumpErrorLog(isPaused, false, maskPhi);
                     }
                 }
