@@ -78,17 +78,20 @@ namespace MomentumDICOMService
         /// <param name="message">The message to be sent</param>
         public void SendMessage(string message)
         {
-            foreach (var client in this.clients)
+            lock (this.clients)
             {
-                // The cap is tested on each pass, but once cut the message stays cut, so only the
-                // first client's pass can shorten it; with no clients the message is never
-                // checked.
-                if (message.Length > MFSocket.CONTENT_MAX_LENGTH)
+                foreach (var client in this.clients)
                 {
-                    message = message.Substring(0, MFSocket.CONTENT_MAX_LENGTH);
-                }
+                    // The cap is tested on each pass, but once cut the message stays cut, so only the
+                    // first client's pass can shorten it; with no clients the message is never
+                    // checked.
+                    if (message.Length > MFSocket.CONTENT_MAX_LENGTH)
+                    {
+                        message = message.Substring(0, MFSocket.CONTENT_MAX_LENGTH);
+                    }
 
-                client.SendMessage(message);
+                    client.SendMessage(message);
+                }
             }
         }
 
@@ -122,7 +125,10 @@ namespace MomentumDICOMService
 
                             AdministrationClient client = new AdministrationClient(this.logger, this.db, this.serviceOwned, clientSocket);
 
-                            this.clients.Add(client);
+                            lock (this.clients)
+                            {
+                                this.clients.Add(client);
+                            }
                             client.Start();
                         }
 
@@ -149,8 +155,8 @@ namespace MomentumDICOMService
         /// </summary>
         void RefreshClients()
         {
-            // Locks on the set itself; Host, SendMessage and Stop walk or change it without taking
-            // this lock.
+            // Locks on the set itself, as Host's add and SendMessage do; Stop walks it without this
+            // lock, once the host thread has ended.
             lock (this.clients)
             {
                 // Removal is gathered into a separate list because changing a HashSet while

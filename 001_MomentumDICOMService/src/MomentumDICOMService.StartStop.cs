@@ -26,8 +26,9 @@ namespace MomentumDICOMService
     {
         void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The cast assumes the worker always sets a LogRecord as its result.
-            LogRecord result = (LogRecord)e.Result;
+            // A cancelled or failed run has no result to read; its empty record (Visible set) logs
+            // it as aborted or as an error.
+            LogRecord result = (e.Cancelled || e.Error != null) ? new LogRecord() : (LogRecord)e.Result;
 
             string logTitle = PelvoNo.Constants.Globals.conDICOMServiceName;
 

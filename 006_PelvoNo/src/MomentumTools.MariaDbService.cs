@@ -34,8 +34,8 @@ namespace PelvoNo
         /// whose path is read from the registry. bChangesMade is set only when a key is actually
         /// added or removed, so a second call with the same flag reports no changes. Returns true
         /// only when changes were made, the backup succeeded, the formatted output is longer than
-        /// 10 bytes and FileTextMatch returns false. Every failure path logs under
-        /// "BinaryLogToggle" and returns false.
+        /// 10 bytes, FileTextMatch returns false and the section was written back. Every failure
+        /// path logs under "BinaryLogToggle" and returns false.
         /// </summary>
         public static bool SetMariaDbBinaryLogEnabled(bool bEnabled, out bool bChangesMade)
         {
@@ -197,6 +197,10 @@ namespace PelvoNo
                                                 // Replace with our updated file if different
                                                 if (!PelvoNo.MomentumTools.FileTextMatch(MySqlConfigFile, strSection))
                                                 {
+                                                    // The section's text between its header and [MySqldump] is
+                                                    // replaced by the updated keys.
+                                                    string strConfig = File.ReadAllText(MySqlConfigFile);
+                                                    File.WriteAllText(MySqlConfigFile, strConfig.Substring(0, nPos_mysqldSectionStart) + Environment.NewLine + Encoding.UTF8.GetString(oStream.ToArray()) + strConfig.Substring(nPos_mysqldSectionEnd));
                                                     bResult = true;
 
                                                     // Starts from the last error message held in

@@ -69,7 +69,7 @@ namespace PelvoNo
                 lstTemp.AddRange(rects);
                 foreach (Rectangle rc in lstTemp)
                     {
-                    if (rc.Contains(rcfOrig))
+                    if (rcfOrig.Contains(rc))
                         {
                         rcToFind.Add(rc);
                         }
@@ -137,7 +137,7 @@ namespace PelvoNo
                 lstTemp.AddRange(rects);
                 foreach (Rectangle rc in lstTemp)
                     {
-                    if (rc.Contains(rcfOrig))
+                    if (rcfOrig.Contains(rc))
                         {
                         rcToFind.Add(rc);
                         }

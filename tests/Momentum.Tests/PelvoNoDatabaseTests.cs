@@ -61,6 +61,10 @@ namespace Momentum.Tests
 			Assert.Equal(1, DBUtils.GetNumAppTables(db, 1));
 			Assert.Equal(1, db.HasColumn("user_accounts", "PASSWORD"));
 			Assert.Equal(0, db.HasColumn("user_accounts", "NO_SUCH_COLUMN"));
+			Assert.True(db.HasTable("user_accounts") > 0);
+			Assert.Equal(0, db.HasTable("no_such_table"));
+			// A template trigger with MySQL's definer prefix runs as a plain CREATE TRIGGER in this database.
+			Sql(db.ReplaceCreateSchema("CREATE DEFINER=`root`@`localhost` TRIGGER MOMENTUM.level_kept BEFORE INSERT ON MOMENTUM.user_accounts FOR EACH ROW SET NEW.USER_LEVEL = NEW.USER_LEVEL"));
 			Assert.True(db.CreateRootUserIfNeeded());
 			db.CreateRootUserIfNeeded();
 			db.GetSelectTableFromDB("SELECT LOGIN_NAME, USER_LEVEL FROM user_accounts", out var accounts);

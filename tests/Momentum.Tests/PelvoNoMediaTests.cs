@@ -108,6 +108,10 @@ namespace Momentum.Tests
 			}
 			using (var image = Image.FromFile(gif))
 				Assert.Equal(10, image.GetFrameCount(FrameDimension.Time));
+			// fo-dicom's GIF writes its frames in batches; the last of three batches is written too.
+			Assert.True(new CineToolsFoDICOM { m_FrameBatchSize = 4 }.ConvertDICOMFileToGIF(cine, gif, false, out bd, out fd));
+			using (var image = Image.FromFile(gif))
+				Assert.Equal(10, image.GetFrameCount(FrameDimension.Time));
 		}
 
 		[Fact]

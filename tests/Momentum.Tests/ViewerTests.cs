@@ -35,6 +35,22 @@ namespace Momentum.Tests
 		}
 
 		[Fact]
+		public void AServerCertificateWithAPolicyErrorIsRefusedWhileThePromptIsOff()
+		{
+			bool prompt = PelvoNo.Constants.Globals.InvalidCertificatePromptEnabled;
+			try
+			{
+				PelvoNo.Constants.Globals.InvalidCertificatePromptEnabled = false;
+				Assert.True(Utils.ValidateServerCertificate(null, null, null, System.Net.Security.SslPolicyErrors.None));
+				Assert.False(Utils.ValidateServerCertificate(null, null, null, System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors));
+			}
+			finally
+			{
+				PelvoNo.Constants.Globals.InvalidCertificatePromptEnabled = prompt;
+			}
+		}
+
+		[Fact]
 		public void TheImagePaneRendersTheFrameOfADicomFile()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "pane-" + Guid.NewGuid().ToString("N") + ".dcm");

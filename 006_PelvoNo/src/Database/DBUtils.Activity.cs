@@ -343,9 +343,8 @@ namespace PelvoNo.Database
                 createSchema = Regex.Replace(createSchema, "Create Procedure IP_ShowHide2[^\n]*\n[^\n]*\n", "");
             }
 
-            // The MySQL definer prefix becomes a plain CREATE TRIGGER on SQL Server and is removed
-            // entirely on other types.
-            createSchema = createSchema.Replace("CREATE DEFINER=`root`@`localhost` TRIGGER", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "CREATE TRIGGER" : ""));
+            // The MySQL definer prefix becomes a plain CREATE TRIGGER on every type.
+            createSchema = createSchema.Replace("CREATE DEFINER=`root`@`localhost` TRIGGER", "CREATE TRIGGER");
             // Bracketed names become backtick-quoted on MySQL and are removed on SQL Server.
             createSchema = createSchema.Replace(@"[permissions]", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "" : @"`permissions`"));
             createSchema = createSchema.Replace(@"[defaults]", (dbHelper.DatabaseType == DBHelper.DBType.MSSQL ? "" : @"`defaults`"));

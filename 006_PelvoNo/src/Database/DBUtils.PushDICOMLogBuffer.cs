@@ -210,15 +210,15 @@ namespace PelvoNo.Database
 
                         if (slInjectionCandidates.Count > EmbeddedData.ReadInt32(17204))
                         {
-                            slInjectionCandidates.Clear();
-
                             SaveIpcEvents(slInjectionCandidates, EmbeddedData.ReadInt32(17208) != 0);
+
+                            slInjectionCandidates.Clear();
 
                             if (mowInjectionCandidates.Count > EmbeddedData.ReadInt32(17212))
                             {
-                                mowInjectionCandidates.Clear();
-
                                 SaveIpcEvents(mowInjectionCandidates, EmbeddedData.ReadInt32(17216) != 0);
+
+                                mowInjectionCandidates.Clear();
                             }
                         }
                     }

@@ -116,9 +116,9 @@ namespace PelvoNo.Database
         /// </summary>
         public int HasTable(string strTable)
         {
-            string[] strField = new string[] {SQLText.SELECT_STAR_FROM, SQLText.MYSQL_TABLE_COLUMNS, SQLText.SQL_WHERE_LEFT_PAREN, SQLText.SQL_COLUMN_TABLE_NAME, SQLText.EQUALS_SIGN, SQLText.QUOT, 
+            string[] strField = new string[] {SQLText.SELECT_STAR_FROM, SQLText.MYSQL_TABLE_COLUMNS, SQLText.SQL_WHERE_LEFT_PAREN, SQLText.SQL_COLUMN_SCHEMA, SQLText.EQUALS_SIGN, SQLText.QUOT, 
                                             databaseName, 
-                                            SQLText.QUOT, SQLText.SQL_AND, SQLText.SQL_COLUMN_FIELD, SQLText.EQUALS_SIGN, SQLText.QUOT, strTable, SQLText.QUOT, SQLText.RIGHT_PAREN
+                                            SQLText.QUOT, SQLText.SQL_AND, SQLText.SQL_COLUMN_TABLE_NAME, SQLText.EQUALS_SIGN, SQLText.QUOT, strTable, SQLText.QUOT, SQLText.RIGHT_PAREN
                                           };
 
             string strSql = string.Concat(strField);

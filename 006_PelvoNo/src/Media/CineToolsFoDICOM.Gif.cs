@@ -295,7 +295,9 @@ namespace PelvoNo.Media {
 						// reclaimed before the next batch decodes.
 						GC.Collect( GC.MaxGeneration, GCCollectionMode.Forced );
 
-						if( bFinalBatch ) {
+						// The loop ends once the final batch has been written, not when it is
+						// only known or started.
+						if( bFinalBatch && ( iFrameEnd == iTotalFrames ) ) {
 							break;
 						}
 

@@ -36,10 +36,9 @@ namespace System
 
         public static bool IsNumeric(this string strInput)
         {
-            // Returns true when at least one character is numeric, not when all are; "12ab" gives
-            // true and an empty string gives false. char.IsNumber also accepts Unicode numerics
-            // that are not decimal digits.
-            return strInput.Any(char.IsNumber);
+            // Returns true when every character is numeric; "12ab" gives false and an empty string
+            // gives false. char.IsNumber also accepts Unicode numerics that are not decimal digits.
+            return strInput.Length > 0 && strInput.All(char.IsNumber);
         }
 
         public static bool ContainsDigit(this string strInput)

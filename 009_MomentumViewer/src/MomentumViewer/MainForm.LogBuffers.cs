@@ -62,17 +62,16 @@ namespace MomentumViewer
                         if (string.IsNullOrEmpty(strMsg))
                             return;
 
-                        // A log level below Debug returns here, before any row is read. In that
-                        // case neither the main rows nor the error rows are read, even though a
-                        // level of Error or higher would allow the error rows.
-                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Debug)
+                        // A log level below Error returns here, before any row is read. The main
+                        // rows are read from Debug on, the error rows from Error on.
+                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
                             return;
 
                         using (dbMomentum = Globals.GetMomentumContext(strMsg))
                         {
                             // This is a cheap existence check, so the ordered query only runs when
                             // rows are present.
-                            if (dbMomentum.dicomlogbuffers.Any())
+                            if (Globals.MomentumServicesCfg.ServiceLogLevel >= (int)DebugLevel.Debug && dbMomentum.dicomlogbuffers.Any())
                             {
                                 // Position sets the order in which entries reach the buffer.
                                 // Without OrderBy, the row order from the database is not defined.
@@ -157,13 +156,13 @@ namespace MomentumViewer
                             return;
 
                         // This follows the same early-return rules as the DICOM branch: a level
-                        // below Debug skips both the service main rows and the service error rows.
-                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Debug)
+                        // below Error skips both the service main rows and the service error rows.
+                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
                             return;
 
                         using (dbMomentumService = Globals.GetMomentumContext(strServiceExec))
                         {
-                            if (dbMomentumService.servicelogbuffers.Any())
+                            if (Globals.MomentumServicesCfg.ServiceLogLevel >= (int)DebugLevel.Debug && dbMomentumService.servicelogbuffers.Any())
                             {
                                 lstDBServiceBuffer = dbMomentumService.servicelogbuffers.OrderBy(p => p.Position);
                                 if (lstDBServiceBuffer.Any())
@@ -230,12 +229,12 @@ namespace MomentumViewer
                         if (string.IsNullOrEmpty(strHL7ServiceExec))
                             return;
 
-                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Debug)
+                        if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
                             return;
 
                         using (dbMomentumHL7 = Globals.GetMomentumContext(strHL7ServiceExec))
                         {
-                            if (dbMomentumHL7.hl7logbuffer.Any())
+                            if (Globals.MomentumServicesCfg.ServiceLogLevel >= (int)DebugLevel.Debug && dbMomentumHL7.hl7logbuffer.Any())
                             {
                                 lstDBHL7Buffer = dbMomentumHL7.hl7logbuffer.OrderBy(p => p.Position);
                                 if (lstDBHL7Buffer.Any())

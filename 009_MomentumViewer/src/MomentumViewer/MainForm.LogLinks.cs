@@ -266,8 +266,8 @@ namespace MomentumViewer
         }
 
         /// <summary>
-        /// Only warn, info, debug and fatal are written. Any other level, errors included, is
-        /// dropped without being logged.
+        /// Only warn, info, debug, error and fatal are written. Any other level is dropped without
+        /// being logged.
         /// </summary>
         public static void VLog(LogLevel lvl, string line)
         {
@@ -282,6 +282,10 @@ namespace MomentumViewer
             else if (lvl == LogLevel.Debug)
             {
                 log.Debug(line);
+            }
+            else if (lvl == LogLevel.Error)
+            {
+                log.Error(line);
             }
             else if (lvl == LogLevel.FATAL)
             {

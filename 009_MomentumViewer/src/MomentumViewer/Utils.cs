@@ -362,7 +362,7 @@ namespace MomentumViewer
 				return false;
 			}
 				
-			return true;
+			return false;
 		}
 
 		public static bool ApplyAppConfigChangesIfNeeded()
