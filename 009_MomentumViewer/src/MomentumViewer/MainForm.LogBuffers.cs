@@ -98,13 +98,6 @@ namespace MomentumViewer
 
                             if (dicomEventBackBuffer != null)
                             {
-                                // This return leaves the using block, so the context is disposed.
-                                // However, it also returns from the method before the flag reset
-                                // below, so a flag set by main rows stays true and the list is not
-                                // refreshed.
-                                if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
-                                    return;
-
                                 if (dbMomentum.dicomerrorlogbuffers.Any())
                                 {
                                     lstDBError = dbMomentum.dicomerrorlogbuffers.OrderBy(p => p.Position);
@@ -181,11 +174,6 @@ namespace MomentumViewer
 
                             if (momentumEventBackBuffer != null)
                             {
-                                // Returning here skips the backgroundLogList reset and refresh
-                                // below.
-                                if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
-                                    return;
-
                                 if (dbMomentumService.serviceerrorlogbuffers.Any())
                                 {
                                     lstDBServiceError = dbMomentumService.serviceerrorlogbuffers.OrderBy(p => p.Position);
@@ -253,10 +241,6 @@ namespace MomentumViewer
 
                             if (hl7EventBackBuffer != null)
                             {
-                                // Returning here skips the hl7List reset and refresh below.
-                                if (Globals.MomentumServicesCfg.ServiceLogLevel < (int)DebugLevel.Error)
-                                    return;
-
                                 if (dbMomentumHL7.hl7errorlogbuffer.Any())
                                 {
                                     lstDBHL7Error = dbMomentumHL7.hl7errorlogbuffer.OrderBy(p => p.Position);
