@@ -77,10 +77,10 @@ namespace MomentumDICOMService
                 {
                     writer.Write(false);
                     writer.Write((byte)IPCUtil.CommandCode.INVALID_HEADER);
-                    DICOMUtil.SafeDisconnectAndClose(client);
 
                     sAuditEntry = "BAD_HEADER" + client.RemoteEndPoint.ToString();
                     DGlobals.service.DLog(LogLevel.Error, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                    DICOMUtil.SafeDisconnectAndClose(client);
                     return;
                 }
 
@@ -96,30 +96,30 @@ namespace MomentumDICOMService
                     {
                         writer.Write(false);
                         writer.Write((byte)IPCUtil.CommandCode.INVALID_USERNAME);
-                        DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_USERNAME: " + username + ", from " + client.RemoteEndPoint.ToString();
                         DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DICOMUtil.SafeDisconnectAndClose(client);
                         return;
                     }
                     else if (!user.password.Equals(password))
                     {
                         writer.Write(false);
                         writer.Write((byte)IPCUtil.CommandCode.INVALID_PASSWORD);
-                        DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_PASSWORD: " + username + ", from " + client.RemoteEndPoint.ToString();
                         DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DICOMUtil.SafeDisconnectAndClose(client);
                         return;
                     }
                     else if (user.access < IPCUtil.ACCESSLEVEL_ADMIN && !username.ToLower().Equals("service_account"))
                     {
                         writer.Write(false);
                         writer.Write((byte)IPCUtil.CommandCode.INVALID_ACCESSLEVEL);
-                        DICOMUtil.SafeDisconnectAndClose(client);
 
                         sAuditEntry = "BAD_ACCESSLEVEL: " + username + ", from " + client.RemoteEndPoint.ToString();
                         DGlobals.service.DLog(LogLevel.Warning, sAuditEntry, sAuditEntry, "_AUDIT_ERROR", MomentumIPC.DICOMEventType.MANAGER_INTERACTION, true, null);
+                        DICOMUtil.SafeDisconnectAndClose(client);
                         return;
                     }
                     else

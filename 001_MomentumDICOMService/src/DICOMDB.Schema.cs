@@ -64,8 +64,8 @@ namespace MomentumDICOMService
         }
 
         /// <summary>
-        /// Ignores both the CreateDB result and the exists flag; the method always returns true
-        /// once the calls finish without throwing.
+        /// Ignores the exists flag; a failed schema creation writes no default config and returns
+        /// false.
         /// </summary>
         public bool CreateFullDB( string dbName )
         {
@@ -75,6 +75,11 @@ namespace MomentumDICOMService
 
             bool exists;
             bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.Full, false );
+
+            if( !result )
+            {
+                return false;
+            }
 
             SetDefaultSystemConfig();
 
@@ -95,6 +100,11 @@ namespace MomentumDICOMService
             bool exists;
             bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.ImagesOnly, false );
 
+            if( !result )
+            {
+                return false;
+            }
+
             SetDefaultSystemConfig();
 
             return true;
@@ -113,6 +123,11 @@ namespace MomentumDICOMService
 
             bool exists;
             bool result = momentumTools.m_DBUtils.CreateDBSchema( dbName, out exists, DBUtils.CreateDBSchemaMode.Full, false );
+
+            if( !result )
+            {
+                return false;
+            }
 
             SetDefaultArchiveSystemConfig();
 

@@ -315,11 +315,16 @@ namespace PelvoNo {
 
                 if (bJSONResultsValid == true)
                 {
+                    // A response without a providers array leaves the cache as it was.
+                    var arr = jResults[Constants.Tags.JSON.sPROVIDERS] as JArray;
+                    if (arr == null)
+                    {
+                        return new ObmelorMDPAgentRet(ObmelorAPIFailCode.NoJSON);
+                    }
                     // The cache is rebuilt from scratch, so providers missing from this response
                     // drop out. Entries without a provider ID are skipped, and for a repeated ID
                     // the first entry wins.
                     m_ObmelorProvidersByProviderID = new Dictionary<string, object>();
-                    var arr = jResults[Constants.Tags.JSON.sPROVIDERS] as JArray;
                     foreach (var provider in arr)
                     {
                         var id = provider[Constants.Tags.JSON.sPROVIDERID];
@@ -421,7 +426,8 @@ namespace PelvoNo {
                     
                     var (_, strJSON) = await NetUtils.ReadHttpContent(contentBytes, mimeType, contentEncoding);
 
-                    var jsonResults = JObject.Parse(strJSON);
+                    JObject jsonResults = null;
+                    try { jsonResults = JObject.Parse(strJSON); } catch (Newtonsoft.Json.JsonReaderException) { }
 
                     // The body must parse as a JSON object for the refresh to be reported as
                     // Successful.

@@ -307,7 +307,8 @@ namespace PelvoNo
                     // still get a redaction area.
                     lstTemp.Add(rcfOrig); // This allows redacting Nonimages (e.g., "Excel", "Proprietary", etc.) - i.e. image where OCR is not performed.
 
-                    rects.Clear();
+                    // A new list, since the OCR lookup may have returned none.
+                    rects = new List<Rectangle>();
                     if (Enumerable.Any(lstTemp))
                         {
                         // Walks the list backwards, so the surviving rectangles come out in

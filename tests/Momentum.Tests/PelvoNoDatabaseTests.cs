@@ -173,6 +173,8 @@ namespace Momentum.Tests
 			Assert.True(db.PushToServiceLogBuffer(new DateTime(2024, 1, 15, 10, 0, 0), IPCEventType.ExceptionEvent, MomentumServiceEventType.Exported, "export failed", "export of DOE^JANE failed", "export failed", "IOException"));
 			var line = Assert.Single(db.GetRecentServiceLog(PelvoNo.Logging.SvcLogType.SvcMon, 10, false).Lines);
 			Assert.Equal(("export of DOE^JANE failed", "IOException", PelvoNo.Logging.LogLevel.Error), (line.Text, line.Title, line.Level));
+			// The default, without PHI, reads the same row.
+			Assert.Equal("export of DOE^JANE failed", Assert.Single(db.GetRecentServiceLog(PelvoNo.Logging.SvcLogType.SvcMon, 10).Lines).Text);
 			Assert.Equal(1, db.GetTableRowCount("service_log_buffer"));
 		}
 
@@ -191,6 +193,10 @@ namespace Momentum.Tests
 			// A short continuation line joins the entry before it.
 			DBUtils.ParseMySqlLogLines(new List<string> { lines[1], "  at page 7" }, true, true, out var continued);
 			Assert.Equal(parsed[1].Item3 + "\r\n  at page 7", Assert.Single(continued).Item3);
+			// A start or stop line has no date of its own and takes the time of the line before it.
+			DBUtils.ParseMySqlLogLines(new List<string> { lines[1], "-mysql- server started", "--- server stopped" }, true, true, out var startStop);
+			Assert.Equal(new[] { IPCEventType.Error, IPCEventType.StartEvent, IPCEventType.StopEvent }, startStop.Select(p => p.Item2).ToArray());
+			Assert.Equal(parsed[1].Item1, startStop[2].Item1);
 			string logFile = Path.Combine(Path.GetTempPath(), "momentum_test.err");
 			File.WriteAllLines(logFile, lines);
 			// Read from the newest line back to the newest one already buffered (10:23:40).

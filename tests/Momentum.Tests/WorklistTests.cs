@@ -134,6 +134,10 @@ namespace Momentum.Tests
 				Assert.Equal(new DateTime(1970, 3, 4), patient.PatBirthDate);
 				Assert.Equal(80m, patient.PatWeight);
 			}
+			// Another patient of the same name gets a record of their own.
+			Save(Order("P2", "John Smith", new DateTime(1981, 5, 6)));
+			using (var db = new worklistEntities())
+				Assert.Equal(new[] { "P1", "P2" }, db.wlpatients.OrderBy(p => p.PatID).Select(p => p.PatID).ToArray());
 		}
 
 		[Fact]

@@ -790,10 +790,10 @@ namespace DICOMWorklistManager.Controllers
 
 
         // Creates or Updates the given patient in the patient table.
-        // Lookup is performed by ID and also by Name.
+        // Lookup is performed by ID only, so a patient who shares another's name gets a record of their own.
         private void CreateOrUpdatePatient(worklist worklist)
         {
-            wlpatient patient = FindExistingPatient(worklist);
+            wlpatient patient = FindPatientByID(worklist.PATIENT_ID);
             if (patient == null)
             {
                 // Create a new Patient

@@ -291,10 +291,16 @@ namespace PelvoNo.Database
                         curLineMessage = curLine.Substring(messageStart).Trim();
                     }
 
-                    // Lines whose date and time do not parse are not added. They still become the
-                    // previous line below, so continuations attach to them.
+                    // Lines whose date and time do not parse are not added, except a start or stop
+                    // line, which carries no date and takes the time of the line before it. They
+                    // still become the previous line below, so continuations attach to them.
                     if (DateTime.TryParse(date + "\r\n" + localTime, out curLineTime))
                         parsedLines.Add(new Tuple<DateTime, IPCEventType, string>(curLineTime, myEventType, curLineMessage));
+                    else if (myEventType == IPCEventType.StartEvent || myEventType == IPCEventType.StopEvent)
+                    {
+                        curLineTime = prevLineTime;
+                        parsedLines.Add(new Tuple<DateTime, IPCEventType, string>(curLineTime, myEventType, curLineMessage));
+                    }
 
                     prevLine = curLine;
                     prevLineTime = curLineTime;

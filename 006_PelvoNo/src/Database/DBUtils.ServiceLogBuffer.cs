@@ -140,8 +140,9 @@ namespace PelvoNo.Database
             query += @"ORDER BY letime_event DESC ";
             MomLog log = new MomLog();
             string limit = @"SELECT *";
+            // The derived table below shows only its aliased columns, so these use the aliases.
             if (noPHI)
-                limit += @", svcbuffer_shortmsg, svcbuffer_exception";
+                limit += @", ShortMsg, Exception";
             // With the default count this builds "SELECT * FROM (<query>) AS svclog LIMIT 500".
             // The inner query sorts newest first, so LIMIT keeps the newest rows.
             string[] qry = new string[] { limit, @" FROM (", query, @") AS svclog LIMIT ", maxCount.ToString() };

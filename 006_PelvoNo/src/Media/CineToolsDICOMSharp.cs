@@ -354,13 +354,19 @@ namespace PelvoNo.Media
             // padding, even if it does not match newSize exactly.
             if ((bmpJpeg.Width > originalImageSize.Width || bmpJpeg.Height > originalImageSize.Height) && bCrop)
             {
-                Bitmap bitmap = cloneAsBMPInMemory(MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
+                Bitmap scaled = MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb);
+                Bitmap bitmap = cloneAsBMPInMemory(scaled);
+                scaled.Dispose();
                 bmpJpeg.Dispose();
 
                 return bitmap;
             }
 
-            Bitmap resized = cloneAsBMPInMemory(MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb));
+            // The scaled bitmap is released once cloned; it may be bmpJpeg itself, which is
+            // disposed anyway.
+            Bitmap resizedGdi = MediaUtils.ResizeImageGdi(bmpJpeg, newSize, true, PixelFormat.Format24bppRgb);
+            Bitmap resized = cloneAsBMPInMemory(resizedGdi);
+            resizedGdi.Dispose();
             bmpJpeg.Dispose();
 
             // An exact fit needs no padding canvas.

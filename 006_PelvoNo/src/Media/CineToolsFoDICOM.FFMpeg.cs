@@ -424,7 +424,9 @@ namespace PelvoNo.Media
                     }
                     if (Ret.Success)
                     {
-                        decimal secs = nFramesDone + 1 * 1000;
+                        // The duration is in seconds, as the other engines give it and the viewer
+                        // shows it: the frames written over the frame rate.
+                        decimal secs = nFramesDone;
                         decimal secst = secs;
                         Rational ufps = vwriter.FrameRate;
                         Ret.Duration = (int)Math.Round(secst / (decimal)ufps.Value);

@@ -209,10 +209,13 @@ namespace PelvoNo.Media {
 						};
 						Thread thInstance = new Thread( new ParameterizedThreadStart( ProcessFramesParallel ) );
 						thInstance.IsBackground = true;
-						encodeThread = thInstance;
-						encodeThread.Start( batchInfo );
 
+						// Only a pass that writes its own batch decodes it here. A "next" pass
+						// leaves the batch after it to the pass that follows, so no range is
+						// decoded by two threads at once.
 						if( !bProcessingNext ) {
+							encodeThread = thInstance;
+							encodeThread.Start( batchInfo );
 							encodeThread.Join();
 							encodeThread = null;
 							iProcessingEnd = iNextLow;

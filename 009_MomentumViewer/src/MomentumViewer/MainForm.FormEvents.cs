@@ -140,9 +140,9 @@ namespace MomentumViewer
         {
             lock (cancelLock)
             {
-                // Cancel is only called when cancellation has already been requested, so this
-                // block never starts a new cancellation by itself.
-                if (cancelSource != null && cancelSource.IsCancellationRequested)
+                // A running update check is cancelled once, so it does not go on against a
+                // closing form.
+                if (cancelSource != null && !cancelSource.IsCancellationRequested)
                 {
                     cancelSource.Cancel();
                 }
@@ -186,9 +186,8 @@ namespace MomentumViewer
             bool serviceOk;
             bool queryFailed = false;
 
-            // queryFailed is shared by every install and running check below and is never reset to
-            // false, so once one query fails, later "not installed" or "not running" results are
-            // also treated as OK.
+            // queryFailed is shared by every install and running check below; each call sets it
+            // anew through its out parameter, so it tells only that call's failure.
             serviceOk = MomentumTools.IsServiceInstalled(StringTable.ReadString(26633), out queryFailed);
             // A failed query counts as installed, so an unreadable service state never raises the
             // alert by itself; only a query that works and says "missing" does.

@@ -77,8 +77,8 @@ namespace MomentumViewer
             momentumTools.m_CropAnonymousCine = Properties.Settings.Default.CropAnonymousCine;
             momentumTools.m_DebugMode = Properties.Settings.Default.DebugMode;
 
-            // Only Standard mode starts from empty lists. Other modes keep what earlier runs left,
-            // and the loop below adds to it.
+            // Only Standard mode starts from empty bad-UID and file lists. Other modes keep what
+            // earlier runs left.
             if (imageCompressionMode == ImageProcessMode.Standard)
             {
                 momentumTools.m_BadImageUIDs.Clear();
@@ -87,14 +87,13 @@ namespace MomentumViewer
                 momentumTools.m_BadImageUIDs.AddRange(SelectedItems);
 
                 momentumTools.m_ImageFileList.Clear();
-
-                momentumTools.m_SelectedIndexes.Clear();
-                momentumTools.m_HiddenIndexes.Clear();
             }
 
-            // Indexes are positions in thumbnailPanel.Controls. Every control there must be an
-            // ImageViewer, or the cast throws. A thumbnail can be added to both the selected and
-            // the hidden list.
+            // Indexes are positions in thumbnailPanel.Controls, so both lists are rebuilt from the
+            // current thumbnails in every mode. Every control there must be an ImageViewer, or the
+            // cast throws. A thumbnail can be added to both the selected and the hidden list.
+            momentumTools.m_SelectedIndexes.Clear();
+            momentumTools.m_HiddenIndexes.Clear();
             for (int i = 0; i < thumbnailPanel.Controls.Count; i++)
             {
                 ImageViewer mbox = (ImageViewer)thumbnailPanel.Controls[i];

@@ -185,70 +185,75 @@ namespace MomentumViewer
                 cancelSource = new CancellationTokenSource();
             }
 
-            // Check for an upgrade
-            NewVersionFoundRet newVersion = await momentumTools.CheckForNewVersion(cancelSource.Token);
-
-            if (!newVersion.NewVersionFound)
+            try
             {
-                if (showMessageIfCurrent)
+                // Check for an upgrade
+                NewVersionFoundRet newVersion = await momentumTools.CheckForNewVersion(cancelSource.Token);
+
+                if (!newVersion.NewVersionFound)
                 {
-                    MessageBox.Show("Your version is up to date.");
-                }
-            }
-            else
-            {
-                string strMsg = string.Concat("A new upgrade was found.", Environment.NewLine, Environment.NewLine);
-
-                // Get current version
-                Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
-
-                // Get Version found
-                Version verFound = new Version(newVersion.MajorVerFound, newVersion.MinorVerFound, newVersion.BuildNumFound);
-
-                // Get Required Version
-                Version requiredVerFound = new Version(newVersion.RequiredMajorVerFound, newVersion.RequiredMinorVerFound, newVersion.RequiredBuildNumFound);
-
-                // Built with string concatenation, so each section appears only when its condition
-                // holds. The dialog text therefore changes with the result.
-                strMsg = strMsg + StringTable.ReadString(95576) + currentVersion.ToString() + Environment.NewLine + Environment.NewLine;
-                strMsg = strMsg + StringTable.ReadString(95649) + verFound.ToString() + Environment.NewLine + Environment.NewLine;
-
-                // Below the required version the user is told the upgrade is needed and gets an
-                // OK-only dialog. At or above it, a Yes/No dialog lets the user decline.
-                if (currentVersion < requiredVerFound)
-                {
-                    strMsg = strMsg + StringTable.ReadString(95732) + Environment.NewLine + StringTable.ReadString(95932) + Environment.NewLine + Environment.NewLine;
-                }
-
-                if (!string.IsNullOrEmpty(newVersion.NoteworthyReleaseNotes))
-                {
-                    strMsg = strMsg + StringTable.ReadString(96156) + Environment.NewLine + Environment.NewLine + newVersion.NoteworthyReleaseNotes + Environment.NewLine + Environment.NewLine;
-                }
-
-                // This is exactly the opposite of the test above, so one of the two dialogs always
-                // runs.
-                if (currentVersion >= requiredVerFound)
-                {
-                    strMsg = strMsg + StringTable.ReadString(96209);
-                    if (MessageBox.Show(strMsg, StringTable.ReadString(96328), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                    if (showMessageIfCurrent)
                     {
-                        // Opens the download only when the user answers Yes.
-                        Process.Start(StringTable.ReadString(62453), StringTable.ReadString(1645));
+                        MessageBox.Show("Your version is up to date.");
                     }
                 }
                 else
                 {
-                    strMsg = strMsg + StringTable.ReadString(96371);
-                    MessageBox.Show(strMsg, StringTable.ReadString(96643), MessageBoxButtons.OK);
-                    // Runs no matter which button closes the dialog, because an upgrade below the
-                    // required version cannot be skipped.
-                    Process.Start(StringTable.ReadString(62453), StringTable.ReadString(1645));
+                    string strMsg = string.Concat("A new upgrade was found.", Environment.NewLine, Environment.NewLine);
+
+                    // Get current version
+                    Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+
+                    // Get Version found
+                    Version verFound = new Version(newVersion.MajorVerFound, newVersion.MinorVerFound, newVersion.BuildNumFound);
+
+                    // Get Required Version
+                    Version requiredVerFound = new Version(newVersion.RequiredMajorVerFound, newVersion.RequiredMinorVerFound, newVersion.RequiredBuildNumFound);
+
+                    // Built with string concatenation, so each section appears only when its condition
+                    // holds. The dialog text therefore changes with the result.
+                    strMsg = strMsg + StringTable.ReadString(95576) + currentVersion.ToString() + Environment.NewLine + Environment.NewLine;
+                    strMsg = strMsg + StringTable.ReadString(95649) + verFound.ToString() + Environment.NewLine + Environment.NewLine;
+
+                    // Below the required version the user is told the upgrade is needed and gets an
+                    // OK-only dialog. At or above it, a Yes/No dialog lets the user decline.
+                    if (currentVersion < requiredVerFound)
+                    {
+                        strMsg = strMsg + StringTable.ReadString(95732) + Environment.NewLine + StringTable.ReadString(95932) + Environment.NewLine + Environment.NewLine;
+                    }
+
+                    if (!string.IsNullOrEmpty(newVersion.NoteworthyReleaseNotes))
+                    {
+                        strMsg = strMsg + StringTable.ReadString(96156) + Environment.NewLine + Environment.NewLine + newVersion.NoteworthyReleaseNotes + Environment.NewLine + Environment.NewLine;
+                    }
+
+                    // This is exactly the opposite of the test above, so one of the two dialogs always
+                    // runs.
+                    if (currentVersion >= requiredVerFound)
+                    {
+                        strMsg = strMsg + StringTable.ReadString(96209);
+                        if (MessageBox.Show(strMsg, StringTable.ReadString(96328), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                        {
+                            // Opens the download only when the user answers Yes.
+                            Process.Start(StringTable.ReadString(62453), StringTable.ReadString(1645));
+                        }
+                    }
+                    else
+                    {
+                        strMsg = strMsg + StringTable.ReadString(96371);
+                        MessageBox.Show(strMsg, StringTable.ReadString(96643), MessageBoxButtons.OK);
+                        // Runs no matter which button closes the dialog, because an upgrade below the
+                        // required version cannot be skipped.
+                        Process.Start(StringTable.ReadString(62453), StringTable.ReadString(1645));
+                    }
                 }
             }
-
-            // Cleared only after a check that returns normally. If the awaited call or a dialog
-            // throws, the field stays set and every later call returns at once.
-            cancelSource = null;
+            finally
+            {
+                // Cleared however the check ends, so a failed call or dialog does not keep every
+                // later check from running.
+                cancelSource = null;
+            }
         }
     }
 }

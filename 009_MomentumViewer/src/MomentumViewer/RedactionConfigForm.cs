@@ -753,10 +753,14 @@ namespace MomentumViewer
                     m_LogoRect.Height = 100;
                 }
 
+                // As in chkEditLogo_CheckedChanged, the spinners are loaded without their change
+                // handler copying a spinner not yet loaded back into the logo rectangle.
+                m_MaintainAspect = true;
                 nudX.Value = Convert.ToDecimal(m_LogoRect.X);
                 nudY.Value = Convert.ToDecimal(m_LogoRect.Y);
                 nudWidth.Value = Convert.ToDecimal(m_LogoRect.Width);
                 nudHeight.Value = Convert.ToDecimal(m_LogoRect.Height);
+                m_MaintainAspect = false;
                 chkEditLogo.Visible = true;
                 btnRemoveLogo.Visible = true;
                 DrawRedactions();

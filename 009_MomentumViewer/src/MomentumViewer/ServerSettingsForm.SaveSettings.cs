@@ -262,7 +262,15 @@ namespace MomentumViewer
             }
 
             // The backup payload goes out first, then a separate Save_Settings command follows it.
-            WriteSettingsPayload();
+            try
+            {
+                WriteSettingsPayload();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error saving settings: " + ex.Message);
+                return;
+            }
             isAdminUser = true;
             WriteSettings();
         }
@@ -274,6 +282,10 @@ namespace MomentumViewer
         /// </summary>
         private void WriteSettingsPayload()
         {
+            // Both numbers are parsed before the first write, so a box that is empty or not a
+            // number throws before any part of the message is sent.
+            int archiveDays = int.Parse(archiveDaysTextBox.Text);
+            long retentionLimit = long.Parse(retentionLimitTextBox.Text);
             writer.Write((byte)IPCUtil.CommandCode.Backup_Settings);
             writer.Write(backupNameTextBox.Text);
             writer.Write(backupSizeTextBox.Text);
@@ -285,16 +297,13 @@ namespace MomentumViewer
             // The history count is sent as text, not as an int.
             writer.Write(historyCount.ToString());
             writer.Write(archivePathTextBox.Text);
-            // A non-numeric or empty days box throws here, after the earlier fields have already
-            // been written.
-            writer.Write(int.Parse(archiveDaysTextBox.Text));
+            writer.Write(archiveDays);
             writer.Write(archiveEnabledCheckBox.Checked);
             writer.Write(retentionEnabledCheckBox.Checked);
             writer.Write(showPasswordCheckBox.Checked);
             writer.Write(pathTextBox.Text);
-            // The retention limit is parsed as a 64-bit value; non-numeric text throws at this
-            // point as well.
-            writer.Write(long.Parse(retentionLimitTextBox.Text));
+            // The retention limit is sent as a 64-bit value.
+            writer.Write(retentionLimit);
             writer.Write(autoStartCheckBox.Checked);
         }
 
