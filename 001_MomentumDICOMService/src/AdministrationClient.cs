@@ -187,46 +187,47 @@ namespace MomentumDICOMService
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_DELETE_LOG:
                                 {
+                                    string logname = MomentumMain.ReadStringFromStream(reader);
                                     if (db.IsConnected)
                                     {
-                                        string logname = MomentumMain.ReadStringFromStream(reader);
                                         db.UserDelete(logname);
                                     }
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.ADD_USER:
                                 {
+                                    DBUserInfo entry = new DBUserInfo();
+                                    entry.username = MomentumMain.ReadStringFromStream(reader);
+                                    entry.password = string.Empty;
+                                    entry.realname = MomentumMain.ReadStringFromStream(reader);
+                                    entry.access = reader.ReadInt32();
                                     if (db.IsConnected)
                                     {
-                                        DBUserInfo entry = new DBUserInfo();
-                                        entry.username = MomentumMain.ReadStringFromStream(reader);
-                                        entry.password = string.Empty;
-                                        entry.realname = MomentumMain.ReadStringFromStream(reader);
-                                        entry.access = reader.ReadInt32();
                                         db.UserInsert(entry);
                                     }
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.MODIFY_USER:
                                 {
+                                    string oldUsername = MomentumMain.ReadStringFromStream(reader);
+                                    DBUserInfo entry = new DBUserInfo();
+                                    entry.username = MomentumMain.ReadStringFromStream(reader);
+                                    entry.password = string.Empty;
+                                    entry.realname = MomentumMain.ReadStringFromStream(reader);
+                                    entry.access = reader.ReadInt32();
                                     if (db.IsConnected)
                                     {
-                                        string oldUsername = MomentumMain.ReadStringFromStream(reader);
-                                        DBUserInfo entry = new DBUserInfo();
-                                        entry.username = MomentumMain.ReadStringFromStream(reader);
-                                        entry.password = string.Empty;
-                                        entry.realname = MomentumMain.ReadStringFromStream(reader);
-                                        entry.access = reader.ReadInt32();
                                         db.UserUpdate(oldUsername, entry);
                                     }
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.RESET_PASS:
                                 {
+                                    string resetName = MomentumMain.ReadStringFromStream(reader);
+                                    string newPassword = ConvertUtil.ByteArrayToString(reader.ReadBytes(16));
                                     if (db.IsConnected)
                                     {
-                                        DBUserInfo resetUser = db.GetUser(MomentumMain.ReadStringFromStream(reader));
-                                        string newPassword = ConvertUtil.ByteArrayToString(reader.ReadBytes(16));
+                                        DBUserInfo resetUser = db.GetUser(resetName);
                                         if (resetUser != null)
                                         {
                                             resetUser.password = newPassword;
@@ -237,9 +238,9 @@ namespace MomentumDICOMService
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LOG_FILE:
                                 {
+                                    string name = MomentumMain.ReadStringFromStream(reader);
                                     if (db.IsConnected)
                                     {
-                                        string name = MomentumMain.ReadStringFromStream(reader);
                                         lock (writer)
                                         {
                                             writer.Write((byte)IPCUtil.CommandCode.DICOM_SERVER_GET_LOG_FILE);
@@ -395,29 +396,30 @@ namespace MomentumDICOMService
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_DELETE_AE:
                                 {
+                                    string deleteTitle = MomentumMain.ReadStringFromStream(reader);
                                     if (db.IsConnected)
                                     {
-                                        db.EntityDelete(MomentumMain.ReadStringFromStream(reader));
+                                        db.EntityDelete(deleteTitle);
                                     }
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_ADD_AE:
                                 {
+                                    string title = MomentumMain.ReadStringFromStream(reader);
+                                    string address = MomentumMain.ReadStringFromStream(reader);
+                                    ushort port = reader.ReadUInt16();
+                                    string description = MomentumMain.ReadStringFromStream(reader);
                                     if (db.IsConnected)
                                     {
-                                        string title = MomentumMain.ReadStringFromStream(reader);
-                                        string address = MomentumMain.ReadStringFromStream(reader);
-                                        ushort port = reader.ReadUInt16();
-                                        string description = MomentumMain.ReadStringFromStream(reader);
                                         db.EntityInsert(new ApplicationEntity(title, address, port), description);
                                     }
                                     break;
                                 }
                             case (byte)IPCUtil.CommandCode.DICOM_SERVER_ECHO_AE:
                                 {
+                                    string aeTitle = MomentumMain.ReadStringFromStream(reader);
                                     if (db.IsConnected)
                                     {
-                                        string aeTitle = MomentumMain.ReadStringFromStream(reader);
                                         Tuple<ApplicationEntity, string> remote = db.GetEntity(aeTitle);
                                         if (remote != null)
                                         {

@@ -142,9 +142,10 @@ namespace PelvoNo {
             }
 
             // StudyDate is formatted with its default ToString, so this part of the name follows
-            // the current culture's date and time pattern.
+            // the current culture's date and time pattern; the name is sanitized as the other
+            // export names are, so that pattern's separators don't reach the file name.
             var strFileName = Constants.CSTags.sNextGen + PS.StudyDate + Constants.CSTags.sUnderscore + sequenceNumOrSuffix;
-            return strFileName.Trim();
+            return SanitizeFileName(strFileName.Trim());
         }
 
         public bool CreateGEFlatFileFromSR(string inputSRFile, string outputFlatFile) {

@@ -176,6 +176,9 @@ namespace Momentum.Tests
 			// The default, without PHI, reads the same row.
 			Assert.Equal("export of DOE^JANE failed", Assert.Single(db.GetRecentServiceLog(PelvoNo.Logging.SvcLogType.SvcMon, 10).Lines).Text);
 			Assert.Equal(1, db.GetTableRowCount("service_log_buffer"));
+			// With more rows than the limit, the newest rows are the ones kept.
+			Assert.True(db.PushToServiceLogBuffer(new DateTime(2024, 1, 15, 11, 0, 0), IPCEventType.ExceptionEvent, MomentumServiceEventType.Exported, "export failed", "second export failed", "export failed", "IOException"));
+			Assert.Equal("second export failed", Assert.Single(db.GetRecentServiceLog(PelvoNo.Logging.SvcLogType.SvcMon, 1).Lines).Text);
 		}
 
 		[Fact]

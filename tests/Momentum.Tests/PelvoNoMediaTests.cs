@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Accord.Video.FFMPEG;
 using Dicom;
 using PelvoNo.Media;
@@ -51,7 +53,7 @@ namespace Momentum.Tests
 			return path;
 		}
 
-		string Cine() => Dicom("cine.dcm", 64, 48, 10, 1, (f, y, x, s) => (byte)((x * 4 + f * 20) % 256), ds => ds.AddOrUpdate(DicomTag.FrameTime, "100"));
+		string Cine() => Dicom("cine.dcm", 64, 48, 10, 1, (f, y, x, s) => (byte)((x * 4 + f * 20) % 256), ds => ds.AddOrUpdate(DicomTag.FrameTime, "100.0"));
 
 		[Fact]
 		public void GreyAndColourFramesRenderWithTheirPixels()
@@ -109,9 +111,22 @@ namespace Momentum.Tests
 			using (var image = Image.FromFile(gif))
 				Assert.Equal(10, image.GetFrameCount(FrameDimension.Time));
 			// fo-dicom's GIF writes its frames in batches; the last of three batches is written too.
-			Assert.True(new CineToolsFoDICOM { m_FrameBatchSize = 4 }.ConvertDICOMFileToGIF(cine, gif, false, out bd, out fd));
+			// Under a culture whose decimal mark is a comma, the frame time of 100.0 ms still gives 10 cs.
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(new CineToolsFoDICOM { m_FrameBatchSize = 4 }.ConvertDICOMFileToGIF(cine, gif, false, out bd, out fd));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 			using (var image = Image.FromFile(gif))
 				Assert.Equal(10, image.GetFrameCount(FrameDimension.Time));
+			byte[] bytes = File.ReadAllBytes(gif);
+			int control = Enumerable.Range(0, bytes.Length - 1).First(i => bytes[i] == 0x21 && bytes[i + 1] == 0xF9);
+			Assert.Equal(10, bytes[control + 4]);
 		}
 
 		[Fact]

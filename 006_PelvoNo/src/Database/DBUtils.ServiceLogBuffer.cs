@@ -143,9 +143,10 @@ namespace PelvoNo.Database
             // The derived table below shows only its aliased columns, so these use the aliases.
             if (noPHI)
                 limit += @", ShortMsg, Exception";
-            // With the default count this builds "SELECT * FROM (<query>) AS svclog LIMIT 500".
-            // The inner query sorts newest first, so LIMIT keeps the newest rows.
-            string[] qry = new string[] { limit, @" FROM (", query, @") AS svclog LIMIT ", maxCount.ToString() };
+            // With the default count this builds
+            // "SELECT * FROM (<query>) AS svclog ORDER BY eventTime DESC LIMIT 500". The server may
+            // drop the inner sort, so the outer one sorts newest first and LIMIT keeps the newest rows.
+            string[] qry = new string[] { limit, @" FROM (", query, @") AS svclog ORDER BY eventTime DESC LIMIT ", maxCount.ToString() };
             string fullQuery = String.Concat(qry);
             DataSet ds;
             if (GetSelectTableFromDB(fullQuery, out ds) > 0)

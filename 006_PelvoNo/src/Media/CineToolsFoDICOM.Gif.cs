@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Drawing;
@@ -80,7 +81,7 @@ namespace PelvoNo.Media {
 						}
 
 						if( !String.IsNullOrEmpty( strCineRate ) ) {
-							if( !Decimal.TryParse( strCineRate, out dCineRate ) ) {
+							if( !Decimal.TryParse( strCineRate, NumberStyles.Number, CultureInfo.InvariantCulture, out dCineRate ) ) {
 								dCineRate = 0;
 							}
 						}
